@@ -1,0 +1,37 @@
+using GalroVan.Data;
+using GalroVan.Data.Models;
+using JalvaTro.Data;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace GalroVan.Core.Services
+{
+    /// <summary>
+    /// Facade choosing between the server and the local cache. RequiredDataSource decides where
+    /// data comes from and defaults to None.
+    /// </summary>
+    public interface IDiaryDocumentService
+    {
+        Task<DiaryDocumentsModel> GetDiaryDocumentsAsync(Diary diary, DocumentType? documentType, CancellationToken cancellationToken, RequiredDataSource requiredServerData = RequiredDataSource.None);
+
+        Task<DiaryDocumentLookups> GetDiaryDocumentLookups(Diary diary);
+
+        Task<int> CreateDiaryDocumentAsync(DiaryDocument document);
+
+        Task UpdateDiaryDocument(DiaryDocument document);
+
+        Task DeleteDiaryDocumentAsync(DiaryDocument document);
+
+        /// <summary>
+        /// Unlike the API service, this takes no diary; the attachment alone must identify its
+        /// document.
+        /// </summary>
+        Task<byte[]> GetDiaryDocumentPreviewAsync(DiaryDocumentAttachment diaryDocumentAttachment, CancellationToken cancellationToken);
+
+        Task<byte[]> DownloadDiaryDocumentAsync(DiaryDocumentAttachment diaryDocumentAttachment, CancellationToken cancellationToken);
+
+        Task<int> CreateAttachmentAsync(DiaryDocumentAttachment documentAttachment);
+
+        Task DeleteAttachmentAsync(DiaryDocumentAttachment documentAttachment);
+    }
+}

@@ -1,0 +1,11 @@
+using GalroVan.Data.Classes.Settings;
+
+namespace GalroVan.Core.Services.Interfaces
+{
+    /// <summary>
+    /// Declares no members; the service is resolved only through this type.
+    /// </summary>
+    public interface IAppSettingOfflineService
+    {
+    }
+}

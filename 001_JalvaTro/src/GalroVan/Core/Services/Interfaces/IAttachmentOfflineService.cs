@@ -1,0 +1,12 @@
+using GalroVan.Data.Structures.Picker;
+
+namespace GalroVan.Core.Services.Interfaces
+{
+    /// <summary>
+    /// Declares no members in the shown code.
+    /// </summary>
+    public interface IAttachmentOfflineService
+    {
+       
+    }
+}
