@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using GalroVan.Data.Models;
 using JalvaTro.Data;
 using JalvaTro.Data.Models.Day.EntryAttachments;
-using JalvaTro.Data.Models.Day.Operation;
 using JalvaTro.Data.Models.Day.Other;
 
 namespace GalroVan.Data

@@ -44,9 +44,9 @@ namespace GalroVan.Data
             target.DomainOwnerEmail = source.DomainOwnerEmail;
             target.ProjectOwnerName = source.ProjectOwnerName;
             target.ProjectOwnerEmail = source.ProjectOwnerEmail;
-            target.SytaliaActivityFinishMode = (SytaliaActivityFinishMode?)source.SytaliaActivityFinishMode;
-            target.SytaliaActivityFinishSetAt  = source.SytaliaActivityFinishSetAt;
-            target.SytaliaActivityFinishSetBy = source.SytaliaActivityFinishSetBy;
+            target.BuildaryActivityFinishMode = (BuildaryActivityFinishMode?)source.SytaliaActivityFinishMode;
+            target.BuildaryActivityFinishSetAt  = source.SytaliaActivityFinishSetAt;
+            target.BuildaryActivityFinishSetBy = source.SytaliaActivityFinishSetBy;
             target.CanCopy = source.CanCopy;
             target.RequireClientTime = source.RequireClientTime;
             // Copies the list so later changes to the response do not reach the project; null
@@ -97,9 +97,9 @@ namespace GalroVan.Data
             target.TicketsModuleActive = source.TicketsModuleActive;
             target.CanCopy = source.CanCopy;
             target.TicketsModuleActiveFromDate = source.TicketsModuleActiveFromDate;
-            target.SytaliaActivityFinishMode = source.SytaliaActivityFinishMode;
-            target.SytaliaActivityFinishSetAt = source.SytaliaActivityFinishSetAt;
-            target.SytaliaActivityFinishSetBy = source.SytaliaActivityFinishSetBy;
+            target.BuildaryActivityFinishMode = source.SytaliaActivityFinishMode;
+            target.BuildaryActivityFinishSetAt = source.SytaliaActivityFinishSetAt;
+            target.BuildaryActivityFinishSetBy = source.SytaliaActivityFinishSetBy;
             target.RequireClientTime = source.RequireClientTime;
             // Splits the stored string back into entries, e.g. "exe,bat" gives ["exe", "bat"]. An
             // empty or whitespace-only column yields an empty list.
@@ -148,9 +148,9 @@ namespace GalroVan.Data
             target.DiariesModuleActiveFromDate = source.DiariesModuleActiveFromDate;
             target.TicketsModuleActive = source.TicketsModuleActive;
             target.TicketsModuleActiveFromDate = source.TicketsModuleActiveFromDate;
-            target.SytaliaActivityFinishMode = source.SytaliaActivityFinishMode;
-            target.SytaliaActivityFinishSetAt = source.SytaliaActivityFinishSetAt;
-            target.SytaliaActivityFinishSetBy = source.SytaliaActivityFinishSetBy;
+            target.SytaliaActivityFinishMode = source.BuildaryActivityFinishMode;
+            target.SytaliaActivityFinishSetAt = source.BuildaryActivityFinishSetAt;
+            target.SytaliaActivityFinishSetBy = source.BuildaryActivityFinishSetBy;
             target.CanCopy = source.CanCopy;
             target.RequireClientTime = source.RequireClientTime;
             // Joins the entries with commas, so an entry that itself contains a comma splits into

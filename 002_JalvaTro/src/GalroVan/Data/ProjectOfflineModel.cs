@@ -69,7 +69,7 @@ namespace GalroVan.Data
 
         public bool? CanCreateTicket { get; set; }
 
-        public SytaliaActivityFinishMode? SytaliaActivityFinishMode { get; set; }
+        public BuildaryActivityFinishMode? SytaliaActivityFinishMode { get; set; }
 
         public string SytaliaActivityFinishSetAt { get; set; }
         

@@ -22,13 +22,13 @@ namespace JalvaTro.Data
 		/// A missing LockInfo counts as locked, so a day with no lock data cannot be edited; any
 		/// lock value other than Unlocked also locks it.
 		/// </summary>
-		public bool IsLocked => this.LockInfo == null || this.LockInfo.Lock != Lock.Unlocked;
+		public bool IsLocked => this.LockInfo == null || this.LockInfo.Lock != Lock.None;
 
 	    /// <summary>
 	    /// By C# precedence this reads as null OR (not Unlocked AND not UserLock), so a user's own
 	    /// lock still leaves the day editable here.
 	    /// </summary>
-	    public bool IsLockedExceptUserLock => this.LockInfo == null || this.LockInfo.Lock != Lock.Unlocked && !(this.LockInfo.Lock == Lock.UserLock);
+	    public bool IsLockedExceptUserLock => this.LockInfo == null || this.LockInfo.Lock != Lock.None && !(this.LockInfo.Lock == Lock.UserLock);
         
 	    /// <summary>
 	    /// New days start as Done unless a loader sets another state.

@@ -129,12 +129,12 @@ namespace JalvaTro.Data
 				}
 
 				// Any user may sign once the approved-report flag is set, author or not.
-				if (this.Lock.HasFlag(Lock.ApprovedReport))
+				if (this.Lock.HasFlag(Lock.Changing))
 				{
 					return true;
 				}
 
-				if (this.Lock == Lock.Unlocked && this.IsAuthor)
+				if (this.Lock == Lock.None && this.IsAuthor)
 				{
 					return true;
 				}

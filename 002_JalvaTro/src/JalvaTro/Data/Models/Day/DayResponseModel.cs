@@ -1,6 +1,5 @@
 using System;
 using GalroVan.Data.Classes;
-using JalvaTro.Data.Models.Downlink;
 
 namespace JalvaTro.Data.Models.Day
 {

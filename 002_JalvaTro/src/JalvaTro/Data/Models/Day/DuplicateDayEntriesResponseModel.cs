@@ -1,5 +1,4 @@
 using GalroVan.Data.Classes;
-using JalvaTro.Data.Models.Downlink;
 
 namespace JalvaTro.Data.Models.Day
 {
