@@ -590,61 +590,70 @@ namespace JalvaTro.Droid
 			public const int material_sync_compare_entey_view = 2131492895;
 			
 			// aapt resource value: 0x7F0C0020
-			public const int other_detail = 2131492896;
+			public const int other_daily_log_item = 2131492896;
 			
 			// aapt resource value: 0x7F0C0021
-			public const int other_entries_view = 2131492897;
+			public const int other_detail = 2131492897;
 			
 			// aapt resource value: 0x7F0C0022
-			public const int other_recipients_send_view = 2131492898;
+			public const int other_entries_view = 2131492898;
 			
 			// aapt resource value: 0x7F0C0023
-			public const int other_recipients_view = 2131492899;
+			public const int other_recipients_send_view = 2131492899;
 			
 			// aapt resource value: 0x7F0C0024
-			public const int other_sync_compare_entey_view = 2131492900;
+			public const int other_recipients_view = 2131492900;
 			
 			// aapt resource value: 0x7F0C0025
-			public const int plant_sync_compare_entey_view = 2131492901;
+			public const int other_sync_compare_entey_view = 2131492901;
 			
 			// aapt resource value: 0x7F0C0026
-			public const int RegistrationView = 2131492902;
+			public const int plant_sync_compare_entey_view = 2131492902;
 			
 			// aapt resource value: 0x7F0C0027
-			public const int StructureNodesTree = 2131492903;
+			public const int project_list_item = 2131492903;
 			
 			// aapt resource value: 0x7F0C0028
-			public const int sync_conflicts = 2131492904;
+			public const int RegistrationView = 2131492904;
 			
 			// aapt resource value: 0x7F0C0029
-			public const int sync_conflicts_entry_labour = 2131492905;
+			public const int StructureNodesTree = 2131492905;
 			
 			// aapt resource value: 0x7F0C002A
-			public const int sync_conflicts_entry_other = 2131492906;
+			public const int sync_conflicts = 2131492906;
 			
 			// aapt resource value: 0x7F0C002B
-			public const int sync_conflicts_entry_plant = 2131492907;
+			public const int sync_conflicts_entry_labour = 2131492907;
 			
 			// aapt resource value: 0x7F0C002C
-			public const int sync_conflicts_entry_work = 2131492908;
+			public const int sync_conflicts_entry_other = 2131492908;
 			
 			// aapt resource value: 0x7F0C002D
-			public const int sync_conflicts_header_header = 2131492909;
+			public const int sync_conflicts_entry_plant = 2131492909;
 			
 			// aapt resource value: 0x7F0C002E
-			public const int sync_conflicts_section_header = 2131492910;
+			public const int sync_conflicts_entry_work = 2131492910;
 			
 			// aapt resource value: 0x7F0C002F
-			public const int Sytalia_SyncEntriesConflicts_Layout = 2131492911;
+			public const int sync_conflicts_header_header = 2131492911;
 			
 			// aapt resource value: 0x7F0C0030
-			public const int view_dialog_daily_log_attachments = 2131492912;
+			public const int sync_conflicts_section_header = 2131492912;
 			
 			// aapt resource value: 0x7F0C0031
-			public const int weatherdetail_view = 2131492913;
+			public const int Sytalia_SyncEntriesConflicts_Layout = 2131492913;
 			
 			// aapt resource value: 0x7F0C0032
-			public const int work_sync_compare_entey_view = 2131492914;
+			public const int view_dialog_daily_log_attachments = 2131492914;
+			
+			// aapt resource value: 0x7F0C0033
+			public const int weatherdetail_view = 2131492915;
+			
+			// aapt resource value: 0x7F0C0034
+			public const int work_daily_log_item = 2131492916;
+			
+			// aapt resource value: 0x7F0C0035
+			public const int work_sync_compare_entey_view = 2131492917;
 			
 			private Layout()
 			{
