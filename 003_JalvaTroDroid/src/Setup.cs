@@ -6,11 +6,8 @@ using JalvaTro.Core.Classes;
 using JalvaTro.Core.DataProvider;
 using JalvaTro.Core.Helpers.PlatformInterfaces;
 using JalvaTro.Core.Services;
-using JalvaTro.Core.Services.Unify;
-using JalvaTro.Core.Services.Unify.PlatformInterfaces;
 using JalvaTro.Droid.Classes;
 using JalvaTro.Droid.PlatformServices;
-using JalvaTro.Droid.SyncAdapter;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
@@ -25,7 +22,6 @@ using MvvmCross.Platforms.Android.Views;
 using MvvmCross.ViewModels;
 using MvvmCross.Views;
 using GalroVan.Core.Services;
-using GalroVan.Droid.PlatformServices;
 using Serilog;
 
 namespace JalvaTro.Droid

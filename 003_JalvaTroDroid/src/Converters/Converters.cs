@@ -1,8 +1,6 @@
 using Android.Graphics.Drawables;
 using Android.Widget;
-using JalvaTro.Core.StaticSettings;
 using JalvaTro.Data;
-using JalvaTro.Droid.CustomControls;
 using MvvmCross.Converters;
 using System;
 using System.Globalization;
@@ -33,20 +31,20 @@ namespace JalvaTro.Droid.Converters
     /// <summary>
     /// Null or any other mode gives "none".
     /// </summary>
-    public class DroidFinishedModeToIcon : MvxValueConverter<SytaliaActivityFinishMode?, string>
+    public class DroidFinishedModeToIcon : MvxValueConverter<BuildaryActivityFinishMode?, string>
     {
-        protected override string Convert(SytaliaActivityFinishMode? value, Type targetType, object parameter, CultureInfo cultureInfo)
+        protected override string Convert(BuildaryActivityFinishMode? value, Type targetType, object parameter, CultureInfo cultureInfo)
         {
             string icon = "";
             if(value == null)
             {
                 icon = "none";
             }
-            else if (value == SytaliaActivityFinishMode.ArchivePlannedDates)
+            else if (value == BuildaryActivityFinishMode.Archive)
             {
                 icon = "ic_project_archive";
             }
-            else if (value == SytaliaActivityFinishMode.Delete)
+            else if (value == BuildaryActivityFinishMode.Delete)
             {
                 icon = "ic_project_delete";
             }
@@ -104,12 +102,12 @@ namespace JalvaTro.Droid.Converters
             {
                 switch (value)
                 {
-                    case LocationSource.Manual_Location:
+                    case LocationSource.Manual:
                         {
                             icon = "ic_gps_manual";
                             break;
                         }
-                    case LocationSource.Satellite_Location:
+                    case LocationSource.Satellites:
                         {
                             icon = "ic_gps_satellites";
                             break;
@@ -134,10 +132,10 @@ namespace JalvaTro.Droid.Converters
                 case SectionType.Labour:
                     icon = "ic_sc_people";
                     break;
-                case SectionType.Materials:
+                case SectionType.Material:
                     icon = "ic_sc_materials";
                     break;
-                case SectionType.NotDefined:
+                case SectionType.Other:
                     icon = "ic_sc_other_entries";
                     break;
                 case SectionType.Plant:
@@ -146,7 +144,7 @@ namespace JalvaTro.Droid.Converters
                 case SectionType.Weather:
                     icon = "ic_sc_weather";
                     break;
-                case SectionType.Works:
+                case SectionType.Work:
                     icon = "ic_sc_works";
                     break;
             }
@@ -161,7 +159,7 @@ namespace JalvaTro.Droid.Converters
         protected override string Convert(BillingModeExpiration value, Type targetType, object parameter, CultureInfo cultureInfo)
         {
             string icon = "";
-            if ((value & BillingModeExpiration.Expiration) == BillingModeExpiration.Expiration)
+            if ((value & BillingModeExpiration.Warning) == BillingModeExpiration.Warning)
             {
                 icon = "ic_warning";
             }

@@ -16,7 +16,6 @@ using MvvmCross.Platforms.Android.Binding.Views;
 using MvvmCross.ViewModels;
 using JalvaTro.Data;
 using JalvaTro.Droid.Classes;
-using JalvaTro.Core.Droid.Droid.Util;
 
 namespace JalvaTro.Droid.Fragments
 {

@@ -24,9 +24,7 @@ using MvvmCross;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
-using JalvaTro.Droid.CoreBinding;
 using JalvaTro.Droid.Classes;
-using JalvaTro.Droid.Fragments.Bindings;
 using JalvaTro.Core.Services;
 using Microsoft.AppCenter.Crashes;
 
@@ -122,15 +120,15 @@ namespace JalvaTro.Droid.Fragments
                         {
                             fragments.Add(new DeltaMvxFragmentPagerAdapter.FragmentInfo(section.ShortName, typeof(DailyLog.LabourDailyLogView), typeof(LabourDailyLogViewModel), section, ViewModel));
                         }
-                        else if (section.Type == SectionType.Plants)
+                        else if (section.Type == SectionType.Plant)
                         {
                             fragments.Add(new DeltaMvxFragmentPagerAdapter.FragmentInfo(section.ShortName, typeof(DailyLog.PlantDailyLogView), typeof(PlantDailyLogViewModel), section, ViewModel));
                         }
-                        else if (section.Type == SectionType.Machines)
+                        else if (section.Type == SectionType.Material)
                         {
                             fragments.Add(new DeltaMvxFragmentPagerAdapter.FragmentInfo(section.ShortName, typeof(DailyLog.MaterialDailyLogView), typeof(MaterialDailyLogViewModel), section, ViewModel));
                         }
-                        else if (section.Type == SectionType.Chainages)
+                        else if (section.Type == SectionType.Work)
                         {
                             fragments.Add(new DeltaMvxFragmentPagerAdapter.FragmentInfo(section.ShortName, typeof(DailyLog.WorkDailyLogView), typeof(WorkDailyLogViewModel), section, ViewModel));
                         }
@@ -204,11 +202,11 @@ namespace JalvaTro.Droid.Fragments
             Dictionary<int, int> sectionTypeResourceDictionary = new Dictionary<int, int>
             {
                 { (int)SectionType.Labour, Resource.Mipmap.ic_tab_people },
-                { (int)SectionType.Machines, Resource.Mipmap.ic_tab_items },
+                { (int)SectionType.Material, Resource.Mipmap.ic_tab_items },
                 { (int)SectionType.Other, Resource.Mipmap.ic_tab_info },
-                { (int)SectionType.Plants, Resource.Mipmap.ic_tab_plant },
+                { (int)SectionType.Plant, Resource.Mipmap.ic_tab_plant },
                 { (int)SectionType.Weather, Resource.Mipmap.ic_tab_weather },
-                { (int)SectionType.Chainages, Resource.Mipmap.ic_tab_location_icon }
+                { (int)SectionType.Work, Resource.Mipmap.ic_tab_location_icon }
             };
             // Tabs and sections are matched by index, so this relies on the tab count equalling
             // the section count. The loop that builds the pages only adds sections of the six

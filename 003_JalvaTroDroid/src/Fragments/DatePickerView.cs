@@ -301,7 +301,7 @@ namespace JalvaTro.Droid.Fragments
                 holder.Name.Text = dr.Name;
                 holder.UIColor.SetBackgroundColor(Appointments[position].Color);
             }
-            else if (Day.LockInfo.Lock.HasFlag(Lock.DailyReportSignature))
+            else if (Day.LockInfo.Lock.HasFlag(Lock.PernamentLock))
             {
                 holder.Subject.Text = Appointments[position].Subject;
                 holder.Name.Text = string.Format("{0} - {1}", Day.LockInfo.LockedBy, Day.LockInfo.LockedAt);

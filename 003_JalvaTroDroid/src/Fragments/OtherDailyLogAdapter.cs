@@ -17,7 +17,6 @@ using System.Threading.Tasks;
 using JalvaTro.Core.ViewModels;
 using JalvaTro.Core.Classes;
 using JalvaTro.Droid.Classes;
-using JalvaTro.Core.Droid.Droid.Util;
 using Android.Util;
 using Java.Lang.Reflect;
 using System.Text;
@@ -166,7 +165,7 @@ namespace JalvaTro.Droid.Fragments
 			if (((OtherEntryViewItem)dataContext).AttachmentsCount > 0){
 				// Attachments marked for deletion are left out even when AttachmentsCount is above
 				// zero.
-				var attachments = ((OtherEntryViewItem)dataContext).Attachments.Where(p => p.EditState != EditState.ToDelete);
+				var attachments = ((OtherEntryViewItem)dataContext).Attachments.Where(p => p.EditState != EditState.Deleted);
 				foreach (var item in attachments)
 				{
 					//Wrap

@@ -4,7 +4,6 @@ using AndroidX.AppCompat.App;
 using AndroidX.RecyclerView.Widget;
 using JalvaTro.Core;
 using JalvaTro.Core.ViewModels;
-using JalvaTro.Droid.Helpers;
 using JalvaTro.Droid.Views;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using MvvmCross.ViewModels;

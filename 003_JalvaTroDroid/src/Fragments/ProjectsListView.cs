@@ -18,7 +18,6 @@ using AndroidX.RecyclerView.Widget;
 using GalroVan.Core.Classes;
 using GalroVan.Core.ViewModels;
 using GalroVan.Core.ViewModels.Projects;
-using GalroVan.Droid.Views;
 using JalvaTro.Core;
 using JalvaTro.Droid.Activities;
 

@@ -9,7 +9,6 @@ using Android.Widget;
 using JalvaTro.Core.ViewModels;
 using JalvaTro.Droid.Fragments;
 using GalroVan.Data;
-using GalroVan.Droid.Views;
 using Syncfusion.Android.TreeView;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 

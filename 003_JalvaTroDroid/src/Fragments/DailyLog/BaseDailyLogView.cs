@@ -3,8 +3,6 @@ using Android.Views;
 using JalvaTro.Core;
 using JalvaTro.Core.Helpers;
 using JalvaTro.Core.ViewModels;
-using JalvaTro.Droid.Helpers;
-using JalvaTro.Droid.Native;
 using JalvaTro.Droid.Views;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using MvvmCross.Platforms.Android.Views.Fragments;

@@ -4,7 +4,6 @@ using AndroidX.AppCompat.App;
 using AndroidX.AppCompat.Widget;
 using JalvaTro.Core.Helpers;
 using JalvaTro.Core.ViewModels;
-using JalvaTro.Droid.Native;
 using JalvaTro.Droid.Views;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using System.Runtime;

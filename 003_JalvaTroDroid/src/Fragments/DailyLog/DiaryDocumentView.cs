@@ -10,13 +10,10 @@ using AndroidX.AppCompat.App;
 using AndroidX.AppCompat.Widget;
 using GalroVan.Data.Models;
 using JalvaTro.Core.Converters;
-using JalvaTro.Core.DailyLogManager;
-using JalvaTro.Core.StaticSettings;
 using JalvaTro.Core.ViewModels;
 using JalvaTro.Droid.Classes;
 using JalvaTro.Droid.Converters;
 using JalvaTro.Droid.CustomBindings;
-using JalvaTro.Droid.Fragments.Project;
 using Google.Android.Material.Button;
 using MvvmCross;
 using MvvmCross.Binding;
@@ -67,7 +64,7 @@ namespace JalvaTro.Droid.Fragments.DailyLog
             // layout.
             switch (ViewModel.Type)
             {
-                case DocumentType.SingleLine:
+                case DocumentType.BasicDocument:
                     {
                         SetContentView(Resource.Layout.DiaryDocumentView);
                         break;

@@ -7,8 +7,6 @@ using Android.Text;
 using Android.Views;
 using AndroidX.AppCompat.Content.Res;
 using JalvaTro.Core.ViewModels;
-using JalvaTro.Droid.Fragments.Alert;
-using JalvaTro.Droid.Fragments.Alert.Sections;
 using Google.Android.Material.FloatingActionButton;
 using MvvmCross.Binding;
 using MvvmCross.Binding.BindingContext;

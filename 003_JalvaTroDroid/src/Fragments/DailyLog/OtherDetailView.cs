@@ -199,7 +199,7 @@ namespace JalvaTro.Droid.Fragments.DailyLog
             foreach (var attachment in ViewModel._Entry.Attachments)
             {
                 // Attachments marked for deletion stay in the list until saved but are not shown.
-                if(attachment.EditState == EditState.Delete)
+                if(attachment.EditState == EditState.Deleted)
                 {
                     continue;
                 }

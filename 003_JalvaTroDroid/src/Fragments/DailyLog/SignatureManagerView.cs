@@ -1,7 +1,6 @@
 using Android.App;
 using Android.Content.PM;
 using Android.Graphics;
-using Android.Helpers;
 using Android.Media;
 using Android.OS;
 using Android.Runtime;
@@ -9,7 +8,6 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.AppCompat.App;
 using AndroidX.AppCompat.Widget;
-using BitmapHelpers;
 using JalvaTro.Core.ViewModels;
 using MvvmCross.Platforms.Android.Views;
 using Plugin.CurrentActivity;
