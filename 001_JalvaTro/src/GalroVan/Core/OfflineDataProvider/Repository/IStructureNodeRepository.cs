@@ -1,0 +1,12 @@
+using JalvaTro.Core.DataProvider;
+using GalroVan.Data;
+
+namespace GalroVan.Core.OfflineDataProvider.Repository
+{
+    /// <summary>
+    /// Offline store for structure nodes, using only the base repository operations.
+    /// </summary>
+    public interface IStructureNodeRepository : IRepositoryAsync<StructureNodeOfflineModel>
+    {
+    }
+}
