@@ -4,10 +4,13 @@ namespace JalvaTro.Core.ApiService.Auth
 {
 
     /// <summary>
-    /// Maps the "userinfo_endpoint" field of an authorization metadata response.
+    /// Maps the "authorization_endpoint" and "userinfo_endpoint" fields of the OpenID discovery
+    /// document.
     /// </summary>
-    public class AuthorizationEndPoints
+    public class OicdEndPoints
     {
+        public string authorization_endpoint { get; set; }
+
         [JsonProperty(PropertyName = "userinfo_endpoint")]
         public string UserInfoEndPoint { get; set; }
 
