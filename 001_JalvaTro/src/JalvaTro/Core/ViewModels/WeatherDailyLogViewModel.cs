@@ -367,6 +367,15 @@ namespace JalvaTro.Core.ViewModels
             return count;
         }
 
+        /// <summary>
+        /// Weather entries are the hours of the one header and are not deleted one by one; the
+        /// header is deleted with DeleteWeatherHeaderAsync. Nothing is deleted here.
+        /// </summary>
+        public override Task<bool> DoDeleteEntry(int id)
+        {
+            return Task.FromResult(false);
+        }
+
         protected override async System.Threading.Tasks.Task DeleteLocalEntryDayData(Data.Section section, DateTime date)
         {
             await weatherService.DeleteLocalDayDataAsync(section, date);

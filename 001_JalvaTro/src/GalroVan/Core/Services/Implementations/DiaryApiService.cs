@@ -151,6 +151,15 @@ namespace GalroVan.Core.Services.Implementations
             return results;
         }
 
+        /// <summary>
+        /// The API serves authorized persons only as the diary's list (persons) and the signed-in
+        /// person (persons/find); there is no route for one person by id, and nothing calls this.
+        /// </summary>
+        public Task<AuthorizedPerson> GetAuthorizedPersonAsync(int id)
+        {
+            throw new NotSupportedException("Task<AuthorizedPerson> GetAuthorizedPersonAsync(int id)");
+        }
+
         public async Task<List<Diary>> GetDiariesAsync(Project project)
         {
             var request = await CreateRestRequest("/api/projects/{projectId}/diaries");

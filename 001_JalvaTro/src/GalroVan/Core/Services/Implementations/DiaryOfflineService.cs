@@ -61,6 +61,14 @@ namespace GalroVan.Core.Services.Implementations
                 throw new NotFoundOfflineException();
             return person.PictureData;
         }
+        /// <summary>
+        /// Throws when no person with this id is stored.
+        /// </summary>
+        public async Task<AuthorizedPerson> GetAuthorizedPersonAsync(int id)
+        {
+            var person = await repository.GetAuthorizedPersonAsync(id);
+            return AuthorizedPersonMapper.Map(new AuthorizedPerson(), person);
+        }
         public async Task<Diary> StoreDiaryAsync(Diary diary)
         {
             await repository.InsertAsync(DiaryMapper.Map(new DiaryOfflineModel(), diary));

@@ -476,6 +476,49 @@ namespace GalroVan.Core.Services.Implementations
         }
         
         /// <summary>
+        /// Same source rules as the authorized-people lookup, for one person; nothing is stored.
+        /// </summary>
+        public async Task<AuthorizedPerson> GetAuthorizedPersonAsync(int id, RequiredDataSource requiredServerData)
+        {
+            switch (requiredServerData) {
+                case RequiredDataSource.Local:
+                    return await diaryOfflineService.GetAuthorizedPersonAsync(id);
+
+                case RequiredDataSource.LocalFirst:
+                    try {
+                        return await diaryOfflineService.GetAuthorizedPersonAsync(id);
+                    }
+                    catch {
+                        return await diaryApiService.GetAuthorizedPersonAsync(id);
+                    }
+
+                case RequiredDataSource.Server:
+                    if (!ConnectivityService.IsConnected()) {
+                        throw new NotConnectedException();
+                    }
+
+                    return await diaryApiService.GetAuthorizedPersonAsync(id);
+
+                default:
+                    if (ConnectivityService.IsConnected()) {
+                        return await diaryApiService.GetAuthorizedPersonAsync(id);
+                    }
+
+                    return await diaryOfflineService.GetAuthorizedPersonAsync(id);
+            }
+        }
+
+        /// <summary>
+        /// The picture rules of the authorized-people lookup, for one person. The picture is also
+        /// set on the person.
+        /// </summary>
+        public async Task<byte[]> GetAuthorizedPersonPictureDataAsync(AuthorizedPerson authorizedPerson, RequiredDataSource requiredServerData)
+        {
+            await GetAuthorizedPeoplePictures(new List<AuthorizedPerson> { authorizedPerson }, requiredServerData);
+            return authorizedPerson.PictureData;
+        }
+
+        /// <summary>
         /// This call is not guarded by a connectivity check, so the API service handles the offline
         /// case.
         /// </summary>
