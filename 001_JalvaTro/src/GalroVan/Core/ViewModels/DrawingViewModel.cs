@@ -31,6 +31,10 @@ namespace GalroVan.Core.ViewModels
         IDrawingService DrawingService;
 
         public PointF Point { get; set; }
+        /// <summary>
+        /// The point the view centres on; raised by name from CenerToPoint.
+        /// </summary>
+        public PointF CenterPosition => Point;
         public Drawing Drawing { get; set; }
         private bool Loaded { get; set; } = false;
 

@@ -319,6 +319,15 @@ namespace GalroVan.Core.ViewModels
             }
         }
 
+        /// <summary>
+        /// Number of selected items in the shown list; each item raises the change when its
+        /// selection changes.
+        /// </summary>
+        public int SelectedCount
+        {
+            get { return _filteredProjects?.Count(p => p.Selected) ?? 0; }
+        }
+
         public IMvxCommand<ProjectViewItem> SetMultiselectModeCommand { get; private set; }
 
         /// <summary>

@@ -14,5 +14,9 @@ namespace JalvaTro.Core.Classes
         Task<int> CompareVersion();
         void UpdateCurreantAppGalleryVersion();
         string Version();
+        /// <summary>
+        /// True when the gallery lists a newer version than the installed one.
+        /// </summary>
+        Task<bool> NewAppStoreVersionAvailable();
     }
 }

@@ -19,6 +19,12 @@ namespace JalvaTro.Core.Utils
             MessageContent = content;
         }
 
+        /// <summary>
+        /// WhichData values published after entries were deleted or inserted.
+        /// </summary>
+        public const string DataDeleted = "DataDeleted";
+        public const string DataInserted = "DataInserted";
+
         public string WhichData { get; private set; }
         public object MessageContent { get; private set; }
     }

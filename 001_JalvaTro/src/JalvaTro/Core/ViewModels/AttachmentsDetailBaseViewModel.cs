@@ -53,6 +53,14 @@ namespace JalvaTro.Core.ViewModels
         private readonly int AttachmentLimitSize = 1024 * 1024 * 30;
         private bool noOfflineMode = false;
         public bool NeedRefreshPreviewsView = false;
+        /// <summary>
+        /// The entry's attachments the view shows as previews; the change is raised by name when
+        /// one is added or removed or when the previews are loaded.
+        /// </summary>
+        public ObservableCollection<EntryAttachment> AttachmentsPreview
+        {
+            get { return (_Entry as IEntryWithAttachments)?.Attachments; }
+        }
 
         public AttachmentsDetailBaseViewModel(IMvxNavigationService navigationService,
 

@@ -121,6 +121,11 @@ namespace JalvaTro.Core.ViewModels
 		}
 
 		public DailyLogBaseViewModel ActiveViewModel { get; set; }
+		/// <summary>
+		/// Raised by name when every menu item must be shown or hidden again; the items follow the
+		/// active section, so none is shown without one.
+		/// </summary>
+		public bool MenuItemsVisibility => ActiveViewModel != null;
 		public JalvaTroState JalvaTroState { get; private set; }
 		/// <summary>
 		/// Showing the button also enables it; hiding it leaves the enabled state unchanged.

@@ -83,6 +83,14 @@ namespace JalvaTro.Core.ViewModels
                 SetProperty(ref _date, value.Date);
             }
         }
+
+        /// <summary>
+        /// Month of Date; raised by name when the view should colour the month's days again.
+        /// </summary>
+        public int Month
+        {
+            get { return Date.Month; }
+        }
         private ConnectivityService ConnectivityService { get; set; }
 
         public DatePickerViewModel(IMvxNavigationService navigationService,

@@ -243,6 +243,15 @@ namespace JalvaTro.Core.ViewModels
             set { diaryDocument.Attachments = value; RaisePropertyChanged(() => Attachments); }
         }
 
+        /// <summary>
+        /// The attachments the view shows as previews; the change is raised by name when one is
+        /// added or removed or when the previews are loaded.
+        /// </summary>
+        public List<DiaryDocumentAttachment> AttachmentsPreview
+        {
+            get { return Attachments; }
+        }
+
         public ObservableCollection<LookupItemViewModel<int>> DocumentFormList
         {
             get { return documentFormList; }

@@ -197,6 +197,12 @@ namespace JalvaTro.Core.ViewModels
             set { SetProperty(ref diaryDocuments, value); }
         }
 
+        /// <summary>
+        /// The rows the view redraws; raised by name when a swiped row stays after a cancelled
+        /// delete.
+        /// </summary>
+        public MvxObservableCollection<DiaryDocumentViewItem> NotifyDataSetChanged => DiaryDocuments;
+
         public IMvxAsyncCommand<DiaryDocumentViewItem> DocumentSelectedCommand { get; set; }
 
         public async Task DocumentSelected(DiaryDocumentViewItem diaryDocument)

@@ -463,6 +463,30 @@ namespace JalvaTro.Core.ViewModels
 			}
 		}
 
+		/// <summary>
+		/// Raised by name when a location was set, so the view marks it on the map.
+		/// </summary>
+		public Location SetCoordinates
+		{
+			get { return Location; }
+		}
+
+		/// <summary>
+		/// Raised by name when the map is to be centred on InitialLocation.
+		/// </summary>
+		public Location SetMapCenter
+		{
+			get { return InitialLocation; }
+		}
+
+		/// <summary>
+		/// Raised by name when the location was removed, so the view clears the map.
+		/// </summary>
+		public bool ClearCoordinates
+		{
+			get { return Location == null; }
+		}
+
 		public LocationSource? LocationSource
 		{
 			get { return locationSource; }
@@ -1309,6 +1333,14 @@ namespace JalvaTro.Core.ViewModels
 		{
 			get;
 			set;
+		}
+
+		/// <summary>
+		/// The drawing preview with the entry's marks; raised by name once it is loaded.
+		/// </summary>
+		public byte[] Preview
+		{
+			get { return DrawingPreviewViewModel?.Preview; }
 		}
 
 		private async Task GetDrawingPreview()

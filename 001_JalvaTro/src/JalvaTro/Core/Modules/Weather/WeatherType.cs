@@ -17,6 +17,12 @@ namespace JalvaTro.Core.Modules.Weather
             Text = text;
         }
 
+        /// <summary>
+        /// Code of clear (sunny) weather, "weather_clear" in WeatherTypeList; the type a new hourly
+        /// entry starts with.
+        /// </summary>
+        public const byte Sunny = 1;
+
         public byte Type { get; set; }
         public string Icon { get; set; }
         public string Text { get; set; }
