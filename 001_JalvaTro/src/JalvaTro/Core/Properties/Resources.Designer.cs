@@ -79,6 +79,15 @@ namespace JalvaTro.Core.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to A different user has signed in. Local data of the previous user is not shown..
+        /// </summary>
+        public static string alert_LoggedUserChanged {
+            get {
+                return ResourceManager.GetString("alert_LoggedUserChanged", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Camera is unaviable. If you want to make a photo please go to Android Settings- Applications- JalvaTro- Permissions and turn on \&quot;Photo\&quot; permission..
         /// </summary>
         public static string attachment_CameraIsUnaviable {
@@ -1048,6 +1057,15 @@ namespace JalvaTro.Core.Properties {
         public static string sync_NotResponseException {
             get {
                 return ResourceManager.GetString("sync_NotResponseException", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The server is not responding. Please try again later..
+        /// </summary>
+        public static string sync_NotResponseExceptionTryLater {
+            get {
+                return ResourceManager.GetString("sync_NotResponseExceptionTryLater", resourceCulture);
             }
         }
         
