@@ -1,4 +1,7 @@
+using JalvaTro.Data.Classes;
 using MvvmCross.ViewModels;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace JalvaTro.Core.ViewModels
 {
@@ -14,6 +17,25 @@ namespace JalvaTro.Core.ViewModels
         public int SelectedCount
         {
             get { return GetSelectedIdList().Count; }
+        }
+
+        /// <summary>
+        /// The listed entries that can be selected; the sections give their mapped entries.
+        /// </summary>
+        protected virtual IEnumerable<IHaveSelected> SelectableEntries => Enumerable.Empty<IHaveSelected>();
+
+        /// <summary>
+        /// Select-all of the multiselect action mode: selects every listed entry, or clears the
+        /// selection when all are selected already.
+        /// </summary>
+        public virtual void SelectAll()
+        {
+            var entries = (SelectableEntries ?? Enumerable.Empty<IHaveSelected>()).ToList();
+            var select = entries.Any(e => !e.Selected);
+            foreach (var entry in entries)
+            {
+                entry.Selected = select;
+            }
         }
 
         /// <summary>

@@ -482,6 +482,8 @@ namespace JalvaTro.Core.ViewModels
                 );
         }
 
+        protected override System.Collections.Generic.IEnumerable<JalvaTro.Data.Classes.IHaveSelected> SelectableEntries => MappedEntryList;
+
         public override MvxObservableCollection<int> GetIdList()
         {
             return new MvxObservableCollection<int>(

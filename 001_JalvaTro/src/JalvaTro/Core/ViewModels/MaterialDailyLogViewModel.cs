@@ -391,6 +391,8 @@ namespace JalvaTro.Core.ViewModels
         {
             return new MvxObservableCollection<int>(MappedEntryList.Where(x => x.Selected).Select(x => x.Id));
         }
+        protected override System.Collections.Generic.IEnumerable<JalvaTro.Data.Classes.IHaveSelected> SelectableEntries => MappedEntryList;
+
         public override MvxObservableCollection<int> GetIdList()
         {
             return new MvxObservableCollection<int>(MappedEntryList.Select(x => x.Id));
