@@ -10,6 +10,7 @@ using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json.Linq;
 
@@ -66,11 +67,8 @@ namespace ApiServer
             }
             var host = await StartAsync(port, null, urls);
             Console.WriteLine($"ApiServer stand-in listening on {host.BaseAddress} (Ctrl+C stops it)");
-            var done = new TaskCompletionSource();
-            Console.CancelKeyPress += (s, e) => { e.Cancel = true; done.TrySetResult(); };
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => done.TrySetResult();
-            await done.Task;
-            await host.StopAsync();
+            await host.app.WaitForShutdownAsync();
+            await host.app.DisposeAsync();
         }
 
         public static readonly byte[] Png = Convert.FromBase64String(

@@ -71,7 +71,7 @@ namespace ApiServer
                 j["date"] = e.Date;
                 j["categoryName"] = s.Categories.FirstOrDefault(x => x.Id == (int?)j["categoryId"] && x.ProjectId == diary.ProjectId)?.Name;
                 j["authorPersonRoleName"] = s.Persons.FirstOrDefault(x => x.DiaryId == e.DiaryId && x.ProjectMemberEmail == author?.Email)?.PersonRoleName;
-                j["lockInfo"] = new JObject { ["lock"] = day?.Lock ?? 0, ["lockedAt"] = Json.From(day?.LockedAt), ["lockedBy"] = day?.LockedBy };
+
                 var referenced = s.Entries.FirstOrDefault(x => x.Id == (int?)j["referencedOtherEntryId"]);
                 if (referenced != null)
                 {
@@ -85,7 +85,10 @@ namespace ApiServer
                 j["lockedByAuthorizedConvertedReport"] = e.LockedByAuthorizedConvertedReport;
                 j["notificationsCount"] = s.Notifications.Count(x => x.OtherEntryId == e.Id);
             }
-            return Typed(j, k.Entry);
+            var result = Typed(j, k.Entry);
+            if (k.Type == 5)
+                result["lockInfo"] = new JObject { ["lock"] = day?.Lock ?? 0, ["temporaryLockedAt"] = null, ["temporaryLockedBy"] = null, ["lockedAt"] = Json.From(day?.LockedAt), ["lockedBy"] = day?.LockedBy };
+            return result;
         }
 
         static JObject HeaderJson(HttpContext c, Store s, Kind k, DiaryResponseModel diary, SectionResponseModel section, DateTime date)
@@ -119,8 +122,8 @@ namespace ApiServer
                 if (v == null || v.Type == JTokenType.Null || v.Type == JTokenType.String && string.IsNullOrWhiteSpace((string)v))
                     errors.Add((f.Name, $"The {f.Caption ?? f.Name} field is required."));
             }
-            if (k.Type <= 3 && string.IsNullOrWhiteSpace((string)data["name"])) errors.Add(("Name", "The Name field is required."));
-            if (k.Type >= 4 && string.IsNullOrWhiteSpace((string)data["description"])) errors.Add(("Description", "The Description field is required."));
+            if (k.Type <= 3 && errors.Count == 0 && string.IsNullOrWhiteSpace((string)data["name"])) errors.Add(("Name", "The Name field is required."));
+            if (k.Type >= 4 && errors.Count == 0 && string.IsNullOrWhiteSpace((string)data["description"])) errors.Add(("Description", "The Description field is required."));
             if ((double?)data["quantity"] < 0) errors.Add(("Quantity", "The quantity must not be negative."));
             if ((double?)data["hours"] is double hours && (hours < 0 || hours > 24)) errors.Add(("Hours", "The hours must be between 0 and 24."));
             if ((int?)data["categoryId"] is int cat && !s.Categories.Any(x => x.Id == cat && x.ProjectId == diary.ProjectId)) errors.Add(("CategoryId", "Unknown category."));
