@@ -71,7 +71,7 @@ namespace ApiServer
         {
             var j = (JObject)Json.From(n);
             var drawings = s.Drawings.Where(x => x.StructureNodeId == n.Id).ToList();
-            j["drawings"] = Json.From(drawings.Select(x => (DrawingResponseModel)x).ToList());
+            j["drawings"] = Json.From(drawings.Select(x => DrawingJson(s, x)).ToList());
             j["drawingsCount"] = drawings.Count;
             return j;
         }

@@ -367,7 +367,7 @@ namespace ApiServer
         }
 
         static string Values(JObject data) => string.Join(", ", data.Properties()
-            .Where(x => x.Value.Type is JTokenType.String or JTokenType.Integer or JTokenType.Float && !x.Name.EndsWith("Id"))
+            .Where(x => x.Value.Type is JTokenType.String or JTokenType.Integer or JTokenType.Float && !x.Name.EndsWith("Id") && x.Name is not ("id" or "time"))
             .Select(x => $"{x.Name}: {x.Value}"));
 
         public static byte[] DailyReportPdf(Store s, DiaryResponseModel diary, DateTime date, bool forSigning)
