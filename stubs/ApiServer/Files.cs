@@ -318,7 +318,13 @@ namespace ApiServer
             {
                 if (!fontsSet)
                 {
-                    if (GlobalFontSettings.FontResolver == null) GlobalFontSettings.FontResolver = new PackageFonts();
+                    // The resolver is process-wide: when another part of the process has set one, ours only backs it up.
+                    try
+                    {
+                        if (GlobalFontSettings.FontResolver == null) GlobalFontSettings.FontResolver = new PackageFonts();
+                        else GlobalFontSettings.FallbackFontResolver ??= new PackageFonts();
+                    }
+                    catch (InvalidOperationException) { }
                     fontsSet = true;
                 }
                 var doc = new PdfDocument();

@@ -39,6 +39,12 @@ namespace ApiServer
                 null, new[] { ("specifications", "specification", "specification", "specifications") }),
         };
 
+        static JObject Request(JObject body, Type t)
+        {
+            try { return body == null ? null : (JObject)Json.From(body.ToObject(t, Json.Serializer)); }
+            catch (Exception) { return null; }
+        }
+
         static JObject Typed(JObject j, Type t) => (JObject)Json.From(j.ToObject(t, Json.Serializer));
 
         static string FullName(SeedUser u) => u == null ? null : $"{u.GivenName} {u.FamilyName}".Trim();
@@ -60,6 +66,7 @@ namespace ApiServer
             }
             if (k.Type >= 4)
             {
+                if (j["marks"] == null || j["marks"].Type == JTokenType.Null) j["marks"] = new JArray();
                 j["attachments"] = new JArray(s.EntryAttachments.Where(a => a.OwnerId == e.Id).Select(a => Files.EntryAttachmentJson(a)));
                 j["linkedTicketsCount"] = 0;
                 var node = s.StructureNodes.FirstOrDefault(n => n.Id == (int?)j["structureNodeId"]);
@@ -179,9 +186,8 @@ namespace ApiServer
 
             app.MapPost(H + "/entries", async (HttpContext c, int p, int d, string date, int sec) =>
             {
-                var body = await Json.Body<JObject>(c.Request);
-                if (body == null) return Json.Bad("INVALID-REQUEST", "The entry is missing.");
-                var data = (JObject)Json.From(body.ToObject(k.Request, Json.Serializer));
+                var data = Request(await Json.Body<JObject>(c.Request), k.Request);
+                if (data == null) return Json.Bad("INVALID-REQUEST", "The entry is missing or not valid JSON for this section.");
                 return WithSection(c, p, d, date, sec, (u, diary, section, day) =>
                 {
                     if ((Locked(s, diary.Id, day) ?? Validate(s, k, section, diary, data)) is IResult bad) return bad;
@@ -198,9 +204,8 @@ namespace ApiServer
 
             app.MapPut(H + "/entries/{id:int}", async (HttpContext c, int p, int d, string date, int sec, int id) =>
             {
-                var body = await Json.Body<JObject>(c.Request);
-                if (body == null) return Json.Bad("INVALID-REQUEST", "The entry is missing.");
-                var data = (JObject)Json.From(body.ToObject(k.Request, Json.Serializer));
+                var data = Request(await Json.Body<JObject>(c.Request), k.Request);
+                if (data == null) return Json.Bad("INVALID-REQUEST", "The entry is missing or not valid JSON for this section.");
                 return WithSection(c, p, d, date, sec, (u, diary, section, day) =>
                 {
                     if (Entry(section, day, id) is not EntryRec e) return Json.NotFound();
@@ -238,7 +243,7 @@ namespace ApiServer
             {
                 var j = new JObject();
                 if (k.History != null) j["history"] = History(s, k, section.Id, null);
-                var list = k.Type == 3 ? k.Lists[0] : k.Lists.First();
+                var list = k.Lists[0];
                 j[list.Result] = new JArray(Values(s, k, section.Id, diary.ProjectId, list.Field, null, true).ToArray());
                 j["partners"] = new JArray(Partners(s, diary.Id).ToArray());
                 return Json.Ok(j);

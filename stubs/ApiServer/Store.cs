@@ -151,6 +151,10 @@ namespace ApiServer
             });
             var store = JsonConvert.DeserializeObject<Store>(text, Json.Settings);
             foreach (var u in store.Users) store.IssuedTokens[u.Token] = u.Id;
+            store.lastId = Math.Max(store.lastId, new[] { store.Days.Select(x => x.Id), store.Headers.Select(x => x.Id), store.Entries.Select(x => x.Id),
+                store.Headers.SelectMany(h => h.WeatherEntries.Select(w => (int)w["id"])), store.Documents.Select(x => x.Id) }.SelectMany(x => x).DefaultIfEmpty().Max());
+            foreach (var e in store.Entries) store.Header(e.DiaryId, e.SectionId, e.Date, e.AuthorId, true);
+            foreach (var h in store.Headers) store.Day(h.DiaryId, h.Date, true);
             return store;
         }
 
