@@ -74,6 +74,8 @@ namespace ApiServer
         public static readonly byte[] Png = Convert.FromBase64String(
             "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==");
 
+        static readonly System.Text.RegularExpressions.Regex DirectDownload = new("/(attachments/\\d+|daily-report|other-entry-report)$");
+
         public static string Base(HttpRequest r) => $"{r.Scheme}://{r.Host}/";
 
         public static SeedUser User(HttpContext c) => (SeedUser)c.Items["user"];
@@ -96,7 +98,8 @@ namespace ApiServer
                     lock (s.Sync)
                     {
                         user = Bearer(c, s);
-                        if (user == null && s.DownloadTokens.TryGetValue(c.Request.Query["Token"].ToString(), out var t)) user = s.User(t.UserId);
+                        if (user == null && HttpMethods.IsGet(c.Request.Method) && DirectDownload.IsMatch(c.Request.Path.Value)
+                            && s.DownloadTokens.TryGetValue(c.Request.Query["Token"].ToString(), out var t)) user = s.User(t.UserId);
                     }
                     if (user == null) { c.Response.StatusCode = 401; return; }
                     c.Items["user"] = user;
