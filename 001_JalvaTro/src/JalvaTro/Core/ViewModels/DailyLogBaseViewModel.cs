@@ -365,7 +365,7 @@ namespace JalvaTro.Core.ViewModels
                         // If the user declines the retry, an empty day with Lock.Unknown is
                         // stored. ReadOnly then returns true, because only NonBlocking allows
                         // editing.
-                        JalvaTroState.Day = new Day() { LockInfo = new LockInfo() { Lock = Lock.Unknown }, Date = JalvaTroState.Date };
+                        JalvaTroState.Day = new Day() { LockInfo = new LockInfo() { Lock = Lock.Changing }, Date = JalvaTroState.Date };
                         DailyLogFragmentViewModel.Day = JalvaTroState.Day;
                     }
                 }
@@ -445,7 +445,7 @@ namespace JalvaTro.Core.ViewModels
                     // An entry is editable only when the day lock is NonBlocking and the section
                     // allows new data. Any missing object makes the getter throw, which is logged
                     // and returns read-only.
-                    result = (JalvaTroState.Day.LockInfo.Lock != Lock.NonBlocking || !Section.CanMakeData);
+                    result = (JalvaTroState.Day.LockInfo.Lock != Lock.None || !Section.CanMakeData);
                 }
                 catch (Exception ex)
                 {

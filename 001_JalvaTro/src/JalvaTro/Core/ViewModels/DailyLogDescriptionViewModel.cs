@@ -48,7 +48,7 @@ namespace JalvaTro.Core.ViewModels
 
             // Editing is allowed only when the day is unlocked, the section allows creating data
             // and the parent is not read-only.
-            ReadOnly = JalvaTroState.Day.LockInfo.Lock != Data.Lock.Unlocked || !parameter.Section.CanMakeData || parameter.ReadOnly;
+            ReadOnly = JalvaTroState.Day.LockInfo.Lock != Data.Lock.None || !parameter.Section.CanMakeData || parameter.ReadOnly;
         }
 
         public override void ViewAppeared()

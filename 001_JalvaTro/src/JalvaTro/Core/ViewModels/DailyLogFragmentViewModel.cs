@@ -186,7 +186,7 @@ namespace JalvaTro.Core.ViewModels
 			{
 				if (_Day != null)
 				{
-					if (_Day.LockInfo == null || _Day.LockInfo.Lock == Lock.Unlocked)
+					if (_Day.LockInfo == null || _Day.LockInfo.Lock == Lock.None)
 						return CanMakeRegularEntry || CanMakeOtherEntry;
 				}
 				return false;
@@ -216,7 +216,7 @@ namespace JalvaTro.Core.ViewModels
 		{
 			get
 			{
-				return Day == null || (Day.LockInfo.Lock & Lock.UserLock) != Lock.Unlocked;
+				return Day == null || (Day.LockInfo.Lock & Lock.UserLock) != Lock.None;
 			}
 		}
 		public bool UserLockVisibility
@@ -225,7 +225,7 @@ namespace JalvaTro.Core.ViewModels
 			{
 				// Visible only when the day is unlocked or locked by the user alone; any other
 				// lock bit hides it. Day and LockInfo must not be null here.
-				return CanUserLock && (Day.LockInfo.Lock == Lock.Unlocked || Day.LockInfo.Lock == Lock.UserLock);
+				return CanUserLock && (Day.LockInfo.Lock == Lock.None || Day.LockInfo.Lock == Lock.UserLock);
 			}
 		}
 		public bool DownloadDayVisibility
@@ -279,7 +279,7 @@ namespace JalvaTro.Core.ViewModels
 							{
 								if (Day.LockInfo != null)
 								{
-									if ((Day.LockInfo.Lock & Lock.ReportingOrganizationLock) != Lock.Unlocked)
+									if ((Day.LockInfo.Lock & Lock.Changing) != Lock.None)
 									{
 										return true;
 									}
@@ -653,7 +653,7 @@ namespace JalvaTro.Core.ViewModels
 						deltaUserDialogService.ShowLoading(Properties.Resources.common_SendData, MaskType.Black);
 						// The lock is toggled: it is requested when the user-lock bit is clear and
 						// released when it is set.
-						await DiaryService.SetDiaryDayUserLock(JalvaTroState.Diary, JalvaTroState.Date, (Day.LockInfo.Lock & Lock.UserLock) == Lock.Unlocked);
+						await DiaryService.SetDiaryDayUserLock(JalvaTroState.Diary, JalvaTroState.Date, (Day.LockInfo.Lock & Lock.UserLock) == Lock.None);
 						JalvaTroState.Day = await DiaryService.GetDiaryDayAsync(JalvaTroState.Diary,
 							JalvaTroState.Date, RequiredDataSource.AllData, true, false);
 						Day = JalvaTroState.Day;

@@ -286,11 +286,11 @@ namespace JalvaTro.Core.ViewModels
             }
             if (value.NonWorkingDay)
                 return GetResourceString("dailyLog_Day_NonWorkinDay");
-            else if (value.LockInfo.Lock == Lock.Temporary)
+            else if (value.LockInfo.Lock == Lock.TemporaryLock)
                 return GetResourceString("dailyLog_Day_TemponaryLock");
-            else if (value.LockInfo.Lock == Lock.Permanent)
+            else if (value.LockInfo.Lock == Lock.PernamentLock)
                 return GetResourceString("dailyLog_Day_PermanentLock");
-            else if (value.LockInfo.Lock == Lock.User)
+            else if (value.LockInfo.Lock == Lock.UserLock)
                 return GetResourceString("dailyLog_Day_UserLock");
             else if (value.HasAnyData)
                 return GetResourceString("dailyLog_Day_HasAnyData");

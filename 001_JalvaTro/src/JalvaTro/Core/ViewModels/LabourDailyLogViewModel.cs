@@ -440,7 +440,7 @@ namespace JalvaTro.Core.ViewModels
                                     Caption = Resources.ResourceManager.GetString("labour_ImportConvision"),
                                     Command = ImportfromConvisionAsync,
                                     Visible = true,
-                                    Enabled = JalvaTroState.Day.LockInfo.Lock == Lock.Unlocked
+                                    Enabled = JalvaTroState.Day.LockInfo.Lock == Lock.None
                                         ,
                                     Icon = "ic_group_add2"
                                 };

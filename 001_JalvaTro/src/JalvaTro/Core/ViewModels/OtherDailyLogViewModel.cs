@@ -968,7 +968,7 @@ namespace JalvaTro.Core.ViewModels
                 }
                 return false;
             }
-            else if (entry.Lock != Lock.Unlocked)
+            else if (entry.Lock != Lock.None)
             {
                 try
                 {

@@ -182,13 +182,13 @@ namespace JalvaTro.Core.ViewModels
             // Caso Z) Tenemos una fecha seleccionada en el díario
 
             // 1) Si LogDate es hoy y no está bloqueado, fecha = LogDate (caso X)
-            if (ParentDailyLogViewModel.JalvaTroState.Date.Date == DateTime.Now.Date && ParentDailyLogViewModel.JalvaTroState.Day.LockInfo.Lock == Lock.Unlocked)
+            if (ParentDailyLogViewModel.JalvaTroState.Date.Date == DateTime.Now.Date && ParentDailyLogViewModel.JalvaTroState.Day.LockInfo.Lock == Lock.None)
             {
                 dateToSave = ParentDailyLogViewModel.JalvaTroState.Date;
                 _MinDateToSave = dateToSave;
             }
             // 2) Si hoy no está bloqueado, fecha = hoy; mínimo = LogDate (caso Y)
-            else if ((await diaryService.GetDiaryDayAsync(ParentDailyLogViewModel.JalvaTroState.Diary, DateTime.Now)).LockInfo.Lock == Lock.Unlocked)
+            else if ((await diaryService.GetDiaryDayAsync(ParentDailyLogViewModel.JalvaTroState.Diary, DateTime.Now)).LockInfo.Lock == Lock.None)
             {
                 dateToSave = DateTime.Now.Date;
                 _MinDateToSave = ParentDailyLogViewModel.JalvaTroState.Date.Date;
@@ -201,7 +201,7 @@ namespace JalvaTro.Core.ViewModels
                 // minimum is left unset.
                 foreach (Day day in (await diaryService.GetDiaryDaysAsync(ParentDailyLogViewModel.JalvaTroState.Diary, ParentDailyLogViewModel.JalvaTroState.Date, DateTime.Now)))
                 {
-                    if (day.LockInfo.Lock == Lock.Unlocked)
+                    if (day.LockInfo.Lock == Lock.None)
                     {
                         dateToSave = day.Date;
                         _MinDateToSave = dateToSave;

@@ -226,7 +226,7 @@ namespace JalvaTro.Core.ViewModels
 			{
 				// Any lock value other than Unlock makes the screen read-only, on top of whatever
 				// the base class set.
-				ReadOnly = ReadOnly || _Entry.Lock != LockValue.Unlock;
+				ReadOnly = ReadOnly || _Entry.Lock != Lock.None;
 			}
 		}
 

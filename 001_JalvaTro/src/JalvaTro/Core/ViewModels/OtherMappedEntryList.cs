@@ -41,7 +41,7 @@ namespace JalvaTro.Core.ViewModels
             targetEntry.Attachments = sourceEntry.Attachments;
 
             // Any lock state other than Unlocked counts as locked.
-            targetEntry.Locked = sourceEntry.Lock != Lock.Unlocked;
+            targetEntry.Locked = sourceEntry.Lock != Lock.None;
             targetEntry.Lock = sourceEntry.Lock;
             targetEntry.AuthorPicture = sourceEntry.AuthorPicture;
             targetEntry.AuthorId = sourceEntry.AuthorId;

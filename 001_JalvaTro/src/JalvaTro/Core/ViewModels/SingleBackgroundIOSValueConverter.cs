@@ -24,15 +24,15 @@ namespace JalvaTro.Core.ViewModels
 				return System.Drawing.Color.FromArgb(214, 225, 225);
 			}
             // Progress outranks Pay and Invoice when several bits are set.
-            if ((value.LockInfo.Lock & Lock.Progress) > 0)
+            if ((value.LockInfo.Lock & Lock.TemporaryLock) > 0)
 			{
 				return System.Drawing.Color.FromArgb(247, 250, 157);
 			}
-            if ((value.LockInfo.Lock & Lock.Pay) > 0)
+            if ((value.LockInfo.Lock & Lock.PernamentLock) > 0)
 			{
 				return System.Drawing.Color.FromArgb(172, 232, 192);
 			}
-            if ((value.LockInfo.Lock & Lock.Invoice) > 0)
+            if ((value.LockInfo.Lock & Lock.UserLock) > 0)
 			{
 				return System.Drawing.Color.FromArgb(186, 160, 224);
 			}

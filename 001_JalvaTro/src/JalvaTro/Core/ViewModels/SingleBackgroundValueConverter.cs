@@ -30,15 +30,15 @@ namespace JalvaTro.Core.ViewModels
 			}
             // Lock flags are tested as bits, so a day with several locks shows only the earliest
             // of Progress, Pay, Invoice.
-            if ((value.LockInfo.Lock & Lock.Progress) > 0)
+            if ((value.LockInfo.Lock & Lock.TemporaryLock) > 0)
 			{
 				return System.Drawing.Color.FromArgb(255, 199, 63);
 			}
-            if ((value.LockInfo.Lock & Lock.Pay) > 0)
+            if ((value.LockInfo.Lock & Lock.PernamentLock) > 0)
 			{
 				return System.Drawing.Color.FromArgb(49, 198, 99);
 			}
-            if ((value.LockInfo.Lock & Lock.Invoice) > 0)
+            if ((value.LockInfo.Lock & Lock.UserLock) > 0)
 			{
 				return System.Drawing.Color.FromArgb(173, 96, 224);
 			}

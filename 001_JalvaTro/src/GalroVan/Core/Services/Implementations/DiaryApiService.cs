@@ -235,7 +235,7 @@ namespace GalroVan.Core.Services.Implementations
                 // callers can read LockInfo.Lock without a null check.
                 if (result.LockInfo == null)
                 {
-                    result.LockInfo = new LockInfo { Lock = Lock.NotLocked };
+                    result.LockInfo = new LockInfo { Lock = Lock.None };
                 }
                 results.Add(result);
             }

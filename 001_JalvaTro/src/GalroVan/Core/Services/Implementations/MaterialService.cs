@@ -565,15 +565,15 @@ namespace GalroVan.Core.Services.Implementations
                             {
                                 syncResult.ErrorType = SyncErrorType.DayIsNonWorkingDay;
                             }
-                            else if ((serverDay.LockInfo.Lock & DeltaLockType.DayLocked) > 0)
+                            else if ((serverDay.LockInfo.Lock & Lock.PernamentLock) > 0)
                             {
                                 syncResult.ErrorType = SyncErrorType.DayLocked;
                             }
-                            else if ((serverDay.LockInfo.Lock & DeltaLockType.SectionLocked) > 0)
+                            else if ((serverDay.LockInfo.Lock & Lock.TemporaryLock) > 0)
                             {
                                 syncResult.ErrorType = SyncErrorType.SectionLocked;
                             }
-                            else if ((serverDay.LockInfo.Lock & DeltaLockType.LogTypeLocked) > 0)
+                            else if ((serverDay.LockInfo.Lock & Lock.UserLock) > 0)
                             {
                                 syncResult.ErrorType = SyncErrorType.LogTypeLocked;
                             }
@@ -730,7 +730,7 @@ namespace GalroVan.Core.Services.Implementations
                         // lock falls through to the normal lock checks instead.
                         if (serverDay.IsLocked &&
                             localEntry.EditState == EditState.Delete &&
-                            (serverDay.LockInfo.Lock & DeltaLockType.SectionLocked) <= 0)
+                            (serverDay.LockInfo.Lock & Lock.TemporaryLock) <= 0)
                         {
                             //There is no issue if day locked in case deleting entries
                             await this.DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.MandatoryOffline);
@@ -741,15 +741,15 @@ namespace GalroVan.Core.Services.Implementations
                         {
                             syncEntryResult.ErrorType = SyncErrorType.DayIsNonWorkingDay;
                         }
-                        else if ((serverDay.LockInfo.Lock & DeltaLockType.DayLocked) > 0)
+                        else if ((serverDay.LockInfo.Lock & Lock.PernamentLock) > 0)
                         {
                             syncEntryResult.ErrorType = SyncErrorType.DayLocked;
                         }
-                        else if ((serverDay.LockInfo.Lock & DeltaLockType.SectionLocked) > 0)
+                        else if ((serverDay.LockInfo.Lock & Lock.TemporaryLock) > 0)
                         {
                             syncEntryResult.ErrorType = SyncErrorType.SectionLocked;
                         }
-                        else if ((serverDay.LockInfo.Lock & DeltaLockType.LogTypeLocked) > 0)
+                        else if ((serverDay.LockInfo.Lock & Lock.UserLock) > 0)
                         {
                             syncEntryResult.ErrorType = SyncErrorType.LogTypeLocked;
                         }

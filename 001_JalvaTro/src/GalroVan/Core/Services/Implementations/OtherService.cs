@@ -699,7 +699,7 @@ namespace GalroVan.Core.Services.Implementations
 
                         // A pending delete on a locked day without a management lock is applied
                         // locally only, and no result is recorded for it.
-                        if (serverDay.IsLocked && localEntry.EditState == EditState.Delete && (serverDay.LockInfo.Lock & LockType.Manage) <= 0)
+                        if (serverDay.IsLocked && localEntry.EditState == EditState.Delete && (serverDay.LockInfo.Lock & Lock.TemporaryLock) <= 0)
                         {
                             await DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.OnlyFromOffline);
                             continue;
@@ -715,19 +715,19 @@ namespace GalroVan.Core.Services.Implementations
                             }
                             else
                             {
-                                if ((serverDay.LockInfo.Lock & LockType.Collaboration) > 0)
+                                if ((serverDay.LockInfo.Lock & Lock.PernamentLock) > 0)
                                 {
                                     syncEntryResult.ErrorType = SyncErrorType.CollaborationLock;
                                 }
                                 else
                                 {
-                                    if ((serverDay.LockInfo.Lock & LockType.Manage) > 0)
+                                    if ((serverDay.LockInfo.Lock & Lock.TemporaryLock) > 0)
                                     {
                                         syncEntryResult.ErrorType = SyncErrorType.ManageLock;
                                     }
                                     else
                                     {
-                                        if ((serverDay.LockInfo.Lock & LockType.Database) > 0)
+                                        if ((serverDay.LockInfo.Lock & Lock.UserLock) > 0)
                                         {
                                             syncEntryResult.ErrorType = SyncErrorType.DatabaseLock;
                                         }

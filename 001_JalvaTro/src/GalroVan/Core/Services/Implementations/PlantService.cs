@@ -559,7 +559,7 @@ namespace GalroVan.Core.Services.Implementations
                         // A locally deleted entry on a locked day is only dropped from the local
                         // store when the lock is not a day lock; nothing is sent to the server and
                         // no result is recorded for it.
-                        if (serverDay.IsLocked && localEntry.EditState == EditState.Deleted && (serverDay.LockInfo.Lock & DiaryLock.Day) <= 0)
+                        if (serverDay.IsLocked && localEntry.EditState == EditState.Deleted && (serverDay.LockInfo.Lock & Lock.TemporaryLock) <= 0)
                         {
                             // we need to delete 'abandoned' record
                             await DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.OnlyLocal);
@@ -573,15 +573,15 @@ namespace GalroVan.Core.Services.Implementations
                         {
                             syncEntryResult.ErrorType = SyncErrorType.DayIsNotWorking;
                         }
-                        else if ((serverDay.LockInfo.Lock & DiaryLock.All) > 0)
+                        else if ((serverDay.LockInfo.Lock & Lock.PernamentLock) > 0)
                         {
                             syncEntryResult.ErrorType = SyncErrorType.DiaryFrozenByTheSystem;
                         }
-                        else if ((serverDay.LockInfo.Lock & DiaryLock.Day) > 0)
+                        else if ((serverDay.LockInfo.Lock & Lock.TemporaryLock) > 0)
                         {
                             syncEntryResult.ErrorType = SyncErrorType.DiaryFrozenByTheserver;
                         }
-                        else if ((serverDay.LockInfo.Lock & DiaryLock.PlantLog) > 0)
+                        else if ((serverDay.LockInfo.Lock & Lock.UserLock) > 0)
                         {
                             syncEntryResult.ErrorType = SyncErrorType.DiaryTransactionFrozenByTheserver;
                         }
@@ -705,15 +705,15 @@ namespace GalroVan.Core.Services.Implementations
                             {
                                 syncResult.ErrorType = SyncErrorType.DayIsNotWorking;
                             }
-                            else if ((serverDay.LockInfo.Lock & DiaryLock.All) > 0)
+                            else if ((serverDay.LockInfo.Lock & Lock.PernamentLock) > 0)
                             {
                                 syncResult.ErrorType = SyncErrorType.DiaryFrozenByTheSystem;
                             }
-                            else if ((serverDay.LockInfo.Lock & DiaryLock.Day) > 0)
+                            else if ((serverDay.LockInfo.Lock & Lock.TemporaryLock) > 0)
                             {
                                 syncResult.ErrorType = SyncErrorType.DiaryFrozenByTheserver;
                             }
-                            else if ((serverDay.LockInfo.Lock & DiaryLock.PlantLog) > 0)
+                            else if ((serverDay.LockInfo.Lock & Lock.UserLock) > 0)
                             {
                                 syncResult.ErrorType = SyncErrorType.DiaryTransactionFrozenByTheserver;
                             }

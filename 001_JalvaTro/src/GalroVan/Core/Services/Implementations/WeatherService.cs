@@ -299,15 +299,15 @@ namespace GalroVan.Core.Services.Implementations
                         {
                             syncResult.ErrorType = SyncErrorType.DayIsNonWorking;
                         }
-                        else if ((serverDay.LockInfo.Lock & LockLevel.Day) > 0)
+                        else if ((serverDay.LockInfo.Lock & Lock.PernamentLock) > 0)
                         {
                             syncResult.ErrorType = SyncErrorType.DayIsLockedByAdmin;
                         }
-                        else if ((serverDay.LockInfo.Lock & LockLevel.Diary) > 0)
+                        else if ((serverDay.LockInfo.Lock & Lock.TemporaryLock) > 0)
                         {
                             syncResult.ErrorType = SyncErrorType.DayIsLockedBySupervisor;
                         }
-                        else if ((serverDay.LockInfo.Lock & LockLevel.Section) > 0)
+                        else if ((serverDay.LockInfo.Lock & Lock.UserLock) > 0)
                         {
                             syncResult.ErrorType = SyncErrorType.DayIsLockedByCommonUser;
                         }

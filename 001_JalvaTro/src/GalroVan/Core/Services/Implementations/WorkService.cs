@@ -564,7 +564,7 @@ namespace GalroVan.Core.Services.Implementations
                         // On a locked day whose lock excludes CreateDelete, a pending local delete
                         // is dropped only locally and the server is never called. The loop then
                         // moves on without adding a result for this id.
-                        if (serverDay.IsLocked && localEntry.EditState == EditState.EditDelete && (serverDay.LockInfo.Lock & Data.Classes.Lock.CreateDelete) <= 0)
+                        if (serverDay.IsLocked && localEntry.EditState == EditState.EditDelete && (serverDay.LockInfo.Lock & Lock.TemporaryLock) <= 0)
                         {
                             await this.DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.OfflineOnly);
                             continue;
@@ -576,15 +576,15 @@ namespace GalroVan.Core.Services.Implementations
                             // The first match decides the error, and the record is not synced.
                             syncEntryResult.ErrorType = SyncErrorType.ErrorNonWorking;
                         }
-                        else if ((serverDay.LockInfo.Lock & Data.Classes.Lock.All) > 0)
+                        else if ((serverDay.LockInfo.Lock & Lock.PernamentLock) > 0)
                         {
                             syncEntryResult.ErrorType = SyncErrorType.ErrorDayAlreadyLocked;
                         }
-                        else if ((serverDay.LockInfo.Lock & Data.Classes.Lock.CreateDelete) > 0)
+                        else if ((serverDay.LockInfo.Lock & Lock.TemporaryLock) > 0)
                         {
                             syncEntryResult.ErrorType = SyncErrorType.ErrorDayCreateDeleteLocked;
                         }
-                        else if ((serverDay.LockInfo.Lock & Data.Classes.Lock.Edit) > 0)
+                        else if ((serverDay.LockInfo.Lock & Lock.UserLock) > 0)
                         {
                             syncEntryResult.ErrorType = SyncErrorType.ErrorDayEditLocked;
                         }
