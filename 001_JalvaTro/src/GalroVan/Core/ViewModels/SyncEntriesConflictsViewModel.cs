@@ -74,10 +74,10 @@ namespace GalroVan.Core.ViewModels
         {
             foreach (var item in entriesSyncResultInfoList)
             {
-                if (item.ErrorType != SyncErrorType.NoConflict)
+                if (item.ErrorType != SyncErrorType.None)
                 {
                     var solved = false;
-                    if (item.ErrorType == SyncErrorType.DayLocked)
+                    if (item.ErrorType == SyncErrorType.DayNonWorking)
                     {
                         // OK keeps the local changes and cancel drops them. There is no way to
                         // look at the entries first, unlike the other locked-day cases.
@@ -116,7 +116,7 @@ namespace GalroVan.Core.ViewModels
                             await DeleteLocalDayData(item, entriesSyncResultInfoList);
                         }
                     }
-                    else if (item.ErrorType == SyncErrorType.DayExistsLocalCreatedEntries)
+                    else if (item.ErrorType == SyncErrorType.DayPermanentLock)
                     {
                         while (!solved)
                         {
@@ -148,7 +148,7 @@ namespace GalroVan.Core.ViewModels
                                             }
                                             else
                                             {
-                                                entrySyncInfo.ErrorType = SyncErrorType.NoConflict;
+                                                entrySyncInfo.ErrorType = SyncErrorType.None;
                                             }
                                         }
                                         solved = true;
@@ -182,7 +182,7 @@ namespace GalroVan.Core.ViewModels
                         }
 
                     }
-                    else if (item.ErrorType == SyncErrorType.DayTemporalyLocked)
+                    else if (item.ErrorType == SyncErrorType.DayTemporaryLock)
                     {
                         while (!solved)
                         {
@@ -233,7 +233,7 @@ namespace GalroVan.Core.ViewModels
                             }
                         }
                     }
-                    else if (item.ErrorType == SyncErrorType.DayUsedByUser)
+                    else if (item.ErrorType == SyncErrorType.DayUserLock)
                     {
                         // This loop ends only on the unlock-and-save path succeeding or on the
                         // drop option. Any other answer, including a dismissed sheet, repeats the
@@ -288,7 +288,7 @@ namespace GalroVan.Core.ViewModels
                     // ErrorType a day-level branch changed to Changed or Deleted is therefore
                     // handled here in the same iteration. That can happen after SyncLocalEntries
                     // reports a server conflict.
-                    if (item.ErrorType == SyncErrorType.Changed || item.ErrorType == SyncErrorType.Deleted)
+                    if (item.ErrorType == SyncErrorType.ServerEntryChanged || item.ErrorType == SyncErrorType.ServerEntryDeleted)
                     {
                         switch (item.Section.Type)
                         {
@@ -350,7 +350,7 @@ namespace GalroVan.Core.ViewModels
             await this.labourDataService.DeleteLocalDayDataAsync(entryInfo.Section, entryInfo.Date);
             foreach (var entrySyncInfo in entriesSyncResultInfoList)
             {
-                entrySyncInfo.ErrorType = SyncErrorType.NoConflict;
+                entrySyncInfo.ErrorType = SyncErrorType.None;
             }
         }
         /// <summary>
@@ -446,7 +446,7 @@ namespace GalroVan.Core.ViewModels
             // The local copy is removed on every path, including Unchanged and skipped deletions,
             // so nothing is left to sync again.
             await this.labourDataService.DeleteEntryAsync(item.Section, item.Date, new LabourEntry(item.Id), RequiredDataSource.Local, false);
-            item.ErrorType = SyncErrorType.NoConflict;
+            item.ErrorType = SyncErrorType.None;
         }
         private async Task SaveRewritePlantEntry(RecordSyncResultInfo item, bool deleteDeleted)
         {
@@ -480,7 +480,7 @@ namespace GalroVan.Core.ViewModels
                 }
             }
             await this.plantDataService.DeleteEntryAsync(item.Section, item.Date, new PlantEntry(item.Id), RequiredDataSource.Local);
-            item.ErrorType = SyncErrorType.NoConflict;
+            item.ErrorType = SyncErrorType.None;
         }
         private async Task SaveRewriteMaterialEntry(RecordSyncResultInfo item, bool deleteDeleted)
         {
@@ -514,7 +514,7 @@ namespace GalroVan.Core.ViewModels
                 }
             }
             await this.materialDataService.DeleteEntryAsync(item.Section, item.Date, new MaterialEntry(item.Id), RequiredDataSource.Local);
-            item.ErrorType = SyncErrorType.NoConflict;
+            item.ErrorType = SyncErrorType.None;
         }
         private async Task SaveRewriteWorkEntry(RecordSyncResultInfo item, bool deleteDeleted)
         {
@@ -548,7 +548,7 @@ namespace GalroVan.Core.ViewModels
                 }
             }
             await this.workDataService.DeleteEntryAsync(item.Section, item.Date, new WorkEntry(item.Id), RequiredDataSource.Local);
-            item.ErrorType = SyncErrorType.NoConflict;
+            item.ErrorType = SyncErrorType.None;
         }
         private async Task SaveRewriteOtherEntry(RecordSyncResultInfo item, bool deleteDeleted)
         {
@@ -582,7 +582,7 @@ namespace GalroVan.Core.ViewModels
                 }
             }
             await this.otherDataService.DeleteEntryAsync(item.Section, item.Date, new OtherEntry(item.Id), RequiredDataSource.Local);
-            item.ErrorType = SyncErrorType.NoConflict;
+            item.ErrorType = SyncErrorType.None;
         }
         private async Task SaveAsNewMaterialEntry(RecordSyncResultInfo item, DateTime? toDate)
         {
@@ -598,7 +598,7 @@ namespace GalroVan.Core.ViewModels
                 await materialDataService.CreateEntryAsync(item.Section, toDate.Value, localEntry);
             }
             await materialDataService.DeleteEntryAsync(item.Section, item.Date, new MaterialEntry(item.Id), RequiredDataSource.Local);
-            item.ErrorType = SyncErrorType.NoConflict;
+            item.ErrorType = SyncErrorType.None;
         }
         private async Task SaveAsNewPlantEntry(RecordSyncResultInfo item, DateTime? toDate)
         {
@@ -610,7 +610,7 @@ namespace GalroVan.Core.ViewModels
                 await plantDataService.CreateEntryAsync(item.Section, toDate.Value, localEntry);
             }
             await plantDataService.DeleteEntryAsync(item.Section, item.Date, new PlantEntry(item.Id), RequiredDataSource.Local);
-            item.ErrorType = SyncErrorType.NoConflict;
+            item.ErrorType = SyncErrorType.None;
         }
         private async Task SaveAsNewLabourEntry(RecordSyncResultInfo item, DateTime? toDate)
         {
@@ -622,7 +622,7 @@ namespace GalroVan.Core.ViewModels
                 await labourDataService.CreateEntryAsync(item.Section, toDate.Value, localEntry);
             }
             await labourDataService.DeleteEntryAsync(item.Section, item.Date, new LabourEntry(item.Id), RequiredDataSource.Local, false);
-            item.ErrorType = SyncErrorType.NoConflict;
+            item.ErrorType = SyncErrorType.None;
         }
         private async Task SaveAsNewWorkEntry(RecordSyncResultInfo item, DateTime? toDate)
         {
@@ -634,7 +634,7 @@ namespace GalroVan.Core.ViewModels
                 await workDataService.CreateEntryAsync(item.Section, toDate.Value, localEntry, RequiredDataSource.Server, false);
             }
             await workDataService.DeleteEntryAsync(item.Section, item.Date, new WorkEntry(item.Id), RequiredDataSource.Local);
-            item.ErrorType = SyncErrorType.NoConflict;
+            item.ErrorType = SyncErrorType.None;
         }
         private async Task SaveAsNewOtherEntry(RecordSyncResultInfo item, DateTime? toDate)
         {
@@ -646,7 +646,7 @@ namespace GalroVan.Core.ViewModels
                 await otherDataService.CreateEntryAsync(item.Section, toDate.Value, localEntry, RequiredDataSource.Server, false);
             }
             await otherDataService.DeleteEntryAsync(item.Section, item.Date, new OtherEntry(item.Id), RequiredDataSource.Local);
-            item.ErrorType = SyncErrorType.NoConflict;
+            item.ErrorType = SyncErrorType.None;
         }
         /// <summary>
         /// Tries to push each local entry as-is. A changed or missing server record is turned into
@@ -680,15 +680,15 @@ namespace GalroVan.Core.ViewModels
                     }
                     // This is reached only when the section type matched and the push did not
                     // throw.
-                    item.ErrorType = SyncErrorType.NoConflict;
+                    item.ErrorType = SyncErrorType.None;
                 }
                 catch (Services.SyncServiceImplementations.ServerDataChangedSyncException)
                 {
-                    item.ErrorType = SyncErrorType.Changed;
+                    item.ErrorType = SyncErrorType.ServerEntryChanged;
                 }
                 catch (Services.SyncServiceImplementations.ServerDataNotFoundSyncException)
                 {
-                    item.ErrorType = SyncErrorType.Deleted;
+                    item.ErrorType = SyncErrorType.ServerEntryDeleted;
                 }
             }
             return items;
@@ -703,29 +703,29 @@ namespace GalroVan.Core.ViewModels
         {
             // Entries already resolved are left alone, so server writes made earlier in this
             // screen are not undone.
-            foreach (var item in entriesSyncResultInfoList.Where(p => p.ErrorType != SyncErrorType.NoConflict))
+            foreach (var item in entriesSyncResultInfoList.Where(p => p.ErrorType != SyncErrorType.None))
             {
                 switch (item.Section.Type)
                 {
                     case SectionType.Labour:
                         await labourDataService.DeleteEntryAsync(item.Section, item.Date, new LabourEntry(item.Id), RequiredDataSource.Local, false);
-                        item.ErrorType = SyncErrorType.NoConflict;
+                        item.ErrorType = SyncErrorType.None;
                         break;
                     case SectionType.Plant:
                         await plantDataService.DeleteEntryAsync(item.Section, item.Date, new PlantEntry(item.Id), RequiredDataSource.Local);
-                        item.ErrorType = SyncErrorType.NoConflict;
+                        item.ErrorType = SyncErrorType.None;
                         break;
                     case SectionType.Material:
                         await materialDataService.DeleteEntryAsync(item.Section, item.Date, new MaterialEntry(item.Id), RequiredDataSource.Local);
-                        item.ErrorType = SyncErrorType.NoConflict;
+                        item.ErrorType = SyncErrorType.None;
                         break;
                     case SectionType.Work:
                         await workDataService.DeleteEntryAsync(item.Section, item.Date, new WorkEntry(item.Id), RequiredDataSource.Local);
-                        item.ErrorType = SyncErrorType.NoConflict;
+                        item.ErrorType = SyncErrorType.None;
                         break;
                     case SectionType.Other:
                         await otherDataService.DeleteEntryAsync(item.Section, item.Date, new OtherEntry(item.Id), RequiredDataSource.Local);
-                        item.ErrorType = SyncErrorType.NoConflict;
+                        item.ErrorType = SyncErrorType.None;
                         break;
                 }
             }

@@ -400,11 +400,11 @@ namespace GalroVan.Core.ViewModels
                         // any change.
                         if (!discardSolvedDayData)
                         {
-                            if (syncResultInfo.ErrorType == SyncErrorType.NonWorkingDay)
+                            if (syncResultInfo.ErrorType == SyncErrorType.DayNonWorking)
                             {
                                 await diaryService.SetDiaryNonWorkingDay(syncResultInfo.Section.Diary, syncResultInfo.Date, false);
                             }
-                            else if (syncResultInfo.ErrorType == SyncErrorType.DayLocked)
+                            else if (syncResultInfo.ErrorType == SyncErrorType.DayUserLock)
                             {
                                 await diaryService.SetDiaryDayUserLock(syncResultInfo.Section.Diary, syncResultInfo.Date, false);
                             }

@@ -511,7 +511,7 @@ namespace JalvaTro.Core.ViewModels
                         // A temporary lock mismatch asks the user only when the server-priority
                         // setting is on. Choosing drop ends the loop, and choosing try again
                         // repeats the header sync.
-                        if (syncResultInfos.Where(p => p.ErrorType == SyncErrorType.TemporaryLockMismatch).Any() &&
+                        if (syncResultInfos.Where(p => p.ErrorType == SyncErrorType.DayTemporaryLock).Any() &&
                             settings.GetValueOrDefault(GlobalSettings.ServerSyncPriorityPreference, false))
                         {
                             bool confirmed = await DeltaUserDialogs.ConfirmAlertAsync(GetResourceString("sync_TemporaryLockConflictTryAgain"), null,
@@ -529,8 +529,8 @@ namespace JalvaTro.Core.ViewModels
                             if (syncResultInfos.Where(p => p.ErrorType != SyncErrorType.None).Count() > 0)
                             {
                                 // обработать ошибки
-                                if (syncResultInfos.FirstOrDefault().ErrorType != SyncErrorType.NonWorkingDay &&
-                                    syncResultInfos.FirstOrDefault().ErrorType != SyncErrorType.UserLocked)
+                                if (syncResultInfos.FirstOrDefault().ErrorType != SyncErrorType.DayNonWorking &&
+                                    syncResultInfos.FirstOrDefault().ErrorType != SyncErrorType.DayUserLock)
                                 {
                                     continue;
                                 }
@@ -544,13 +544,13 @@ namespace JalvaTro.Core.ViewModels
 
                                 switch (syncResultInfos.FirstOrDefault().ErrorType)
                                 {
-                                    case SyncErrorType.NonWorkingDay:
+                                    case SyncErrorType.DayNonWorking:
                                         // The local non-working-day flag or user lock is cleared
                                         // so the header can sync. Then the method calls itself
                                         // once to push the header again.
                                         await DailyLogFragmentViewModel.DiaryService.SetDiaryNonWorkingDay(JalvaTroState.Diary, JalvaTroState.Date, false);
                                         break;
-                                    case SyncErrorType.UserLocked:
+                                    case SyncErrorType.DayUserLock:
                                         await DailyLogFragmentViewModel.DiaryService.SetDiaryDayUserLock(JalvaTroState.Diary, JalvaTroState.Date, false);
                                         break;
                                 }
@@ -622,7 +622,7 @@ namespace JalvaTro.Core.ViewModels
                         // changed and forces a reload.
                         defaultSynchronizationResult.ServerDataChanged = syncResultInfos.Count > 0;
 
-                        if (syncResultInfos.Where(p => p.ErrorType == SyncErrorType.TemporaryLockMismatch).Any() &&
+                        if (syncResultInfos.Where(p => p.ErrorType == SyncErrorType.DayTemporaryLock).Any() &&
                             settings.GetValueOrDefault(GlobalSettings.ServerSyncPriorityPreference, false))
                         {
                             bool confirmed = await DeltaUserDialogs.ConfirmAlertAsync(GetResourceString("sync_TemporaryLockConflictTryAgain"), null,

@@ -378,7 +378,7 @@ namespace JalvaTro.Core.ViewModels
 
                 // Only records with an error need a decision. A null result or an all-clean result
                 // passes straight through to navigation.
-                if (syncResultInfos.Where(p => p.ErrorType != ErrorType.NoError).Count() > 0)
+                if (syncResultInfos.Where(p => p.ErrorType != SyncErrorType.None).Count() > 0)
                 {
                     bool solved = false;
 
@@ -392,7 +392,7 @@ namespace JalvaTro.Core.ViewModels
                             case SyncHelperQueryResult.dropLocalConflictChanges:
                                 // Only the failing records are dropped, so changes that synced
                                 // stay on the server.
-                                await this.diarySyncService.DropLocalChangesIfConnected(syncResultInfos.Where(p => p.ErrorType != ErrorType.NoError).ToList(), ShowDiarySyncServiceActionMessage);
+                                await this.diarySyncService.DropLocalChangesIfConnected(syncResultInfos.Where(p => p.ErrorType != SyncErrorType.None).ToList(), ShowDiarySyncServiceActionMessage);
                                 UserDialogs.Instance.Progress().Hide();
                                 solved = true;
                                 break;
@@ -402,7 +402,7 @@ namespace JalvaTro.Core.ViewModels
                                 // the exception stops the diary from opening. It propagates
                                 // through the command's finally, which still hides loading and
                                 // clears busy.
-                                if (syncEntriesConflictsResult.EntrySyncResultInfos.Where(p => p.ErrorType != ErrorType.NoError).Count() > 0)
+                                if (syncEntriesConflictsResult.EntrySyncResultInfos.Where(p => p.ErrorType != SyncErrorType.None).Count() > 0)
                                 {
                                     throw new DeltaSyncException();
                                 }
@@ -410,7 +410,7 @@ namespace JalvaTro.Core.ViewModels
                                 solved = true;
                                 break;
                             case SyncHelperQueryResult.showLocalConflicts:
-                                await this.navigationService.Navigate<ConflictEntriesViewModel, List<RecordSyncResultInfo>, List<RecordSyncResultInfo>>(syncResultInfos.Where(p => p.ErrorType != ErrorType.NoError).ToList());
+                                await this.navigationService.Navigate<ConflictEntriesViewModel, List<RecordSyncResultInfo>, List<RecordSyncResultInfo>>(syncResultInfos.Where(p => p.ErrorType != SyncErrorType.None).ToList());
                                 break;
                             default:
                                 break;

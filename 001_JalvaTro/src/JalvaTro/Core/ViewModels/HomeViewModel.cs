@@ -829,7 +829,7 @@ namespace JalvaTro.Core.ViewModels
                 // Any result other than ok keeps the user in the conflict dialog until the changes
                 // are dropped or the conflicts are resolved; showing the conflicts loops back to
                 // the same question.
-                if (syncResultInfos.Where(p => p.ErrorType != SyncErrorType.ok).Count() > 0)
+                if (syncResultInfos.Where(p => p.ErrorType != SyncErrorType.None).Count() > 0)
                 {
                     var solved = false;
                     while (!solved)
@@ -839,7 +839,7 @@ namespace JalvaTro.Core.ViewModels
                         switch (syncHelperQueryResult)
                         {
                             case SyncHelperQueryResult.dropLocalConflictChanges:
-                                await diarySyncService.DropLocalChangesIfConnected(syncResultInfos.Where(p => p.ErrorType != SyncErrorType.ok).ToList(),
+                                await diarySyncService.DropLocalChangesIfConnected(syncResultInfos.Where(p => p.ErrorType != SyncErrorType.None).ToList(),
                         ShowDiarySyncServiceActionMessage);
                                 UserDialogs.Instance.Progress().Hide();
                                 solved = true;
@@ -850,9 +850,9 @@ namespace JalvaTro.Core.ViewModels
                                 // Entries still failing after conflict resolution are each
                                 // reported to App Center and then raised as one
                                 // DeltaSyncException, which stops the diary from opening.
-                                if (syncResult.EntrySyncResultInfos.Where(p => p.ErrorType != SyncErrorType.ok).Count() > 0)
+                                if (syncResult.EntrySyncResultInfos.Where(p => p.ErrorType != SyncErrorType.None).Count() > 0)
                                 {
-                                    foreach (var e in syncResult.EntrySyncResultInfos.Where(p => p.ErrorType != SyncErrorType.ok))
+                                    foreach (var e in syncResult.EntrySyncResultInfos.Where(p => p.ErrorType != SyncErrorType.None))
                                     {
                                         try
                                         {
@@ -871,7 +871,7 @@ namespace JalvaTro.Core.ViewModels
                                 break;
                             case SyncHelperQueryResult.showLocalConflicts:
                                 await this.navigationService.Navigate<ConflictEntriesViewModel, List<RecordSyncResultInfo>, List<RecordSyncResultInfo>>(
-                                    syncResultInfos.Where(p => p.ErrorType != SyncErrorType.ok).ToList());
+                                    syncResultInfos.Where(p => p.ErrorType != SyncErrorType.None).ToList());
                                 break;
                         }
                     }
@@ -886,7 +886,7 @@ namespace JalvaTro.Core.ViewModels
             UserDialogs.Instance.Progress().Hide();
             if (syncResultInfos != null)
             {
-                if (syncResultInfos.Where(p => p.ErrorType != SyncErrorType.ok).Count() > 0)
+                if (syncResultInfos.Where(p => p.ErrorType != SyncErrorType.None).Count() > 0)
                 {
                     // Conflicts are handled per day: the yes/no question is asked once for each
                     // new date, and that answer applies to the following results for the same
@@ -894,7 +894,7 @@ namespace JalvaTro.Core.ViewModels
                     // another.
                     DateTime? solvedDay = new DateTime?();
                     bool discardSolvedDayData = true;
-                    foreach (var se in syncResultInfos.Where(p => p.ErrorType != SyncErrorType.ok).ToList())
+                    foreach (var se in syncResultInfos.Where(p => p.ErrorType != SyncErrorType.None).ToList())
                     {
                         if (se != null)
                         {
@@ -908,11 +908,11 @@ namespace JalvaTro.Core.ViewModels
                                 // before the section header is synced again.
                                 if (!discardSolvedDayData)
                                 {
-                                    if (se.ErrorType == SyncErrorType.nonWorkingDay)
+                                    if (se.ErrorType == SyncErrorType.DayNonWorking)
                                     {
                                         await diaryService.SetDiaryNonWorkingDay(JalvaTroState.Diary, se.Date);
                                     }
-                                    else if (se.ErrorType == SyncErrorType.dayUserLock)
+                                    else if (se.ErrorType == SyncErrorType.DayUserLock)
                                     {
                                         await diaryService.SetDiaryDayUserLock(JalvaTroState.Diary, se.Date);
                                     }

@@ -54,11 +54,11 @@ namespace JalvaTro.Core.ViewModels
 
             // Only UpdatedOnServer and DeletedOnServer add a server row; for any other error type
             // serverEntry stays null and the list holds only the local entry.
-            if(entryInfo.ErrorType == SyncErrorType.UpdatedOnServer)
+            if(entryInfo.ErrorType == SyncErrorType.ServerEntryChanged)
             {
                 serverEntry = await dataService.GetEntryAsync(new LabourEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.Server);
                 mappedEntryList.Add(mappedEntryList.Map(new LabourEntryViewItem(), serverEntry, entryInfo.Section, null));
-            } else if (entryInfo.ErrorType == SyncErrorType.DeletedOnServer) {
+            } else if (entryInfo.ErrorType == SyncErrorType.ServerEntryDeleted) {
                 // Placeholder row for an entry gone from the server: Id 0 and EditState Invalid
                 // mark it, so clicking it is routed to the local-delete branch.
                 serverEntry = new LabourEntry { Id = 0, EditState = EditState.Invalid, Name = GetResourceString("sync_EntryIsDeletedOnServer") };
@@ -130,7 +130,7 @@ namespace JalvaTro.Core.ViewModels
 
                 // Cleared only after every branch succeeded, so the caller sees NoError only for a
                 // resolved conflict.
-                entryInfo.ErrorType = SyncErrorType.NoError;
+                entryInfo.ErrorType = SyncErrorType.None;
                 dialogService.HideLoading();
                 await navigationService.Close(this, entryInfo);
             }
@@ -144,7 +144,7 @@ namespace JalvaTro.Core.ViewModels
                     GetResourceString("sync_DropChangesOption"), GetResourceString("sync_SolveConflictsOption")))
                 {
                     await offlineService.StoreEntryAsync(serverEntry, serverEntry.UpdatedAt);
-                    entryInfo.ErrorType = SyncErrorType.NoError;
+                    entryInfo.ErrorType = SyncErrorType.None;
                     await navigationService.Close(this, entryInfo);
                 }
             }

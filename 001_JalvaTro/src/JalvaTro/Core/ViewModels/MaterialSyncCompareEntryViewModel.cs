@@ -231,7 +231,7 @@ namespace JalvaTro.Core.ViewModels
             var mappedEntryList = new MaterialMappedEntryList();
 
             // Server Response Information
-            if (entryInfo.ErrorType == SyncErrorType.Conflict)
+            if (entryInfo.ErrorType == SyncErrorType.ServerEntryChanged)
             {
                 // Retrieve the latest information from the server
                 serverEntry = await dataService.GetEntryAsync(new MaterialEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.CentralServer);
@@ -239,7 +239,7 @@ namespace JalvaTro.Core.ViewModels
                 // comparison.
                 mappedEntryList.Add(mappedEntryList.Map(new MaterialEntryViewItem(), serverEntry, entryInfo.Section, null));
             }
-            else if (entryInfo.ErrorType == SyncErrorType.EntryDeletedOnServer)
+            else if (entryInfo.ErrorType == SyncErrorType.ServerEntryDeleted)
             {
                 // Force a fake entry
                 serverEntry = new MaterialEntry()

@@ -478,7 +478,7 @@ namespace JalvaTro.Core.ViewModels
                                                  // opening the entry.
                                                  var syncResult = await otherService.SyncLocalEntriesIfConnected(Section, SelectedDay.Date, entry.Id, ShowDailyLogSyncServiceActionMessage);
                                                  var result = await navigationService.Navigate<SyncEntriesConflictsViewModel, List<JalvaTro.Data.Models.Sync.RecordSyncResultInfo>, JalvaTro.Data.Models.Sync.SyncResult>(syncResult, null);
-                                                 if(result.EntrySyncResultInfos.Where(p => p.ErrorType != JalvaTro.Data.Models.Sync.RecordSyncErrorType.OK).Count() > 0)
+                                                 if(result.EntrySyncResultInfos.Where(p => p.ErrorType != JalvaTro.Data.Models.Sync.SyncErrorType.None).Count() > 0)
                                                  {
                                                      throw new DeltaSyncException();
                                                  }

@@ -47,12 +47,12 @@ namespace JalvaTro.Core.ViewModels
             var mappedEntryList = new OtherMappedEntryList();
             // For an edit conflict the server copy is fetched; for a server-side delete a
             // placeholder with Id 0 stands in. Any other error type leaves serverEntry null.
-            if (this.entryInfo.ErrorType == SyncErrorType.Edited)
+            if (this.entryInfo.ErrorType == SyncErrorType.ServerEntryChanged)
             {
                 serverEntry = await dataService.GetEntryAsync(new OtherEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.RemoteApi);
                 mappedEntryList.Add(mappedEntryList.Map(new OtherEntryViewItem(), serverEntry, entryInfo.Section));
             }
-            else if (this.entryInfo.ErrorType == SyncErrorType.Deleted)
+            else if (this.entryInfo.ErrorType == SyncErrorType.ServerEntryDeleted)
             {
                 serverEntry = new OtherEntry
                 {

@@ -66,12 +66,12 @@ namespace JalvaTro.Core.ViewModels
 			var mappedEntryList = new PlantMappedEntryList();
 
 			// Retrieve the original from our data source
-			if ((SyncErrorType)entryInfo.ErrorType == SyncErrorType.UpdatedOnServer)
+			if ((SyncErrorType)entryInfo.ErrorType == SyncErrorType.ServerEntryChanged)
 			{
 				serverEntry = await dataService.GetEntryAsync(new PlantEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.ServerAlways);
 				mappedEntryList.Add(mappedEntryList.Map(new PlantEntryViewItem(), serverEntry, entryInfo.Section));
 			}
-			else if ((SyncErrorType)entryInfo.ErrorType == SyncErrorType.DeletedOnServer)
+			else if ((SyncErrorType)entryInfo.ErrorType == SyncErrorType.ServerEntryDeleted)
 			{
 				// Placeholder row standing for the server-side deletion; its Deleted state is what
 				// ItemClicked uses to recognise a pick of this row.

@@ -231,7 +231,7 @@ namespace JalvaTro.Core.ViewModels
                                     {
                                         var todayEntries = await workService.SyncLocalEntriesIfConnected(Section,SelectedDay.Date, entry.Id, ShowDailyLogSyncServiceActionMessage);
                                         SyncResult syncResult = await navigationService.Navigate<SyncEntriesConflictsViewModel, List<RecordSyncResultInfo>, SyncResult>(todayEntries);
-                                        if (syncResult.EntrySyncResultInfos.Where(p => p.ErrorType != EntrySyncErrorType.None).Count() > 0)
+                                        if (syncResult.EntrySyncResultInfos.Where(p => p.ErrorType != SyncErrorType.None).Count() > 0)
                                             throw new DeltaSyncException();
                                         //entries back without ErrorType
                                         if (syncResult.EntrySyncResultInfos[0].NewState == GalroVan.Data.Classes.EditState.Deleted)

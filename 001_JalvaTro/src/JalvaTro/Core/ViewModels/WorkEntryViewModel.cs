@@ -204,12 +204,12 @@ namespace JalvaTro.Core.ViewModels
             // For EditConflict and EntryIsDeletedOnServer the server row is added before the local
             // row; for any other error type only the local row is shown and serverEntry stays
             // null.
-            if (entryInfo.ErrorType == SyncErrorType.EditConflict)
+            if (entryInfo.ErrorType == SyncErrorType.ServerEntryChanged)
             {
                 serverEntry = await dataService.GetEntryAsync(new WorkEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.ServerOnly);
                 mappedEntryList.Add(mappedEntryList.Map(new WorkEntryViewItem(), serverEntry, entryInfo.Section, null));
             }
-            else if (entryInfo.ErrorType == SyncErrorType.EntryIsDeletedOnServer)
+            else if (entryInfo.ErrorType == SyncErrorType.ServerEntryDeleted)
             {
                 // Placeholder row for an entry deleted on the server; its Delete state is what
                 // ItemClicked tests to take the delete path.

@@ -503,16 +503,16 @@ namespace GalroVan.Core.Services.Implementations
                         // tested before 2 and 8, so when several bits are set the first match
                         // decides the error type.
                         if (serverDay.NonWorkingDay) {
-                            syncResult.ErrorType = SyncErrorType.DayIsLocked;
+                            syncResult.ErrorType = SyncErrorType.DayNonWorking;
                         }
                         else if ((((int)serverDay.LockInfo.Lock) & 4) > 0) {
-                            syncResult.ErrorType = SyncErrorType.DayIsPrivateLocked;
+                            syncResult.ErrorType = SyncErrorType.DayPermanentLock;
                         }
                         else if ((((int)serverDay.LockInfo.Lock) & 2) > 0) {
-                            syncResult.ErrorType = SyncErrorType.DayIsPublicLocked;
+                            syncResult.ErrorType = SyncErrorType.DayTemporaryLock;
                         }
                         else if ((((int)serverDay.LockInfo.Lock) & 8) > 0) {
-                            syncResult.ErrorType = SyncErrorType.DayIsRoleLocked;
+                            syncResult.ErrorType = SyncErrorType.DayUserLock;
                         }
                         else {
                             try {
@@ -544,18 +544,18 @@ namespace GalroVan.Core.Services.Implementations
                                 await GetHeaderAsync(serverHeader.Section, serverHeader.Date, RequiredDataSource.RequireServerData);
                             }
                             catch (ServerDataNotFoundSyncException ex) {
-                                syncResult.ErrorType = SyncErrorType.NotInServer;
+                                syncResult.ErrorType = SyncErrorType.ServerEntryDeleted;
                             }
                         }
                     }
                     catch (ServerDataChangedSyncException ex) {
-                        syncResult.ErrorType = SyncErrorType.ChangedInServer;
+                        syncResult.ErrorType = SyncErrorType.ServerEntryChanged;
                     }
                     catch (ServerDataNotFoundSyncException ex) {
-                        syncResult.ErrorType = SyncErrorType.NotInServer;
+                        syncResult.ErrorType = SyncErrorType.ServerEntryDeleted;
                     }
                     catch (System.Exception ex) {
-                        syncResult.ErrorType = SyncErrorType.InnerError;
+                        syncResult.ErrorType = SyncErrorType.Other;
                     }
                     res.Add(syncResult);
                     count++;
@@ -616,31 +616,31 @@ namespace GalroVan.Core.Services.Implementations
                             continue;
                         }
                         if (serverDay.NonWorkingDay) {
-                            syncEntryResult.ErrorType = SyncErrorType.DayIsLocked;
+                            syncEntryResult.ErrorType = SyncErrorType.DayNonWorking;
                         }
                         else if ((((int)serverDay.LockInfo.Lock) & 4) > 0) {
-                            syncEntryResult.ErrorType = SyncErrorType.DayIsPrivateLocked;
+                            syncEntryResult.ErrorType = SyncErrorType.DayPermanentLock;
                         }
                         else if ((((int)serverDay.LockInfo.Lock) & 2) > 0) {
-                            syncEntryResult.ErrorType = SyncErrorType.DayIsPublicLocked;
+                            syncEntryResult.ErrorType = SyncErrorType.DayTemporaryLock;
                         }
                         else if ((((int)serverDay.LockInfo.Lock) & 8) > 0) {
-                            syncEntryResult.ErrorType = SyncErrorType.DayIsRoleLocked;
+                            syncEntryResult.ErrorType = SyncErrorType.DayUserLock;
                         }
                         else {
                             try {
                                 await SyncLocalEntry(localEntry.Id,section,syncEntryResult.Date);
                             }
                             catch (ServerDataNotFoundSyncException ex) {
-                                syncEntryResult.ErrorType = SyncErrorType.NotInServer;
+                                syncEntryResult.ErrorType = SyncErrorType.ServerEntryDeleted;
                             }
                         }
                     }
                     catch (ServerDataChangedSyncException ex) {
-                        syncEntryResult.ErrorType = SyncErrorType.ChangedInServer;
+                        syncEntryResult.ErrorType = SyncErrorType.ServerEntryChanged;
                     }
                     catch (ServerDataNotFoundSyncException ex) {
-                        syncEntryResult.ErrorType = SyncErrorType.NotInServer;
+                        syncEntryResult.ErrorType = SyncErrorType.ServerEntryDeleted;
                     }
                     catch (JalvaTro.Core.ApiService.NotFoundException) {
                         // A NotFoundException from the server triggers deletion of the local copy
@@ -649,7 +649,7 @@ namespace GalroVan.Core.Services.Implementations
                         needToDelete = 1;
                     }
                     catch (System.Exception ex) {
-                        syncEntryResult.ErrorType = SyncErrorType.InnerError;
+                        syncEntryResult.ErrorType = SyncErrorType.Other;
                         if (callBackMessageAction != null) { callBackMessageAction(DailyLogSyncServiceAction.SyncLocalEntryChagesException,new SyncServiceActionTextValueObject() { Text = ex.Message }); }
                     }
                     // The deletion runs outside the try, so an exception here is not caught per

@@ -563,19 +563,19 @@ namespace GalroVan.Core.Services.Implementations
 
                             if (serverDay.NonWorkingDay)
                             {
-                                syncResult.ErrorType = SyncErrorType.DayIsNonWorkingDay;
+                                syncResult.ErrorType = SyncErrorType.DayNonWorking;
                             }
                             else if ((serverDay.LockInfo.Lock & Lock.PernamentLock) > 0)
                             {
-                                syncResult.ErrorType = SyncErrorType.DayLocked;
+                                syncResult.ErrorType = SyncErrorType.DayPermanentLock;
                             }
                             else if ((serverDay.LockInfo.Lock & Lock.TemporaryLock) > 0)
                             {
-                                syncResult.ErrorType = SyncErrorType.SectionLocked;
+                                syncResult.ErrorType = SyncErrorType.DayTemporaryLock;
                             }
                             else if ((serverDay.LockInfo.Lock & Lock.UserLock) > 0)
                             {
-                                syncResult.ErrorType = SyncErrorType.LogTypeLocked;
+                                syncResult.ErrorType = SyncErrorType.DayUserLock;
                             }
                             else
                             {
@@ -620,21 +620,21 @@ namespace GalroVan.Core.Services.Implementations
                                 }
                                 catch (ServerDataNotFoundSyncException ex)
                                 {
-                                    syncResult.ErrorType = SyncErrorType.DataNotFound;
+                                    syncResult.ErrorType = SyncErrorType.ServerEntryDeleted;
                                 }
                             }
                         }
                         catch (ServerDataChangedSyncException ex)
                         {
-                            syncResult.ErrorType = SyncErrorType.ServerDataChanged;
+                            syncResult.ErrorType = SyncErrorType.ServerEntryChanged;
                         }
                         catch (ServerDataNotFoundSyncException ex)
                         {
-                            syncResult.ErrorType = SyncErrorType.DataNotFound;
+                            syncResult.ErrorType = SyncErrorType.ServerEntryDeleted;
                         }
                         catch (Exception ex)
                         {
-                            syncResult.ErrorType = SyncErrorType.Unknown;
+                            syncResult.ErrorType = SyncErrorType.Other;
                         }
 
                         // Only results that reached this point are recorded and counted; a
@@ -739,19 +739,19 @@ namespace GalroVan.Core.Services.Implementations
 
                         if (serverDay.NonWorkingDay)
                         {
-                            syncEntryResult.ErrorType = SyncErrorType.DayIsNonWorkingDay;
+                            syncEntryResult.ErrorType = SyncErrorType.DayNonWorking;
                         }
                         else if ((serverDay.LockInfo.Lock & Lock.PernamentLock) > 0)
                         {
-                            syncEntryResult.ErrorType = SyncErrorType.DayLocked;
+                            syncEntryResult.ErrorType = SyncErrorType.DayPermanentLock;
                         }
                         else if ((serverDay.LockInfo.Lock & Lock.TemporaryLock) > 0)
                         {
-                            syncEntryResult.ErrorType = SyncErrorType.SectionLocked;
+                            syncEntryResult.ErrorType = SyncErrorType.DayTemporaryLock;
                         }
                         else if ((serverDay.LockInfo.Lock & Lock.UserLock) > 0)
                         {
-                            syncEntryResult.ErrorType = SyncErrorType.LogTypeLocked;
+                            syncEntryResult.ErrorType = SyncErrorType.DayUserLock;
                         }
                         else
                         {
@@ -761,17 +761,17 @@ namespace GalroVan.Core.Services.Implementations
                             }
                             catch (ServerDataNotFoundSyncException ex)
                             {
-                                syncEntryResult.ErrorType = SyncErrorType.DataNotFound;
+                                syncEntryResult.ErrorType = SyncErrorType.ServerEntryDeleted;
                             }
                         }
                     }
                     catch (ServerDataChangedSyncException ex)
                     {
-                        syncEntryResult.ErrorType = SyncErrorType.ServerDataChanged;
+                        syncEntryResult.ErrorType = SyncErrorType.ServerEntryChanged;
                     }
                     catch (ServerDataNotFoundSyncException ex)
                     {
-                        syncEntryResult.ErrorType = SyncErrorType.DataNotFound;
+                        syncEntryResult.ErrorType = SyncErrorType.ServerEntryDeleted;
                     }
                     catch (NotFoundException ex)
                     {
@@ -779,7 +779,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     catch (Exception ex)
                     {
-                        syncEntryResult.ErrorType = SyncErrorType.Unknown;
+                        syncEntryResult.ErrorType = SyncErrorType.Other;
                         if (callBackMessageAction != null)
                         {
                             callBackMessageAction(

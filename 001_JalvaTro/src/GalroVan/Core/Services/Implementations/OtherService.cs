@@ -711,25 +711,25 @@ namespace GalroVan.Core.Services.Implementations
                             // reported, and the entry is then not pushed.
                             if (serverDay.NonWorkingDay)
                             {
-                                syncEntryResult.ErrorType = SyncErrorType.NonWorkingDay;
+                                syncEntryResult.ErrorType = SyncErrorType.DayNonWorking;
                             }
                             else
                             {
                                 if ((serverDay.LockInfo.Lock & Lock.PernamentLock) > 0)
                                 {
-                                    syncEntryResult.ErrorType = SyncErrorType.CollaborationLock;
+                                    syncEntryResult.ErrorType = SyncErrorType.DayPermanentLock;
                                 }
                                 else
                                 {
                                     if ((serverDay.LockInfo.Lock & Lock.TemporaryLock) > 0)
                                     {
-                                        syncEntryResult.ErrorType = SyncErrorType.ManageLock;
+                                        syncEntryResult.ErrorType = SyncErrorType.DayTemporaryLock;
                                     }
                                     else
                                     {
                                         if ((serverDay.LockInfo.Lock & Lock.UserLock) > 0)
                                         {
-                                            syncEntryResult.ErrorType = SyncErrorType.DatabaseLock;
+                                            syncEntryResult.ErrorType = SyncErrorType.DayUserLock;
                                         }
                                         else
                                         {
@@ -739,7 +739,7 @@ namespace GalroVan.Core.Services.Implementations
                                             }
                                             catch (ServerDataNotFoundSyncException)
                                             {
-                                                syncEntryResult.ErrorType = SyncErrorType.NotFound;
+                                                syncEntryResult.ErrorType = SyncErrorType.ServerEntryDeleted;
                                             }
                                         }
                                     }
@@ -750,11 +750,11 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     catch (ServerDataChangedSyncException)
                     {
-                        syncEntryResult.ErrorType = SyncErrorType.ServerDataChanged;
+                        syncEntryResult.ErrorType = SyncErrorType.ServerEntryChanged;
                     }
                     catch (ServerDataNotFoundSyncException)
                     {
-                        syncEntryResult.ErrorType = SyncErrorType.NotFound;
+                        syncEntryResult.ErrorType = SyncErrorType.ServerEntryDeleted;
                     }
                     catch (NotFoundException)
                     {
@@ -764,7 +764,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     catch (Exception ex)
                     {
-                        syncEntryResult.ErrorType = SyncErrorType.Error;
+                        syncEntryResult.ErrorType = SyncErrorType.Other;
                         if (callBackMessageAction != null)
                         {
                             callBackMessageAction.Invoke(DailyLogSyncServiceAction.SyncLocalEntryChagesException, new SyncServiceActionTextValueObject

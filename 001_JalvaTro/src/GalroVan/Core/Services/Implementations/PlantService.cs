@@ -571,19 +571,19 @@ namespace GalroVan.Core.Services.Implementations
                         // lock.
                         if (serverDay.NonWorkingDay)
                         {
-                            syncEntryResult.ErrorType = SyncErrorType.DayIsNotWorking;
+                            syncEntryResult.ErrorType = SyncErrorType.DayNonWorking;
                         }
                         else if ((serverDay.LockInfo.Lock & Lock.PernamentLock) > 0)
                         {
-                            syncEntryResult.ErrorType = SyncErrorType.DiaryFrozenByTheSystem;
+                            syncEntryResult.ErrorType = SyncErrorType.DayPermanentLock;
                         }
                         else if ((serverDay.LockInfo.Lock & Lock.TemporaryLock) > 0)
                         {
-                            syncEntryResult.ErrorType = SyncErrorType.DiaryFrozenByTheserver;
+                            syncEntryResult.ErrorType = SyncErrorType.DayTemporaryLock;
                         }
                         else if ((serverDay.LockInfo.Lock & Lock.UserLock) > 0)
                         {
-                            syncEntryResult.ErrorType = SyncErrorType.DiaryTransactionFrozenByTheserver;
+                            syncEntryResult.ErrorType = SyncErrorType.DayUserLock;
                         }
                         else
                         {
@@ -595,17 +595,17 @@ namespace GalroVan.Core.Services.Implementations
                             }
                             catch (ServerDataNotFoundSyncException)
                             {
-                                syncEntryResult.ErrorType = SyncErrorType.NotFoundInserverUpdating;
+                                syncEntryResult.ErrorType = SyncErrorType.ServerEntryDeleted;
                             }
                         }
                     }
                     catch (ServerDataChangedSyncException)
                     {
-                        syncEntryResult.ErrorType = SyncErrorType.ChangedInBothCannotBeResolved;
+                        syncEntryResult.ErrorType = SyncErrorType.ServerEntryChanged;
                     }
                     catch (ServerDataNotFoundSyncException)
                     {
-                        syncEntryResult.ErrorType = SyncErrorType.NotFoundInserverUpdating;
+                        syncEntryResult.ErrorType = SyncErrorType.ServerEntryDeleted;
                     }
                     catch (NotFoundException)
                     {
@@ -616,7 +616,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     catch (Exception ex)
                     {
-                        syncEntryResult.ErrorType = SyncErrorType.SyncError;
+                        syncEntryResult.ErrorType = SyncErrorType.Other;
                         if (callBackMessageAction != null)
                         {
                             callBackMessageAction(DailyLogSyncServiceAction.SyncLocalEntryChagesException, new SyncServiceActionTextValueObject { Text = ex.Message });
@@ -703,19 +703,19 @@ namespace GalroVan.Core.Services.Implementations
 
                             if (serverDay.NonWorkingDay)
                             {
-                                syncResult.ErrorType = SyncErrorType.DayIsNotWorking;
+                                syncResult.ErrorType = SyncErrorType.DayNonWorking;
                             }
                             else if ((serverDay.LockInfo.Lock & Lock.PernamentLock) > 0)
                             {
-                                syncResult.ErrorType = SyncErrorType.DiaryFrozenByTheSystem;
+                                syncResult.ErrorType = SyncErrorType.DayPermanentLock;
                             }
                             else if ((serverDay.LockInfo.Lock & Lock.TemporaryLock) > 0)
                             {
-                                syncResult.ErrorType = SyncErrorType.DiaryFrozenByTheserver;
+                                syncResult.ErrorType = SyncErrorType.DayTemporaryLock;
                             }
                             else if ((serverDay.LockInfo.Lock & Lock.UserLock) > 0)
                             {
-                                syncResult.ErrorType = SyncErrorType.DiaryTransactionFrozenByTheserver;
+                                syncResult.ErrorType = SyncErrorType.DayUserLock;
                             }
                             else
                             {
@@ -761,22 +761,22 @@ namespace GalroVan.Core.Services.Implementations
                                 }
                                 catch (ServerDataNotFoundSyncException)
                                 {
-                                    syncResult.ErrorType = SyncErrorType.NotFoundInserverUpdating;
+                                    syncResult.ErrorType = SyncErrorType.ServerEntryDeleted;
                                 }
                             }
                         }
                         catch (ServerDataChangedSyncException)
                         {
-                            syncResult.ErrorType = SyncErrorType.ChangedInBothCannotBeResolved;
+                            syncResult.ErrorType = SyncErrorType.ServerEntryChanged;
                         }
                         catch (ServerDataNotFoundSyncException)
                         {
-                            syncResult.ErrorType = SyncErrorType.NotFoundInserverUpdating;
+                            syncResult.ErrorType = SyncErrorType.ServerEntryDeleted;
 
                         }
                         catch (Exception)
                         {
-                            syncResult.ErrorType = SyncErrorType.SyncError;
+                            syncResult.ErrorType = SyncErrorType.Other;
                         }
 
                         res.Add(syncResult);

@@ -297,19 +297,19 @@ namespace GalroVan.Core.Services.Implementations
                         // this order, so a non-working locked day reports as non-working.
                         if (serverDay.NonWorkingDay)
                         {
-                            syncResult.ErrorType = SyncErrorType.DayIsNonWorking;
+                            syncResult.ErrorType = SyncErrorType.DayNonWorking;
                         }
                         else if ((serverDay.LockInfo.Lock & Lock.PernamentLock) > 0)
                         {
-                            syncResult.ErrorType = SyncErrorType.DayIsLockedByAdmin;
+                            syncResult.ErrorType = SyncErrorType.DayPermanentLock;
                         }
                         else if ((serverDay.LockInfo.Lock & Lock.TemporaryLock) > 0)
                         {
-                            syncResult.ErrorType = SyncErrorType.DayIsLockedBySupervisor;
+                            syncResult.ErrorType = SyncErrorType.DayTemporaryLock;
                         }
                         else if ((serverDay.LockInfo.Lock & Lock.UserLock) > 0)
                         {
-                            syncResult.ErrorType = SyncErrorType.DayIsLockedByCommonUser;
+                            syncResult.ErrorType = SyncErrorType.DayUserLock;
                         }
                         else
                         {
@@ -394,25 +394,25 @@ namespace GalroVan.Core.Services.Implementations
                             }
                             catch (ServerDataNotFoundSyncException)
                             {
-                                syncResult.ErrorType = SyncErrorType.RecordNotFound;
+                                syncResult.ErrorType = SyncErrorType.ServerEntryDeleted;
                             }
                         }
                     }
                     catch (ServerDataChangedSyncException)
                     {
-                        syncResult.ErrorType = SyncErrorType.RecordChanged;
+                        syncResult.ErrorType = SyncErrorType.ServerEntryChanged;
                     }
 
                     catch (ServerDataNotFoundSyncException)
                     {
-                        syncResult.ErrorType = SyncErrorType.RecordNotFound;
+                        syncResult.ErrorType = SyncErrorType.ServerEntryDeleted;
                     }
 
                     catch (Exception)
                     {
                         // Any other failure is recorded on the result and the loop moves on to the
                         // next header, so one header never stops the sync.
-                        syncResult.ErrorType = SyncErrorType.Unknown;
+                        syncResult.ErrorType = SyncErrorType.Other;
                     }
                     res.Add(syncResult);
                     count++;

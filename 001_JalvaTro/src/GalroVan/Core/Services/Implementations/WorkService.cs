@@ -574,19 +574,19 @@ namespace GalroVan.Core.Services.Implementations
                             // The checks run in order. A non-working day takes precedence over any
                             // lock, and a full lock over the narrower CreateDelete and Edit locks.
                             // The first match decides the error, and the record is not synced.
-                            syncEntryResult.ErrorType = SyncErrorType.ErrorNonWorking;
+                            syncEntryResult.ErrorType = SyncErrorType.DayNonWorking;
                         }
                         else if ((serverDay.LockInfo.Lock & Lock.PernamentLock) > 0)
                         {
-                            syncEntryResult.ErrorType = SyncErrorType.ErrorDayAlreadyLocked;
+                            syncEntryResult.ErrorType = SyncErrorType.DayPermanentLock;
                         }
                         else if ((serverDay.LockInfo.Lock & Lock.TemporaryLock) > 0)
                         {
-                            syncEntryResult.ErrorType = SyncErrorType.ErrorDayCreateDeleteLocked;
+                            syncEntryResult.ErrorType = SyncErrorType.DayTemporaryLock;
                         }
                         else if ((serverDay.LockInfo.Lock & Lock.UserLock) > 0)
                         {
-                            syncEntryResult.ErrorType = SyncErrorType.ErrorDayEditLocked;
+                            syncEntryResult.ErrorType = SyncErrorType.DayUserLock;
                         }
                         else
                         {
@@ -599,17 +599,17 @@ namespace GalroVan.Core.Services.Implementations
                             }
                             catch (ServerDataNotFoundSyncException ex)
                             {
-                                syncEntryResult.ErrorType = SyncErrorType.ErrorEntryNotFound;
+                                syncEntryResult.ErrorType = SyncErrorType.ServerEntryDeleted;
                             }
                         }
                     }
                     catch (ServerDataChangedSyncException ex)
                     {
-                        syncEntryResult.ErrorType = SyncErrorType.ErrorEntry;
+                        syncEntryResult.ErrorType = SyncErrorType.ServerEntryChanged;
                     }
                     catch (ServerDataNotFoundSyncException ex)
                     {
-                        syncEntryResult.ErrorType = SyncErrorType.ErrorEntryNotFound;
+                        syncEntryResult.ErrorType = SyncErrorType.ServerEntryDeleted;
                     }
                     catch (JalvaTro.Core.ApiService.NotFoundException ex)
                     {
@@ -620,7 +620,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     catch (System.Exception ex)
                     {
-                        syncEntryResult.ErrorType = SyncErrorType.Error;
+                        syncEntryResult.ErrorType = SyncErrorType.Other;
                         if (callBackMessageAction != null)
                             callBackMessageAction(DailyLogSyncServiceAction.SyncLocalEntryChagesException, new SyncServiceActionTextValueObject
                             {

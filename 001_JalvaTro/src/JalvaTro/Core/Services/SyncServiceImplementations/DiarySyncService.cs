@@ -276,7 +276,7 @@ namespace JalvaTro.Core.Services.SyncServiceImplementations
                     // Every item is marked NoError after its drop step, whatever branch ran. This
                     // includes the one where the server fetch failed and the local copy was
                     // deleted instead.
-                    item.ErrorType = SyncErrorType.NoError;
+                    item.ErrorType = SyncErrorType.None;
                 }
             }
 
@@ -288,7 +288,7 @@ namespace JalvaTro.Core.Services.SyncServiceImplementations
             Exception exception = null;
             // The Deleted check comes first, so a record flagged Deleted removes the whole day's
             // data for the section even when it is a header.
-            if (item.ErrorType == SyncErrorType.Deleted)
+            if (item.ErrorType == SyncErrorType.ServerEntryDeleted)
             {
                 await labourOfflineService.DeleteDayDataAsync(item.Date, item.Section);
             }
@@ -345,7 +345,7 @@ namespace JalvaTro.Core.Services.SyncServiceImplementations
         private async Task DropPlantLocalChanges(RecordSyncResultInfo item)
         {
             Exception exception = null;
-            if (item.ErrorType == SyncErrorType.Deleted)
+            if (item.ErrorType == SyncErrorType.ServerEntryDeleted)
             {
                 await plantOfflineService.DeleteDayDataAsync(item.Date, item.Section);
             }
@@ -396,7 +396,7 @@ namespace JalvaTro.Core.Services.SyncServiceImplementations
         private async Task DropMaterialLocalChanges(RecordSyncResultInfo item)
         {
             Exception exception = null;
-            if (item.ErrorType == SyncErrorType.Deleted)
+            if (item.ErrorType == SyncErrorType.ServerEntryDeleted)
             {
                 await materialOfflineService.DeleteDayDataAsync(item.Date, item.Section);
             }
@@ -449,7 +449,7 @@ namespace JalvaTro.Core.Services.SyncServiceImplementations
 
             // Work has no header branch. Any record that is not flagged Deleted is treated as an
             // entry and fetched by its Id.
-            if (item.ErrorType == SyncErrorType.Deleted)
+            if (item.ErrorType == SyncErrorType.ServerEntryDeleted)
             {
                 await workOfflineService.DeleteDayDataAsync(item.Date, item.Section);
             }
@@ -497,7 +497,7 @@ namespace JalvaTro.Core.Services.SyncServiceImplementations
             Exception exception = null;
             // Other has no header branch, like Work. Records not flagged Deleted go through the
             // entry restore.
-            if (item.ErrorType == SyncErrorType.Deleted)
+            if (item.ErrorType == SyncErrorType.ServerEntryDeleted)
             {
                 await otherOfflineService.DeleteDayDataAsync(item.Date, item.Section);
             }
@@ -545,7 +545,7 @@ namespace JalvaTro.Core.Services.SyncServiceImplementations
             Exception exception = null;
             // Weather has no header branch, so a Weather header record that is not flagged Deleted
             // takes the remote-fetch path below.
-            if (item.ErrorType == SyncErrorType.Deleted)
+            if (item.ErrorType == SyncErrorType.ServerEntryDeleted)
             {
                 await weatherOfflineService.DeleteDayDataAsync(item.Date, item.Section);
             }
@@ -625,7 +625,7 @@ namespace JalvaTro.Core.Services.SyncServiceImplementations
                 // Set only after the drop step finishes. If a drop step throws (for example from
                 // the header or day-data store calls outside the try blocks), the record keeps its
                 // previous ErrorType.
-                recordSyncResultInfo.ErrorType = SyncErrorType.NoError;
+                recordSyncResultInfo.ErrorType = SyncErrorType.None;
             }
         }
     }

@@ -153,13 +153,13 @@ namespace JalvaTro.Core.ViewModels.Sync
                 okText: CoreResourceManager.GetResourceString("sync_DropChangesOption"),
                 cancelText: CoreResourceManager.GetResourceString("sync_SolveConflictsOption"));
             }
-            else if (syncResultInfos.Count == 1 && syncResultInfos.FirstOrDefault().ErrorType == SyncErrorType.NotWorkingDate)
+            else if (syncResultInfos.Count == 1 && syncResultInfos.FirstOrDefault().ErrorType == SyncErrorType.DayNonWorking)
             {
                 return await UserDialogs.Instance.ConfirmAsync(string.Format(CoreResourceManager.GetResourceString("sync_ShowHeaderNonWorkingSynchronizationErrorConfirmation"), syncResultInfos.FirstOrDefault().Date.ToShortDateString()),
                 okText: CoreResourceManager.GetResourceString("sync_DropChangesOption"),
                 cancelText: CoreResourceManager.GetResourceString("sync_SaveChangesOption"));
             }
-            else if (syncResultInfos.Count == 1 && syncResultInfos.FirstOrDefault().ErrorType == SyncErrorType.UserLocked)
+            else if (syncResultInfos.Count == 1 && syncResultInfos.FirstOrDefault().ErrorType == SyncErrorType.DayUserLock)
             {
                 // Cancel here unlocks the user lock and saves, so false means keep local changes
                 // after unlocking.
