@@ -12,7 +12,7 @@ namespace GalroVan.Core.Services
     /// </summary>
     public interface IDiaryDocumentService
     {
-        Task<DiaryDocumentsModel> GetDiaryDocumentsAsync(Diary diary, DocumentType? documentType, CancellationToken cancellationToken, RequiredDataSource requiredServerData = RequiredDataSource.None);
+        Task<DiaryDocumentsModel> GetDiaryDocumentsAsync(Diary diary, DocumentType? documentType, CancellationToken cancellationToken, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
 
         Task<DiaryDocumentLookups> GetDiaryDocumentLookups(Diary diary);
 

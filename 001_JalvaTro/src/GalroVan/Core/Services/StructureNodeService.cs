@@ -32,22 +32,22 @@ namespace GalroVan.Core.Services
         /// <summary>
         /// Any RequiredDataSource value not listed below yields null.
         /// </summary>
-        public async Task<StructureNode> GetStructureNodeAsync(int projectId, int nodeId, RequiredDataSource requiredServerData = RequiredDataSource.RemoteThenLocal)
+        public async Task<StructureNode> GetStructureNodeAsync(int projectId, int nodeId, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             StructureNode result = null;
             switch (requiredServerData)
             {
-                case RequiredDataSource.LocalOnly:
+                case RequiredDataSource.Local:
                     result = await StructureNodeOfflineService.GetStructureNodeAsync(nodeId);
                     break;
-                case RequiredDataSource.RemoteOnly:
+                case RequiredDataSource.Server:
                     // RemoteOnly fails fast without a connection instead of falling back to local
                     // data.
                     if (!ConnectivityService.IsConnected(false))
                         throw new NotConnectedException();
                     result = await StructureNodeApiService.GetStructureNodeAsync(projectId, nodeId);
                     break;
-                case RequiredDataSource.LocalThenRemote:
+                case RequiredDataSource.LocalFirst:
                     // An exception from the local store falls back to the API; a null local result
                     // is returned as is, with no fallback.
                     try
@@ -59,7 +59,7 @@ namespace GalroVan.Core.Services
                         result = await StructureNodeApiService.GetStructureNodeAsync(projectId, nodeId);
                     }
                     break;
-                case RequiredDataSource.RemoteThenLocal:
+                case RequiredDataSource.ServerFirst:
                     // Decided by the connectivity check only; an API failure while connected
                     // propagates without trying local data.
                     if (ConnectivityService.IsConnected(false))
@@ -80,15 +80,15 @@ namespace GalroVan.Core.Services
         /// Unlike the single-node read, every list fetched from the API is written to the offline
         /// store so later LocalOnly reads can find it.
         /// </summary>
-        public async Task<List<StructureNode>> GetStructureNodesAsync(int projectId, RequiredDataSource requiredServerData = RequiredDataSource.RemoteThenLocal)
+        public async Task<List<StructureNode>> GetStructureNodesAsync(int projectId, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             List<StructureNode> result = null;
             switch (requiredServerData)
             {
-                case RequiredDataSource.LocalOnly:
+                case RequiredDataSource.Local:
                     result = await StructureNodeOfflineService.GetStructureNodesAsync(projectId);
                     break;
-                case RequiredDataSource.RemoteOnly:
+                case RequiredDataSource.Server:
                     if (!ConnectivityService.IsConnected(false))
                         throw new NotConnectedException();
                     result = await StructureNodeApiService.GetStructureNodesAsync(projectId);
@@ -96,7 +96,7 @@ namespace GalroVan.Core.Services
                     // local data unchanged.
                     await StructureNodeOfflineService.StoreStructureNodesAsync(result);
                     break;
-                case RequiredDataSource.LocalThenRemote:
+                case RequiredDataSource.LocalFirst:
                     try
                     {
                         result = await StructureNodeOfflineService.GetStructureNodesAsync(projectId);
@@ -107,7 +107,7 @@ namespace GalroVan.Core.Services
                         await StructureNodeOfflineService.StoreStructureNodesAsync(result);
                     }
                     break;
-                case RequiredDataSource.RemoteThenLocal:
+                case RequiredDataSource.ServerFirst:
                     if (ConnectivityService.IsConnected(false))
                     {
                         result = await StructureNodeApiService.GetStructureNodesAsync(projectId);

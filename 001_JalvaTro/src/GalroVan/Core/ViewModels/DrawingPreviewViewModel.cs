@@ -52,7 +52,7 @@ namespace GalroVan.Core.ViewModels
                 {
                     // Needs Project and entry.Drawing to be non-null; otherwise the
                     // NullReferenceException is caught by the last handler and rethrown.
-                    preview = await DrawingService.GetDrawingPrewiewAsync(Project.Id, entry.Drawing.Id, RequiredDataSource.OnlyOffline);
+                    preview = await DrawingService.GetDrawingPrewiewAsync(Project.Id, entry.Drawing.Id, RequiredDataSource.Local);
                 }
                 catch (NotResponseException)
                 {

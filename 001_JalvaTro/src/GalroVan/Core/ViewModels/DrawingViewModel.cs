@@ -103,7 +103,7 @@ namespace GalroVan.Core.ViewModels
                     {
                         // Reads only from offline storage; a drawing not saved offline raises
                         // NotFoundOfflineException.
-                        Drawing = await DrawingService.GetDrawingAsync(parameter.Project.Id, parameter.Drawing.Id, JalvaTro.Data.RequiredDataSource.Offline);
+                        Drawing = await DrawingService.GetDrawingAsync(parameter.Project.Id, parameter.Drawing.Id, JalvaTro.Data.RequiredDataSource.Local);
                     }
                     catch (NotFoundOfflineException)
                     {
@@ -142,7 +142,7 @@ namespace GalroVan.Core.ViewModels
             {
                 drawing = Drawing;
             }
-            return await DrawingService.GetDrawingTileAsync(drawing.ProjectId, drawing.Id, index, JalvaTro.Data.RequiredDataSource.Offline);
+            return await DrawingService.GetDrawingTileAsync(drawing.ProjectId, drawing.Id, index, JalvaTro.Data.RequiredDataSource.Local);
         }
 
         public void CenerToPoint()

@@ -81,7 +81,7 @@ namespace GalroVan.Core.ViewModels
                 // storage, and nothing is fetched from the network.
                 if (attachment.Data == null || attachment.Data.Length == 0)
                 {
-                    data = await EntryAttachmentService.GetAttachmentDataAsync(attachment, RequiredDataSource.OnlyOffline);
+                    data = await EntryAttachmentService.GetAttachmentDataAsync(attachment, RequiredDataSource.Local);
                 }
                 else
                 {
@@ -132,7 +132,7 @@ namespace GalroVan.Core.ViewModels
                 byte[] data = null;
                 if (attachment.Data == null || attachment.Data.Length == 0)
                 {
-                    data = await EntryAttachmentService.GetAttachmentDataAsync(attachment, RequiredDataSource.OnlyOffline);
+                    data = await EntryAttachmentService.GetAttachmentDataAsync(attachment, RequiredDataSource.Local);
                 }
                 else
                 {
@@ -193,7 +193,7 @@ namespace GalroVan.Core.ViewModels
                         try
                         {
 
-                            var data = await EntryAttachmentService.GetAttachmentPrewiewAsync(attachment, RequiredDataSource.OnlyOffline);
+                            var data = await EntryAttachmentService.GetAttachmentPrewiewAsync(attachment, RequiredDataSource.Local);
                             attachment.Preview = new EntryAttachmentPreview(attachment) { Data = data };
 
                         }

@@ -210,7 +210,7 @@ namespace GalroVan.Core.ViewModels
                     {
                         try
                         {
-                            project.PreviewData = await projectService.GetProjectPrewiewAsync(project, true, RequiredDataSource.Cache);
+                            project.PreviewData = await projectService.GetProjectPrewiewAsync(project, true, RequiredDataSource.Local);
                         }
                         catch (Exception ex)
                         {
@@ -421,7 +421,7 @@ namespace GalroVan.Core.ViewModels
                             jalvaTroState.Project.OtherEntryCategories = await projectService.GetOtherEntriesCategoriesAsync(jalvaTroState.Project, RequiredDataSource.Server);
                             if (jalvaTroState.Project.HasPicture)
                             {
-                                jalvaTroState.Project.PreviewData = await projectService.GetProjectPrewiewAsync(jalvaTroState.Project, true, RequiredDataSource.Cache);
+                                jalvaTroState.Project.PreviewData = await projectService.GetProjectPrewiewAsync(jalvaTroState.Project, true, RequiredDataSource.Local);
                             }
 
                             // The messenger is published after the loading overlay is hidden, and

@@ -13,7 +13,7 @@ namespace JalvaTro.Core.Services
         /// <summary>
         /// By default data comes from the local database; pass another source to reach the server.
         /// </summary>
-        Task<List<StructureNode>> GetStructureNodesAsync(int projectId, RequiredDataSource requiredServerData = RequiredDataSource.Database);
-        Task<StructureNode> GetStructureNodeAsync(int projectId, int nodeId, RequiredDataSource requiredServerData = RequiredDataSource.Database);
+        Task<List<StructureNode>> GetStructureNodesAsync(int projectId, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
+        Task<StructureNode> GetStructureNodeAsync(int projectId, int nodeId, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
     }
 }

@@ -104,7 +104,7 @@ namespace JalvaTro.Core.ViewModels
                     try
                     {
                         attachment.EntryId = entryId;
-                        var id = await entryAttachmentService.PostAttachmentAsync(attachment, noOfflineMode ? RequiredDataSource.Online : RequiredDataSource.Hybrid);
+                        var id = await entryAttachmentService.PostAttachmentAsync(attachment, noOfflineMode ? RequiredDataSource.Server : RequiredDataSource.ServerFirst);
                         attachment.Id = id;
                     }
 
@@ -126,7 +126,7 @@ namespace JalvaTro.Core.ViewModels
                     {
                         try
                         {
-                            await entryAttachmentService.DeleteAttachmentAsync(attachment, noOfflineMode ? RequiredDataSource.Online : RequiredDataSource.Hybrid);
+                            await entryAttachmentService.DeleteAttachmentAsync(attachment, noOfflineMode ? RequiredDataSource.Server : RequiredDataSource.ServerFirst);
                         }
                         catch (NotFoundException nfex)
                         {

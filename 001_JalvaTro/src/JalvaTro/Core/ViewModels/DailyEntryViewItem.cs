@@ -192,7 +192,7 @@ namespace JalvaTro.Core.ViewModels
             if (item.Preview == null)
                 item.Preview = new EntryAttachmentPreview() { Attachment = item };
 
-            item.Preview.Data = await EntryAttachmentService.GetAttachmentPrewiewAsync(item, RequiredDataSource.Cache);
+            item.Preview.Data = await EntryAttachmentService.GetAttachmentPrewiewAsync(item, RequiredDataSource.Local);
         }
     }
 }

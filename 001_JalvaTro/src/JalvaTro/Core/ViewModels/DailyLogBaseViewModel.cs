@@ -270,7 +270,7 @@ namespace JalvaTro.Core.ViewModels
                             else
                             {
                                 day = await DailyLogFragmentViewModel.DiaryService.GetDiaryDayAsync
-                                    (JalvaTroState.Diary, JalvaTroState.Date, RequiredDataSource.Auto, true, true);
+                                    (JalvaTroState.Diary, JalvaTroState.Date, RequiredDataSource.ServerFirst, true, true);
                             }
                         }
                         catch (InvalidRequestException ex)
@@ -279,7 +279,7 @@ namespace JalvaTro.Core.ViewModels
                             // After the sync error alert the day is read again with the fourth
                             // argument false, unlike the normal read, which passes true.
                             day = await DailyLogFragmentViewModel.DiaryService.GetDiaryDayAsync
-                                (JalvaTroState.Diary, JalvaTroState.Date, RequiredDataSource.Auto, false, true);
+                                (JalvaTroState.Diary, JalvaTroState.Date, RequiredDataSource.ServerFirst, false, true);
                         }
                         catch (System.Exception allex)
                         {

@@ -605,7 +605,7 @@ namespace JalvaTro.Core.ViewModels
 						deltaUserDialogService.ShowLoading(Properties.Resources.common_SendData, MaskType.Black);
 						await DiaryService.SetDiaryNonWorkingDay(JalvaTroState.Diary, JalvaTroState.Date, !Day.NonWorkingDay);
 						JalvaTroState.Day = await DiaryService.GetDiaryDayAsync(JalvaTroState.Diary,
-							JalvaTroState.Date, RequiredDataSource.AllData, true, false);
+							JalvaTroState.Date, RequiredDataSource.ServerFirst, true, false);
 						Day = JalvaTroState.Day;
 						var message = new DeltaDataUpdatedMessage(this, "InvalidateDayData");
 						MvxMessenger.Publish(message);
@@ -655,7 +655,7 @@ namespace JalvaTro.Core.ViewModels
 						// released when it is set.
 						await DiaryService.SetDiaryDayUserLock(JalvaTroState.Diary, JalvaTroState.Date, (Day.LockInfo.Lock & Lock.UserLock) == Lock.None);
 						JalvaTroState.Day = await DiaryService.GetDiaryDayAsync(JalvaTroState.Diary,
-							JalvaTroState.Date, RequiredDataSource.AllData, true, false);
+							JalvaTroState.Date, RequiredDataSource.ServerFirst, true, false);
 						Day = JalvaTroState.Day;
 						var message = new DeltaDataUpdatedMessage(this, "InvalidateDayData");
 						MvxMessenger.Publish(message);
@@ -860,7 +860,7 @@ namespace JalvaTro.Core.ViewModels
 					try
 					{
 						day = await DiaryService.GetDiaryDayAsync(JalvaTroState.Diary,
-						JalvaTroState.Date, RequiredDataSource.LocalOnly, true, false);
+						JalvaTroState.Date, RequiredDataSource.Local, true, false);
 					}
 					catch (ServerException ex)
 					{
@@ -880,7 +880,7 @@ namespace JalvaTro.Core.ViewModels
 				// argument differs (false instead of true).
 				case "DataChanged":
 					day = await DiaryService.GetDiaryDayAsync(JalvaTroState.Diary,
-					JalvaTroState.Date, RequiredDataSource.LocalOnly, false, false);
+					JalvaTroState.Date, RequiredDataSource.Local, false, false);
 					if (day != null)
 					{
 						JalvaTroState.Day = day;
@@ -1047,7 +1047,7 @@ namespace JalvaTro.Core.ViewModels
 					// After the download for signing the day is reread from local data only,
 					// whether or not the download succeeded, so lock and sign state refresh.
 					Day = await DiaryService.GetDiaryDayAsync(JalvaTroState.Diary,
-						JalvaTroState.Date, RequiredDataSource.LocalOnly, true, false);
+						JalvaTroState.Date, RequiredDataSource.Local, true, false);
 				}));
 		}
 
@@ -1070,7 +1070,7 @@ namespace JalvaTro.Core.ViewModels
 							await DiaryService.UploadDiaryDayAsync(JalvaTroState.Diary,
 								JalvaTroState.Date, DateTime.Now, fileResult.FileName, str);
 							JalvaTroState.Day = await DiaryService.GetDiaryDayAsync(JalvaTroState.Diary,
-								JalvaTroState.Date, RequiredDataSource.LocalOnly, true, false);
+								JalvaTroState.Date, RequiredDataSource.Local, true, false);
 							// Loading is hidden only on success; on an exception the alert is
 							// shown while loading may still be visible.
 							deltaUserDialogService.HideLoading();

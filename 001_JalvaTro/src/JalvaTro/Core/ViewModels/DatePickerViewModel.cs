@@ -235,7 +235,7 @@ namespace JalvaTro.Core.ViewModels
         }
         public async Task<List<Day>> GetDays(DateTime fromDate, DateTime toDate)
         {
-            var result = await diaryService.GetDiaryDaysAsync(JalvaTroState.Diary, fromDate, toDate, RequiredDataSource.Hybrid);
+            var result = await diaryService.GetDiaryDaysAsync(JalvaTroState.Diary, fromDate, toDate, RequiredDataSource.ServerFirst);
             return result;
         }
 

@@ -65,7 +65,7 @@ namespace JalvaTro.Core.ViewModels
                 tryAgain = false;
                 try
                 {
-                    _drawings = await DrawingService.GetDrawingsAsync(project.Id, RequiredDataSource.AlwaysFromServer, structureNodeId);
+                    _drawings = await DrawingService.GetDrawingsAsync(project.Id, RequiredDataSource.Server, structureNodeId);
                     var previewItems = new MvxObservableCollection<DrawingPreviewViewItem>();
                     PreviewLoading = true;
                     await RaisePropertyChanged(nameof(PreviewLoading));
@@ -82,7 +82,7 @@ namespace JalvaTro.Core.ViewModels
                         }
                         else
                         {
-                            bitmap = await DrawingService.GetDrawingPrewiewAsync(item.ProjectId, item.Id, RequiredDataSource.AlwaysFromLocalStorage);
+                            bitmap = await DrawingService.GetDrawingPrewiewAsync(item.ProjectId, item.Id, RequiredDataSource.Local);
                         }
                         var viewItem = new DrawingPreviewViewItem
                         {

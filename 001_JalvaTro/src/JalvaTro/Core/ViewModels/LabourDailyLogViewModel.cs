@@ -135,7 +135,7 @@ namespace JalvaTro.Core.ViewModels
             {
                 // Local data is preferred. A day that does not exist results in null instead of an
                 // error, and RefreshDataAsync then clears the list.
-                return await labourService.GetHeaderAsync(section, date, RequiredDataSource.PreferLocalData);
+                return await labourService.GetHeaderAsync(section, date, RequiredDataSource.LocalFirst);
             }
             catch (JalvaTro.Core.ApiService.NotFoundException)
             {
@@ -284,7 +284,7 @@ namespace JalvaTro.Core.ViewModels
                                             // stale local id.
                                             if (syncResult.EntrySyncResultInfos[0].NewId.HasValue)
                                                 entry.Id = syncResult.EntrySyncResultInfos[0].NewId.Value;
-                                            entry = await labourService.GetEntryAsync(entry, Section, SelectedDay.Date, RequiredDataSource.PreferLocalData);
+                                            entry = await labourService.GetEntryAsync(entry, Section, SelectedDay.Date, RequiredDataSource.LocalFirst);
                                             _LabourHeader.LabourEntries[Index] = entry;
                                         }
                                         
@@ -347,7 +347,7 @@ namespace JalvaTro.Core.ViewModels
             {
                 // The entry is deleted in storage first, and then removed from the view list and
                 // from the header list so that both stay in step.
-                await labourService.DeleteEntryAsync(Section, entry.Header.Date, entry, RequiredDataSource.PreferLocalData, false);
+                await labourService.DeleteEntryAsync(Section, entry.Header.Date, entry, RequiredDataSource.LocalFirst, false);
                 MappedEntryList.Remove(MappedEntryList.Where(x => x.Id == entry.Id).First());
                 LabourHeader.LabourEntries.Remove(LabourHeader.LabourEntries.Where(x => x.Id == entry.Id).First());
                 return true;
@@ -550,7 +550,7 @@ namespace JalvaTro.Core.ViewModels
                 // Throws when the header is null or has no entries.
                 var ManHoursEntry = LabourHeader.LabourEntries[0];
                 ManHoursEntry.Contractor = "Server";
-                await labourService.UpdateEntryAsync(Section, SelectedDay, ManHoursEntry, RequiredDataSource.PreferServerData, true);
+                await labourService.UpdateEntryAsync(Section, SelectedDay, ManHoursEntry, RequiredDataSource.ServerFirst, true);
             }
             return false;
         }

@@ -428,7 +428,7 @@ namespace JalvaTro.Core.ViewModels
 			entry.CreatedAt = DateTime.UtcNow;
 
 			entry = await materialService.CreateEntryAsync(Section, ParentDailyLogViewModel.JalvaTroState.Date, entry,
-				RequiredDataSource.NoOnlineDataRequired);
+				RequiredDataSource.Local);
 
 			return entry;
 		}
@@ -438,7 +438,7 @@ namespace JalvaTro.Core.ViewModels
 			FieldsToEntry(entry);
 
 			entry = await materialService.UpdateEntryAsync(Section, ParentDailyLogViewModel.JalvaTroState.Date, entry,
-				RequiredDataSource.NoOnlineDataRequired, false);
+				RequiredDataSource.Local, false);
 
 			return entry;
 		}

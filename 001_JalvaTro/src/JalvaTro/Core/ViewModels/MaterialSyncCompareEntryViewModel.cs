@@ -118,7 +118,7 @@ namespace JalvaTro.Core.ViewModels
                 else if (item.EditState == EditState.Deleted)
                 {
                     // Delete local entry
-                    await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.LocalStorage);
+                    await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
 
                     // The placeholder server item from the deleted-on-server case carries the
                     // Deleted state, so choosing it removes only the local copy and needs no
@@ -133,12 +133,12 @@ namespace JalvaTro.Core.ViewModels
                     if (serverEntry != null)
                     {
                         // Delete local entry, saving deletion to be sent to the server
-                        await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.CentralServer);
+                        await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server);
                     }
                     else
                     {
                         // Delete local entry
-                        await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.LocalStorage);
+                        await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
                     }
 
                     // Update the local version state to avoid being sent to the server next sync.
@@ -152,7 +152,7 @@ namespace JalvaTro.Core.ViewModels
                     if (serverEntry != null && serverEntry.EditState != EditState.Deleted)
                     {
                         // Update local entry, saving change to be sent to the server
-                        var updatedEntry = await dataService.UpdateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.CentralServer, false);
+                        var updatedEntry = await dataService.UpdateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server, false);
 
                         // The server may return a different id, so the caller gets it back through
                         // the result info to remap the entry.
@@ -164,10 +164,10 @@ namespace JalvaTro.Core.ViewModels
                     {
                         // Re-create local content as new on the server.
                         // Delete local entry
-                        await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.LocalStorage);
+                        await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
 
                         // Create the entry on the server
-                        var newEntry = await dataService.CreateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.CentralServer);
+                        var newEntry = await dataService.CreateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server);
                         // The local copy was deleted first, so the new server id is the only link
                         // the caller has to the recreated entry.
                         entryInfo.NewId = newEntry.Id;
@@ -234,7 +234,7 @@ namespace JalvaTro.Core.ViewModels
             if (entryInfo.ErrorType == SyncErrorType.ServerEntryChanged)
             {
                 // Retrieve the latest information from the server
-                serverEntry = await dataService.GetEntryAsync(new MaterialEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.CentralServer);
+                serverEntry = await dataService.GetEntryAsync(new MaterialEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.Server);
                 // The server item is added before the local one, so it is shown first in the
                 // comparison.
                 mappedEntryList.Add(mappedEntryList.Map(new MaterialEntryViewItem(), serverEntry, entryInfo.Section, null));
@@ -254,7 +254,7 @@ namespace JalvaTro.Core.ViewModels
             }
 
             // Local Response Information
-            localEntry = await dataService.GetEntryAsync(new MaterialEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.LocalStorage);
+            localEntry = await dataService.GetEntryAsync(new MaterialEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.Local);
             // The local item is always added last, whatever the error type.
             mappedEntryList.Add(mappedEntryList.Map(new MaterialEntryViewItem(), localEntry, entryInfo.Section, null));
 

@@ -1039,7 +1039,7 @@ namespace JalvaTro.Core.ViewModels
                 // storage; an empty list throws here.
                 var serverEntry = OtherHeader.OtherEntries[0];
                 serverEntry.Contractor = "Server";
-                await otherService.UpdateEntryAsync(Section, SelectedDay, serverEntry, RequiredDataSource.OnlineForcedOnly, true);
+                await otherService.UpdateEntryAsync(Section, SelectedDay, serverEntry, RequiredDataSource.Server, true);
                 return false;
             }
             return false;

@@ -208,7 +208,7 @@ namespace JalvaTro.Core.ViewModels
 			};
 
 			await base.Initialize();
-            var tmp = await structureNodeService.GetStructureNodesAsync(jalvaTroState.Project.Id, Mobile.Data.RequiredDataSource.FromServerWaiting);
+            var tmp = await structureNodeService.GetStructureNodesAsync(jalvaTroState.Project.Id, Mobile.Data.RequiredDataSource.Server);
 			this.AutoCompleteStructureNodesList = new ObservableCollection<StructureNode>(tmp);
 
             // A required location with no map shown yet starts GPS right away, so the user does
@@ -331,7 +331,7 @@ namespace JalvaTro.Core.ViewModels
 
 			if (_Entry.DrawingId != null && DrawingPreviewViewModel.Preview == null)
 			{
-				_Entry.Drawing = await drawingService.GetDrawingAsync(jalvaTroState.Project.Id, (int)_Entry.DrawingId, Mobile.Data.RequiredDataSource.LocalDatabase);
+				_Entry.Drawing = await drawingService.GetDrawingAsync(jalvaTroState.Project.Id, (int)_Entry.DrawingId, Mobile.Data.RequiredDataSource.Local);
 				await GetDrawingPreview();
 			}
 
@@ -814,7 +814,7 @@ namespace JalvaTro.Core.ViewModels
 			result.IsAuthor = true;
 			result.CanChange = true;
 			result.CreatedAt = DateTime.UtcNow;
-			result = await otherService.CreateEntryAsync(Section, ParentDailyLogViewModel.JalvaTroState.Date, result, Mobile.Data.RequiredDataSource.FromServerWaiting, jalvaTroState.Project.RequireClientTime);
+			result = await otherService.CreateEntryAsync(Section, ParentDailyLogViewModel.JalvaTroState.Date, result, Mobile.Data.RequiredDataSource.Server, jalvaTroState.Project.RequireClientTime);
 
 			return result;
 		}
@@ -1204,7 +1204,7 @@ namespace JalvaTro.Core.ViewModels
 						if (currentNode.ParentId == null)
 							break;
 
-						currentNode = await structureNodeService.GetStructureNodeAsync(jalvaTroState.Project.Id, (int)currentNode.ParentId, Mobile.Data.RequiredDataSource.LocalDatabase);
+						currentNode = await structureNodeService.GetStructureNodeAsync(jalvaTroState.Project.Id, (int)currentNode.ParentId, Mobile.Data.RequiredDataSource.Local);
 					}
 				}
 				
@@ -1388,7 +1388,7 @@ namespace JalvaTro.Core.ViewModels
 				else
 				{
 					if(_Entry.Drawing == null)
-						_Entry.Drawing = await drawingService.GetDrawingAsync(jalvaTroState.Project.Id, (int)_Entry.DrawingId, Mobile.Data.RequiredDataSource.LocalDatabase);
+						_Entry.Drawing = await drawingService.GetDrawingAsync(jalvaTroState.Project.Id, (int)_Entry.DrawingId, Mobile.Data.RequiredDataSource.Local);
 					// Marks store pixel positions, so dividing by the drawing size gives the 0..1
 					// fraction the viewer centres on. Example: Left 400 on a drawing 1600 wide
 					// gives 0.25.

@@ -49,7 +49,7 @@ namespace JalvaTro.Core.ViewModels
             // placeholder with Id 0 stands in. Any other error type leaves serverEntry null.
             if (this.entryInfo.ErrorType == SyncErrorType.ServerEntryChanged)
             {
-                serverEntry = await dataService.GetEntryAsync(new OtherEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.RemoteApi);
+                serverEntry = await dataService.GetEntryAsync(new OtherEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.Server);
                 mappedEntryList.Add(mappedEntryList.Map(new OtherEntryViewItem(), serverEntry, entryInfo.Section));
             }
             else if (this.entryInfo.ErrorType == SyncErrorType.ServerEntryDeleted)
@@ -64,7 +64,7 @@ namespace JalvaTro.Core.ViewModels
             }
 
             // The local copy is always added last, after any server row.
-            localEntry = await dataService.GetEntryAsync(new OtherEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.LocalDatabase);
+            localEntry = await dataService.GetEntryAsync(new OtherEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.Local);
             mappedEntryList.Add(mappedEntryList.Map(new OtherEntryViewItem(), localEntry, entryInfo.Section));
 
             this.MappedEntryList = mappedEntryList;
@@ -88,18 +88,18 @@ namespace JalvaTro.Core.ViewModels
                 }
                 else if (item.EditState == GalroVan.Data.Classes.EditState.DeletedOnServer)//acting against server; so delete offline copy
                 {
-                    await this.dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.LocalDatabase);
+                    await this.dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
                     entryInfo.NewState = GalroVan.Data.Classes.EditState.Deleted;
                 }
                 else if (localEntry.EditState == GalroVan.Data.Classes.EditState.Deleted)
                 {
                     if (serverEntry != null)//action against server; delete both
                     {
-                        await this.dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.RemoteApi);
+                        await this.dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server);
                     }
                     else//local delete only
                     {
-                        await this.dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.LocalDatabase);
+                        await this.dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
                     }
                     entryInfo.NewState = GalroVan.Data.Classes.EditState.Deleted;
                 }
@@ -109,14 +109,14 @@ namespace JalvaTro.Core.ViewModels
                     // returned Id is reported.
                     if (serverEntry != null && serverEntry.EditState != GalroVan.Data.Classes.EditState.DeletedOnServer)//update the server
                     {
-                        var entry = await this.dataService.UpdateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.RemoteApi, false);
+                        var entry = await this.dataService.UpdateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server, false);
                         entryInfo.NewId = entry.Id;
                         entryInfo.NewState = GalroVan.Data.Classes.EditState.Updated;
                     }
                     else
                     {
-                        await this.dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.LocalDatabase);
-                        var entry = await this.dataService.CreateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.RemoteApi, false);
+                        await this.dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
+                        var entry = await this.dataService.CreateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server, false);
                         entryInfo.NewId = entry.Id;
                         entryInfo.NewState = GalroVan.Data.Classes.EditState.New;
                     }

@@ -130,7 +130,7 @@ namespace JalvaTro.Core.ViewModels
             {
                 // AggregateSource is asked for so local unsynced edits and server data come back
                 // merged.
-                var data = await plantService.GetHeaderAsync(section, date, RequiredDataSource.AggregateSource);
+                var data = await plantService.GetHeaderAsync(section, date, RequiredDataSource.ServerFirst);
 
                 return data;
             }
@@ -280,7 +280,7 @@ namespace JalvaTro.Core.ViewModels
                                                  if (r.EntrySyncResultInfos[0].NewId.HasValue)
                                                      entry.Id = r.EntrySyncResultInfos[0].NewId.Value;
 
-                                                 entry = await plantService.GetEntryAsync(entry, Section, SelectedDay.Date, RequiredDataSource.AggregateSource);
+                                                 entry = await plantService.GetEntryAsync(entry, Section, SelectedDay.Date, RequiredDataSource.ServerFirst);
 
                                                  _PlantHeader.PlantEntries[index] = entry;
                                              }

@@ -68,7 +68,7 @@ namespace JalvaTro.Core.ViewModels
 			// Retrieve the original from our data source
 			if ((SyncErrorType)entryInfo.ErrorType == SyncErrorType.ServerEntryChanged)
 			{
-				serverEntry = await dataService.GetEntryAsync(new PlantEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.ServerAlways);
+				serverEntry = await dataService.GetEntryAsync(new PlantEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.Server);
 				mappedEntryList.Add(mappedEntryList.Map(new PlantEntryViewItem(), serverEntry, entryInfo.Section));
 			}
 			else if ((SyncErrorType)entryInfo.ErrorType == SyncErrorType.ServerEntryDeleted)
@@ -83,7 +83,7 @@ namespace JalvaTro.Core.ViewModels
 			}
 
 			// Added last, so the server row (when present) always comes first in the list.
-			localEntry = await dataService.GetEntryAsync(new PlantEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.LocalOnly);
+			localEntry = await dataService.GetEntryAsync(new PlantEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.Local);
 			mappedEntryList.Add(mappedEntryList.Map(new PlantEntryViewItem(), localEntry, entryInfo.Section));
 			this.MappedEntryList = mappedEntryList;
 
@@ -111,7 +111,7 @@ namespace JalvaTro.Core.ViewModels
 				} else if (item.EditState == EditState.Deleted)
                 {
 					// Save the deletion
-					await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.LocalOnly);
+					await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
 					entryInfo.NewState = EditState.LocalDeleted;
 				}
 				else
@@ -124,25 +124,25 @@ namespace JalvaTro.Core.ViewModels
 						{
 							// Removing it on the server is what resolves the conflict in this
 							// case.
-							await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.ServerAlways);
+							await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server);
 						} else
 						{
 							// otherwise just delete the local record
-							await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.LocalOnly);
+							await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
 						}
 						entryInfo.NewState = EditState.LocalDeleted;
 					}
 					else if (serverEntry != null && serverEntry.EditState != EditState.Deleted)
 					{
-                        entryInfo.NewId = (await dataService.UpdateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.ServerAlways)).Id;
+                        entryInfo.NewId = (await dataService.UpdateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server)).Id;
 						entryInfo.NewState = EditState.LocalEdited;
 					} else {
 						// delete the local version so we can create on the server
-						await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.LocalOnly);
+						await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
                         // The server record is gone, so the local copy is recreated there and the
                         // server may hand back a different Id, which the caller picks up through
                         // NewId.
-                        entryInfo.NewId = (await dataService.CreateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.ServerAlways)).Id; // We create a new entry as we do not know the new Id
+                        entryInfo.NewId = (await dataService.CreateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server)).Id; // We create a new entry as we do not know the new Id
 						entryInfo.NewState = EditState.LocalCreated;
 					}
 				}

@@ -149,7 +149,7 @@ namespace JalvaTro.Core.ViewModels
             try
             {
                 deltaUserDialogService.ShowLoading();
-                var structureNodes = await this.StructureNodeService.GetStructureNodesAsync(Project.Id, RequiredDataSource.LocalOrOnlineIfRequired);
+                var structureNodes = await this.StructureNodeService.GetStructureNodesAsync(Project.Id, RequiredDataSource.LocalFirst);
 
                 StructureNodes = new MvvmCross.ViewModels.MvxObservableCollection<StructureNode>(structureNodes);
                 // The tree is built from the same collection, so both views hold the same

@@ -173,7 +173,7 @@ namespace JalvaTro.Core.ViewModels
                             {
                                 // Deletes from local data only, and publishes the update message
                                 // only when the service reports success.
-                                if (await weatherService.DeleteWeatherHeader(WeatherHeader, this.Section, SelectedDay.Date, RequiredDataSource.LocalOnly))
+                                if (await weatherService.DeleteWeatherHeader(WeatherHeader, this.Section, SelectedDay.Date, RequiredDataSource.Local))
                                     MvxMessenger.Publish(new DeltaDataUpdatedMessage(this, DeltaDataUpdatedMessage.DataDeleted));
                             }
                             catch (NotConnectedException)

@@ -113,7 +113,7 @@ namespace JalvaTro.Core.ViewModels
         {
             try
             {
-                return await workService.GetWorkHeaderAsync(section, date, RequiredDataSource.ServerOnly);
+                return await workService.GetWorkHeaderAsync(section, date, RequiredDataSource.Server);
             }
             catch (NotFoundException)
             {
@@ -249,7 +249,7 @@ namespace JalvaTro.Core.ViewModels
                                             // before the entry is fetched again from the server.
                                             if (syncResult.EntrySyncResultInfos[0].NewId.HasValue)
                                                 entry.Id = syncResult.EntrySyncResultInfos[0].NewId.Value;
-                                            entry = await workService.GetEntryAsync(entry, Section, SelectedDay.Date, RequiredDataSource.ServerOnly);
+                                            entry = await workService.GetEntryAsync(entry, Section, SelectedDay.Date, RequiredDataSource.Server);
                                             _WorkHeader.WorkEntries[index] = entry;
                                         }
                                     }
@@ -315,7 +315,7 @@ namespace JalvaTro.Core.ViewModels
             }
             // The server delete runs first; the entry is removed from both local lists only after
             // it succeeds, so a failure leaves them unchanged.
-            await workService.DeleteEntryAsync(Section, entry.Header.Date, entry, RequiredDataSource.ServerOnly);
+            await workService.DeleteEntryAsync(Section, entry.Header.Date, entry, RequiredDataSource.Server);
             MappedEntryList.Remove(MappedEntryList.Where(x => x.Id == entry.Id).First());
             WorkHeader.WorkEntries.Remove(WorkHeader.WorkEntries.Where(x => x.Id == entry.Id).First());
             return true;
@@ -361,7 +361,7 @@ namespace JalvaTro.Core.ViewModels
                 // server, which needs at least one entry; this always returns false.
                 WorkEntry entry = WorkHeader.WorkEntries[0];
                 entry.Contractor = "Server";
-                await workService.UpdateEntryAsync(Section, SelectedDay, entry, RequiredDataSource.LocalThenServer, true);
+                await workService.UpdateEntryAsync(Section, SelectedDay, entry, RequiredDataSource.ServerFirst, true);
             }
             return false;
         }

@@ -614,7 +614,7 @@ namespace JalvaTro.Core.ViewModels
 
             // Structure nodes for autocomplete are fetched from the API on every Initialize.
             var nodes = await structureNodeService.GetStructureNodesAsync(jalvaTroState.Project.Id,
-                                                                          RequiredDataSource.Api);
+                                                                          RequiredDataSource.Server);
             AutoCompleteStructureNodesList = new ObservableCollection<StructureNode>(nodes);
 
             // When the location field is Required, a GPS fix is requested at once, unless a stored
@@ -744,7 +744,7 @@ namespace JalvaTro.Core.ViewModels
             {
                 _Entry.Drawing = await drawingService.GetDrawingAsync(jalvaTroState.Project.Id,
                                                                       _Entry.DrawingId.Value,
-                                                                      RequiredDataSource.LocalDatabase);
+                                                                      RequiredDataSource.Local);
                 await GetDrawingPreview();
             }
         }
@@ -848,7 +848,7 @@ namespace JalvaTro.Core.ViewModels
             entry = await workService.CreateEntryAsync(Section,
                                                        ParentDailyLogViewModel.JalvaTroState.Date,
                                                        entry,
-                                                       RequiredDataSource.Api,
+                                                       RequiredDataSource.Server,
                                                        jalvaTroState.Project.RequireClientTime);
 
             return entry;
@@ -861,7 +861,7 @@ namespace JalvaTro.Core.ViewModels
             entry = await workService.UpdateEntryAsync(Section,
                                                        ParentDailyLogViewModel.JalvaTroState.Date,
                                                        entry,
-                                                       RequiredDataSource.Api,
+                                                       RequiredDataSource.Server,
                                                        false);
 
             return entry;
@@ -988,7 +988,7 @@ namespace JalvaTro.Core.ViewModels
                         // Parents are read from the local database, not the API.
                         node = await this.structureNodeService.GetStructureNodeAsync(jalvaTroState.Project.Id,
                                                                                  (int)node.ParentId,
-                                                                                 RequiredDataSource.LocalDatabase);
+                                                                                 RequiredDataSource.Local);
                     }
                     else
                         break;
@@ -1664,7 +1664,7 @@ namespace JalvaTro.Core.ViewModels
                     if(_Entry.Drawing == null)
                         _Entry.Drawing = await drawingService.GetDrawingAsync(jalvaTroState.Project.Id,
                                                                               _Entry.DrawingId.Value,
-                                                                              RequiredDataSource.LocalDatabase);
+                                                                              RequiredDataSource.Local);
 
                     // Marks are stored in drawing units, but the viewer takes a position relative
                     // to the drawing size. A mark at Left 300 and Top 200 on a 1200 x 800 drawing

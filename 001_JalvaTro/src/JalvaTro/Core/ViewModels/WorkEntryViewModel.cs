@@ -206,7 +206,7 @@ namespace JalvaTro.Core.ViewModels
             // null.
             if (entryInfo.ErrorType == SyncErrorType.ServerEntryChanged)
             {
-                serverEntry = await dataService.GetEntryAsync(new WorkEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.ServerOnly);
+                serverEntry = await dataService.GetEntryAsync(new WorkEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.Server);
                 mappedEntryList.Add(mappedEntryList.Map(new WorkEntryViewItem(), serverEntry, entryInfo.Section, null));
             }
             else if (entryInfo.ErrorType == SyncErrorType.ServerEntryDeleted)
@@ -216,7 +216,7 @@ namespace JalvaTro.Core.ViewModels
                 this.serverEntry = new WorkEntry() { Id = 0, EditState = EditState.Delete, Description = GetResourceString("sync_EntryIsDeletedOnServer") };
                 mappedEntryList.Add(mappedEntryList.Map(new WorkEntryViewItem(), serverEntry, entryInfo.Section, null));
             }
-            localEntry = await dataService.GetEntryAsync(new WorkEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.LocalOnly);
+            localEntry = await dataService.GetEntryAsync(new WorkEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.Local);
             mappedEntryList.Add(mappedEntryList.Map(new WorkEntryViewItem(), localEntry, entryInfo.Section, null));
             this.MappedEntryList = mappedEntryList;
    
@@ -241,7 +241,7 @@ namespace JalvaTro.Core.ViewModels
                 else if (item.EditState == EditState.Delete)
                 {
                     // The user accepted the server deletion, so only the local copy is removed.
-                    await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.LocalOnly);
+                    await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
                     entryInfo.NewState = EditState.Add;
                 }
                 else if (localEntry.EditState == EditState.Add)
@@ -249,9 +249,9 @@ namespace JalvaTro.Core.ViewModels
                     // A locally added entry that the server already knows is removed there;
                     // otherwise it is removed only locally.
                     if (serverEntry != null)
-                        await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.ServerOnly);
+                        await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server);
                     else
-                        await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.LocalOnly);
+                        await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
                     entryInfo.NewState = EditState.Add;
                 }
                 else
@@ -260,14 +260,14 @@ namespace JalvaTro.Core.ViewModels
                     // delete locally and recreate on the server, which assigns a new Id.
                     if (serverEntry != null && serverEntry.EditState != EditState.Delete)
                     {
-                        var newEntry = await dataService.UpdateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.ServerOnly, false);
+                        var newEntry = await dataService.UpdateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server, false);
                         entryInfo.NewId = newEntry.Id;
                         entryInfo.NewState = EditState.Update;
                     }
                     else
                     {
-                        await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.LocalOnly);
-                        var newRecord = await dataService.CreateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.ServerOnly, false);
+                        await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
+                        var newRecord = await dataService.CreateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server, false);
                         entryInfo.NewId = newRecord.Id;
                         entryInfo.NewState = EditState.Create;
                     }

@@ -30,7 +30,7 @@ namespace GalroVan.Core.Services.Implementations
         }
 
         public async Task<DiaryDocumentsModel> GetDiaryDocumentsAsync(Diary diary, DocumentType? documentType, CancellationToken cancellationToken, 
-                                                       RequiredDataSource requiredServerData = RequiredDataSource.RequiredCacheFirst)
+                                                       RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             // CanCreate defaults to false, so results read from the cache never allow creating
             // documents.
@@ -43,7 +43,7 @@ namespace GalroVan.Core.Services.Implementations
             {
                 // Online-only refresh: it fails fast when offline and then replaces the cached
                 // documents for this diary.
-                case RequiredDataSource.RequiredServerFirst:
+                case RequiredDataSource.Server:
                     if (!ConnectivityService.IsConnected())
                         throw new NotConnectedException();
 
@@ -58,12 +58,12 @@ namespace GalroVan.Core.Services.Implementations
                     break;
                 // Despite the name, this branch reads only from the offline cache and never calls
                 // the server.
-                case RequiredDataSource.RequiredServerOnly:
+                case RequiredDataSource.Local:
                     result.Items = await offlineService.GetDiaryDocumentsAsync(diary, documentType);
                     break;
                 // Reads from the cache and goes to the server only when the cache read throws. An
                 // empty cache result does not trigger a server call.
-                case RequiredDataSource.OptionalServerSecond:
+                case RequiredDataSource.LocalFirst:
                     try
                     {
                         result.Items = await offlineService.GetDiaryDocumentsAsync(diary, documentType);
@@ -79,7 +79,7 @@ namespace GalroVan.Core.Services.Implementations
                     break;
                 // Despite the name, this branch prefers the server when connected, refreshes the
                 // cache, and falls back to the cache only when offline.
-                case RequiredDataSource.RequiredCacheFirst:
+                case RequiredDataSource.ServerFirst:
                     if (ConnectivityService.IsConnected())
                     {
                         result = await apiService.GetDiaryDocumentsAsync(diary, documentType, cancellationToken);

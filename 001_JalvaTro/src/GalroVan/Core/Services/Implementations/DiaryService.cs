@@ -51,13 +51,13 @@ namespace GalroVan.Core.Services.Implementations
         /// is the one the offline store gives back, not the raw server list.
         /// </summary>
         public async Task<List<AuthorizedPerson>> GetAuthorizedPeopleAsync(Diary diary, 
-            RequiredDataSource requiredServerData = RequiredDataSource.ServerOrOffline
+            RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst
         ) {
             List<AuthorizedPerson> result = null;
 
 
             switch (requiredServerData) {
-                case RequiredDataSource.ServerThenOffline:
+                case RequiredDataSource.Server:
                     if (!ConnectivityService.IsConnected()) {
                         throw new NotConnectedException();
                     }
@@ -65,30 +65,30 @@ namespace GalroVan.Core.Services.Implementations
                     result = await diaryApiService.GetAuthorizedPersonsAsync(diary);
                     // Pictures must be filled in before the list is stored, so they are saved
                     // offline together with the people.
-                    await GetAuthorizedPeoplePictures(result, RequiredDataSource.ServerOrCachedServer);
+                    await GetAuthorizedPeoplePictures(result, RequiredDataSource.LocalFirst);
                     result = await diaryOfflineService.StoreAuthorizedPeopleAsync(result);
                     break;
 
-                case RequiredDataSource.Offline:
+                case RequiredDataSource.Local:
                     result = await diaryOfflineService.GetAuthorizedPeopleAsync(diary);
                     break;
 
-                case RequiredDataSource.OfflineThenServer:
+                case RequiredDataSource.LocalFirst:
                     try {
                         result = await diaryOfflineService.GetAuthorizedPeopleAsync(diary);
                     }
                     catch {
                         result = await diaryApiService.GetAuthorizedPersonsAsync(diary);
-                        await GetAuthorizedPeoplePictures(result, RequiredDataSource.ServerOrCachedServer);
+                        await GetAuthorizedPeoplePictures(result, RequiredDataSource.LocalFirst);
                         result = await diaryOfflineService.StoreAuthorizedPeopleAsync(result);
                     }
 
                     break;
 
-                case RequiredDataSource.ServerOrOffline:
+                case RequiredDataSource.ServerFirst:
                     if (ConnectivityService.IsConnected()) {
                         result = await diaryApiService.GetAuthorizedPersonsAsync(diary);
-                        await GetAuthorizedPeoplePictures(result, RequiredDataSource.ServerOrCachedServer);
+                        await GetAuthorizedPeoplePictures(result, RequiredDataSource.LocalFirst);
                         result = await diaryOfflineService.StoreAuthorizedPeopleAsync(result);
                     }
                     else {
@@ -106,11 +106,11 @@ namespace GalroVan.Core.Services.Implementations
         /// stored offline and the stored copy is returned.
         /// </summary>
         public async Task<List<Diary>> GetDiariesAsync(Project project, 
-            RequiredDataSource requiredServerData = RequiredDataSource.ServerOrOffline
+            RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst
         ) {
             List<Diary> result = null;
             switch (requiredServerData) {
-                case RequiredDataSource.ServerThenOffline:
+                case RequiredDataSource.Server:
                     if (!ConnectivityService.IsConnected()) {
                         throw new NotConnectedException();
                     }
@@ -118,10 +118,10 @@ namespace GalroVan.Core.Services.Implementations
                     result = await diaryOfflineService.StoreDiariesAsync(result);
 
                     break;
-                case RequiredDataSource.Offline:
+                case RequiredDataSource.Local:
                     result = await diaryOfflineService.GetDiariesAsync(project);
                     break;
-                case RequiredDataSource.OfflineThenServer:
+                case RequiredDataSource.LocalFirst:
                     try {
                         result = await diaryOfflineService.GetDiariesAsync(project);
                     }
@@ -131,7 +131,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
 
                     break;
-                case RequiredDataSource.ServerOrOffline:
+                case RequiredDataSource.ServerFirst:
                     if (ConnectivityService.IsConnected()) {
                         result = await diaryApiService.GetDiariesAsync(project);
                         result = await diaryOfflineService.StoreDiariesAsync(result);
@@ -147,11 +147,11 @@ namespace GalroVan.Core.Services.Implementations
         }
 
         public async Task<Diary> GetDiaryAsync(int projectId, int id, 
-            RequiredDataSource requiredServerData = RequiredDataSource.ServerOrOffline
+            RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst
         ) {
             Diary result = null;
             switch (requiredServerData) {
-                case RequiredDataSource.ServerThenOffline:
+                case RequiredDataSource.Server:
                     if (!ConnectivityService.IsConnected()) {
                         throw new NotConnectedException();
                     }
@@ -160,13 +160,13 @@ namespace GalroVan.Core.Services.Implementations
                     result = await diaryOfflineService.StoreDiaryAsync(result);
                     break;
                 
-                case RequiredDataSource.Offline:
+                case RequiredDataSource.Local:
                     result = await diaryOfflineService.GetDiaryAsync(id);
                     break;
                 
                 // Unlike the other lookups, a diary that falls back to the server here is not
                 // stored offline.
-                case RequiredDataSource.OfflineThenServer:
+                case RequiredDataSource.LocalFirst:
                     try {
                         result = await diaryOfflineService.GetDiaryAsync(id);
                     }
@@ -175,7 +175,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     break;
                 
-                case RequiredDataSource.ServerOrOffline:
+                case RequiredDataSource.ServerFirst:
                     if (ConnectivityService.IsConnected()) {
                         result = await diaryApiService.GetDiaryAsync(projectId, id);
                         result = await diaryOfflineService.StoreDiaryAsync(result);
@@ -197,7 +197,7 @@ namespace GalroVan.Core.Services.Implementations
         public async Task<Day> GetDiaryDayAsync(
             Diary diary,
             DateTime date,
-            RequiredDataSource requiredServerData = RequiredDataSource.ServerOrOffline,
+            RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst,
             bool refreshLocalData = false,
             bool generateOfflineDay = false
         ) {
@@ -238,13 +238,13 @@ namespace GalroVan.Core.Services.Implementations
             Diary diary,
             DateTime fromDate,
             DateTime toDate,
-            RequiredDataSource requiredServerData = RequiredDataSource.ServerOrOffline,
+            RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst,
             bool refreshLocalData = false
         ) {
             List<Day> result = null;
 
             switch (requiredServerData) {
-                case RequiredDataSource.ServerThenOffline:
+                case RequiredDataSource.Server:
                     if (!ConnectivityService.IsConnected()) {
                         throw new NotConnectedException();
                     }
@@ -257,13 +257,13 @@ namespace GalroVan.Core.Services.Implementations
                     }
 
                     break;
-                case RequiredDataSource.Offline:
+                case RequiredDataSource.Local:
                     result = await diaryOfflineService.GetDiaryDaysAsync(diary, fromDate, toDate);
 
                     break;
                 // Any failure of the offline read falls back to the server, not only the case
                 // where the data is missing.
-                case RequiredDataSource.OfflineThenServer:
+                case RequiredDataSource.LocalFirst:
                     try {
                         result = await diaryOfflineService.GetDiaryDaysAsync(diary, fromDate, toDate);
                     }
@@ -278,7 +278,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
 
                     break;
-                case RequiredDataSource.ServerOrOffline:
+                case RequiredDataSource.ServerFirst:
                     if (ConnectivityService.IsConnected()) {
                         result = await diaryApiService.GetDiaryDaysAsync(diary.ProjectId, diary.Id, fromDate, toDate,
                             true);
@@ -400,7 +400,7 @@ namespace GalroVan.Core.Services.Implementations
         /// </summary>
         public async Task SetDiaryDayNotes(Diary diary, DateTime date, string publicNote, string privateNote) {
             if (!ConnectivityService.IsConnected()) {
-                var day = await GetDiaryDayAsync(diary, date, RequiredDataSource.Offline, false, true);
+                var day = await GetDiaryDayAsync(diary, date, RequiredDataSource.Local, false, true);
                 day.PublicNote = publicNote;
                 day.PrivateNote = privateNote;
                 day.EditState = EditState.TemporalTimestampEditedOffline;
@@ -415,7 +415,7 @@ namespace GalroVan.Core.Services.Implementations
         /// that read throws.
         /// </summary>
         private async Task GetAuthorizedPeoplePictures(IList<AuthorizedPerson> authorizedPeople,
-            RequiredDataSource requiredDataSource = RequiredDataSource.ServerOrCachedServer
+            RequiredDataSource requiredDataSource = RequiredDataSource.LocalFirst
         ) {
             foreach (var authorizedPersonItem in authorizedPeople) {
                 if (authorizedPersonItem.PictureData == null || authorizedPersonItem.PictureData.Length == 0 || requiredDataSource == RequiredDataSource.Server
@@ -431,7 +431,7 @@ namespace GalroVan.Core.Services.Implementations
                                 await diaryApiService.GetAuthorizedPersonPictureDataAsync(authorizedPersonItem);
                             break;
 
-                        case RequiredDataSource.ServerOrOffline:
+                        case RequiredDataSource.ServerFirst:
                             if (ConnectivityService.IsConnected()) {
                                 authorizedPersonItem.PictureData =
                                     await diaryApiService.GetAuthorizedPersonPictureDataAsync(authorizedPersonItem);
@@ -444,7 +444,7 @@ namespace GalroVan.Core.Services.Implementations
 
                             break;
 
-                        case RequiredDataSource.ServerOrCachedServer:
+                        case RequiredDataSource.LocalFirst:
                             var loaded = false;
                             try {
                                 authorizedPersonItem.PictureData =
@@ -466,7 +466,7 @@ namespace GalroVan.Core.Services.Implementations
 
                             break;
 
-                        case RequiredDataSource.Offline:
+                        case RequiredDataSource.Local:
                             authorizedPersonItem.PictureData =
                                 await diaryOfflineService.GetAuthorizedPersonPictureDataAsync(authorizedPersonItem);
                             break;
@@ -497,7 +497,7 @@ namespace GalroVan.Core.Services.Implementations
             {
                 //get server diary entity
                 var serverDay = await GetDiaryDayAsync(diary, date, RequiredDataSource.Server, false);
-                var localDay = await GetDiaryDayAsync(diary, date, RequiredDataSource.Offline, false);
+                var localDay = await GetDiaryDayAsync(diary, date, RequiredDataSource.Local, false);
 
                 //compare public and private notes:
                 if (!string.Equals(serverDay.PrivateNote, localDay.PrivateNote)
@@ -535,12 +535,12 @@ namespace GalroVan.Core.Services.Implementations
                     await SetDiaryDayNotes(diary, date, serverDay.PublicNote, serverDay.PrivateNote);
                 }
                 //reload the day from server
-                return await GetDiaryDayAsync(diary, date, RequiredDataSource.ServerOrOffline, true, false);
+                return await GetDiaryDayAsync(diary, date, RequiredDataSource.ServerFirst, true, false);
             }
             catch (Exception e) when (e is NotConnectedException)
             {
                 //try return the offline day
-                return await GetDiaryDayAsync(diary, date, RequiredDataSource.Offline, false, false);
+                return await GetDiaryDayAsync(diary, date, RequiredDataSource.Local, false, false);
             }
         }
     }

@@ -33,25 +33,25 @@ namespace GalroVan.Core.Services.Implementations
         /// server only when the offline read throws, so a null local result is returned as is.
         /// Server results are stored offline before returning.
         /// </summary>
-        public async Task<Drawing> GetDrawingAsync(int projectId, int drawingId, RequiredDataSource requiredServerData = RequiredDataSource.AnyDataSource)
+        public async Task<Drawing> GetDrawingAsync(int projectId, int drawingId, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             Drawing drawing = null;
 
             // An enum value not covered by a case leaves the result null.
             switch (requiredServerData)
             {
-                case RequiredDataSource.RemoteData:
+                case RequiredDataSource.Server:
                     if (!ConnectivityService.IsConnected())
                         throw new NotConnectedException();
                     drawing = await DrawingApiService.GetDrawingAsync(projectId, drawingId);
                     await DrawingOfflineService.StoreDrawingAsync(drawing);
                     break;
 
-                case RequiredDataSource.LocalData:
+                case RequiredDataSource.Local:
                     drawing = await DrawingOfflineService.GetDrawingAsync(projectId, drawingId);
                     break;
 
-                case RequiredDataSource.PreferLocalData:
+                case RequiredDataSource.LocalFirst:
                     try
                     {
                         drawing = await DrawingOfflineService.GetDrawingAsync(projectId, drawingId);
@@ -63,7 +63,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     break;
 
-                case RequiredDataSource.AnyDataSource:
+                case RequiredDataSource.ServerFirst:
                     if (ConnectivityService.IsConnected())
                     {
                         drawing = await DrawingApiService.GetDrawingAsync(projectId, drawingId);
@@ -82,24 +82,24 @@ namespace GalroVan.Core.Services.Implementations
         /// Previews fetched here are never written to the offline store; only the AnyDataSource
         /// branch copies the bytes onto drawing.PreviewData.
         /// </summary>
-        public async Task<Byte[]> GetDrawingmarkspreviewPrewiewAsync(Drawing drawing, IDrawingMark[] marks, RequiredDataSource requiredServerData = RequiredDataSource.AnyDataSource)
+        public async Task<Byte[]> GetDrawingmarkspreviewPrewiewAsync(Drawing drawing, IDrawingMark[] marks, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             Byte[] data = null;
             switch (requiredServerData)
             {
-                case RequiredDataSource.RemoteData:
+                case RequiredDataSource.Server:
                     if (!ConnectivityService.IsConnected())
                         throw new NotConnectedException();
                     data = await DrawingApiService.GetDrawingmarkspreviewPrewiewAsync(drawing, marks);
                     break;
 
-                case RequiredDataSource.LocalData:
+                case RequiredDataSource.Local:
                     data = await DrawingOfflineService.GetDrawingmarkspreviewPrewiewAsync(drawing, marks);
                     break;
 
                 // Unlike the id-based overload, a null offline result does not trigger the server
                 // fallback here.
-                case RequiredDataSource.PreferLocalData:
+                case RequiredDataSource.LocalFirst:
                     try
                     {
                         data = await DrawingOfflineService.GetDrawingmarkspreviewPrewiewAsync(drawing, marks);
@@ -110,7 +110,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     break;
 
-                case RequiredDataSource.AnyDataSource:
+                case RequiredDataSource.ServerFirst:
                     if (ConnectivityService.IsConnected())
                     {
                         data = await DrawingApiService.GetDrawingmarkspreviewPrewiewAsync(drawing, marks);
@@ -129,22 +129,22 @@ namespace GalroVan.Core.Services.Implementations
         /// Id-based variant of the marked preview read; the preview bytes are not written to the
         /// offline store in any branch.
         /// </summary>
-        public async Task<Byte[]> GetDrawingmarkspreviewPrewiewAsync(int projectId, int drawingId, IDrawingMark[] marks, RequiredDataSource requiredServerData = RequiredDataSource.AnyDataSource)
+        public async Task<Byte[]> GetDrawingmarkspreviewPrewiewAsync(int projectId, int drawingId, IDrawingMark[] marks, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             Byte[] data = null;
             switch (requiredServerData)
             {
-                case RequiredDataSource.RemoteData:
+                case RequiredDataSource.Server:
                     if (!ConnectivityService.IsConnected())
                         throw new NotConnectedException();
                     data = await DrawingApiService.GetDrawingmarkspreviewPrewiewAsync(projectId, drawingId, marks);
                     break;
 
-                case RequiredDataSource.LocalData:
+                case RequiredDataSource.Local:
                     data = await DrawingOfflineService.GetDrawingmarkspreviewPrewiewAsync(projectId, drawingId, marks);
                     break;
 
-                case RequiredDataSource.PreferLocalData:
+                case RequiredDataSource.LocalFirst:
                     try
                     {
                         data = await DrawingOfflineService.GetDrawingmarkspreviewPrewiewAsync(projectId, drawingId, marks);
@@ -158,7 +158,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     break;
 
-                case RequiredDataSource.AnyDataSource:
+                case RequiredDataSource.ServerFirst:
                     if (ConnectivityService.IsConnected())
                     {
                         // Only NotConnectedException drops back to the offline copy; any other
@@ -190,23 +190,23 @@ namespace GalroVan.Core.Services.Implementations
         /// Server previews are stored offline in every server branch, so later LocalData and
         /// PreferLocalData reads can be answered without connectivity.
         /// </summary>
-        public async Task<Byte[]> GetDrawingPrewiewAsync(int projectId, int drawingId, RequiredDataSource requiredServerData = RequiredDataSource.AnyDataSource)
+        public async Task<Byte[]> GetDrawingPrewiewAsync(int projectId, int drawingId, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             Byte[] data = null;
             switch (requiredServerData)
             {
-                case RequiredDataSource.RemoteData:
+                case RequiredDataSource.Server:
                     if (!ConnectivityService.IsConnected())
                         throw new NotConnectedException();
                     data = await DrawingApiService.GetDrawingPrewiewAsync(projectId, drawingId);
                     await this.DrawingOfflineService.StoreDrawingPreviewAsync(projectId, drawingId, data);
                     break;
 
-                case RequiredDataSource.LocalData:
+                case RequiredDataSource.Local:
                     data = await DrawingOfflineService.GetDrawingPrewiewAsync(projectId, drawingId);
                     break;
 
-                case RequiredDataSource.PreferLocalData:
+                case RequiredDataSource.LocalFirst:
                     try
                     {
                         data = await DrawingOfflineService.GetDrawingPrewiewAsync(projectId, drawingId);
@@ -218,7 +218,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     break;
 
-                case RequiredDataSource.AnyDataSource:
+                case RequiredDataSource.ServerFirst:
                     if (ConnectivityService.IsConnected())
                     {
                         // A connection lost between the connectivity check and the request
@@ -246,7 +246,7 @@ namespace GalroVan.Core.Services.Implementations
         /// Assigns the caller's Project instance to every returned item; the cast requires each
         /// DrawingListViewModel to be a Drawing at runtime.
         /// </summary>
-        public async Task<List<DrawingListViewModel>> GetDrawingsAsync(Project project, RequiredDataSource requiredServerData = RequiredDataSource.AnyDataSource, int? structureNodeId = null)
+        public async Task<List<DrawingListViewModel>> GetDrawingsAsync(Project project, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst, int? structureNodeId = null)
         {
             List<DrawingListViewModel> drawings = await GetDrawingsAsync(project.Id, requiredServerData, structureNodeId);
             if (drawings != null)
@@ -263,12 +263,12 @@ namespace GalroVan.Core.Services.Implementations
         /// structureNodeId filters only server requests; offline reads return all drawings of the
         /// project regardless of it.
         /// </summary>
-        public async Task<List<DrawingListViewModel>> GetDrawingsAsync(int projectId, RequiredDataSource requiredServerData = RequiredDataSource.AnyDataSource, int? structureNodeId = null)
+        public async Task<List<DrawingListViewModel>> GetDrawingsAsync(int projectId, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst, int? structureNodeId = null)
         {
             List<DrawingListViewModel> drawings = null;
             switch (requiredServerData)
             {
-                case RequiredDataSource.RemoteData:
+                case RequiredDataSource.Server:
                     if (!ConnectivityService.IsConnected())
                         throw new NotConnectedException();
                     drawings = await DrawingApiService.GetDrawingsAsync(projectId, structureNodeId);
@@ -280,11 +280,11 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     break;
 
-                case RequiredDataSource.LocalData:
+                case RequiredDataSource.Local:
                     drawings = await DrawingOfflineService.GetDrawingsAsync(projectId);
                     break;
 
-                case RequiredDataSource.PreferLocalData:
+                case RequiredDataSource.LocalFirst:
                     try
                     {
                         drawings = await DrawingOfflineService.GetDrawingsAsync(projectId);
@@ -299,7 +299,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     break;
 
-                case RequiredDataSource.AnyDataSource:
+                case RequiredDataSource.ServerFirst:
                     if (ConnectivityService.IsConnected())
                     {
                         drawings = await DrawingApiService.GetDrawingsAsync(projectId, structureNodeId);
@@ -322,12 +322,12 @@ namespace GalroVan.Core.Services.Implementations
         /// store whenever present. Offline tiles are keyed by drawing id and index only, without
         /// the project id.
         /// </summary>
-        public async Task<Byte[]> GetDrawingTileAsync(int projectId, int drawingId, int index, RequiredDataSource requiredServerData = RequiredDataSource.PreferLocalData)
+        public async Task<Byte[]> GetDrawingTileAsync(int projectId, int drawingId, int index, RequiredDataSource requiredServerData = RequiredDataSource.LocalFirst)
         {
             Byte[] data = null;
             switch (requiredServerData)
             {
-                case RequiredDataSource.RemoteData:
+                case RequiredDataSource.Server:
                     if (!ConnectivityService.IsConnected())
                         throw new NotConnectedException();
                     // RemoteData tiles are not cached, unlike the PreferLocalData and
@@ -335,11 +335,11 @@ namespace GalroVan.Core.Services.Implementations
                     data = await DrawingApiService.GetDrawingTileAsync(projectId, drawingId, index);
                     break;
 
-                case RequiredDataSource.LocalData:
+                case RequiredDataSource.Local:
                     data = await DrawingOfflineService.GetDrawingTileAsync(drawingId, index);
                     break;
 
-                case RequiredDataSource.PreferLocalData:
+                case RequiredDataSource.LocalFirst:
                     try
                     {
                         data = await DrawingOfflineService.GetDrawingTileAsync(drawingId, index);
@@ -351,7 +351,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     break;
 
-                case RequiredDataSource.AnyDataSource:
+                case RequiredDataSource.ServerFirst:
                     if (ConnectivityService.IsConnected())
                     {
                         data = await DrawingApiService.GetDrawingTileAsync(projectId, drawingId, index);
@@ -378,7 +378,7 @@ namespace GalroVan.Core.Services.Implementations
             {
                 for (int i = 0; i < drawing.TilesCount; i++)
                 {
-                    var tile = await GetDrawingTileAsync(drawing.ProjectId, drawing.Id, i, RequiredDataSource.LocalData);
+                    var tile = await GetDrawingTileAsync(drawing.ProjectId, drawing.Id, i, RequiredDataSource.Local);
                     if (tile == null || tile.Length == 0)
                     {
                         res = false;

@@ -37,13 +37,13 @@ namespace GalroVan.Core.Services.Implementations
         /// EntryAttachmentPreview on the attachment; server results are persisted with the
         /// attachment.
         /// </summary>
-        public async Task<Byte[]> GetAttachmentPrewiewAsync(EntryAttachment attachment, RequiredDataSource requiredServerData = RequiredDataSource.AnyDataSource)
+        public async Task<Byte[]> GetAttachmentPrewiewAsync(EntryAttachment attachment, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             Byte[] data = null;
 
             switch (requiredServerData)
             {
-                case RequiredDataSource.RemoteData:
+                case RequiredDataSource.Server:
                     if (!connectivityService.IsConnected())
                         throw new NotConnectedException();
 
@@ -52,12 +52,12 @@ namespace GalroVan.Core.Services.Implementations
                     await EntryAttachmentOfflineService.StoreEntryAttachment(attachment);
                     break;
 
-                case RequiredDataSource.LocalData:
+                case RequiredDataSource.Local:
                     data = await EntryAttachmentOfflineService.GetAttachmentPrewiewAsync(attachment);
                     attachment.Preview = new EntryAttachmentPreview(attachment) { Data = data };
                     break;
 
-                case RequiredDataSource.PreferLocalData:
+                case RequiredDataSource.LocalFirst:
                     try
                     {
                         data = await EntryAttachmentOfflineService.GetAttachmentPrewiewAsync(attachment);
@@ -71,7 +71,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     break;
 
-                case RequiredDataSource.AnyDataSource:
+                case RequiredDataSource.ServerFirst:
                     if (connectivityService.IsConnected())
                     {
                         data = await EntryAttachmentApiService.GetAttachmentPrewiewAsync(attachment);
@@ -87,7 +87,7 @@ namespace GalroVan.Core.Services.Implementations
             return data;
         }
 
-        public async Task<Byte[]> GetAttachmentDataAsync(EntryAttachment attachment, RequiredDataSource requiredServerData = RequiredDataSource.AnyDataSource)
+        public async Task<Byte[]> GetAttachmentDataAsync(EntryAttachment attachment, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             return await GetAttachmentDataAsync(attachment, default(CancellationToken), requiredServerData);
         }
@@ -95,13 +95,13 @@ namespace GalroVan.Core.Services.Implementations
         /// <summary>
         /// The cancellation token reaches only server downloads; offline reads ignore it.
         /// </summary>
-        public async Task<Byte[]> GetAttachmentDataAsync(EntryAttachment attachment, CancellationToken cancellationToken, RequiredDataSource requiredServerData = RequiredDataSource.AnyDataSource)
+        public async Task<Byte[]> GetAttachmentDataAsync(EntryAttachment attachment, CancellationToken cancellationToken, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             Byte[] data = null;
 
             switch (requiredServerData)
             {
-                case RequiredDataSource.RemoteData:
+                case RequiredDataSource.Server:
                     if (!connectivityService.IsConnected())
                         throw new NotConnectedException();
 
@@ -110,12 +110,12 @@ namespace GalroVan.Core.Services.Implementations
                     await EntryAttachmentOfflineService.StoreEntryAttachment(attachment);
                     break;
 
-                case RequiredDataSource.LocalData:
+                case RequiredDataSource.Local:
                     data = await EntryAttachmentOfflineService.GetAttachmentDataAsync(attachment);
                     attachment.Data = data;
                     break;
 
-                case RequiredDataSource.PreferLocalData:
+                case RequiredDataSource.LocalFirst:
                     try
                     {
                         data = await EntryAttachmentOfflineService.GetAttachmentDataAsync(attachment);
@@ -141,7 +141,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     break;
 
-                case RequiredDataSource.AnyDataSource:
+                case RequiredDataSource.ServerFirst:
                     if (connectivityService.IsConnected())
                     {
                         data = await EntryAttachmentApiService.GetAttachmentDataAsync(attachment, cancellationToken);
@@ -162,7 +162,7 @@ namespace GalroVan.Core.Services.Implementations
         /// Returns the attachment's id after storing; a server upload replaces the local id with
         /// the server-assigned one.
         /// </summary>
-        public async Task<Int32> PostAttachmentAsync(EntryAttachment attachment, RequiredDataSource requiredServerData = RequiredDataSource.AnyDataSource)
+        public async Task<Int32> PostAttachmentAsync(EntryAttachment attachment, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             // An attachment without data is removed from the offline store before the exception,
             // so it is not kept as a pending upload.
@@ -176,12 +176,12 @@ namespace GalroVan.Core.Services.Implementations
             // A negative EntryId marks an entry that exists only locally, so the attachment cannot
             // be uploaded yet and is stored offline whatever source was requested.
             if (attachment.EntryId < 0)
-                requiredServerData = RequiredDataSource.LocalData;
+                requiredServerData = RequiredDataSource.Local;
 
             Int32 id = attachment.Id;
             switch (requiredServerData)
             {
-                case RequiredDataSource.RemoteData:
+                case RequiredDataSource.Server:
                     if (!connectivityService.IsConnected())
                         throw new NotConnectedException();
 
@@ -194,11 +194,11 @@ namespace GalroVan.Core.Services.Implementations
                     await EntryAttachmentOfflineService.StoreEntryAttachment(attachment);
                     break;
 
-                case RequiredDataSource.LocalData:
+                case RequiredDataSource.Local:
                     id = await EntryAttachmentOfflineService.StoreEntryAttachment(attachment);
                     break;
 
-                case RequiredDataSource.PreferLocalData:
+                case RequiredDataSource.LocalFirst:
                     try
                     {
                         id = await EntryAttachmentOfflineService.StoreEntryAttachment(attachment);
@@ -213,7 +213,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     break;
 
-                case RequiredDataSource.AnyDataSource:
+                case RequiredDataSource.ServerFirst:
                     if (connectivityService.IsConnected())
                     {
                         id = await EntryAttachmentApiService.PostAttachmentAsync(attachment);
@@ -235,11 +235,11 @@ namespace GalroVan.Core.Services.Implementations
         /// Offline deletions go through SyncDeleteAttachmentAsync, which is kept apart from the
         /// plain delete used after a server deletion succeeds.
         /// </summary>
-        public async Task DeleteAttachmentAsync(EntryAttachment attachment, RequiredDataSource requiredServerData = RequiredDataSource.AnyDataSource)
+        public async Task DeleteAttachmentAsync(EntryAttachment attachment, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             switch (requiredServerData)
             {
-                case RequiredDataSource.RemoteData:
+                case RequiredDataSource.Server:
                     if (!connectivityService.IsConnected())
                         throw new NotConnectedException();
 
@@ -247,11 +247,11 @@ namespace GalroVan.Core.Services.Implementations
                     await EntryAttachmentOfflineService.DeleteAttachmentAsync(attachment);
                     break;
 
-                case RequiredDataSource.LocalData:
+                case RequiredDataSource.Local:
                     await EntryAttachmentOfflineService.SyncDeleteAttachmentAsync(attachment);
                     break;
 
-                case RequiredDataSource.PreferLocalData:
+                case RequiredDataSource.LocalFirst:
                     try
                     {
                         await EntryAttachmentOfflineService.SyncDeleteAttachmentAsync(attachment);
@@ -263,7 +263,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     break;
 
-                case RequiredDataSource.AnyDataSource:
+                case RequiredDataSource.ServerFirst:
                     if (connectivityService.IsConnected())
                     {
                         try
@@ -305,7 +305,7 @@ namespace GalroVan.Core.Services.Implementations
                         // attached to the right entry.
                         attachment.EntryId = entryId;
                         attachment.Section = section;
-                        attachment.Id = await this.PostAttachmentAsync(attachment, RequiredDataSource.RemoteData);
+                        attachment.Id = await this.PostAttachmentAsync(attachment, RequiredDataSource.Server);
                     }
                     catch (Exception ex)
                     {
@@ -318,7 +318,7 @@ namespace GalroVan.Core.Services.Implementations
                     try
                     {
                         attachment.Section = section;
-                        await this.DeleteAttachmentAsync(attachment, RequiredDataSource.RemoteData);
+                        await this.DeleteAttachmentAsync(attachment, RequiredDataSource.Server);
                     }
                     catch (NotFoundException ex)
                     { }

@@ -45,12 +45,12 @@ namespace GalroVan.Core.Services.Implementations
         /// and its entries are written to the local store, so local data follows the server after
         /// every online read.
         /// </summary>
-        public async Task<LabourHeader> GetHeaderAsync(Section section, System.DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.NoMatter)
+        public async Task<LabourHeader> GetHeaderAsync(Section section, System.DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             LabourHeader result = null;
 
             switch (requiredServerData) {
-                case RequiredDataSource.RequireServerData:
+                case RequiredDataSource.Server:
                     {
                         if (!ConnectivityService.IsConnected()) { throw new NotConnectedException(); }
                         result = await serverApiService.GetLaboursAsync(section, date);
@@ -60,12 +60,12 @@ namespace GalroVan.Core.Services.Implementations
                         await offlineService.StoreHeaderEntriesAsync(result, true);
                         break;
                     }
-                case RequiredDataSource.RequireLocalData:
+                case RequiredDataSource.Local:
                     {
                         result = await offlineService.GetHeaderAsync(section, date, true);
                         break;
                     }
-                case RequiredDataSource.NoMatterPreferLocalData:
+                case RequiredDataSource.LocalFirst:
                     {
                         // Any exception from the local store, not only a missing record, sends the
                         // read to the server. That server result is not written back locally.
@@ -77,7 +77,7 @@ namespace GalroVan.Core.Services.Implementations
                         }
                         break;
                     }
-                case RequiredDataSource.NoMatter:
+                case RequiredDataSource.ServerFirst:
                     {
                         if (ConnectivityService.IsConnected()) {
                             result = await serverApiService.GetLaboursAsync(section, date);
@@ -97,23 +97,23 @@ namespace GalroVan.Core.Services.Implementations
         /// <summary>
         /// Entry reads never write to the local store, unlike header reads.
         /// </summary>
-        public async Task<LabourEntry> GetEntryAsync(LabourEntry entry, Section section, System.DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.NoMatter)
+        public async Task<LabourEntry> GetEntryAsync(LabourEntry entry, Section section, System.DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             LabourEntry result = null;
 
             switch (requiredServerData) {
-                case RequiredDataSource.RequireServerData:
+                case RequiredDataSource.Server:
                     {
                         if (!ConnectivityService.IsConnected()) { throw new NotConnectedException(); }
                         result = await serverApiService.GetEntryAsync(entry, section, date);
                         break;
                     }
-                case RequiredDataSource.RequireLocalData:
+                case RequiredDataSource.Local:
                     {
                         result = await offlineService.GetEntryAsync(entry);
                         break;
                     }
-                case RequiredDataSource.NoMatterPreferLocalData:
+                case RequiredDataSource.LocalFirst:
                     {
                         try {
                             result = await offlineService.GetEntryAsync(entry);
@@ -123,7 +123,7 @@ namespace GalroVan.Core.Services.Implementations
                         }
                         break;
                     }
-                case RequiredDataSource.NoMatter:
+                case RequiredDataSource.ServerFirst:
                     {
                         if (ConnectivityService.IsConnected()) {
                             result = await serverApiService.GetEntryAsync(entry, section, date);
@@ -142,12 +142,12 @@ namespace GalroVan.Core.Services.Implementations
         /// The entry is marked AddedToLocal before branching. Paths that only store it locally keep
         /// that state, so a later sync treats it as an offline creation to push.
         /// </summary>
-        public async Task<LabourEntry> CreateEntryAsync(Section section, System.DateTime date, LabourEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.NoMatter)
+        public async Task<LabourEntry> CreateEntryAsync(Section section, System.DateTime date, LabourEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             entry.EditState = EditState.AddedToLocal;
 
             switch (requiredServerData) {
-                case RequiredDataSource.RequireServerData:
+                case RequiredDataSource.Server:
                     {
                         if (!ConnectivityService.IsConnected()) { throw new NotConnectedException(); }
                         // The server assigns the real id. A negative local id marks an entry that
@@ -159,7 +159,7 @@ namespace GalroVan.Core.Services.Implementations
                         // entry that is no longer AddedToLocal.
                         entry.EditState = EditState.Unknown;
                         if (entry.Id < 0) {
-                            await DeleteEntryAsync(section, date, entry, RequiredDataSource.RequireLocalData,false);
+                            await DeleteEntryAsync(section, date, entry, RequiredDataSource.Local,false);
                         }
                         entry.Id = newId;
                         // The entry is reloaded from the server to pick up server-set fields such
@@ -170,12 +170,12 @@ namespace GalroVan.Core.Services.Implementations
                         await offlineService.StoreEntryAsync(entry);
                         break;
                     }
-                case RequiredDataSource.RequireLocalData:
+                case RequiredDataSource.Local:
                     {
                         await offlineService.StoreEntryAsync(entry);
                         break;
                     }
-                case RequiredDataSource.NoMatterPreferLocalData:
+                case RequiredDataSource.LocalFirst:
                     {
                         // Only a failed local store sends the create to the server. A successful
                         // local store leaves the entry AddedToLocal for a later sync.
@@ -186,7 +186,7 @@ namespace GalroVan.Core.Services.Implementations
                             var newId = await serverApiService.PostCreateEntryAsync(section, date, entry);
                             entry.EditState = EditState.Unknown;
                             if (entry.Id < 0) {
-                                await DeleteEntryAsync(section, date, entry, RequiredDataSource.RequireLocalData,false);
+                                await DeleteEntryAsync(section, date, entry, RequiredDataSource.Local,false);
                             }
                             entry.Id = newId;
                             entry = await serverApiService.GetEntryAsync(entry, section, date);
@@ -194,13 +194,13 @@ namespace GalroVan.Core.Services.Implementations
                         }
                         break;
                     }
-                case RequiredDataSource.NoMatter:
+                case RequiredDataSource.ServerFirst:
                     {
                         if (ConnectivityService.IsConnected()) {
                             var newId = await serverApiService.PostCreateEntryAsync(section, date, entry);
                             entry.EditState = EditState.Unknown;
                             if (entry.Id < 0) {
-                                await DeleteEntryAsync(section, date, entry, RequiredDataSource.RequireLocalData,false);
+                                await DeleteEntryAsync(section, date, entry, RequiredDataSource.Local,false);
                             }
                             entry.Id = newId;
                             entry = await serverApiService.GetEntryAsync(entry, section, date);
@@ -220,14 +220,14 @@ namespace GalroVan.Core.Services.Implementations
         /// Entries still marked AddedToLocal keep that state, so an offline-created entry that is
         /// edited before syncing is still created, not updated, on the server.
         /// </summary>
-        public async Task<LabourEntry> UpdateEntryAsync(Section section, System.DateTime date, LabourEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.NoMatter,bool disableServerChangesToLocal=false)
+        public async Task<LabourEntry> UpdateEntryAsync(Section section, System.DateTime date, LabourEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst,bool disableServerChangesToLocal=false)
         {
             if (entry.EditState != EditState.AddedToLocal) {
                 entry.EditState = EditState.ChangedInLocal;
             }
 
             switch (requiredServerData) {
-                case RequiredDataSource.RequireServerData:
+                case RequiredDataSource.Server:
                     {
                         if (!ConnectivityService.IsConnected()) { throw new NotConnectedException(); }
                         await serverApiService.PutUpdateEntryAsync(section, date, entry);
@@ -240,19 +240,19 @@ namespace GalroVan.Core.Services.Implementations
                         }
                         break;
                     }
-                case RequiredDataSource.RequireLocalData:
+                case RequiredDataSource.Local:
                     {
                         await offlineService.StoreEntryAsync(entry);
                         break;
                     }
                 // Unlike the other operations, this mode never falls back to the server. It only
                 // stores locally.
-                case RequiredDataSource.NoMatterPreferLocalData:
+                case RequiredDataSource.LocalFirst:
                     {
                         await offlineService.StoreEntryAsync(entry);
                         break;
                     }
-                case RequiredDataSource.NoMatter:
+                case RequiredDataSource.ServerFirst:
                     {
                         if (ConnectivityService.IsConnected()) {
                             await serverApiService.PutUpdateEntryAsync(section, date, entry);
@@ -278,10 +278,10 @@ namespace GalroVan.Core.Services.Implementations
         /// offline store to carry into a later sync. RequireLocalData deletes the local row
         /// outright and sends nothing to the server.
         /// </summary>
-        public async Task DeleteEntryAsync(Section section, System.DateTime date, LabourEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.NoMatter,bool disableServerChangesToLocal=false)
+        public async Task DeleteEntryAsync(Section section, System.DateTime date, LabourEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst,bool disableServerChangesToLocal=false)
         {
             switch (requiredServerData) {
-                case RequiredDataSource.RequireServerData:
+                case RequiredDataSource.Server:
                     {
                         if (!ConnectivityService.IsConnected()) { throw new NotConnectedException(); }
                         await serverApiService.DeleteEntryAsync(section, date, entry);
@@ -290,12 +290,12 @@ namespace GalroVan.Core.Services.Implementations
                         }
                         break;
                     }
-                case RequiredDataSource.RequireLocalData:
+                case RequiredDataSource.Local:
                     {
                         await offlineService.DeleteEntryAsync(entry);
                         break;
                     }
-                case RequiredDataSource.NoMatterPreferLocalData:
+                case RequiredDataSource.LocalFirst:
                     {
                         try {
                             await offlineService.SyncDeleteEntryAsync(entry);
@@ -306,7 +306,7 @@ namespace GalroVan.Core.Services.Implementations
                         }
                         break;
                     }
-                case RequiredDataSource.NoMatter:
+                case RequiredDataSource.ServerFirst:
                     {
                         if (ConnectivityService.IsConnected()) {
                             await serverApiService.DeleteEntryAsync(section, date, entry);
@@ -364,7 +364,7 @@ namespace GalroVan.Core.Services.Implementations
                     switch (localEntry.EditState) {
                         case EditState.AddedToLocal:
                             {
-                                var res = await CreateEntryAsync(section, date, localEntry, RequiredDataSource.RequireServerData);
+                                var res = await CreateEntryAsync(section, date, localEntry, RequiredDataSource.Server);
                                 return res;
                             }
                         case EditState.ChangedInLocal:
@@ -390,7 +390,7 @@ namespace GalroVan.Core.Services.Implementations
                                             // loaded, since the later server calls receive the
                                             // entry with its header.
                                             if (localEntry.Header == null) { localEntry.Header = new LabourHeader { Date = date }; }
-                                            var result = await UpdateEntryAsync(section, date, localEntry, RequiredDataSource.RequireServerData);
+                                            var result = await UpdateEntryAsync(section, date, localEntry, RequiredDataSource.Server);
                                             return result;
                                         }
                                         catch (JalvaTro.Core.ApiService.InternalServerErrorException ex) {
@@ -402,7 +402,7 @@ namespace GalroVan.Core.Services.Implementations
                                     }
                                     else {
                                         if (localEntry.Header == null) { localEntry.Header = new LabourHeader { Date = date }; }
-                                        await DeleteEntryAsync(section,date,localEntry, RequiredDataSource.RequireServerData);
+                                        await DeleteEntryAsync(section,date,localEntry, RequiredDataSource.Server);
                                         localEntry = null;
                                     }
                                 }
@@ -541,7 +541,7 @@ namespace GalroVan.Core.Services.Implementations
                                 await SaveHeaderDescriptionAsync(serverHeader);
                                 // The header is reloaded from the server so the local copy and its
                                 // entries match what was saved.
-                                await GetHeaderAsync(serverHeader.Section, serverHeader.Date, RequiredDataSource.RequireServerData);
+                                await GetHeaderAsync(serverHeader.Section, serverHeader.Date, RequiredDataSource.Server);
                             }
                             catch (ServerDataNotFoundSyncException ex) {
                                 syncResult.ErrorType = SyncErrorType.ServerEntryDeleted;
@@ -612,7 +612,7 @@ namespace GalroVan.Core.Services.Implementations
                         // applied, so the local change is dropped. No result is recorded for that
                         // entry.
                         if (serverDay.IsLocked && (localEntry.EditState == EditState.RevertingFromLocal) && ((((int)serverDay.LockInfo.Lock) & 2) <= 0)) {
-                            await DeleteEntryAsync(section,syncEntryResult.Date, localEntry, RequiredDataSource.RequireLocalData);
+                            await DeleteEntryAsync(section,syncEntryResult.Date, localEntry, RequiredDataSource.Local);
                             continue;
                         }
                         if (serverDay.NonWorkingDay) {
@@ -655,7 +655,7 @@ namespace GalroVan.Core.Services.Implementations
                     // The deletion runs outside the try, so an exception here is not caught per
                     // entry and ends the whole loop.
                     if ((needToDelete == 1) && (localEntry != null)) {
-                        await DeleteEntryAsync(section, syncEntryResult.Date, localEntry,RequiredDataSource.RequireLocalData);
+                        await DeleteEntryAsync(section, syncEntryResult.Date, localEntry,RequiredDataSource.Local);
                     }
 
                     res.Add(syncEntryResult);
@@ -680,7 +680,7 @@ namespace GalroVan.Core.Services.Implementations
         {
             var res = false;
             try {
-                var header = await GetHeaderAsync(section, date, RequiredDataSource.RequireLocalData);
+                var header = await GetHeaderAsync(section, date, RequiredDataSource.Local);
                 if (header != null) {
                     res = (header.EditState != EditState.Unknown);
                 }

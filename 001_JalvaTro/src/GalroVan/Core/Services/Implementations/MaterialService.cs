@@ -40,12 +40,12 @@ namespace GalroVan.Core.Services.Implementations
         /// the server only when the local read throws.
         /// </summary>
         public async Task<MaterialHeader> GetHeaderAsync(Section section, DateTime date, 
-            RequiredDataSource requiredServerData = RequiredDataSource.Online)
+            RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             MaterialHeader result = null;
             switch (requiredServerData)
             {
-                case RequiredDataSource.MandatoryServer:
+                case RequiredDataSource.Server:
                     {
                         if (!ConnectivityService.IsConnected())
                         {
@@ -56,12 +56,12 @@ namespace GalroVan.Core.Services.Implementations
                         await offlineService.StoreHeaderEntriesAsync(result, true);
                         break;
                     }
-                case RequiredDataSource.MandatoryOffline:
+                case RequiredDataSource.Local:
                     {
                         result = await offlineService.GetHeaderAsync(section, date, true);
                         break;
                     }
-                case RequiredDataSource.OfflineFirst:
+                case RequiredDataSource.LocalFirst:
                     {
                         try
                         {
@@ -73,7 +73,7 @@ namespace GalroVan.Core.Services.Implementations
                         }
                         break;
                     }
-                case RequiredDataSource.Online:
+                case RequiredDataSource.ServerFirst:
                     {
                         if (ConnectivityService.IsConnected())
                         {
@@ -96,12 +96,12 @@ namespace GalroVan.Core.Services.Implementations
         /// </summary>
         public async Task<MaterialEntry> GetEntryAsync(MaterialEntry entry, Section section, 
             DateTime date,
-            RequiredDataSource requiredServerData = RequiredDataSource.Online)
+            RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             MaterialEntry result = null;
             switch (requiredServerData)
             {
-                case RequiredDataSource.MandatoryServer:
+                case RequiredDataSource.Server:
                 {
                     if (!ConnectivityService.IsConnected())
                     {
@@ -110,12 +110,12 @@ namespace GalroVan.Core.Services.Implementations
                     result = await serverApiService.GetEntryAsync(entry, section, date);
                     break;
                 }
-                case RequiredDataSource.MandatoryOffline:
+                case RequiredDataSource.Local:
                 {
                     result = await offlineService.GetEntryAsync(entry);
                     break;
                 }
-                case RequiredDataSource.OfflineFirst:
+                case RequiredDataSource.LocalFirst:
                 {
                     try
                     {
@@ -127,7 +127,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     break;
                 }
-                case RequiredDataSource.Online:
+                case RequiredDataSource.ServerFirst:
                 {
                  
                     if (ConnectivityService.IsConnected())
@@ -146,14 +146,14 @@ namespace GalroVan.Core.Services.Implementations
         }
 
         public async Task<MaterialEntry> CreateEntryAsync(Section section, DateTime date, MaterialEntry entry, 
-            RequiredDataSource requiredServerData = RequiredDataSource.Online)
+            RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             // Marked as a local creation first so an offline store keeps it pending for upload;
             // the server paths reset it to None once posted.
             entry.EditState = EditState.Create;
             switch (requiredServerData)
             {
-                case RequiredDataSource.MandatoryServer:
+                case RequiredDataSource.Server:
                 {
                     if (!ConnectivityService.IsConnected())
                     {
@@ -167,7 +167,7 @@ namespace GalroVan.Core.Services.Implementations
                     // row would survive next to the stored server entry.
                     if (entry.Id < 0)
                     {
-                        await DeleteEntryAsync(section, date, entry, RequiredDataSource.MandatoryOffline);
+                        await DeleteEntryAsync(section, date, entry, RequiredDataSource.Local);
                     }
 
                     entry.Id = entryId;
@@ -178,12 +178,12 @@ namespace GalroVan.Core.Services.Implementations
                     await offlineService.StoreEntryAsync(entry);
                     break;
                 }
-                case RequiredDataSource.MandatoryOffline:
+                case RequiredDataSource.Local:
                 {
                     await offlineService.StoreEntryAsync(entry);
                     break;
                 }
-                case RequiredDataSource.OfflineFirst:
+                case RequiredDataSource.LocalFirst:
                 {
                     try
                     {
@@ -195,7 +195,7 @@ namespace GalroVan.Core.Services.Implementations
                         entry.EditState = EditState.None;
                         if (entry.Id < 0)
                         {
-                            await DeleteEntryAsync(section, date, entry, RequiredDataSource.MandatoryOffline);
+                            await DeleteEntryAsync(section, date, entry, RequiredDataSource.Local);
                         }
 
                         entry.Id = entryId;
@@ -204,7 +204,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     break;
                 }
-                case RequiredDataSource.Online:
+                case RequiredDataSource.ServerFirst:
                 {
                                            
                     if (ConnectivityService.IsConnected())
@@ -213,7 +213,7 @@ namespace GalroVan.Core.Services.Implementations
                         entry.EditState = EditState.None;
                         if (entry.Id < 0)
                         {
-                            await DeleteEntryAsync(section, date, entry, RequiredDataSource.MandatoryOffline);
+                            await DeleteEntryAsync(section, date, entry, RequiredDataSource.Local);
                         }
 
                         entry.Id = entryId;
@@ -231,7 +231,7 @@ namespace GalroVan.Core.Services.Implementations
         }
 
         public async Task<MaterialEntry> UpdateEntryAsync(Section section, DateTime date, MaterialEntry entry, 
-            RequiredDataSource requiredServerData = RequiredDataSource.Online, bool disableServerChangesToLocal = false)
+            RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst, bool disableServerChangesToLocal = false)
         {
             // An entry never uploaded stays marked as Create, so syncing still posts it instead of
             // trying to update a record the server lacks.
@@ -241,7 +241,7 @@ namespace GalroVan.Core.Services.Implementations
             }
             switch (requiredServerData)
             {
-                case RequiredDataSource.MandatoryServer:
+                case RequiredDataSource.Server:
                 {
                     if (!ConnectivityService.IsConnected())
                     {
@@ -258,18 +258,18 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     break;
                 }
-                case RequiredDataSource.MandatoryOffline:
+                case RequiredDataSource.Local:
                 {
                     await offlineService.StoreEntryAsync(entry);
                     break;
                 }
                 // OfflineFirst updates only the local store and leaves the upload to a later sync.
-                case RequiredDataSource.OfflineFirst:
+                case RequiredDataSource.LocalFirst:
                 {
                     await offlineService.StoreEntryAsync(entry);
                     break;
                 }
-                case RequiredDataSource.Online:
+                case RequiredDataSource.ServerFirst:
                 {
                     if (ConnectivityService.IsConnected())
                     {
@@ -292,11 +292,11 @@ namespace GalroVan.Core.Services.Implementations
         }
 
         public async Task DeleteEntryAsync(Section section, DateTime date, MaterialEntry entry,
-            RequiredDataSource requiredServerData = RequiredDataSource.Online)
+            RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             switch (requiredServerData)
             {
-                case RequiredDataSource.MandatoryServer:
+                case RequiredDataSource.Server:
                 {
                     if (!ConnectivityService.IsConnected())
                     {
@@ -306,12 +306,12 @@ namespace GalroVan.Core.Services.Implementations
                     await offlineService.DeleteEntryAsync(entry);
                     break;
                 }
-                case RequiredDataSource.MandatoryOffline:
+                case RequiredDataSource.Local:
                 {
                     await offlineService.DeleteEntryAsync(entry);
                     break;
                 }
-                case RequiredDataSource.OfflineFirst:
+                case RequiredDataSource.LocalFirst:
                 {
                     try
                     {
@@ -326,7 +326,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     break;
                 }
-                case RequiredDataSource.Online:
+                case RequiredDataSource.ServerFirst:
                 {
                     // Online deletes go to the server first, so a server failure leaves the local
                     // entry in place.
@@ -393,13 +393,13 @@ namespace GalroVan.Core.Services.Implementations
                     {
                         // A locally created entry is posted as new; no server version exists to
                         // compare against.
-                        return await CreateEntryAsync(section, date, localEntry, RequiredDataSource.MandatoryServer);
+                        return await CreateEntryAsync(section, date, localEntry, RequiredDataSource.Server);
                     }
                     else
                     {
                         try
                         {
-                            MaterialEntry serverEntry = await GetEntryAsync(localEntry, section, date, RequiredDataSource.MandatoryServer);
+                            MaterialEntry serverEntry = await GetEntryAsync(localEntry, section, date, RequiredDataSource.Server);
                             // The one-second allowance absorbs timestamp rounding between the
                             // stored sync time and the server's UpdatedAt; anything newer than
                             // that means the server copy changed after the last local sync, so the
@@ -422,7 +422,7 @@ namespace GalroVan.Core.Services.Implementations
                                 try
                                 {
                                     return await UpdateEntryAsync(section, date, localEntry,
-                                        RequiredDataSource.MandatoryServer);
+                                        RequiredDataSource.Server);
                                 }
                                 catch (InternalServerErrorException)
                                 {
@@ -442,7 +442,7 @@ namespace GalroVan.Core.Services.Implementations
                                         Date = date
                                     };
                                 }
-                                await DeleteEntryAsync(section, date, localEntry, RequiredDataSource.MandatoryServer);
+                                await DeleteEntryAsync(section, date, localEntry, RequiredDataSource.Server);
                                 localEntry = null;
                             }
 
@@ -616,7 +616,7 @@ namespace GalroVan.Core.Services.Implementations
                                     // local header and its entries with the merged result.
                                     await this.SaveHeaderDescriptionAsync(serverHeader);
                                     await this.GetHeaderAsync(serverHeader.Section, serverHeader.Date,
-                                        RequiredDataSource.MandatoryServer);
+                                        RequiredDataSource.Server);
                                 }
                                 catch (ServerDataNotFoundSyncException ex)
                                 {
@@ -733,7 +733,7 @@ namespace GalroVan.Core.Services.Implementations
                             (serverDay.LockInfo.Lock & Lock.TemporaryLock) <= 0)
                         {
                             //There is no issue if day locked in case deleting entries
-                            await this.DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.MandatoryOffline);
+                            await this.DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.Local);
                             continue;
                         }
 
@@ -796,7 +796,7 @@ namespace GalroVan.Core.Services.Implementations
                     // for upload again; localEntry is null when the local read itself failed.
                     if (notFoundOnServer && localEntry != null)
                     {
-                        await this.DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.MandatoryOffline);
+                        await this.DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.Local);
                     }
                     res.Add(syncEntryResult);
                     count++;
@@ -823,7 +823,7 @@ namespace GalroVan.Core.Services.Implementations
             bool res = false;
             try
             {
-                MaterialHeader header = await this.GetHeaderAsync(section, date, RequiredDataSource.MandatoryOffline);
+                MaterialHeader header = await this.GetHeaderAsync(section, date, RequiredDataSource.Local);
                 if (header != null)
                 {
                     res = (header.EditState != EditState.None);

@@ -41,12 +41,12 @@ namespace GalroVan.Core.Services.Implementations
         /// Reads a day's header and entries. A server read also refreshes the offline copy of that
         /// day.
         /// </summary>
-        public async Task<OtherHeader> GetOtherHeaderAsync(Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.CurrentIfConnected)
+        public async Task<OtherHeader> GetOtherHeaderAsync(Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             OtherHeader result = null;
             switch (requiredServerData)
             {
-                case RequiredDataSource.CurrentIfConnected:
+                case RequiredDataSource.ServerFirst:
                     if (ConnectivityService.IsConnected())
                     {
                         result = await serverApiService.GetOthersAsync(section, date);
@@ -62,7 +62,7 @@ namespace GalroVan.Core.Services.Implementations
                         result = await offlineService.GetHeaderAsync(section, date);
                     }
                     break;
-                case RequiredDataSource.OnlyIfConnected:
+                case RequiredDataSource.Server:
                     if (!ConnectivityService.IsConnected())
                     {
                         throw new NotConnectedException();
@@ -72,7 +72,7 @@ namespace GalroVan.Core.Services.Implementations
                     await offlineService.StoreHeaderAsync(result);
                     await offlineService.StoreHeaderEntriesAsync(result, true);
                     break;
-                case RequiredDataSource.OnlyFromServer:
+                case RequiredDataSource.LocalFirst:
                     try
                     {
                         result = await offlineService.GetHeaderAsync(section, date);
@@ -82,7 +82,7 @@ namespace GalroVan.Core.Services.Implementations
                         result = await serverApiService.GetOthersAsync(section, date);
                     }
                     break;
-                case RequiredDataSource.OnlyFromOffline:
+                case RequiredDataSource.Local:
                     result = await offlineService.GetHeaderAsync(section, date);
                     break;
             }
@@ -93,12 +93,12 @@ namespace GalroVan.Core.Services.Implementations
         /// Reads one entry from the server or the offline store, depending on requiredServerData.
         /// Unlike the header read, a server read here does not update the offline store.
         /// </summary>
-        public async Task<OtherEntry> GetEntryAsync(OtherEntry entry, Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.CurrentIfConnected)
+        public async Task<OtherEntry> GetEntryAsync(OtherEntry entry, Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             OtherEntry result = null;
             switch (requiredServerData)
             {
-                case RequiredDataSource.CurrentIfConnected:
+                case RequiredDataSource.ServerFirst:
                     if (ConnectivityService.IsConnected())
                     {
                         result = await serverApiService.GetEntryAsync(entry, section, date);
@@ -108,14 +108,14 @@ namespace GalroVan.Core.Services.Implementations
                         result = await offlineService.GetEntryAsync(entry);
                     }
                     break;
-                case RequiredDataSource.OnlyIfConnected:
+                case RequiredDataSource.Server:
                     if (!ConnectivityService.IsConnected())
                     {
                         throw new NotConnectedException();
                     }
                     result = await serverApiService.GetEntryAsync(entry, section, date);
                     break;
-                case RequiredDataSource.OnlyFromServer:
+                case RequiredDataSource.LocalFirst:
                     try
                     {
                         result = await offlineService.GetEntryAsync(entry);
@@ -125,7 +125,7 @@ namespace GalroVan.Core.Services.Implementations
                         result = await serverApiService.GetEntryAsync(entry, section, date);
                     }
                     break;
-                case RequiredDataSource.OnlyFromOffline:
+                case RequiredDataSource.Local:
                     result = await offlineService.GetEntryAsync(entry);
                     break;
             }
@@ -136,12 +136,12 @@ namespace GalroVan.Core.Services.Implementations
         /// Creates an entry on the server or in the offline store, depending on requiredServerData,
         /// and returns the stored version. After a server create it carries the server id.
         /// </summary>
-        public async Task<OtherEntry> CreateEntryAsync(Section section, DateTime date, OtherEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.CurrentIfConnected, bool requireClientTimeForOffline = false)
+        public async Task<OtherEntry> CreateEntryAsync(Section section, DateTime date, OtherEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst, bool requireClientTimeForOffline = false)
         {
             entry.EditState = EditState.Create;
             switch (requiredServerData)
             {
-                case RequiredDataSource.CurrentIfConnected:
+                case RequiredDataSource.ServerFirst:
                     if (ConnectivityService.IsConnected())
                     {
                         int entryId = await serverApiService.PostCreateEntryAsync(section, date, entry);
@@ -151,7 +151,7 @@ namespace GalroVan.Core.Services.Implementations
                         // not keep both copies.
                         if (entry.Id < 0)
                         {
-                            await DeleteEntryAsync(section, date, entry, RequiredDataSource.OnlyFromOffline);
+                            await DeleteEntryAsync(section, date, entry, RequiredDataSource.Local);
                         }
                         entry.Id = entryId;
                         // The entry is read back from the server so the stored copy has server-set
@@ -171,14 +171,14 @@ namespace GalroVan.Core.Services.Implementations
                         await offlineService.StoreEntryAsync(entry);
                     }
                     break;
-                case RequiredDataSource.OnlyIfConnected:
+                case RequiredDataSource.Server:
                     if (ConnectivityService.IsConnected())
                     {
                         int entryId = await serverApiService.PostCreateEntryAsync(section, date, entry);
                         entry.EditState = EditState.Original;
                         if (entry.Id < 0)
                         {
-                            await DeleteEntryAsync(section, date, entry, RequiredDataSource.OnlyFromOffline);
+                            await DeleteEntryAsync(section, date, entry, RequiredDataSource.Local);
                         }
                         entry.Id = entryId;
                         entry = await serverApiService.GetEntryAsync(entry, section, date);
@@ -192,7 +192,7 @@ namespace GalroVan.Core.Services.Implementations
                         throw new NotConnectedException();
                     }
                     break;
-                case RequiredDataSource.OnlyFromServer:
+                case RequiredDataSource.LocalFirst:
                     try
                     {
                         if (requireClientTimeForOffline && entry.Location == null)
@@ -207,14 +207,14 @@ namespace GalroVan.Core.Services.Implementations
                         entry.EditState = EditState.Original;
                         if (entry.Id < 0)
                         {
-                            await DeleteEntryAsync(section, date, entry, RequiredDataSource.OnlyFromOffline);
+                            await DeleteEntryAsync(section, date, entry, RequiredDataSource.Local);
                         }
                         entry.Id = entryId;
                         entry = await serverApiService.GetEntryAsync(entry, section, date);
                         await offlineService.StoreEntryAsync(entry, entry.UpdatedAt);
                     }
                     break;
-                case RequiredDataSource.OnlyFromOffline:
+                case RequiredDataSource.Local:
                     if (requireClientTimeForOffline && entry.Location == null)
                     {
                         throw new RequireClientTimeForOfflineException();
@@ -225,7 +225,7 @@ namespace GalroVan.Core.Services.Implementations
             return entry;
         }
 
-        public async Task<OtherEntry> UpdateEntryAsync(Section section, DateTime date, OtherEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.CurrentIfConnected, bool disableServerChangesToLocal = false)
+        public async Task<OtherEntry> UpdateEntryAsync(Section section, DateTime date, OtherEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst, bool disableServerChangesToLocal = false)
         {
             // An entry that is still pending creation keeps EditState Create so a later sync posts
             // it rather than putting it.
@@ -236,7 +236,7 @@ namespace GalroVan.Core.Services.Implementations
 
             switch (requiredServerData)
             {
-                case RequiredDataSource.CurrentIfConnected:
+                case RequiredDataSource.ServerFirst:
                     if (ConnectivityService.IsConnected())
                     {
                         await serverApiService.PutUpdateEntryAsync(section, date, entry);
@@ -254,7 +254,7 @@ namespace GalroVan.Core.Services.Implementations
                         await offlineService.StoreEntryAsync(entry);
                     }
                     break;
-                case RequiredDataSource.OnlyIfConnected:
+                case RequiredDataSource.Server:
                     if (ConnectivityService.IsConnected())
                     {
                         await serverApiService.PutUpdateEntryAsync(section, date, entry);
@@ -270,12 +270,12 @@ namespace GalroVan.Core.Services.Implementations
                         throw new NotConnectedException();
                     }
                     break;
-                case RequiredDataSource.OnlyFromServer:
+                case RequiredDataSource.LocalFirst:
                     {
                         await offlineService.StoreEntryAsync(entry);
                         break;
                     }
-                case RequiredDataSource.OnlyFromOffline:
+                case RequiredDataSource.Local:
                     await offlineService.StoreEntryAsync(entry);
                     break;
             }
@@ -286,11 +286,11 @@ namespace GalroVan.Core.Services.Implementations
         /// Deletes an entry on the server and locally when connected. Offline, the delete is
         /// recorded for a later sync.
         /// </summary>
-        public async Task DeleteEntryAsync(Section section, DateTime date, OtherEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.CurrentIfConnected)
+        public async Task DeleteEntryAsync(Section section, DateTime date, OtherEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             switch (requiredServerData)
             {
-                case RequiredDataSource.CurrentIfConnected:
+                case RequiredDataSource.ServerFirst:
                     if (ConnectivityService.IsConnected())
                     {
                         await serverApiService.DeleteEntryAsync(section, date, entry);
@@ -303,7 +303,7 @@ namespace GalroVan.Core.Services.Implementations
                         await offlineService.SyncDeleteEntryAsync(entry);
                     }
                     break;
-                case RequiredDataSource.OnlyIfConnected:
+                case RequiredDataSource.Server:
                     if (ConnectivityService.IsConnected())
                     {
                         await serverApiService.DeleteEntryAsync(section, date, entry);
@@ -314,7 +314,7 @@ namespace GalroVan.Core.Services.Implementations
                         throw new NotConnectedException();
                     }
                     break;
-                case RequiredDataSource.OnlyFromServer:
+                case RequiredDataSource.LocalFirst:
                     {
                         try
                         {
@@ -329,7 +329,7 @@ namespace GalroVan.Core.Services.Implementations
                         break;
                     }
 
-                case RequiredDataSource.OnlyFromOffline:
+                case RequiredDataSource.Local:
                     await offlineService.DeleteEntryAsync(entry);
                     break;
             }
@@ -430,7 +430,7 @@ namespace GalroVan.Core.Services.Implementations
                         OtherEntry otherEntry = null;
                         try
                         {
-                            otherEntry = await CreateEntryAsync(section, date, localEntry, RequiredDataSource.OnlyIfConnected);
+                            otherEntry = await CreateEntryAsync(section, date, localEntry, RequiredDataSource.Server);
                         }
                         catch (InvalidRequestException ex)
                         {
@@ -441,7 +441,7 @@ namespace GalroVan.Core.Services.Implementations
                             {
                                 localEntry.ReferencedOtherEntryId = null;
                                 localEntry.ReferencedOtherEntry = null;
-                                otherEntry = await CreateEntryAsync(section, date, localEntry, RequiredDataSource.OnlyIfConnected);
+                                otherEntry = await CreateEntryAsync(section, date, localEntry, RequiredDataSource.Server);
                             }
                             else
                             {
@@ -453,7 +453,7 @@ namespace GalroVan.Core.Services.Implementations
                         if (localEntry.Attachments != null)
                         {
                             await attachmentDataService.SyncAttachmentsToServer(localEntry.Attachments, otherEntry.Id, section);
-                            otherEntry = await GetEntryAsync(localEntry, section, date, RequiredDataSource.OnlyIfConnected);
+                            otherEntry = await GetEntryAsync(localEntry, section, date, RequiredDataSource.Server);
                         }
                         return otherEntry;
                     }
@@ -461,7 +461,7 @@ namespace GalroVan.Core.Services.Implementations
                     {
                         try
                         {
-                            OtherEntry residualEntry = await GetEntryAsync(localEntry, section, date, RequiredDataSource.OnlyIfConnected);
+                            OtherEntry residualEntry = await GetEntryAsync(localEntry, section, date, RequiredDataSource.Server);
 
                             // The one-second margin absorbs rounding between the stored local sync
                             // time and the server timestamp, so the server copy counts as changed
@@ -485,7 +485,7 @@ namespace GalroVan.Core.Services.Implementations
                                     // The entry is read again after the attachment upload so the
                                     // stored copy carries the server's post-upload state and
                                     // timestamp.
-                                    residualEntry = await GetEntryAsync(localEntry, section, date, RequiredDataSource.OnlyIfConnected);
+                                    residualEntry = await GetEntryAsync(localEntry, section, date, RequiredDataSource.Server);
                                     await offlineService.StoreEntryAsync(residualEntry, residualEntry.UpdatedAt);
                                     return residualEntry;
                                 }
@@ -510,7 +510,7 @@ namespace GalroVan.Core.Services.Implementations
 
                                     if (!CompareEntryFields(localEntry, residualEntry))
                                     {
-                                        return await UpdateEntryAsync(section, date, localEntry, RequiredDataSource.OnlyIfConnected);
+                                        return await UpdateEntryAsync(section, date, localEntry, RequiredDataSource.Server);
                                     }
                                     else
                                     {
@@ -534,7 +534,7 @@ namespace GalroVan.Core.Services.Implementations
                                 {
                                     localEntry.Header = new OtherHeader { Date = date };
                                 }
-                                await DeleteEntryAsync(section, date, localEntry, RequiredDataSource.OnlyIfConnected);
+                                await DeleteEntryAsync(section, date, localEntry, RequiredDataSource.Server);
                                 localEntry = null;
                             }
                             return residualEntry;
@@ -701,7 +701,7 @@ namespace GalroVan.Core.Services.Implementations
                         // locally only, and no result is recorded for it.
                         if (serverDay.IsLocked && localEntry.EditState == EditState.Delete && (serverDay.LockInfo.Lock & Lock.TemporaryLock) <= 0)
                         {
-                            await DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.OnlyFromOffline);
+                            await DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.Local);
                             continue;
                         }
                         else
@@ -775,7 +775,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     if (deleteResidualFlag == 1 && localEntry != null)
                     {
-                        await DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.OnlyFromOffline);
+                        await DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.Local);
                     }
                     res.Add(syncEntryResult);
                     count += 1;

@@ -33,14 +33,14 @@ namespace GalroVan.Core.Services.Implementations
 
         #region IPlantService Members
 
-        public async Task<PlantHeader> GetHeaderAsync(Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.Unspecified)
+        public async Task<PlantHeader> GetHeaderAsync(Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             var header = default(PlantHeader);
             switch (requiredServerData)
             {
                 // OnlyServer needs a connection; the fetched header and its entries overwrite the
                 // local copies.
-                case RequiredDataSource.OnlyServer:
+                case RequiredDataSource.Server:
                     {
                         if (!ConnectivityService.IsConnected())
                             throw new NotConnectedException();
@@ -50,12 +50,12 @@ namespace GalroVan.Core.Services.Implementations
                         await offlineService.StoreHeaderEntriesAsync(header);
                     }
                     break;
-                case RequiredDataSource.OnlyLocal:
+                case RequiredDataSource.Local:
                     header = await offlineService.GetHeaderAsync(section, date);
                     break;
                 // Local first; any local failure falls back to the server, and the result is not
                 // stored locally.
-                case RequiredDataSource.OnlyLocalDontUpdateFromServer:
+                case RequiredDataSource.LocalFirst:
                     try
                     {
                         header = await offlineService.GetHeaderAsync(section, date);
@@ -65,7 +65,7 @@ namespace GalroVan.Core.Services.Implementations
                         header = await serverApiService.GetPlantsAsync(section, date);
                     }
                     break;
-                case RequiredDataSource.Unspecified:
+                case RequiredDataSource.ServerFirst:
                     {
                         // When connected, the server wins and refreshes the local store; otherwise
                         // the local copy is used.
@@ -85,12 +85,12 @@ namespace GalroVan.Core.Services.Implementations
             return header;
         }
 
-        public async Task<PlantEntry> GetEntryAsync(PlantEntry entry, Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.Unspecified)
+        public async Task<PlantEntry> GetEntryAsync(PlantEntry entry, Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             var plantEntry = default(PlantEntry);
             switch (requiredServerData)
             {
-                case RequiredDataSource.OnlyServer:
+                case RequiredDataSource.Server:
                     {
                         if (!ConnectivityService.IsConnected())
                             throw new NotConnectedException();
@@ -98,12 +98,12 @@ namespace GalroVan.Core.Services.Implementations
                         plantEntry = await serverApiService.GetEntryAsync(entry, section, date);
                     }
                     break;
-                case RequiredDataSource.OnlyLocal:
+                case RequiredDataSource.Local:
                     {
                         plantEntry = await offlineService.GetEntryAsync(entry);
                     }
                     break;
-                case RequiredDataSource.OnlyLocalDontUpdateFromServer:
+                case RequiredDataSource.LocalFirst:
                     {
                         try
                         {
@@ -115,7 +115,7 @@ namespace GalroVan.Core.Services.Implementations
                         }
                     }
                     break;
-                case RequiredDataSource.Unspecified:
+                case RequiredDataSource.ServerFirst:
                     {
                         // Unlike the header, an entry read from the server is not written to the
                         // local store.
@@ -133,7 +133,7 @@ namespace GalroVan.Core.Services.Implementations
             return plantEntry;
         }
 
-        public async Task<PlantEntry> CreateEntryAsync(Section section, DateTime date, PlantEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.Unspecified)
+        public async Task<PlantEntry> CreateEntryAsync(Section section, DateTime date, PlantEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
 
             var plantEntry = entry;
@@ -143,7 +143,7 @@ namespace GalroVan.Core.Services.Implementations
 
             switch (requiredServerData)
             {
-                case RequiredDataSource.OnlyServer:
+                case RequiredDataSource.Server:
                     {
                         if (!ConnectivityService.IsConnected())
                             throw new NotConnectedException();
@@ -172,12 +172,12 @@ namespace GalroVan.Core.Services.Implementations
                         await offlineService.StoreEntryAsync(plantEntry);
                     }
                     break;
-                case RequiredDataSource.OnlyLocal:
+                case RequiredDataSource.Local:
                     {
                         await offlineService.StoreEntryAsync(plantEntry);
                     }
                     break;
-                case RequiredDataSource.OnlyLocalDontUpdateFromServer:
+                case RequiredDataSource.LocalFirst:
                     {
                         try
                         {
@@ -199,7 +199,7 @@ namespace GalroVan.Core.Services.Implementations
                         }
                     }
                     break;
-                case RequiredDataSource.Unspecified:
+                case RequiredDataSource.ServerFirst:
                     {
                         if (ConnectivityService.IsConnected())
                         {
@@ -226,7 +226,7 @@ namespace GalroVan.Core.Services.Implementations
             return plantEntry;
         }
                 
-        public async Task<PlantEntry> UpdateEntryAsync(Section section, DateTime date, PlantEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.Unspecified, bool disableServerChangesToLocal = false)
+        public async Task<PlantEntry> UpdateEntryAsync(Section section, DateTime date, PlantEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst, bool disableServerChangesToLocal = false)
         {
             var plantEntry = entry;
             // New entries keep the New state, so a later sync still creates them on the server and
@@ -238,7 +238,7 @@ namespace GalroVan.Core.Services.Implementations
 
             switch (requiredServerData)
             {
-                case RequiredDataSource.OnlyServer:
+                case RequiredDataSource.Server:
                     {
                         if (!ConnectivityService.IsConnected())
                             throw new NotConnectedException();
@@ -255,17 +255,17 @@ namespace GalroVan.Core.Services.Implementations
                         }
                     }
                     break;
-                case RequiredDataSource.OnlyLocal:
+                case RequiredDataSource.Local:
                     {
                         await offlineService.StoreEntryAsync(plantEntry);
                     }
                     break;
-                case RequiredDataSource.OnlyLocalDontUpdateFromServer:
+                case RequiredDataSource.LocalFirst:
                     {
                         await offlineService.StoreEntryAsync(plantEntry);
                     }
                     break;
-                case RequiredDataSource.Unspecified:
+                case RequiredDataSource.ServerFirst:
                     {
                         if (ConnectivityService.IsConnected())
                         {
@@ -288,11 +288,11 @@ namespace GalroVan.Core.Services.Implementations
             return plantEntry;
         }
 
-        public async Task DeleteEntryAsync(Section section, DateTime date, PlantEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.Unspecified)
+        public async Task DeleteEntryAsync(Section section, DateTime date, PlantEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             switch (requiredServerData)
             {
-                case RequiredDataSource.OnlyServer:
+                case RequiredDataSource.Server:
                     {
                         if (!ConnectivityService.IsConnected())
                             throw new NotConnectedException();
@@ -301,12 +301,12 @@ namespace GalroVan.Core.Services.Implementations
                         await offlineService.DeleteEntryAsync(entry);
                     }
                     break;
-                case RequiredDataSource.OnlyLocal:
+                case RequiredDataSource.Local:
                     {
                         await offlineService.DeleteEntryAsync(entry);
                     }
                     break;
-                case RequiredDataSource.OnlyLocalDontUpdateFromServer:
+                case RequiredDataSource.LocalFirst:
                     {
                         try
                         {
@@ -321,7 +321,7 @@ namespace GalroVan.Core.Services.Implementations
                         }
                     }
                     break;
-                case RequiredDataSource.Unspecified:
+                case RequiredDataSource.ServerFirst:
                     {
                         if (ConnectivityService.IsConnected())
                         {
@@ -385,14 +385,14 @@ namespace GalroVan.Core.Services.Implementations
                     {
                         // A New entry is posted as a create, with no conflict check against the
                         // server.
-                        var updatedEntry = await CreateEntryAsync(section, date, entry, RequiredDataSource.OnlyServer);
+                        var updatedEntry = await CreateEntryAsync(section, date, entry, RequiredDataSource.Server);
                         return updatedEntry;
                     }
 
                     try
                     {
                         // server entry
-                        var serverEntry = await GetEntryAsync(entry, section, date, RequiredDataSource.OnlyServer);
+                        var serverEntry = await GetEntryAsync(entry, section, date, RequiredDataSource.Server);
                         // A one-second tolerance absorbs timestamp rounding between the stored
                         // sync time and the server's UpdatedAt; only a server change more than a
                         // second newer than the last local sync counts as a conflict.
@@ -411,7 +411,7 @@ namespace GalroVan.Core.Services.Implementations
                                 {
                                     entry.Header = new PlantHeader { Date = date };
                                 }
-                                var updatedEntry = await UpdateEntryAsync(section, date, entry, RequiredDataSource.OnlyServer);
+                                var updatedEntry = await UpdateEntryAsync(section, date, entry, RequiredDataSource.Server);
                                 return updatedEntry;
                             }
                             catch (InternalServerErrorException)
@@ -430,7 +430,7 @@ namespace GalroVan.Core.Services.Implementations
                             {
                                 entry.Header = new PlantHeader { Date = date };
                             }
-                            await DeleteEntryAsync(section, date, entry, RequiredDataSource.OnlyServer);
+                            await DeleteEntryAsync(section, date, entry, RequiredDataSource.Server);
 
                             // The method still returns the server copy read before the delete, not
                             // null.
@@ -562,7 +562,7 @@ namespace GalroVan.Core.Services.Implementations
                         if (serverDay.IsLocked && localEntry.EditState == EditState.Deleted && (serverDay.LockInfo.Lock & Lock.TemporaryLock) <= 0)
                         {
                             // we need to delete 'abandoned' record
-                            await DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.OnlyLocal);
+                            await DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.Local);
                             continue;
                         }
 
@@ -628,7 +628,7 @@ namespace GalroVan.Core.Services.Implementations
                         // nothing to remove.
                         if (localEntry != null)
                         {
-                            await DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.OnlyLocal);
+                            await DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.Local);
                         }
                     }
                     res.Add(syncEntryResult);
@@ -756,7 +756,7 @@ namespace GalroVan.Core.Services.Implementations
                                     // OnlyServer read then refreshes the local header and entries
                                     // from the server.
                                     await SaveHeaderDescriptionAsync(serverHeader);
-                                    await GetHeaderAsync(serverHeader.Section, serverHeader.Date, RequiredDataSource.OnlyServer);
+                                    await GetHeaderAsync(serverHeader.Section, serverHeader.Date, RequiredDataSource.Server);
 
                                 }
                                 catch (ServerDataNotFoundSyncException)
@@ -804,7 +804,7 @@ namespace GalroVan.Core.Services.Implementations
             {
                 // A missing local header, or a null one, leaves the result false; other failures
                 // are reported to App Center and also give false.
-                var localHeader = await GetHeaderAsync(section: section, date: date, requiredServerData: RequiredDataSource.OnlyLocal);
+                var localHeader = await GetHeaderAsync(section: section, date: date, requiredServerData: RequiredDataSource.Local);
                 if (localHeader != null)
                 {
                     res = localHeader.EditState != EditState.Unmodified;

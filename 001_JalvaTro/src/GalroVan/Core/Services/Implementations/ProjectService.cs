@@ -49,7 +49,7 @@ namespace GalroVan.Core.Services.Implementations
 
             switch (requiredServerData)
             {
-                case RequiredDataSource.ServerOnly:
+                case RequiredDataSource.Server:
 
                     // ServerOnly fails fast when offline instead of falling back to local data.
                     if (!ConnectivityService.IsConnected(false))
@@ -62,13 +62,13 @@ namespace GalroVan.Core.Services.Implementations
                     project = await ProjectOfflineService.StoreProjectAsync(project);
                     break;
 
-                case RequiredDataSource.LocalOnly:
+                case RequiredDataSource.Local:
                     project = await ProjectOfflineService.GetProjectAsync(id);
                     break;
 
                 // Despite the name, this mode reads the local store first and asks the server only
                 // if the local read throws.
-                case RequiredDataSource.ServerFirstLocalIfOffline:
+                case RequiredDataSource.LocalFirst:
                     try
                     {
                         project = await ProjectOfflineService.GetProjectAsync(id);
@@ -83,7 +83,7 @@ namespace GalroVan.Core.Services.Implementations
 
                 // Despite the name, this mode prefers the server whenever connected and reads
                 // local data only when offline.
-                case RequiredDataSource.LocalFirstServerIfOffline:
+                case RequiredDataSource.ServerFirst:
 
                     if (ConnectivityService.IsConnected(false))
                     {
@@ -110,7 +110,7 @@ namespace GalroVan.Core.Services.Implementations
 
             switch (requiredServerData)
             {
-                case RequiredDataSource.ServerOnly:
+                case RequiredDataSource.Server:
 
                     if (!ConnectivityService.IsConnected(false))
                     {
@@ -120,11 +120,11 @@ namespace GalroVan.Core.Services.Implementations
                     projects = await ProjectOfflineService.StoreProjectsAsync(projects);
                     break;
 
-                case RequiredDataSource.LocalOnly:
+                case RequiredDataSource.Local:
                     projects = await ProjectOfflineService.GetProjectsAsync(sort, desc);
                     break;
 
-                case RequiredDataSource.ServerFirstLocalIfOffline:
+                case RequiredDataSource.LocalFirst:
                     try
                     {
                         // Any exception from the local read, not only a missing record, triggers
@@ -140,7 +140,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     break;
 
-                case RequiredDataSource.LocalFirstServerIfOffline:
+                case RequiredDataSource.ServerFirst:
 
                     if (ConnectivityService.IsConnected(false))
                     {
@@ -166,7 +166,7 @@ namespace GalroVan.Core.Services.Implementations
 
             switch (requiredServerData)
             {
-                case RequiredDataSource.ServerOnly:
+                case RequiredDataSource.Server:
 
                     if (!ConnectivityService.IsConnected(false))
                     {
@@ -179,11 +179,11 @@ namespace GalroVan.Core.Services.Implementations
                     await ProjectOfflineService.StoreProjectAsync(project);
                     break;
 
-                case RequiredDataSource.LocalOnly:
+                case RequiredDataSource.Local:
                     data = await ProjectOfflineService.GetProjectPreviewAsync(project.Id, preview);
                     break;
 
-                case RequiredDataSource.ServerFirstLocalIfOffline:
+                case RequiredDataSource.LocalFirst:
                     try
                     {
                         data = await ProjectOfflineService.GetProjectPreviewAsync(project.Id, preview);
@@ -202,7 +202,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     break;
 
-                case RequiredDataSource.LocalFirstServerIfOffline:
+                case RequiredDataSource.ServerFirst:
 
                     if (ConnectivityService.IsConnected(false))
                     {
@@ -224,13 +224,13 @@ namespace GalroVan.Core.Services.Implementations
         /// <summary>
         /// Defaults to the connected-prefers-server mode when no source is given.
         /// </summary>
-        public async Task<List<OtherEntryCategory>> GetOtherEntriesCategoriesAsync(Project project, RequiredDataSource requiredServerData = RequiredDataSource.LocalFirstServerIfOffline)
+        public async Task<List<OtherEntryCategory>> GetOtherEntriesCategoriesAsync(Project project, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             List<OtherEntryCategory> categories = null;
 
             switch (requiredServerData)
             {
-                case RequiredDataSource.ServerOnly:
+                case RequiredDataSource.Server:
 
                     if (!ConnectivityService.IsConnected(false))
                     {
@@ -243,11 +243,11 @@ namespace GalroVan.Core.Services.Implementations
                     await ProjectOfflineService.StoreOtherEntriesCategoriesAsync(categories);
                     break;
 
-                case RequiredDataSource.LocalOnly:
+                case RequiredDataSource.Local:
                     categories = await ProjectOfflineService.GetOtherEntriesCategoriesAsync(project);
                     break;
 
-                case RequiredDataSource.ServerFirstLocalIfOffline:
+                case RequiredDataSource.LocalFirst:
                     try
                     {
                         categories = await ProjectOfflineService.GetOtherEntriesCategoriesAsync(project);
@@ -259,7 +259,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     break;
 
-                case RequiredDataSource.LocalFirstServerIfOffline:
+                case RequiredDataSource.ServerFirst:
 
                     if (ConnectivityService.IsConnected(false))
                     {

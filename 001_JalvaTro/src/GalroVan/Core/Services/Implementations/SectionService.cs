@@ -47,13 +47,13 @@ namespace GalroVan.Core.Services.Implementations
         /// <summary>
         /// An enum value not handled by the switch returns null.
         /// </summary>
-        public async Task<DiarySections> GetSectionsListAsync(Diary diary, RequiredDataSource requiredServerData = RequiredDataSource.LocalFirstServerIfOffline)
+        public async Task<DiarySections> GetSectionsListAsync(Diary diary, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             DiarySections sections = null;
 
             switch (requiredServerData)
             {
-                case RequiredDataSource.ServerOnly:
+                case RequiredDataSource.Server:
 
                     if (!connectivityService.IsConnected(false))
                     {
@@ -66,13 +66,13 @@ namespace GalroVan.Core.Services.Implementations
                     sections = await sectionOfflineService.StoreSectionsAsync(sections);
                     break;
 
-                case RequiredDataSource.LocalOnly:
+                case RequiredDataSource.Local:
                     sections = await sectionOfflineService.GetSectionsAsync(diary);
                     break;
 
                 // Reads local first and falls back to the server on any exception from the local
                 // read.
-                case RequiredDataSource.ServerFirstLocalIfOffline:
+                case RequiredDataSource.LocalFirst:
                     try
                     {
                         sections = await sectionOfflineService.GetSectionsAsync(diary);
@@ -86,7 +86,7 @@ namespace GalroVan.Core.Services.Implementations
 
                 // When connected, the server is always used and the local copy refreshed; offline
                 // uses local data.
-                case RequiredDataSource.LocalFirstServerIfOffline:
+                case RequiredDataSource.ServerFirst:
 
                     if (connectivityService.IsConnected(false))
                     {

@@ -47,7 +47,7 @@ namespace GalroVan.Core.Services.Implementations
 
             switch (requiredServerData)
             {
-                case RequiredDataSource.ServerOnly:
+                case RequiredDataSource.Server:
 
                     if (!ConnectivityService.IsConnected(false))
                     {
@@ -57,13 +57,13 @@ namespace GalroVan.Core.Services.Implementations
                     userInfo = await UserApiService.GetUserInfoAsync();
                     break;
 
-                case RequiredDataSource.LocalOnly:
+                case RequiredDataSource.Local:
                     userInfo = await UserOfflineService.GetUserInfoAsync();
                     break;
 
                 // Any failure of the local read falls through to the server without a connectivity
                 // check.
-                case RequiredDataSource.ServerFirstLocalIfOffline:
+                case RequiredDataSource.LocalFirst:
                     try
                     {
                         userInfo = await UserOfflineService.GetUserInfoAsync();
@@ -74,7 +74,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     break;
 
-                case RequiredDataSource.LocalFirstServerIfOffline:
+                case RequiredDataSource.ServerFirst:
                     if (ConnectivityService.IsConnected(false))
                     {
                         userInfo = await UserApiService.GetUserInfoAsync();
@@ -99,7 +99,7 @@ namespace GalroVan.Core.Services.Implementations
 
             switch (requiredServerData)
             {
-                case RequiredDataSource.ServerOnly:
+                case RequiredDataSource.Server:
 
                     if (!ConnectivityService.IsConnected(false))
                     {
@@ -109,11 +109,11 @@ namespace GalroVan.Core.Services.Implementations
                     data = await UserApiService.GetUserPictureAsync(member);
                     break;
 
-                case RequiredDataSource.LocalOnly:
+                case RequiredDataSource.Local:
                     data = await UserOfflineService.GetUserPictureAsync(member);
                     break;
 
-                case RequiredDataSource.ServerFirstLocalIfOffline:
+                case RequiredDataSource.LocalFirst:
                     try
                     {
                         data = await UserOfflineService.GetUserPictureAsync(member);
@@ -124,7 +124,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     break;
 
-                case RequiredDataSource.LocalFirstServerIfOffline:
+                case RequiredDataSource.ServerFirst:
                     if (ConnectivityService.IsConnected(false))
                     {
                         data = await UserApiService.GetUserPictureAsync(member);

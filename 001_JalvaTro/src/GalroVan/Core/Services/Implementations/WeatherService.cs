@@ -79,11 +79,11 @@ namespace GalroVan.Core.Services.Implementations
         public async Task<bool> DeleteWeatherHeader(WeatherHeader weatherHeader,
                                                     Section section,
                                                     DateTime date,
-                                                    RequiredDataSource requiredServerData = RequiredDataSource.LocalFirstServerIfOffline)
+                                                    RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             switch (requiredServerData)
             {
-                case RequiredDataSource.ServerOnly:
+                case RequiredDataSource.Server:
 
                     if (!ConnectivityService.IsConnected(false))
                     {
@@ -95,12 +95,12 @@ namespace GalroVan.Core.Services.Implementations
                     await offlineService.DeleteWeatherAsync(weatherHeader);
                     break;
 
-                case RequiredDataSource.LocalOnly:
+                case RequiredDataSource.Local:
                     await offlineService.DeleteWeatherAsync(weatherHeader);
                     break;
 
                 // Reads as local-first: the server delete runs only if the local delete throws.
-                case RequiredDataSource.ServerFirstLocalIfOffline:
+                case RequiredDataSource.LocalFirst:
                     try
                     {
                         await offlineService.DeleteWeatherAsync(weatherHeader);
@@ -111,7 +111,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     break;
 
-                case RequiredDataSource.LocalFirstServerIfOffline:
+                case RequiredDataSource.ServerFirst:
 
                     if (ConnectivityService.IsConnected(false))
                     {
@@ -132,13 +132,13 @@ namespace GalroVan.Core.Services.Implementations
         /// A header fetched from the server in ServerOnly and the connected mode is stored locally;
         /// the server fallback below is not stored.
         /// </summary>
-        public async Task<WeatherHeader> GetWeatherAsync(Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.LocalFirstServerIfOffline)
+        public async Task<WeatherHeader> GetWeatherAsync(Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             WeatherHeader weatherHeader = null;
 
             switch (requiredServerData)
             {
-                case RequiredDataSource.ServerOnly:
+                case RequiredDataSource.Server:
 
                     if (!ConnectivityService.IsConnected(false))
                     {
@@ -149,11 +149,11 @@ namespace GalroVan.Core.Services.Implementations
                     await offlineService.StoreWeatherAsync(weatherHeader);
                     break;
 
-                case RequiredDataSource.LocalOnly:
+                case RequiredDataSource.Local:
                     weatherHeader = await offlineService.GetWeatherAsync(section, date);
                     break;
 
-                case RequiredDataSource.ServerFirstLocalIfOffline:
+                case RequiredDataSource.LocalFirst:
                     try
                     {
                         weatherHeader = await offlineService.GetWeatherAsync(section, date);
@@ -164,7 +164,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     break;
 
-                case RequiredDataSource.LocalFirstServerIfOffline:
+                case RequiredDataSource.ServerFirst:
 
                     if (ConnectivityService.IsConnected(false))
                     {
@@ -390,7 +390,7 @@ namespace GalroVan.Core.Services.Implementations
                                 // Local day data is replaced by a fresh server copy so the Edited
                                 // state is cleared after upload.
                                 await DeleteLocalDayDataAsync(serverHeader.Section, serverHeader.Date);
-                                await GetWeatherAsync(serverHeader.Section, serverHeader.Date, RequiredDataSource.ServerOnly);
+                                await GetWeatherAsync(serverHeader.Section, serverHeader.Date, RequiredDataSource.Server);
                             }
                             catch (ServerDataNotFoundSyncException)
                             {
@@ -430,7 +430,7 @@ namespace GalroVan.Core.Services.Implementations
             var res = false;
             try
             {
-                var localObject = await GetWeatherAsync(section, date, RequiredDataSource.LocalOnly);
+                var localObject = await GetWeatherAsync(section, date, RequiredDataSource.Local);
                 if (localObject != null)
                 {
                     res = localObject.EditState != EditState.Unchanged;

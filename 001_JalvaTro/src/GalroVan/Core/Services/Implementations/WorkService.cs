@@ -34,12 +34,12 @@ namespace GalroVan.Core.Services.Implementations
 			ConnectivityService = connectivityService;
 		}
 		
-		public async Task<WorkHeader> GetWorkHeaderAsync(Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.SmartOrServer)
+		public async Task<WorkHeader> GetWorkHeaderAsync(Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
 		{
 			WorkHeader res = null;
 			switch (requiredServerData)
 			{
-				case RequiredDataSource.ServerOnly:
+				case RequiredDataSource.Server:
 					if ((ConnectivityService.IsConnected()==false)) throw new NotConnectedException();
 					res = await serverApiService.GetWorksAsync(section, date);
 					// Local rows for the day are cleared before the fresh server header is stored.
@@ -50,11 +50,11 @@ namespace GalroVan.Core.Services.Implementations
 					await offlineService.StoreHeaderEntriesAsync(res);
 					break;
 
-				case RequiredDataSource.OfflineOnly:
+				case RequiredDataSource.Local:
 					res = await offlineService.GetHeaderAsync(section, date);
 					break;
 
-				case RequiredDataSource.OfflineOrServer:
+				case RequiredDataSource.LocalFirst:
 					try
 					{
 						res = await offlineService.GetHeaderAsync(section, date);
@@ -65,7 +65,7 @@ namespace GalroVan.Core.Services.Implementations
 					}
 					break;
 
-				case RequiredDataSource.SmartOrServer:
+				case RequiredDataSource.ServerFirst:
 					if (ConnectivityService.IsConnected())
 					{
 						res = await serverApiService.GetWorksAsync(section, date);
@@ -82,21 +82,21 @@ namespace GalroVan.Core.Services.Implementations
 			return res;
 		}
 
-		public async Task<WorkEntry> GetEntryAsync(WorkEntry entry, Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.SmartOrServer)
+		public async Task<WorkEntry> GetEntryAsync(WorkEntry entry, Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
 		{
 			WorkEntry res = null;
 			switch (requiredServerData)
 			{
-				case RequiredDataSource.ServerOnly:
+				case RequiredDataSource.Server:
 					if ((ConnectivityService.IsConnected() == false)) throw new NotConnectedException();
 					res = await serverApiService.GetEntryAsync(entry, section, date);
 					break;
 
-				case RequiredDataSource.OfflineOnly:
+				case RequiredDataSource.Local:
 					res = await offlineService.GetEntryAsync(entry);
 					break;
 
-				case RequiredDataSource.OfflineOrServer:
+				case RequiredDataSource.LocalFirst:
 					try
 					{
 						res = await offlineService.GetEntryAsync(entry);
@@ -107,7 +107,7 @@ namespace GalroVan.Core.Services.Implementations
 					}
 					break;
 
-				case RequiredDataSource.SmartOrServer:
+				case RequiredDataSource.ServerFirst:
 					if (ConnectivityService.IsConnected())
 					{
 						res = await serverApiService.GetEntryAsync(entry, section, date);
@@ -121,12 +121,12 @@ namespace GalroVan.Core.Services.Implementations
 			return res;
 		}
 
-		public async Task<WorkEntry> CreateEntryAsync(Section section, DateTime date, WorkEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.SmartOrServer, bool requireClientTimeForOffline = false)
+		public async Task<WorkEntry> CreateEntryAsync(Section section, DateTime date, WorkEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst, bool requireClientTimeForOffline = false)
 		{
 			entry.EditState = EditState.EditNew;
 			switch (requiredServerData)
 			{
-				case RequiredDataSource.ServerOnly:
+				case RequiredDataSource.Server:
 					if ((ConnectivityService.IsConnected() == false)) throw new NotConnectedException();
 					int id = await serverApiService.PostCreateEntryAsync(section, date, entry);
 					entry.EditState = EditState.NotEdit;
@@ -134,7 +134,7 @@ namespace GalroVan.Core.Services.Implementations
 					// before Id is replaced with the server id, because the delete uses the old
 					// Id. Reversing these two steps would leave the offline copy orphaned.
 					if (entry.Id < 0)
-						await this.DeleteEntryAsync(section, date, entry, RequiredDataSource.OfflineOnly);
+						await this.DeleteEntryAsync(section, date, entry, RequiredDataSource.Local);
 					entry.Id = id;
 					entry = await serverApiService.GetEntryAsync(entry, section, date);
 					// Recording UpdatedAt as the last sync time is what lets SyncLocalEntry detect
@@ -143,12 +143,12 @@ namespace GalroVan.Core.Services.Implementations
 					await offlineService.StoreEntryAsync(entry);
 					break;
 
-				case RequiredDataSource.OfflineOnly:
+				case RequiredDataSource.Local:
 					if (requireClientTimeForOffline && entry.Location == null) throw new RequireClientTimeForOfflineException();
 					await offlineService.StoreEntryAsync(entry);
 					break;
 
-				case RequiredDataSource.OfflineOrServer:
+				case RequiredDataSource.LocalFirst:
 					try
 					{
 						if (requireClientTimeForOffline && entry.Location == null) throw new RequireClientTimeForOfflineException();
@@ -159,20 +159,20 @@ namespace GalroVan.Core.Services.Implementations
 						id = await serverApiService.PostCreateEntryAsync(section, date, entry);
 						entry.EditState = EditState.NotEdit;
 						if (entry.Id < 0)
-							await this.DeleteEntryAsync(section, date, entry, RequiredDataSource.OfflineOnly);
+							await this.DeleteEntryAsync(section, date, entry, RequiredDataSource.Local);
 						entry.Id = id;
 						entry = await serverApiService.GetEntryAsync(entry, section, date);
 						await offlineService.StoreEntryAsync(entry, entry.UpdatedAt);
 					}
 					break;
 
-				case RequiredDataSource.SmartOrServer:
+				case RequiredDataSource.ServerFirst:
 					if (ConnectivityService.IsConnected())
 					{
 						id = await serverApiService.PostCreateEntryAsync(section, date, entry);
 						entry.EditState = EditState.NotEdit;
 						if (entry.Id < 0)
-							await this.DeleteEntryAsync(section, date, entry, RequiredDataSource.OfflineOnly);
+							await this.DeleteEntryAsync(section, date, entry, RequiredDataSource.Local);
 						entry.Id = id;
 						entry = await serverApiService.GetEntryAsync(entry, section, date);
 						await offlineService.StoreEntryAsync(entry, entry.UpdatedAt);
@@ -187,7 +187,7 @@ namespace GalroVan.Core.Services.Implementations
 			return entry;
 		}
 
-		public async Task<WorkEntry> UpdateEntryAsync(Section section, DateTime date, WorkEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.SmartOrServer, bool disableServerChangesToLocal = false)
+		public async Task<WorkEntry> UpdateEntryAsync(Section section, DateTime date, WorkEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst, bool disableServerChangesToLocal = false)
 		{
 			// A record created offline keeps EditNew so that a later sync still posts it as a
 			// create instead of a put.
@@ -195,7 +195,7 @@ namespace GalroVan.Core.Services.Implementations
 				entry.EditState = EditState.EditChanged;
 			switch (requiredServerData)
 			{
-				case RequiredDataSource.ServerOnly:
+				case RequiredDataSource.Server:
 					if ((ConnectivityService.IsConnected() == false)) throw new NotConnectedException();
 					// In this branch EditState can only be EditNew or EditChanged, because of the
 					// assignment at the top of the method.
@@ -204,7 +204,7 @@ namespace GalroVan.Core.Services.Implementations
 						int id = await serverApiService.PostCreateEntryAsync(section, date, entry);
 						entry.EditState = EditState.NotEdit;
 						if (entry.Id < 0)
-							await this.DeleteEntryAsync(section, date, entry, RequiredDataSource.OfflineOnly);
+							await this.DeleteEntryAsync(section, date, entry, RequiredDataSource.Local);
 						entry.Id = id;
 					}
 					else
@@ -217,17 +217,17 @@ namespace GalroVan.Core.Services.Implementations
 						await offlineService.StoreEntryAsync(entry, entry.UpdatedAt);
 					break;
 
-				case RequiredDataSource.OfflineOnly:
+				case RequiredDataSource.Local:
 					await offlineService.StoreEntryAsync(entry);
 					break;
 
-				case RequiredDataSource.OfflineOrServer:
+				case RequiredDataSource.LocalFirst:
 					// OfflineOrServer only ever stores locally, unlike the same mode in create and
 					// delete.
 					await offlineService.StoreEntryAsync(entry);
 					break;
 
-				case RequiredDataSource.SmartOrServer:
+				case RequiredDataSource.ServerFirst:
 					if (ConnectivityService.IsConnected())
 					{
 						if (entry.EditState == EditState.EditNew)
@@ -235,7 +235,7 @@ namespace GalroVan.Core.Services.Implementations
 							int id = await serverApiService.PostCreateEntryAsync(section, date, entry);
 							entry.EditState = EditState.NotEdit;
 							if (entry.Id < 0)
-								await this.DeleteEntryAsync(section, date, entry, RequiredDataSource.OfflineOnly);
+								await this.DeleteEntryAsync(section, date, entry, RequiredDataSource.Local);
 							entry.Id = id;
 						}
 						else
@@ -254,21 +254,21 @@ namespace GalroVan.Core.Services.Implementations
 			return entry;
 		}
 
-		public async Task DeleteEntryAsync(Section section, DateTime date, WorkEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.SmartOrServer)
+		public async Task DeleteEntryAsync(Section section, DateTime date, WorkEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
 		{
 			switch (requiredServerData)
 			{
-				case RequiredDataSource.ServerOnly:
+				case RequiredDataSource.Server:
 					if ((ConnectivityService.IsConnected() == false)) throw new NotConnectedException();
 					await serverApiService.DeleteEntryAsync(section, date, entry);
 					await offlineService.DeleteEntryAsync(entry, true);
 					break;
 
-				case RequiredDataSource.OfflineOnly:
+				case RequiredDataSource.Local:
 					await offlineService.DeleteEntryAsync(entry, true);
 					break;
 
-				case RequiredDataSource.OfflineOrServer:
+				case RequiredDataSource.LocalFirst:
 					try
 					{
 						// The offline store marks the record for deletion on the next sync rather
@@ -282,7 +282,7 @@ namespace GalroVan.Core.Services.Implementations
 					}
 					break;
 
-				case RequiredDataSource.SmartOrServer:
+				case RequiredDataSource.ServerFirst:
 					if (ConnectivityService.IsConnected())
 					{
 						await serverApiService.DeleteEntryAsync(section, date, entry);
@@ -326,7 +326,7 @@ namespace GalroVan.Core.Services.Implementations
                     if (!ConnectivityService.IsConnected()) throw new NotConnectedException();
                     if (localEntry.EditState == EditState.EditNew)
                     {
-                        var entry = await this.CreateEntryAsync(section, date, localEntry, RequiredDataSource.ServerOnly);
+                        var entry = await this.CreateEntryAsync(section, date, localEntry, RequiredDataSource.Server);
                         //###################################################################
                         //################## SYNK ATATACHMENT FILES #########################
                         //###################################################################
@@ -335,7 +335,7 @@ namespace GalroVan.Core.Services.Implementations
                             // Attachments are pushed against the new server id and the record is
                             // then reread, so that the returned entry lists them.
                             bool success = await attachmentDataService.SyncAttachmentsToServer(localEntry.Attachments, entry.Id, section);
-                            entry = await this.GetEntryAsync(localEntry, section, date, RequiredDataSource.ServerOnly);
+                            entry = await this.GetEntryAsync(localEntry, section, date, RequiredDataSource.Server);
                         }
                         return entry;
                     }
@@ -344,7 +344,7 @@ namespace GalroVan.Core.Services.Implementations
                         //######################### Завантажуємо дані запису з серверу, для порівняння important fields ##################################
                         try
                         {
-                            var serverEntry = await this.GetEntryAsync(localEntry, section, date, RequiredDataSource.ServerOnly);
+                            var serverEntry = await this.GetEntryAsync(localEntry, section, date, RequiredDataSource.Server);
 
                             // The one-second slack keeps a server timestamp that differs only by
                             // rounding from the stored sync time from counting as a newer server
@@ -368,7 +368,7 @@ namespace GalroVan.Core.Services.Implementations
 
                                 // The record is reread after the attachment upload so the stored
                                 // copy reflects it.
-                                serverEntry = await this.GetEntryAsync(localEntry, section, date, RequiredDataSource.ServerOnly);
+                                serverEntry = await this.GetEntryAsync(localEntry, section, date, RequiredDataSource.Server);
 
                                 await offlineService.StoreEntryAsync(serverEntry, serverEntry.UpdatedAt);
                                 return serverEntry;
@@ -393,7 +393,7 @@ namespace GalroVan.Core.Services.Implementations
                                     // pending change.
                                     if (!this.CompareEntryFields(localEntry, serverEntry))
                                     {
-                                        var result = await this.UpdateEntryAsync(section, date, localEntry, RequiredDataSource.ServerOnly);
+                                        var result = await this.UpdateEntryAsync(section, date, localEntry, RequiredDataSource.Server);
                                         return result;
                                     }
 
@@ -415,7 +415,7 @@ namespace GalroVan.Core.Services.Implementations
                                 if (localEntry.Header == null)
                                     localEntry.Header = new WorkHeader() { Date = date };
 
-                                await this.DeleteEntryAsync(section, date, localEntry, RequiredDataSource.ServerOnly);
+                                await this.DeleteEntryAsync(section, date, localEntry, RequiredDataSource.Server);
                                 localEntry = null;
                             }
                             // For a delete, the server copy read before the delete is returned and
@@ -566,7 +566,7 @@ namespace GalroVan.Core.Services.Implementations
                         // moves on without adding a result for this id.
                         if (serverDay.IsLocked && localEntry.EditState == EditState.EditDelete && (serverDay.LockInfo.Lock & Lock.TemporaryLock) <= 0)
                         {
-                            await this.DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.OfflineOnly);
+                            await this.DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.Local);
                             continue;
                         }
                         if (serverDay.NonWorkingDay)
@@ -629,7 +629,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
 
                     if (entryNotFoundOnServer && localEntry != null) //entry not found still deleting
-                        await this.DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.OfflineOnly);
+                        await this.DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.Local);
 
                     res.Add(syncEntryResult);
                     count++;

@@ -11,17 +11,17 @@ namespace GalroVan.Core.Services.Interfaces
 {
     /// <summary>
     /// Facade over the API and offline diary services. Most reads default to
-    /// RequiredDataSource.None, but person pictures default to Server.
+    /// RequiredDataSource.ServerFirst, but person pictures default to Server.
     /// </summary>
     public interface IDiaryService : IMyDataService
     {
-        Task<Diary> GetDiaryAsync(int projectId, int id, RequiredDataSource requiredServerData = RequiredDataSource.None);
+        Task<Diary> GetDiaryAsync(int projectId, int id, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
 
-        Task<List<Diary>> GetDiariesAsync(Project project, RequiredDataSource requiredServerData = RequiredDataSource.None);
+        Task<List<Diary>> GetDiariesAsync(Project project, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
 
-        Task<AuthorizedPerson> GetAuthorizedPersonAsync(int id, RequiredDataSource requiredServerData = RequiredDataSource.None);
+        Task<AuthorizedPerson> GetAuthorizedPersonAsync(int id, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
 
-        Task<List<AuthorizedPerson>> GetAuthorizedPeopleAsync(Diary diary, RequiredDataSource requiredServerData = RequiredDataSource.None);
+        Task<List<AuthorizedPerson>> GetAuthorizedPeopleAsync(Diary diary, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
 
         /// <summary>
         /// Server is the default here, so pictures are fetched remotely unless the caller asks
@@ -49,12 +49,12 @@ namespace GalroVan.Core.Services.Interfaces
         /// refreshLocalData defaults to false here but to true in the API and offline layers; pass
         /// it explicitly when moving calls between layers.
         /// </summary>
-        Task<List<Day>> GetDiaryDaysAsync(Diary diary, DateTime fromDate, DateTime toDate, RequiredDataSource requiredServerData = RequiredDataSource.None, bool refreshLocalData = false);
+        Task<List<Day>> GetDiaryDaysAsync(Diary diary, DateTime fromDate, DateTime toDate, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst, bool refreshLocalData = false);
 
         /// <summary>
         /// generateOfflineDay permits building a local day when none is found.
         /// </summary>
-        Task<Day> GetDiaryDayAsync(Diary diary, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.None, bool refreshLocalData = false, bool generateOfflineDay = false);
+        Task<Day> GetDiaryDayAsync(Diary diary, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst, bool refreshLocalData = false, bool generateOfflineDay = false);
 
         Task<int> InsertLastAsync(Diary diary);
 

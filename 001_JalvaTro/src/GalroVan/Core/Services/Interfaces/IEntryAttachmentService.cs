@@ -13,17 +13,17 @@ namespace GalroVan.Core.Services.Interfaces
     /// </summary>
     public interface IEntryAttachmentService
     {
-        Task<byte[]> GetAttachmentPrewiewAsync(EntryAttachment attachment, RequiredDataSource requiredServerData = RequiredDataSource.AllowBoth);
+        Task<byte[]> GetAttachmentPrewiewAsync(EntryAttachment attachment, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
 
-        Task<byte[]> GetAttachmentDataAsync(EntryAttachment attachment, RequiredDataSource requiredServerData = RequiredDataSource.AllowBoth);
+        Task<byte[]> GetAttachmentDataAsync(EntryAttachment attachment, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
         /// <summary>
         /// The token comes before the source argument, so a caller giving a source must also pass a
         /// token.
         /// </summary>
-        Task<byte[]> GetAttachmentDataAsync(EntryAttachment attachment, CancellationToken cancellationToken, RequiredDataSource requiredServerData = RequiredDataSource.AllowBoth);
-        Task<int> PostAttachmentAsync(EntryAttachment attachment, RequiredDataSource requiredServerData = RequiredDataSource.AllowBoth);
+        Task<byte[]> GetAttachmentDataAsync(EntryAttachment attachment, CancellationToken cancellationToken, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
+        Task<int> PostAttachmentAsync(EntryAttachment attachment, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
 
-        Task DeleteAttachmentAsync(EntryAttachment attachment, RequiredDataSource requiredServerData = RequiredDataSource.AllowBoth);
+        Task DeleteAttachmentAsync(EntryAttachment attachment, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
 
         /// <summary>
         /// Pushes the given attachments for one entry and section to the server and reports the

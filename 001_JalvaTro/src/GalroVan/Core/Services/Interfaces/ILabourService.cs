@@ -14,17 +14,17 @@ namespace GalroVan.Core.Services.Interfaces
     /// </summary>
     public interface ILabourService : IMyDataService
     {
-        Task<LabourHeader> GetHeaderAsync(Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.AllowBoth);
+        Task<LabourHeader> GetHeaderAsync(Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
 
         /// <summary>
         /// disableServerChangesToLocal set to true does not copy the server result back into the
         /// local store.
         /// </summary>
-        Task DeleteEntryAsync(Section section, DateTime date, LabourEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.AllowBoth, bool disableServerChangesToLocal = false);
+        Task DeleteEntryAsync(Section section, DateTime date, LabourEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst, bool disableServerChangesToLocal = false);
 
-        Task<LabourEntry> CreateEntryAsync(Section section, DateTime date, LabourEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.AllowBoth);
+        Task<LabourEntry> CreateEntryAsync(Section section, DateTime date, LabourEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
 
-        Task<LabourEntry> UpdateEntryAsync(Section section, DateTime date, LabourEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.AllowBoth, bool disableServerChangesToLocal = false);
+        Task<LabourEntry> UpdateEntryAsync(Section section, DateTime date, LabourEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst, bool disableServerChangesToLocal = false);
 
         /// <summary>
         /// Returns an int.
@@ -34,7 +34,7 @@ namespace GalroVan.Core.Services.Interfaces
         Task<List<LabourEntryHistoryModel>> GetEntryHistoryCacheAsync(Section section, string name);
         Task<List<string>> GetLabourEntryProfessionAsync(Section section, string profession, bool allRecords = false);
         Task<LabourEntryLookupsModel> GetLookupsAsync(Section section);
-        Task<LabourEntry> GetEntryAsync(LabourEntry entry, Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.AllowBoth);
+        Task<LabourEntry> GetEntryAsync(LabourEntry entry, Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
         Task DeleteLocalDayDataAsync(Section section, DateTime date);
         Task SaveHeaderDescriptionAsync(LabourHeader header);
         /// <summary>

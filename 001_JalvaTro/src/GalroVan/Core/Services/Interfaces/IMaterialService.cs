@@ -16,20 +16,20 @@ namespace GalroVan.Core.Services.Interfaces
     /// </summary>
     public interface IMaterialService : IMyDataService
     {
-        Task<MaterialHeader> GetHeaderAsync(Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.AllowBoth);
+        Task<MaterialHeader> GetHeaderAsync(Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
 
         /// <summary>
         /// Unlike the labour version there is no disableServerChangesToLocal flag here.
         /// </summary>
-        Task DeleteEntryAsync(Section section, DateTime date, MaterialEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.AllowBoth);
+        Task DeleteEntryAsync(Section section, DateTime date, MaterialEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
 
-        Task<MaterialEntry> CreateEntryAsync(Section section, DateTime date, MaterialEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.AllowBoth);
+        Task<MaterialEntry> CreateEntryAsync(Section section, DateTime date, MaterialEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
 
         /// <summary>
         /// disableServerChangesToLocal set to true does not copy the server result back into the
         /// local store.
         /// </summary>
-        Task<MaterialEntry> UpdateEntryAsync(Section section, DateTime date, MaterialEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.AllowBoth, bool disableServerChangesToLocal = false);
+        Task<MaterialEntry> UpdateEntryAsync(Section section, DateTime date, MaterialEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst, bool disableServerChangesToLocal = false);
 
         Task SaveHeaderDescriptionAsync(MaterialHeader header);
 
@@ -42,7 +42,7 @@ namespace GalroVan.Core.Services.Interfaces
 
         Task<List<MaterialEntryHistoryModel>> GetEntryHistoryCacheAsync(Section section, string name);
         Task<MaterialEntryLookupsModel> GetLookupsAsync(Section section);
-        Task<MaterialEntry> GetEntryAsync(MaterialEntry entry, Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.AllowBoth);
+        Task<MaterialEntry> GetEntryAsync(MaterialEntry entry, Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
         Task DeleteLocalDayDataAsync(Section section, DateTime date);
         /// <summary>
         /// True when the local header for this section and day holds changes not yet sent.

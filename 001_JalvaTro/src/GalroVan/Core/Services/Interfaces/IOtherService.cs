@@ -19,7 +19,7 @@ namespace GalroVan.Core.Services.Interfaces
         /// <param name="section">Section.</param>
         /// <param name="date">Date.</param>
         /// <param name="requiredServerData">Required server data.</param>
-        Task<OtherHeader> GetOtherHeaderAsync(Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.NotRequired);
+        Task<OtherHeader> GetOtherHeaderAsync(Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
 
         /// <summary>
         ///     Deletes the entry.
@@ -29,7 +29,7 @@ namespace GalroVan.Core.Services.Interfaces
         /// <param name="date">Date.</param>
         /// <param name="entry">Entry.</param>
         /// <param name="requiredServerData">Required server data.</param>
-        Task DeleteEntryAsync(Section section, DateTime date, OtherEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.NotRequired);
+        Task DeleteEntryAsync(Section section, DateTime date, OtherEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
 
         /// <summary>
         ///     Creates the entry.
@@ -39,7 +39,7 @@ namespace GalroVan.Core.Services.Interfaces
         /// <param name="date">Date.</param>
         /// <param name="entry">Entry.</param>
         /// <param name="requiredServerData">Required server data.</param>
-        Task<OtherEntry> CreateEntryAsync(Section section, DateTime date, OtherEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.NotRequired, bool requireClientTimeForOffline = false);
+        Task<OtherEntry> CreateEntryAsync(Section section, DateTime date, OtherEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst, bool requireClientTimeForOffline = false);
 
         /// <summary>
         ///     Updates the entry.
@@ -49,7 +49,7 @@ namespace GalroVan.Core.Services.Interfaces
         /// <param name="date">Date.</param>
         /// <param name="entry">Entry.</param>
         /// <param name="requiredServerData">Required server data.</param>
-        Task<OtherEntry> UpdateEntryAsync(Section section, DateTime date, OtherEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.NotRequired, bool disableServerChangesToLocal = false);
+        Task<OtherEntry> UpdateEntryAsync(Section section, DateTime date, OtherEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst, bool disableServerChangesToLocal = false);
 
         /// <summary>
         ///     Retrieves the lookups.
@@ -94,7 +94,7 @@ namespace GalroVan.Core.Services.Interfaces
         /// <param name="date">Date.</param>
         /// <param name="requiredServerData">Required server data.</param>
         Task<OtherEntry> GetEntryAsync(OtherEntry entry, Section section, DateTime date,
-                                       RequiredDataSource requiredServerData = RequiredDataSource.NotRequired);
+                                       RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
 
         /// <summary>
         ///     Deletes the local day data async.

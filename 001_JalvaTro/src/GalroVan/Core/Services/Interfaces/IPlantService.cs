@@ -30,7 +30,7 @@ namespace GalroVan.Core.Services.Interfaces
         /// <param name="date">Date.</param>
         /// <param name="requiredServerData">Required server data.</param>
         Task<PlantHeader> GetHeaderAsync(Section section, DateTime date,
-                                         RequiredDataSource requiredServerData = RequiredDataSource.NotRequired);
+                                         RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
 
         /// <summary>
         /// Deletes the entry async.
@@ -41,7 +41,7 @@ namespace GalroVan.Core.Services.Interfaces
         /// <param name="entry">Entry.</param>
         /// <param name="requiredServerData">Required server data.</param>
         Task DeleteEntryAsync(Section section, DateTime date, PlantEntry entry,
-                              RequiredDataSource requiredServerData = RequiredDataSource.NotRequired);
+                              RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
 
         /// <summary>
         /// Creates the entry async.
@@ -52,7 +52,7 @@ namespace GalroVan.Core.Services.Interfaces
         /// <param name="entry">Entry.</param>
         /// <param name="requiredServerData">Required server data.</param>
         Task<PlantEntry> CreateEntryAsync(Section section, DateTime date, PlantEntry entry,
-                                          RequiredDataSource requiredServerData = RequiredDataSource.NotRequired);
+                                          RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
 
         /// <summary>
         /// Updates the entry async.
@@ -62,7 +62,7 @@ namespace GalroVan.Core.Services.Interfaces
         /// <param name="date">Date.</param>
         /// <param name="entry">Entry.</param>
         /// <param name="requiredServerData">Required server data.</param>
-        Task<PlantEntry> UpdateEntryAsync(Section section, DateTime date, PlantEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.NotRequired, bool disableServerChangesToLocal = false);
+        Task<PlantEntry> UpdateEntryAsync(Section section, DateTime date, PlantEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst, bool disableServerChangesToLocal = false);
 
         /// <summary>
         /// Gets the entries history async.
@@ -106,7 +106,7 @@ namespace GalroVan.Core.Services.Interfaces
         /// <param name="date">Date.</param>
         /// <param name="requiredServerData">Is remote data required.</param>
         Task<PlantEntry> GetEntryAsync(PlantEntry entry, Section section, DateTime date,
-                                          RequiredDataSource requiredServerData = RequiredDataSource.NotRequired);
+                                          RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
 
         /// <summary>
         /// Deletes the local day data async.

@@ -6,7 +6,7 @@ using JalvaTro.Data.Models.Domain;
 namespace GalroVan.Core.Services.Interfaces
 {
     /// <summary>
-    /// Combined project service. Reads default to RequiredDataSource.NotRequired. The invoice and
+    /// Combined project service. Reads default to RequiredDataSource.ServerFirst. The invoice and
     /// payment methods have no data-source parameter, and they take a Project object rather than
     /// bare ids. SendMobilePaymentAsync takes the whole InvoiceViewModel together with a token
     /// string.
@@ -19,7 +19,7 @@ namespace GalroVan.Core.Services.Interfaces
         /// <returns>The project async.</returns>
         /// <param name="id">Identifier.</param>
         /// <param name="requiredServerData">Required server data.</param>
-        Task<Project> GetProjectAsync(int id, RequiredDataSource requiredServerData = RequiredDataSource.NotRequired);
+        Task<Project> GetProjectAsync(int id, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
 
         /// <summary>
         /// Retrieves the projects async.
@@ -28,7 +28,7 @@ namespace GalroVan.Core.Services.Interfaces
         /// <param name="sort">Sort.</param>
         /// <param name="desc">If set to <c>true</c> desc.</param>
         /// <param name="requiredServerData">Required server data.</param>
-        Task<List<Project>> GetProjectsAsync(string sort = "", bool desc = false, RequiredDataSource requiredServerData = RequiredDataSource.NotRequired);
+        Task<List<Project>> GetProjectsAsync(string sort = "", bool desc = false, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
 
         /// <summary>
         /// Retrieves the project prewiew async.
@@ -38,7 +38,7 @@ namespace GalroVan.Core.Services.Interfaces
         /// <param name="preview">If set to <c>true</c> preview.</param>
         /// <param name="requiredServerData">Required server data.</param>
         Task<byte[]> GetProjectPrewiewAsync(Project project, bool preview = true,
-                                            RequiredDataSource requiredServerData = RequiredDataSource.NotRequired);
+                                            RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
 
         /// <summary>
         /// Retrieves the other entries categories async.
@@ -48,7 +48,7 @@ namespace GalroVan.Core.Services.Interfaces
         /// <param name="requiredServerData">Required server data.</param>
         Task<List<OtherEntryCategory>> GetOtherEntriesCategoriesAsync(Project project,
                                                                       RequiredDataSource requiredServerData =
-                                                                          RequiredDataSource.NotRequired);
+                                                                          RequiredDataSource.ServerFirst);
 
         /// <summary>
         /// Retrieves the project invoices async.

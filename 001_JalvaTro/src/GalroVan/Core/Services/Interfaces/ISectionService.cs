@@ -10,6 +10,6 @@ namespace GalroVan.Core.Services.Interfaces
     public interface ISectionService : IMyDataService
     {
         Task<DiarySections> GetSectionsListAsync(Diary diary, 
-                                                 RequiredDataSource requiredServerData = RequiredDataSource.NotRequired);
+                                                 RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
     }
 }

@@ -6,7 +6,7 @@ using JalvaTro.Data;
 namespace GalroVan.Core.Services.Interfaces
 {
     /// <summary>
-    /// Combined user service. Info and picture reads default to RequiredDataSource.NotRequired. The
+    /// Combined user service. Info and picture reads default to RequiredDataSource.ServerFirst. The
     /// trial-state methods have no data-source parameter. GetTrialProjectState defaults the device
     /// token to an empty string and skipAuthorization to false.
     /// </summary>
@@ -17,7 +17,7 @@ namespace GalroVan.Core.Services.Interfaces
         /// </summary>
         /// <returns>The user info async.</returns>
         /// <param name="requiredServerData">Required server data.</param>
-        Task<UserInfoModel> GetUserInfoAsync(RequiredDataSource requiredServerData = RequiredDataSource.NotRequired);
+        Task<UserInfoModel> GetUserInfoAsync(RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
 
         /// <summary>
         ///     Gets the user picture async.
@@ -26,7 +26,7 @@ namespace GalroVan.Core.Services.Interfaces
         /// <param name="member">Member.</param>
         /// <param name="requiredServerData">Required server data.</param>
         Task<byte[]> GetUserPictureAsync(ProjectMember member,
-                                         RequiredDataSource requiredServerData = RequiredDataSource.NotRequired);
+                                         RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
 
         /// <summary>
         ///     Gets the trial project state.

@@ -24,7 +24,7 @@ namespace GalroVan.Core.Services.Interfaces
         /// <param name="date">Date.</param>
         /// <param name="requiredServerData">Required server data.</param>
         Task<WeatherHeader> GetWeatherAsync(Section section, DateTime date,
-                                            RequiredDataSource requiredServerData = RequiredDataSource.NotRequired);
+                                            RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
 
         /// <summary>
         /// Retrieves the weather history async.
@@ -68,7 +68,7 @@ namespace GalroVan.Core.Services.Interfaces
         /// <param name="date">Date.</param>
         /// <param name="requiredServerData">Required server data.</param>
         Task<bool> DeleteWeatherHeader(WeatherHeader weatherHeader, Section section, DateTime date,
-                                       RequiredDataSource requiredServerData = RequiredDataSource.NotRequired);
+                                       RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
 
         /// <summary>
         /// Deletes the local day data async.

@@ -15,23 +15,23 @@ namespace GalroVan.Core.Services.Interfaces
     public interface IWorkService: IMyDataService
     {
         Task<WorkHeader> GetWorkHeaderAsync(Section section, DateTime date,
-            RequiredDataSource requiredServerData = RequiredDataSource.Database);
+            RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
 
         Task DeleteEntryAsync(Section section, DateTime date, WorkEntry entry,
-           RequiredDataSource requiredServerData = RequiredDataSource.Database);
+           RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
 
         /// <summary>
         /// requireClientTimeForOffline asks that an offline entry keep the device time.
         /// </summary>
         Task<WorkEntry> CreateEntryAsync(Section section, DateTime date, WorkEntry entry,
-            RequiredDataSource requiredServerData = RequiredDataSource.Database,
+            RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst,
             bool requireClientTimeForOffline = false);
         /// <summary>
         /// When disableServerChangesToLocal is true, the server reply is not written back to local
         /// storage.
         /// </summary>
         Task<WorkEntry> UpdateEntryAsync(Section section, DateTime date, WorkEntry entry,
-            RequiredDataSource requiredServerData = RequiredDataSource.Database, bool disableServerChangesToLocal=false);
+            RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst, bool disableServerChangesToLocal=false);
 
         Task SaveHeaderDescriptionAsync(Section section, DateTime date, string description);
 
@@ -59,7 +59,7 @@ namespace GalroVan.Core.Services.Interfaces
         Task<List<int>> GetLocalChangedEntriesId(Section section = null, DateTime? date = null);
 
         Task<WorkEntry> GetEntryAsync(WorkEntry entry, Section section, DateTime date,
-           RequiredDataSource requiredServerData = RequiredDataSource.Database);
+           RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
         /// <summary>
         /// Attachments are deleted by default.
         /// </summary>

@@ -146,7 +146,7 @@ namespace GalroVan.Core.ViewModels.Projects
         {
             if (HasPicture && PreviewData == null)
             {
-                PreviewData = await ProjectDataService.GetProjectPrewiewAsync(this, true, RequiredDataSource.LocalThenRemote);
+                PreviewData = await ProjectDataService.GetProjectPrewiewAsync(this, true, RequiredDataSource.LocalFirst);
             }
         }
     }

@@ -308,7 +308,7 @@ namespace JalvaTro.Core.Services.SyncServiceImplementations
                 {
                     // The entry is re-read from the server only. It is stored with the server's
                     // UpdatedAt so the local copy matches the remote version.
-                    entry = await labourService.GetEntryAsync(new LabourEntry(item.Id), item.Section, item.Date,RequiredDataSource.Remote);
+                    entry = await labourService.GetEntryAsync(new LabourEntry(item.Id), item.Section, item.Date,RequiredDataSource.Server);
                     await labourOfflineService.StoreEntryAsync(entry, entry.UpdatedAt);
                 }
                 catch (NotFoundException ex)
@@ -364,7 +364,7 @@ namespace JalvaTro.Core.Services.SyncServiceImplementations
                    
                     // Same restore-or-delete steps as the Labour entry path, using the Plant
                     // services.
-                    entry = await plantService.GetEntryAsync(new PlantEntry(item.Id), item.Section, item.Date,RequiredDataSource.Remote);
+                    entry = await plantService.GetEntryAsync(new PlantEntry(item.Id), item.Section, item.Date,RequiredDataSource.Server);
                     await plantOfflineService.StoreEntryAsync(entry, entry.UpdatedAt);
                 }
                 catch (NotFoundException ex)
@@ -414,7 +414,7 @@ namespace JalvaTro.Core.Services.SyncServiceImplementations
                 {
                     // Same restore-or-delete steps as the Labour entry path, using the Material
                     // services.
-                    entry = await materialService.GetEntryAsync(new MaterialEntry(item.Id), item.Section, item.Date,RequiredDataSource.Remote);
+                    entry = await materialService.GetEntryAsync(new MaterialEntry(item.Id), item.Section, item.Date,RequiredDataSource.Server);
                     await materialOfflineService.StoreEntryAsync(entry, entry.UpdatedAt);
                 }
                 catch (NotFoundException ex)
@@ -462,7 +462,7 @@ namespace JalvaTro.Core.Services.SyncServiceImplementations
                 {
                     // The server copy replaces the local one. If the fetch or store fails, the
                     // switch below removes the local entry.
-                    entry = await workService.GetEntryAsync(new WorkEntry(item.Id), item.Section, item.Date, RequiredDataSource.Remote);
+                    entry = await workService.GetEntryAsync(new WorkEntry(item.Id), item.Section, item.Date, RequiredDataSource.Server);
                     await workOfflineService.StoreEntryAsync(entry, entry.UpdatedAt);
                 }
                 catch (NotFoundException ex)
@@ -510,7 +510,7 @@ namespace JalvaTro.Core.Services.SyncServiceImplementations
                     
                     // The server copy replaces the local one. If the fetch or store fails, the
                     // switch below removes the local entry.
-                    entry = await otherService.GetEntryAsync(new OtherEntry(item.Id), item.Section, item.Date, RequiredDataSource.Remote);
+                    entry = await otherService.GetEntryAsync(new OtherEntry(item.Id), item.Section, item.Date, RequiredDataSource.Server);
                     await otherOfflineService.StoreEntryAsync(entry, entry.UpdatedAt);
                 }
                 catch (NotFoundException ex)
@@ -557,7 +557,7 @@ namespace JalvaTro.Core.Services.SyncServiceImplementations
                     // The fetched weather is not stored here. Only the exceptions decide the
                     // outcome. Any effect on the local store comes from GetWeatherAsync with the
                     // Remote source.
-                    await weatherService.GetWeatherAsync(item.Section, item.Date,RequiredDataSource.Remote);
+                    await weatherService.GetWeatherAsync(item.Section, item.Date,RequiredDataSource.Server);
                 }
                 catch (NotFoundException ex)
                 {
