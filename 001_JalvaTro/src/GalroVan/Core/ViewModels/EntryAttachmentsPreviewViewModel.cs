@@ -231,7 +231,7 @@ namespace GalroVan.Core.ViewModels
             }
             else
             {
-                attachment.EditState = EditState.Delete;
+                attachment.EditState = EditState.Deleted;
             }
             res = true;
 

@@ -419,7 +419,7 @@ namespace GalroVan.Core.ViewModels
             {
                 await this.labourDataService.CreateEntryAsync(item.Section, item.Date, localEntry);
             }
-            else if (localEntry.EditState == EditState.Updated)
+            else if (localEntry.EditState == EditState.Changed)
             {
                 try
                 {
@@ -455,7 +455,7 @@ namespace GalroVan.Core.ViewModels
             {
                 await this.plantDataService.CreateEntryAsync(item.Section, item.Date, localEntry);
             }
-            else if (localEntry.EditState == EditState.Updated)
+            else if (localEntry.EditState == EditState.Changed)
             {
                 try
                 {
@@ -489,7 +489,7 @@ namespace GalroVan.Core.ViewModels
             {
                 await this.materialDataService.CreateEntryAsync(item.Section, item.Date, localEntry);
             }
-            else if (localEntry.EditState == EditState.Updated)
+            else if (localEntry.EditState == EditState.Changed)
             {
                 try
                 {
@@ -523,7 +523,7 @@ namespace GalroVan.Core.ViewModels
             {
                 await this.workDataService.CreateEntryAsync(item.Section, item.Date, localEntry, RequiredDataSource.Server, false);
             }
-            else if (localEntry.EditState == EditState.Updated)
+            else if (localEntry.EditState == EditState.Changed)
             {
                 try
                 {
@@ -557,7 +557,7 @@ namespace GalroVan.Core.ViewModels
             {
                 await this.otherDataService.CreateEntryAsync(item.Section, item.Date, localEntry, RequiredDataSource.Server, false);
             }
-            else if (localEntry.EditState == EditState.Updated)
+            else if (localEntry.EditState == EditState.Changed)
             {
                 try
                 {
@@ -589,7 +589,7 @@ namespace GalroVan.Core.ViewModels
             var localEntry = await materialDataService.GetEntryAsync(new MaterialEntry(item.Id), item.Section, item.Date, RequiredDataSource.Local);
             // Only New and Updated entries are copied. A locally Deleted or Unchanged entry is
             // just removed from local storage.
-            if (localEntry.EditState == EditState.New || localEntry.EditState == EditState.Updated)
+            if (localEntry.EditState == EditState.New || localEntry.EditState == EditState.Changed)
             {
                 // Resetting the state and Id makes the service create a new server record rather
                 // than update the one under the old date.
@@ -603,7 +603,7 @@ namespace GalroVan.Core.ViewModels
         private async Task SaveAsNewPlantEntry(RecordSyncResultInfo item, DateTime? toDate)
         {
             var localEntry = await plantDataService.GetEntryAsync(new PlantEntry(item.Id), item.Section, item.Date, RequiredDataSource.Local);
-            if (localEntry.EditState == EditState.New || localEntry.EditState == EditState.Updated)
+            if (localEntry.EditState == EditState.New || localEntry.EditState == EditState.Changed)
             {
                 localEntry.EditState = EditState.New;
                 localEntry.Id = 0;
@@ -615,7 +615,7 @@ namespace GalroVan.Core.ViewModels
         private async Task SaveAsNewLabourEntry(RecordSyncResultInfo item, DateTime? toDate)
         {
             var localEntry = await labourDataService.GetEntryAsync(new LabourEntry(item.Id), item.Section, item.Date, RequiredDataSource.Local);
-            if (localEntry.EditState == EditState.New || localEntry.EditState == EditState.Updated)
+            if (localEntry.EditState == EditState.New || localEntry.EditState == EditState.Changed)
             {
                 localEntry.EditState = EditState.New;
                 localEntry.Id = 0;
@@ -627,7 +627,7 @@ namespace GalroVan.Core.ViewModels
         private async Task SaveAsNewWorkEntry(RecordSyncResultInfo item, DateTime? toDate)
         {
             var localEntry = await workDataService.GetEntryAsync(new WorkEntry(item.Id), item.Section, item.Date, RequiredDataSource.Local);
-            if (localEntry.EditState == EditState.New || localEntry.EditState == EditState.Updated)
+            if (localEntry.EditState == EditState.New || localEntry.EditState == EditState.Changed)
             {
                 localEntry.EditState = EditState.New;
                 localEntry.Id = 0;
@@ -639,7 +639,7 @@ namespace GalroVan.Core.ViewModels
         private async Task SaveAsNewOtherEntry(RecordSyncResultInfo item, DateTime? toDate)
         {
             var localEntry = await otherDataService.GetEntryAsync(new OtherEntry(item.Id), item.Section, item.Date, RequiredDataSource.Local);
-            if (localEntry.EditState == EditState.New || localEntry.EditState == EditState.Updated)
+            if (localEntry.EditState == EditState.New || localEntry.EditState == EditState.Changed)
             {
                 localEntry.EditState = EditState.New;
                 localEntry.Id = 0;

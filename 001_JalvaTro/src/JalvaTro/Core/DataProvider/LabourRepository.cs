@@ -106,12 +106,12 @@ namespace JalvaTro.Core.DataProvider
             // With neither section nor date given, unsynced entries of all sections are returned,
             // ordered by day.
             if (section == null && !date.HasValue)
-                return await Database.QueryScalarsAsync<int>("select e.id from LabourEntryOfflineModel  e ,LabourHeaderOfflineModel h where h.id=e.LabourHeaderId and e.editstate<>? order by h.Date", EditState.Synced);
+                return await Database.QueryScalarsAsync<int>("select e.id from LabourEntryOfflineModel  e ,LabourHeaderOfflineModel h where h.id=e.LabourHeaderId and e.editstate<>? order by h.Date", EditState.Unchanged);
             if (!date.HasValue)
-                return await Database.QueryScalarsAsync<int>("select e.id from LabourEntryOfflineModel e ,LabourHeaderOfflineModel h where h.id=e.LabourHeaderId and e.editstate<>? and h.SectionId = ? order by h.Date", EditState.Synced, section.Id);
+                return await Database.QueryScalarsAsync<int>("select e.id from LabourEntryOfflineModel e ,LabourHeaderOfflineModel h where h.id=e.LabourHeaderId and e.editstate<>? and h.SectionId = ? order by h.Date", EditState.Unchanged, section.Id);
             try
             {
-                return await Database.QueryScalarsAsync<int>("select e.id from LabourEntryOfflineModel e ,LabourHeaderOfflineModel h where h.id=e.LabourHeaderId and e.editstate<>? and h.SectionId = ? and h.Date=? ", EditState.Synced, section.Id, date);
+                return await Database.QueryScalarsAsync<int>("select e.id from LabourEntryOfflineModel e ,LabourHeaderOfflineModel h where h.id=e.LabourHeaderId and e.editstate<>? and h.SectionId = ? and h.Date=? ", EditState.Unchanged, section.Id, date);
 
 
             }
@@ -136,7 +136,7 @@ namespace JalvaTro.Core.DataProvider
         {
             // The left join also finds sections whose header changed while none of its entries
             // did.
-            var ids = await Database.QueryScalarsAsync<int>("select distinct h.SectionId from LabourHeaderOfflineModel h left join LabourEntryOfflineModel  e on h.id=e.LabourHeaderId where e.editstate<>? or h.editstate<>? order by h.Date", EditState.Synced, EditState.Synced);
+            var ids = await Database.QueryScalarsAsync<int>("select distinct h.SectionId from LabourHeaderOfflineModel h left join LabourEntryOfflineModel  e on h.id=e.LabourHeaderId where e.editstate<>? or h.editstate<>? order by h.Date", EditState.Unchanged, EditState.Unchanged);
             var res = new List<SectionOfflineModel>();
             if (ids != null)
                 foreach (var id in ids)
@@ -146,8 +146,8 @@ namespace JalvaTro.Core.DataProvider
         public async Task<List<LabourHeaderOfflineModel>> GetChangedHeaders(Section section)
         {
             if (section==null)
-                return (await Database.GetAllWithChildrenAsync<LabourHeaderOfflineModel>()).Where(p => p.EditState != EditState.Synced).ToList();
-            return (await Database.GetAllWithChildrenAsync<LabourHeaderOfflineModel>()).Where(p => p.SectionId==section.Id && p.EditState != EditState.Synced).ToList();
+                return (await Database.GetAllWithChildrenAsync<LabourHeaderOfflineModel>()).Where(p => p.EditState != EditState.Unchanged).ToList();
+            return (await Database.GetAllWithChildrenAsync<LabourHeaderOfflineModel>()).Where(p => p.SectionId==section.Id && p.EditState != EditState.Unchanged).ToList();
 
         }
         /// <summary>

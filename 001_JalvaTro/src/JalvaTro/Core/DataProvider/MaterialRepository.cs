@@ -105,12 +105,12 @@ namespace JalvaTro.Core.DataProvider
             // With neither section nor date given, unsynced entries of all sections are returned,
             // ordered by day.
             if (section == null && !date.HasValue)
-                return await Database.QueryScalarsAsync<int>("select e.id from MaterialEntryOfflineModel  e ,MaterialHeaderOfflineModel h where h.id=e.MaterialHeaderId and e.editstate<>? order by h.Date", EditState.Synced);
+                return await Database.QueryScalarsAsync<int>("select e.id from MaterialEntryOfflineModel  e ,MaterialHeaderOfflineModel h where h.id=e.MaterialHeaderId and e.editstate<>? order by h.Date", EditState.Unchanged);
             if (!date.HasValue)
-                return await Database.QueryScalarsAsync<int>("select e.id from MaterialEntryOfflineModel e ,MaterialHeaderOfflineModel h where h.id=e.MaterialHeaderId and e.editstate<>? and h.SectionId = ? order by h.Date", EditState.Synced, section.Id);
+                return await Database.QueryScalarsAsync<int>("select e.id from MaterialEntryOfflineModel e ,MaterialHeaderOfflineModel h where h.id=e.MaterialHeaderId and e.editstate<>? and h.SectionId = ? order by h.Date", EditState.Unchanged, section.Id);
             try
             {
-                return await Database.QueryScalarsAsync<int>("select e.id from MaterialEntryOfflineModel e ,MaterialHeaderOfflineModel h where h.id=e.MaterialHeaderId and e.editstate<>? and h.SectionId = ? and h.Date=? ", EditState.Synced, section.Id, date);
+                return await Database.QueryScalarsAsync<int>("select e.id from MaterialEntryOfflineModel e ,MaterialHeaderOfflineModel h where h.id=e.MaterialHeaderId and e.editstate<>? and h.SectionId = ? and h.Date=? ", EditState.Unchanged, section.Id, date);
 
 
             }
@@ -135,7 +135,7 @@ namespace JalvaTro.Core.DataProvider
         {
             // The left join also finds sections whose header changed while none of its entries
             // did.
-            var ids = await Database.QueryScalarsAsync<int>("select distinct h.SectionId from MaterialHeaderOfflineModel h left join MaterialEntryOfflineModel  e on h.id=e.MaterialHeaderId where e.editstate<>? or h.editstate<>? order by h.Date", EditState.Synced, EditState.Synced);
+            var ids = await Database.QueryScalarsAsync<int>("select distinct h.SectionId from MaterialHeaderOfflineModel h left join MaterialEntryOfflineModel  e on h.id=e.MaterialHeaderId where e.editstate<>? or h.editstate<>? order by h.Date", EditState.Unchanged, EditState.Unchanged);
             var res = new List<SectionOfflineModel>();
             if (ids != null)
                 foreach (var id in ids)
@@ -145,8 +145,8 @@ namespace JalvaTro.Core.DataProvider
         public async Task<List<MaterialHeaderOfflineModel>> GetChangedHeaders(Section section)
         {
             if (section==null)
-                return (await Database.GetAllWithChildrenAsync<MaterialHeaderOfflineModel>()).Where(p => p.EditState != EditState.Synced).ToList();
-            return (await Database.GetAllWithChildrenAsync<MaterialHeaderOfflineModel>()).Where(p => p.SectionId==section.Id && p.EditState != EditState.Synced).ToList();
+                return (await Database.GetAllWithChildrenAsync<MaterialHeaderOfflineModel>()).Where(p => p.EditState != EditState.Unchanged).ToList();
+            return (await Database.GetAllWithChildrenAsync<MaterialHeaderOfflineModel>()).Where(p => p.SectionId==section.Id && p.EditState != EditState.Unchanged).ToList();
 
         }
         #region Units

@@ -220,19 +220,19 @@ namespace JalvaTro.Core.DataProvider
             {
                 return await Database.QueryScalarsAsync<int>(
                     "select e.id from OtherEntryOfflineModel  e ,OtherHeaderOfflineModel h where h.id=e.OtherHeaderId and editstate<>? order by h.Date",
-                    EditState.Synced);
+                    EditState.Unchanged);
             }
             if (date == null)
             {
                 return await Database.QueryScalarsAsync<int>(
                     "select e.id from OtherEntryOfflineModel e ,OtherHeaderOfflineModel h where h.id=e.OtherHeaderId and e.editstate<>? and h.SectionId = ? order by h.Date",
-                    EditState.Synced, section.Id);
+                    EditState.Unchanged, section.Id);
             }
             try
             {
                 return await Database.QueryScalarsAsync<int>(
                     "select e.id from OtherEntryOfflineModel e ,OtherHeaderOfflineModel h where h.id=e.OtherHeaderId and e.editstate<>? and h.SectionId = ? and h.Date=? ",
-                    EditState.Synced, section.Id, date);
+                    EditState.Unchanged, section.Id, date);
             }
             catch (Exception e)
             {
@@ -247,7 +247,7 @@ namespace JalvaTro.Core.DataProvider
         {
             List<int> sectionIds = await Database.QueryScalarsAsync<int>(
                 "select distinct h.SectionId from OtherEntryOfflineModel  e ,OtherHeaderOfflineModel h where h.id=e.OtherHeaderId and editstate<>? order by h.Date",
-                EditState.Synced);
+                EditState.Unchanged);
 
             List<SectionOfflineModel> res = new List<SectionOfflineModel>();
             if (sectionIds != null)

@@ -129,13 +129,13 @@ namespace JalvaTro.Core.DataProvider
             {
                 return await Database.QueryScalarsAsync<int>(
                     "select e.id from PlantEntryOfflineModel  e ,PlantHeaderOfflineModel h where h.id=e.PlantHeaderId and e.editstate<>? order by h.Date",
-                    EditState.Synced);
+                    EditState.Unchanged);
             }
             else if (date == null)
             {
                 return await Database.QueryScalarsAsync<int>(
                     "select e.id from PlantEntryOfflineModel e ,PlantHeaderOfflineModel h where h.id=e.PlantHeaderId and e.editstate<>? and h.SectionId = ? order by h.Date",
-                    EditState.Synced, section.Id);
+                    EditState.Unchanged, section.Id);
             }
             else
             {
@@ -143,7 +143,7 @@ namespace JalvaTro.Core.DataProvider
                 {
                     return await Database.QueryScalarsAsync<int>(
                         "select e.id from PlantEntryOfflineModel e ,PlantHeaderOfflineModel h where h.id=e.PlantHeaderId and e.editstate<>? and h.SectionId = ? and h.Date=? ",
-                        EditState.Synced, section.Id, date);
+                        EditState.Unchanged, section.Id, date);
                 }
                 catch (Exception e)
                 {
@@ -172,7 +172,7 @@ namespace JalvaTro.Core.DataProvider
         {
             List<int> sectionIds = await Database.QueryScalarsAsync<int>(
                 "select distinct h.SectionId from PlantHeaderOfflineModel h left join PlantEntryOfflineModel  e on h.id=e.PlantHeaderId where e.editstate<>? or h.editstate<>? order by h.Date",
-                EditState.Synced, EditState.Synced);
+                EditState.Unchanged, EditState.Unchanged);
 
             List<SectionOfflineModel> res = new List<SectionOfflineModel>();
             if (sectionIds != null)
@@ -194,10 +194,10 @@ namespace JalvaTro.Core.DataProvider
 
             if (section == null)
                 return (await Database.GetAllWithChildrenAsync<PlantHeaderOfflineModel>())
-                 .Where(p => p.EditState != EditState.Synced).ToList();
+                 .Where(p => p.EditState != EditState.Unchanged).ToList();
             else
                 return (await Database.GetAllWithChildrenAsync<PlantHeaderOfflineModel>())
-                 .Where(p => p.EditState != EditState.Synced && p.SectionId == section.Id).ToList();
+                 .Where(p => p.EditState != EditState.Unchanged && p.SectionId == section.Id).ToList();
 
 
         }

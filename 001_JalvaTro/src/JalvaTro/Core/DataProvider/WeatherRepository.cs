@@ -75,18 +75,18 @@ namespace JalvaTro.Core.DataProvider
         {
             if (section == null)
                 return (await this.GetWithChildrenAsync())
-                    .Where(p => p.EditState != EditState.NoChanges)
+                    .Where(p => p.EditState != EditState.Unchanged)
                     .ToList();
 
             return (await this.GetWithChildrenAsync())
-                .Where(p => p.SectionId == section.Id && p.EditState != EditState.NoChanges)
+                .Where(p => p.SectionId == section.Id && p.EditState != EditState.Unchanged)
                 .ToList();
         }
 
         public async Task<List<SectionOfflineModel>> GetLocalChangedSections()
         {
             // Section ids that have at least one header whose edit state is not NoChanges.
-            var lst = await Database.QueryScalarsAsync<int>("select distinct h.SectionId from WeatherHeaderOfflineModel h where h.editstate<>? order by h.Date", EditState.NoChanges);
+            var lst = await Database.QueryScalarsAsync<int>("select distinct h.SectionId from WeatherHeaderOfflineModel h where h.editstate<>? order by h.Date", EditState.Unchanged);
             var res = new List<SectionOfflineModel>();
             if (lst != null)
             {

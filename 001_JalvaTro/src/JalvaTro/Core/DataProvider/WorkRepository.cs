@@ -226,17 +226,17 @@ namespace JalvaTro.Core.DataProvider
         {
             if (section == null && date == null)
             {
-                return await Database.QueryScalarsAsync<int>("select e.id from WorkEntryOfflineModel  e ,WorkHeaderOfflineModel h where h.id=e.WorkHeaderId and editstate<>? order by h.Date", new object[] { GalroVan.Data.Classes.EditState.unchanged });
+                return await Database.QueryScalarsAsync<int>("select e.id from WorkEntryOfflineModel  e ,WorkHeaderOfflineModel h where h.id=e.WorkHeaderId and editstate<>? order by h.Date", new object[] { GalroVan.Data.Classes.EditState.Unchanged });
             }
             if (date == null)
             {
-                return await Database.QueryScalarsAsync<int>("select e.id from WorkEntryOfflineModel e ,WorkHeaderOfflineModel h where h.id=e.WorkHeaderId and e.editstate<>? and h.SectionId = ? order by h.Date", new object[] { GalroVan.Data.Classes.EditState.unchanged, section.Id });
+                return await Database.QueryScalarsAsync<int>("select e.id from WorkEntryOfflineModel e ,WorkHeaderOfflineModel h where h.id=e.WorkHeaderId and e.editstate<>? and h.SectionId = ? order by h.Date", new object[] { GalroVan.Data.Classes.EditState.Unchanged, section.Id });
 
             }
             try
             {
 
-                return await Database.QueryScalarsAsync<int>("select e.id from WorkEntryOfflineModel e ,WorkHeaderOfflineModel h where h.id=e.WorkHeaderId and e.editstate<>? and h.SectionId = ? and h.Date=? ", new object[] { GalroVan.Data.Classes.EditState.unchanged, section.Id, date });
+                return await Database.QueryScalarsAsync<int>("select e.id from WorkEntryOfflineModel e ,WorkHeaderOfflineModel h where h.id=e.WorkHeaderId and e.editstate<>? and h.SectionId = ? and h.Date=? ", new object[] { GalroVan.Data.Classes.EditState.Unchanged, section.Id, date });
             }
             catch (Exception)
             {
@@ -252,7 +252,7 @@ namespace JalvaTro.Core.DataProvider
         /// </summary>
         public async Task<List<SectionOfflineModel>> GetLocalChangedSections()
         {
-            var ids = await Database.QueryScalarsAsync<int>("select distinct h.SectionId from WorkEntryOfflineModel  e ,WorkHeaderOfflineModel h where h.id=e.WorkHeaderId and editstate<>? order by h.Date", new object[] { GalroVan.Data.Classes.EditState.unchanged });
+            var ids = await Database.QueryScalarsAsync<int>("select distinct h.SectionId from WorkEntryOfflineModel  e ,WorkHeaderOfflineModel h where h.id=e.WorkHeaderId and editstate<>? order by h.Date", new object[] { GalroVan.Data.Classes.EditState.Unchanged });
 
             List<SectionOfflineModel> res = new List<SectionOfflineModel>();
             if (ids != null)

@@ -109,7 +109,7 @@ namespace JalvaTro.Core.ViewModels
         // Newly entered and modified entries are considered to be local changes
         public bool LocalChanges
         {
-            get { return EditState == EditState.Edited || EditState == EditState.New; }
+            get { return EditState == EditState.Changed || EditState == EditState.New; }
         }
 
         //  Multiselect

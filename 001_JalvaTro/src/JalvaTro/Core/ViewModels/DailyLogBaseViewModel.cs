@@ -256,14 +256,14 @@ namespace JalvaTro.Core.ViewModels
                         {
                             localDay = await DailyLogFragmentViewModel.DiaryService.GetDiaryDayAsync(JalvaTroState.Diary, JalvaTroState.Date, RequiredDataSource.Local);
                         }
-                        catch (NotFoundOfflineException) { localDay = new Day() { EditState = EditState.Existing }; }
+                        catch (NotFoundOfflineException) { localDay = new Day() { EditState = EditState.Unchanged }; }
 
                         try
                         {
                             // A local day that is not Existing carries offline header edits. It is
                             // pushed with SyncLocalDay instead of being read, so the server copy
                             // does not overwrite it.
-                            if (localDay.EditState != EditState.Existing)
+                            if (localDay.EditState != EditState.Unchanged)
                             {
                                 day = await DailyLogFragmentViewModel.DiaryService.SyncLocalDay(JalvaTroState.Diary, JalvaTroState.Date);
                             }

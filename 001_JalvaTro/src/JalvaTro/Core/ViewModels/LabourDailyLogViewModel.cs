@@ -234,7 +234,7 @@ namespace JalvaTro.Core.ViewModels
                             // An entry with local edits is pushed to the server before the detail
                             // screen opens, so the detail view starts from synced data when a
                             // connection exists.
-                            if (entry.EditState != GalroVan.Data.Classes.EditState.None)
+                            if (entry.EditState != GalroVan.Data.Classes.EditState.Unchanged)
                             {
                                 try
                                 {

@@ -61,7 +61,7 @@ namespace JalvaTro.Core.ViewModels
             } else if (entryInfo.ErrorType == SyncErrorType.ServerEntryDeleted) {
                 // Placeholder row for an entry gone from the server: Id 0 and EditState Invalid
                 // mark it, so clicking it is routed to the local-delete branch.
-                serverEntry = new LabourEntry { Id = 0, EditState = EditState.Invalid, Name = GetResourceString("sync_EntryIsDeletedOnServer") };
+                serverEntry = new LabourEntry { Id = 0, EditState = EditState.DeletedOnServer, Name = GetResourceString("sync_EntryIsDeletedOnServer") };
                 mappedEntryList.Add(mappedEntryList.Map(new LabourEntryViewItem(), serverEntry, entryInfo.Section, null));
             }
 
@@ -82,17 +82,17 @@ namespace JalvaTro.Core.ViewModels
 
                 // A clicked row whose state is ToUpdate is taken as the server version, which
                 // overwrites the local copy using the server's own UpdatedAt.
-                if(item.EditState == EditState.ToUpdate)
+                if(item.EditState == EditState.Unchanged)
                 {
                     await offlineService.StoreEntryAsync(serverEntry, serverEntry.UpdatedAt);
-                    entryInfo.NewState = EditState.ToUpdate;
+                    entryInfo.NewState = EditState.Unchanged;
                 }
-                else if(item.EditState == EditState.Invalid)
+                else if(item.EditState == EditState.DeletedOnServer)
                 {
                     await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
-                    entryInfo.NewState = EditState.ToDelete;
+                    entryInfo.NewState = EditState.Deleted;
                 }
-                else if(localEntry.EditState == EditState.ToDelete)
+                else if(localEntry.EditState == EditState.Deleted)
                 {
                     if(serverEntry != null)
                     {
@@ -102,17 +102,17 @@ namespace JalvaTro.Core.ViewModels
                     {
                         await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
                     }
-                    entryInfo.NewState = EditState.ToDelete;
+                    entryInfo.NewState = EditState.Deleted;
                 }
                 else
                 {
                     // An Invalid server entry is the deleted-on-server placeholder, so it cannot
                     // be updated and the entry is re-created instead.
-                    if(serverEntry != null && serverEntry.EditState != EditState.Invalid)
+                    if(serverEntry != null && serverEntry.EditState != EditState.DeletedOnServer)
                     {
                         var r = await dataService.UpdateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server);
                         entryInfo.NewId = r.Id;
-                        entryInfo.NewState = EditState.ManualSynced;
+                        entryInfo.NewState = EditState.Changed;
                     }
                     else
                     {
@@ -124,7 +124,7 @@ namespace JalvaTro.Core.ViewModels
                         var r = await dataService.CreateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server);
                         entryInfo.NewId = r.Id;
 
-                        entryInfo.NewState = EditState.ToCreate;
+                        entryInfo.NewState = EditState.New;
                     }
                 }
 

@@ -52,7 +52,7 @@ namespace JalvaTro.Core.ViewModels
             {
                 foreach(Source entry in entryList.Where(p => p.Id > 0).OrderBy(o => o.Id))
                 {
-                    if(entry.EditState != EditState.ToDelete)
+                    if(entry.EditState != EditState.Deleted)
                     {
                         Add(Map(new Target(), entry, section, mainViewModel));
                     }
@@ -60,7 +60,7 @@ namespace JalvaTro.Core.ViewModels
 
                 foreach(Source entry in entryList.Where(p => p.Id < 0).OrderByDescending(o => o.Id))
                 {
-                    if(entry.EditState != EditState.ToDelete)
+                    if(entry.EditState != EditState.Deleted)
                     {
                         Add(Map(new Target(), entry, section, mainViewModel));
                     }

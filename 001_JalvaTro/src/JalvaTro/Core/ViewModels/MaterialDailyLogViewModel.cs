@@ -228,7 +228,7 @@ namespace JalvaTro.Core.ViewModels
 
                         // An entry with local edits is pushed to the server before it is opened,
                         // so the detail view shows the synced version.
-                        if (entry.EditState != EditState.Original)
+                        if (entry.EditState != EditState.Unchanged)
                         {
                             try
                             {

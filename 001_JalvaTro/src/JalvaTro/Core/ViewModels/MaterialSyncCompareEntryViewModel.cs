@@ -106,16 +106,16 @@ namespace JalvaTro.Core.ViewModels
                 dialogService.ShowLoading(null, MaskType.Black);
 
                 // Local version is selected
-                if(item.EditState == EditState.Local)
+                if(item.EditState == EditState.Unchanged)
                 {
                     // Update the local version state to avoid being sent to the server next sync.
                     await offlineService.StoreEntryAsync(serverEntry, serverEntry.UpdatedAt);
                     // Storing the server copy with its own timestamp marks the entry as settled,
                     // so the next sync does not resend it.
-                    entryInfo.NewState = EditState.Local;
+                    entryInfo.NewState = EditState.Unchanged;
                 }
                 // They chose the Server version. Drop changes.
-                else if (item.EditState == EditState.Deleted)
+                else if (item.EditState == EditState.DeletedOnServer)
                 {
                     // Delete local entry
                     await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
@@ -123,10 +123,10 @@ namespace JalvaTro.Core.ViewModels
                     // The placeholder server item from the deleted-on-server case carries the
                     // Deleted state, so choosing it removes only the local copy and needs no
                     // server call.
-                    entryInfo.NewState = EditState.Synced;
+                    entryInfo.NewState = EditState.Deleted;
                 }
                 // Content was previously synced
-                else if (localEntry.EditState == EditState.Synced)
+                else if (localEntry.EditState == EditState.Deleted)
                 {
                     // With no server entry there is nothing on the server to delete, so the
                     // deletion stays local.
@@ -142,14 +142,14 @@ namespace JalvaTro.Core.ViewModels
                     }
 
                     // Update the local version state to avoid being sent to the server next sync.
-                    entryInfo.NewState = EditState.Synced;
+                    entryInfo.NewState = EditState.Deleted;
                 }
                 // They chose the Local version. Force to the server.
                 else
                 {
                     // If the server copy still exists, the local edit overwrites it; otherwise the
                     // entry has to be recreated on the server.
-                    if (serverEntry != null && serverEntry.EditState != EditState.Deleted)
+                    if (serverEntry != null && serverEntry.EditState != EditState.DeletedOnServer)
                     {
                         // Update local entry, saving change to be sent to the server
                         var updatedEntry = await dataService.UpdateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server, false);
@@ -157,7 +157,7 @@ namespace JalvaTro.Core.ViewModels
                         // The server may return a different id, so the caller gets it back through
                         // the result info to remap the entry.
                         entryInfo.NewId = updatedEntry.Id;
-                        entryInfo.NewState = EditState.Override;
+                        entryInfo.NewState = EditState.Changed;
                     }
                     // Local content is "Deleted on the Server"
                     else
@@ -171,7 +171,7 @@ namespace JalvaTro.Core.ViewModels
                         // The local copy was deleted first, so the new server id is the only link
                         // the caller has to the recreated entry.
                         entryInfo.NewId = newEntry.Id;
-                        entryInfo.NewState = EditState.Create;
+                        entryInfo.NewState = EditState.New;
                     }
                 }
 
@@ -245,7 +245,7 @@ namespace JalvaTro.Core.ViewModels
                 serverEntry = new MaterialEntry()
                 {
                     Id = 0,
-                    EditState = EditState.Deleted,
+                    EditState = EditState.DeletedOnServer,
                     Name = GetResourceString("sync_EntryIsDeletedOnServer")
                 };
                 // The deleted-on-server case has no server data, so a placeholder with id 0 and

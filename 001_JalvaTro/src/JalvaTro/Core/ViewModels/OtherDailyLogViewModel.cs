@@ -220,7 +220,7 @@ namespace JalvaTro.Core.ViewModels
                                 {
                                     // An entry still only added locally has no server identity
                                     // yet, so replies and threads are hidden for it.
-                                    return dataContext.EditState != EditState.Added;
+                                    return dataContext.EditState != EditState.New;
                                  }
                             });
 
@@ -234,7 +234,7 @@ namespace JalvaTro.Core.ViewModels
                             Icon = "releated_entry",
                             VisibilityFunc = (dataContext) =>
                             {
-                                return dataContext.EditState != EditState.Added;
+                                return dataContext.EditState != EditState.New;
                             }
                         });
                         
@@ -455,7 +455,7 @@ namespace JalvaTro.Core.ViewModels
                                      var index = _OtherEntryList.IndexOf(entry);
                                      // Entries not yet synced are pushed to the server before
                                      // opening, so the detail works with the server state.
-                                     if (entry.EditState != EditState.Synced)
+                                     if (entry.EditState != EditState.Unchanged)
                                      {
                                          try
                                          {
@@ -486,7 +486,7 @@ namespace JalvaTro.Core.ViewModels
                                                  {
                                                      // Only the first result is read, since this sync was
                                                      // limited to this single entry.
-                                                     if (result.EntrySyncResultInfos[0].NewState == EditState.TobeDeleted)
+                                                     if (result.EntrySyncResultInfos[0].NewState == EditState.Deleted)
                                                      {
                                                          // The server side deleted the entry, so it is
                                                          // removed locally and null below skips navigation.

@@ -100,7 +100,7 @@ namespace JalvaTro.Core.ViewModels
             {
                 // Only attachments marked Create are new and need saving. The new entry's id has
                 // to exist first, which is why this happens after the entry is created.
-                if (_Entry.Attachments.Where(x => x.EditState == EditState.Create).Count() > 0)
+                if (_Entry.Attachments.Where(x => x.EditState == EditState.New).Count() > 0)
                 {
                     await SaveAttachments(_Entry.Attachments, SaveAttachmentError, _Entry.Id);
                 }

@@ -111,7 +111,7 @@ namespace JalvaTro.Core.ViewModels
                     {
                         var entry = await this.dataService.UpdateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server, false);
                         entryInfo.NewId = entry.Id;
-                        entryInfo.NewState = GalroVan.Data.Classes.EditState.Updated;
+                        entryInfo.NewState = GalroVan.Data.Classes.EditState.Changed;
                     }
                     else
                     {

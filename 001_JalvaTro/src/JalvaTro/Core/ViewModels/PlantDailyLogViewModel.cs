@@ -223,7 +223,7 @@ namespace JalvaTro.Core.ViewModels
 
                              // An entry with local edits is pushed before opening, so the detail
                              // screen starts from the synced state rather than stale local data.
-                             if (entry.EditState != EditState.None)
+                             if (entry.EditState != EditState.Unchanged)
                              {
                                  try
                                  {
@@ -262,7 +262,7 @@ namespace JalvaTro.Core.ViewModels
                                          {
                                              // Only the first result is read, since the sync above
                                              // was limited to this entry's Id.
-                                             if (r.EntrySyncResultInfos[0].NewState == EditState.ConfrimedDelete)
+                                             if (r.EntrySyncResultInfos[0].NewState == EditState.Deleted)
                                              {
                                                  // A confirmed delete removes the entry at the saved
                                                  // index and leaves entry null, so no detail screen

@@ -76,7 +76,7 @@ namespace JalvaTro.Core.ViewModels
 				// Placeholder row standing for the server-side deletion; its Deleted state is what
 				// ItemClicked uses to recognise a pick of this row.
 				serverEntry = new PlantEntry { Id = 0, 
-					EditState = EditState.Deleted,
+					EditState = EditState.DeletedOnServer,
 					Name = GetResourceString("sync_EntryIsDeletedOnServer")
 				};
 				mappedEntryList.Add(mappedEntryList.Map(new PlantEntryViewItem(), serverEntry, entryInfo.Section));
@@ -102,22 +102,22 @@ namespace JalvaTro.Core.ViewModels
 				dialogService.ShowLoading(null, MaskType.Clear);
 
 				// Keep the server version
-				if (item.EditState == EditState.Unedited)
+				if (item.EditState == EditState.Unchanged)
 				{
 					// Overwrites the local copy with the server copy, keeping the server
 					// timestamp.
 					await offlineService.StoreEntryAsync(serverEntry, serverEntry.UpdatedAt);
-					entryInfo.NewState = EditState.Unedited;
-				} else if (item.EditState == EditState.Deleted)
+					entryInfo.NewState = EditState.Unchanged;
+				} else if (item.EditState == EditState.DeletedOnServer)
                 {
 					// Save the deletion
 					await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
-					entryInfo.NewState = EditState.LocalDeleted;
+					entryInfo.NewState = EditState.Deleted;
 				}
 				else
 				{
 					// Otherwise apply the local record to the server
-					if (localEntry.EditState == EditState.LocalDeleted)
+					if (localEntry.EditState == EditState.Deleted)
 					{
 						// if it still exists on the server then delete it there
 						if (serverEntry != null)
@@ -130,12 +130,12 @@ namespace JalvaTro.Core.ViewModels
 							// otherwise just delete the local record
 							await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
 						}
-						entryInfo.NewState = EditState.LocalDeleted;
+						entryInfo.NewState = EditState.Deleted;
 					}
-					else if (serverEntry != null && serverEntry.EditState != EditState.Deleted)
+					else if (serverEntry != null && serverEntry.EditState != EditState.DeletedOnServer)
 					{
                         entryInfo.NewId = (await dataService.UpdateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server)).Id;
-						entryInfo.NewState = EditState.LocalEdited;
+						entryInfo.NewState = EditState.Changed;
 					} else {
 						// delete the local version so we can create on the server
 						await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
@@ -143,7 +143,7 @@ namespace JalvaTro.Core.ViewModels
                         // server may hand back a different Id, which the caller picks up through
                         // NewId.
                         entryInfo.NewId = (await dataService.CreateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server)).Id; // We create a new entry as we do not know the new Id
-						entryInfo.NewState = EditState.LocalCreated;
+						entryInfo.NewState = EditState.New;
 					}
 				}
 				// Cleared only after every store call succeeded; on an exception the error type

@@ -205,7 +205,7 @@ namespace JalvaTro.Core.ViewModels
                     int index = _WorkHeader.WorkEntries.IndexOf(entry);
                             // Entries with local edits are synced before they open, so the detail
                             // screen shows the server's version.
-                            if (entry.EditState != GalroVan.Data.Classes.EditState.None)
+                            if (entry.EditState != GalroVan.Data.Classes.EditState.Unchanged)
                             {
                                 try
                                 {

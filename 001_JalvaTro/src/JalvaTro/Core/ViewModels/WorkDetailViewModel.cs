@@ -486,10 +486,10 @@ namespace JalvaTro.Core.ViewModels
         /// </summary>
         private void SetEdited()
         {
-            if (_Entry.EditState == GalroVan.Data.Classes.EditState.Original
-                    || _Entry.EditState == GalroVan.Data.Classes.EditState.NoChanches)
+            if (_Entry.EditState == GalroVan.Data.Classes.EditState.Unchanged
+                    || _Entry.EditState == GalroVan.Data.Classes.EditState.Unchanged)
             {
-                _Entry.EditState = GalroVan.Data.Classes.EditState.Edited;
+                _Entry.EditState = GalroVan.Data.Classes.EditState.Changed;
             }
         }
 
@@ -571,7 +571,7 @@ namespace JalvaTro.Core.ViewModels
                 // Created with Id 0 to create rather than update.
                 _Entry = new Data.WorkEntry
                 {
-                    EditState = GalroVan.Data.Classes.EditState.Created,
+                    EditState = GalroVan.Data.Classes.EditState.New,
                     IsAuthor = true,
                     CanChange = true,
                     Marks = new ObservableCollection<IDrawingMark>()
@@ -770,7 +770,7 @@ namespace JalvaTro.Core.ViewModels
 
                 // Treated as a new entry only while it is Created and has never received an id.
                 // Anything else goes through update.
-                if (_Entry == null || (_Entry.EditState == GalroVan.Data.Classes.EditState.Created && _Entry.Id == 0))
+                if (_Entry == null || (_Entry.EditState == GalroVan.Data.Classes.EditState.New && _Entry.Id == 0))
                 {
                     var createdEntry = await CreateWorkEntry();
                     // The service returns a different object, so the attachments collection held
@@ -781,7 +781,7 @@ namespace JalvaTro.Core.ViewModels
                     // Only attachments still marked Created are uploaded for a new entry. The new
                     // entry's id is needed, so this runs after the create.
                     if (_Entry.Attachments != null
-                        && _Entry.Attachments.Count(x => x.EditState == GalroVan.Data.Classes.EditState.Created) > 0)
+                        && _Entry.Attachments.Count(x => x.EditState == GalroVan.Data.Classes.EditState.New) > 0)
                     {
                         await SaveAttachments(_Entry.Attachments, saveAttachmentError, _Entry.Id);
                     }
@@ -801,7 +801,7 @@ namespace JalvaTro.Core.ViewModels
                     // On update every attachment not in the Original state is sent: created,
                     // edited or otherwise changed.
                     if (_Entry.Attachments != null
-                        && _Entry.Attachments.Count(x => x.EditState != GalroVan.Data.Classes.EditState.Original) > 0)
+                        && _Entry.Attachments.Count(x => x.EditState != GalroVan.Data.Classes.EditState.Unchanged) > 0)
                     {
                         await SaveAttachments(_Entry.Attachments, saveAttachmentError, _Entry.Id);
                     }
@@ -1691,7 +1691,7 @@ namespace JalvaTro.Core.ViewModels
                 await RaisePropertyChanged(() => DrawingVisibility);
 
                 // Unlike SetEdited, this forces Edited whatever the previous state was.
-                _Entry.EditState = GalroVan.Data.Classes.EditState.Edited;
+                _Entry.EditState = GalroVan.Data.Classes.EditState.Changed;
             }
         }
 

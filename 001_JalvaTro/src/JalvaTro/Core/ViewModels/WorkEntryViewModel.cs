@@ -213,7 +213,7 @@ namespace JalvaTro.Core.ViewModels
             {
                 // Placeholder row for an entry deleted on the server; its Delete state is what
                 // ItemClicked tests to take the delete path.
-                this.serverEntry = new WorkEntry() { Id = 0, EditState = EditState.Delete, Description = GetResourceString("sync_EntryIsDeletedOnServer") };
+                this.serverEntry = new WorkEntry() { Id = 0, EditState = EditState.Deleted, Description = GetResourceString("sync_EntryIsDeletedOnServer") };
                 mappedEntryList.Add(mappedEntryList.Map(new WorkEntryViewItem(), serverEntry, entryInfo.Section, null));
             }
             localEntry = await dataService.GetEntryAsync(new WorkEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.Local);
@@ -231,20 +231,20 @@ namespace JalvaTro.Core.ViewModels
                 dialogService.ShowLoading(null, MaskType.None);
                 // Branches run in a fixed order: the tapped row's state is checked first, then the
                 // local entry's state. Reordering changes which action a tap triggers.
-                if (item.EditState == EditState.None)
+                if (item.EditState == EditState.Unchanged)
                 {
                     // A row in state None is the server version: it overwrites the local copy
                     // using the server timestamp.
                     await offlineService.StoreEntryAsync(serverEntry, serverEntry.UpdatedAt);
-                    entryInfo.NewState = EditState.None;
+                    entryInfo.NewState = EditState.Unchanged;
                 }
-                else if (item.EditState == EditState.Delete)
+                else if (item.EditState == EditState.Deleted)
                 {
                     // The user accepted the server deletion, so only the local copy is removed.
                     await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
-                    entryInfo.NewState = EditState.Add;
+                    entryInfo.NewState = EditState.New;
                 }
-                else if (localEntry.EditState == EditState.Add)
+                else if (localEntry.EditState == EditState.New)
                 {
                     // A locally added entry that the server already knows is removed there;
                     // otherwise it is removed only locally.
@@ -252,24 +252,24 @@ namespace JalvaTro.Core.ViewModels
                         await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server);
                     else
                         await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
-                    entryInfo.NewState = EditState.Add;
+                    entryInfo.NewState = EditState.New;
                 }
                 else
                 {
                     // Keep local changes: update the server copy if it still exists, otherwise
                     // delete locally and recreate on the server, which assigns a new Id.
-                    if (serverEntry != null && serverEntry.EditState != EditState.Delete)
+                    if (serverEntry != null && serverEntry.EditState != EditState.Deleted)
                     {
                         var newEntry = await dataService.UpdateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server, false);
                         entryInfo.NewId = newEntry.Id;
-                        entryInfo.NewState = EditState.Update;
+                        entryInfo.NewState = EditState.Changed;
                     }
                     else
                     {
                         await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
                         var newRecord = await dataService.CreateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server, false);
                         entryInfo.NewId = newRecord.Id;
-                        entryInfo.NewState = EditState.Create;
+                        entryInfo.NewState = EditState.New;
                     }
                 }
                 // Cleared only after the chosen action succeeds, so the caller sees a resolved

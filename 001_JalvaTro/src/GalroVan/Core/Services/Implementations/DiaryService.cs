@@ -403,7 +403,7 @@ namespace GalroVan.Core.Services.Implementations
                 var day = await GetDiaryDayAsync(diary, date, RequiredDataSource.Local, false, true);
                 day.PublicNote = publicNote;
                 day.PrivateNote = privateNote;
-                day.EditState = EditState.TemporalTimestampEditedOffline;
+                day.EditState = EditState.MetaDataChanged;
                 await diaryOfflineService.StoreDiaryDayAsync(day);
             }
             else

@@ -175,7 +175,7 @@ namespace GalroVan.Core.Services.Implementations
             if (attachmentOffline != null)
             {
                 /*Newly Added*/
-                if (attachmentOffline.EditState == (int)EditState.Added)
+                if (attachmentOffline.EditState == (int)EditState.New)
                 {
                     await DeleteAttachmentAsync(attachment);
                     return;

@@ -190,7 +190,7 @@ namespace GalroVan.Core.Services.Implementations
                     // not remain; it is then stored again under the server id as NotModified.
                     await EntryAttachmentOfflineService.DeleteAttachmentAsync(attachment);
                     attachment.Id = id;
-                    attachment.EditState = EditState.NotModified;
+                    attachment.EditState = EditState.Unchanged;
                     await EntryAttachmentOfflineService.StoreEntryAttachment(attachment);
                     break;
 
@@ -208,7 +208,7 @@ namespace GalroVan.Core.Services.Implementations
                         id = await EntryAttachmentApiService.PostAttachmentAsync(attachment);
                         await EntryAttachmentOfflineService.DeleteAttachmentAsync(attachment);
                         attachment.Id = id;
-                        attachment.EditState = EditState.NotModified;
+                        attachment.EditState = EditState.Unchanged;
                         await EntryAttachmentOfflineService.StoreEntryAttachment(attachment);
                     }
                     break;
@@ -219,7 +219,7 @@ namespace GalroVan.Core.Services.Implementations
                         id = await EntryAttachmentApiService.PostAttachmentAsync(attachment);
                         await EntryAttachmentOfflineService.DeleteAttachmentAsync(attachment);
                         attachment.Id = id;
-                        attachment.EditState = EditState.NotModified;
+                        attachment.EditState = EditState.Unchanged;
                         await EntryAttachmentOfflineService.StoreEntryAttachment(attachment);
                     }
                     else
@@ -297,7 +297,7 @@ namespace GalroVan.Core.Services.Implementations
             // not disturb enumeration.
             foreach (EntryAttachment attachment in attachments.OrderByDescending(o => o.Id))
             {
-                if (attachment.EditState == EditState.Added)
+                if (attachment.EditState == EditState.New)
                 {
                     try
                     {
@@ -313,7 +313,7 @@ namespace GalroVan.Core.Services.Implementations
                         Crashes.TrackError(ex);
                     }
                 }
-                else if (attachment.EditState == EditState.Removed)
+                else if (attachment.EditState == EditState.Deleted)
                 {
                     try
                     {
@@ -328,7 +328,7 @@ namespace GalroVan.Core.Services.Implementations
             // ToList snapshots the items before removal, since changing the collection while
             // enumerating it would throw. Removed items are dropped even when their server
             // deletion was not confirmed.
-            foreach (var attachment in attachments.Where(p => p.EditState == EditState.Removed).ToList())
+            foreach (var attachment in attachments.Where(p => p.EditState == EditState.Deleted).ToList())
             {
                 attachments.Remove(attachment);
             }

@@ -144,7 +144,7 @@ namespace GalroVan.Core.Services.Implementations
         /// </summary>
         public async Task<LabourEntry> CreateEntryAsync(Section section, System.DateTime date, LabourEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
-            entry.EditState = EditState.AddedToLocal;
+            entry.EditState = EditState.New;
 
             switch (requiredServerData) {
                 case RequiredDataSource.Server:
@@ -157,7 +157,7 @@ namespace GalroVan.Core.Services.Implementations
                         var newId = await serverApiService.PostCreateEntryAsync(section, date, entry);
                         // The state is reset before the local delete, so the removal call sees an
                         // entry that is no longer AddedToLocal.
-                        entry.EditState = EditState.Unknown;
+                        entry.EditState = EditState.Unchanged;
                         if (entry.Id < 0) {
                             await DeleteEntryAsync(section, date, entry, RequiredDataSource.Local,false);
                         }
@@ -184,7 +184,7 @@ namespace GalroVan.Core.Services.Implementations
                         }
                         catch {
                             var newId = await serverApiService.PostCreateEntryAsync(section, date, entry);
-                            entry.EditState = EditState.Unknown;
+                            entry.EditState = EditState.Unchanged;
                             if (entry.Id < 0) {
                                 await DeleteEntryAsync(section, date, entry, RequiredDataSource.Local,false);
                             }
@@ -198,7 +198,7 @@ namespace GalroVan.Core.Services.Implementations
                     {
                         if (ConnectivityService.IsConnected()) {
                             var newId = await serverApiService.PostCreateEntryAsync(section, date, entry);
-                            entry.EditState = EditState.Unknown;
+                            entry.EditState = EditState.Unchanged;
                             if (entry.Id < 0) {
                                 await DeleteEntryAsync(section, date, entry, RequiredDataSource.Local,false);
                             }
@@ -222,8 +222,8 @@ namespace GalroVan.Core.Services.Implementations
         /// </summary>
         public async Task<LabourEntry> UpdateEntryAsync(Section section, System.DateTime date, LabourEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst,bool disableServerChangesToLocal=false)
         {
-            if (entry.EditState != EditState.AddedToLocal) {
-                entry.EditState = EditState.ChangedInLocal;
+            if (entry.EditState != EditState.New) {
+                entry.EditState = EditState.Changed;
             }
 
             switch (requiredServerData) {
@@ -232,7 +232,7 @@ namespace GalroVan.Core.Services.Implementations
                         if (!ConnectivityService.IsConnected()) { throw new NotConnectedException(); }
                         await serverApiService.PutUpdateEntryAsync(section, date, entry);
                         entry = await serverApiService.GetEntryAsync(entry, section, date);
-                        entry.EditState = EditState.Unknown;
+                        entry.EditState = EditState.Unchanged;
                         // Passing disableServerChangesToLocal leaves the local copy untouched
                         // after a server write. The returned entry still carries the server state.
                         if (!disableServerChangesToLocal) {
@@ -257,7 +257,7 @@ namespace GalroVan.Core.Services.Implementations
                         if (ConnectivityService.IsConnected()) {
                             await serverApiService.PutUpdateEntryAsync(section, date, entry);
                             entry = await serverApiService.GetEntryAsync(entry, section, date);
-                            entry.EditState = EditState.Unknown;
+                            entry.EditState = EditState.Unchanged;
                             if (!disableServerChangesToLocal) {
                                 await offlineService.StoreEntryAsync(entry, entry.UpdatedAt);
                             }
@@ -330,7 +330,7 @@ namespace GalroVan.Core.Services.Implementations
         public async Task SaveHeaderDescriptionAsync(LabourHeader header)
         {
             if (!ConnectivityService.IsConnected()) {
-                header.EditState = EditState.ChangedInLocal;
+                header.EditState = EditState.Changed;
                 await offlineService.StoreHeaderAsync(header);
             }
             else {
@@ -357,18 +357,18 @@ namespace GalroVan.Core.Services.Implementations
                 catch (NotFoundOfflineException ex) {
                     localEntry = null;
                 }
-                if ((localEntry != null) && (localEntry.EditState != EditState.Unknown)) {
+                if ((localEntry != null) && (localEntry.EditState != EditState.Unchanged)) {
                     // Connectivity is checked again because it can drop between the first check
                     // and the local read.
                     if (!ConnectivityService.IsConnected()) { throw new NotConnectedException(); }
                     switch (localEntry.EditState) {
-                        case EditState.AddedToLocal:
+                        case EditState.New:
                             {
                                 var res = await CreateEntryAsync(section, date, localEntry, RequiredDataSource.Server);
                                 return res;
                             }
-                        case EditState.ChangedInLocal:
-                        case EditState.RevertingFromLocal:
+                        case EditState.Changed:
+                        case EditState.Deleted:
                             {
                                 try {
                                     var item = await serverApiService.GetEntryAsync(localEntry, section, date);
@@ -384,7 +384,7 @@ namespace GalroVan.Core.Services.Implementations
                                     // RevertingFromLocal entries are deleted on the server instead
                                     // of updated. They fall through to return null, because
                                     // localEntry is cleared.
-                                    if (localEntry.EditState != EditState.RevertingFromLocal) {
+                                    if (localEntry.EditState != EditState.Deleted) {
                                         try {
                                             // A header carrying the date is supplied when none is
                                             // loaded, since the later server calls receive the
@@ -407,13 +407,13 @@ namespace GalroVan.Core.Services.Implementations
                                     }
                                 }
                                 catch (JalvaTro.Core.ApiService.NotFoundException ex) {
-                                    if (localEntry.EditState == EditState.RevertingFromLocal) {
+                                    if (localEntry.EditState == EditState.Deleted) {
                                         // A reverting entry missing on the server is re-created
                                         // there, then stored locally as Unknown with its sync time
                                         // set from the server copy. The server's new id is not
                                         // captured, so the local id stays as it was.
                                         await serverApiService.PostCreateEntryAsync(section, date, localEntry);
-                                        localEntry.EditState = EditState.Unknown;
+                                        localEntry.EditState = EditState.Unchanged;
                                         await offlineService.StoreEntryAsync(localEntry);
                                         localEntry = await offlineService.GetEntryAsync(localEntry.Id);
 
@@ -421,7 +421,7 @@ namespace GalroVan.Core.Services.Implementations
 
                                         localEntry.LastLocalSyncDateTime = res.UpdatedAt;
                                         await offlineService.StoreEntryAsync(localEntry);
-                                        localEntry.EditState = EditState.Unknown;
+                                        localEntry.EditState = EditState.Unchanged;
                                         return localEntry;
                                     }
                                     // A changed entry that no longer exists on the server is
@@ -430,7 +430,7 @@ namespace GalroVan.Core.Services.Implementations
                                 }
                                 break;
                             }
-                        case EditState.RemovedFromLocal:
+                        case EditState.DeletedOnServer:
                             {
                                 // By default a locally removed entry raises
                                 // ServerDataNotFoundSyncException instead of being deleted from
@@ -611,7 +611,7 @@ namespace GalroVan.Core.Services.Implementations
                         // A revert on a locked day without the public-lock bit 2 cannot be
                         // applied, so the local change is dropped. No result is recorded for that
                         // entry.
-                        if (serverDay.IsLocked && (localEntry.EditState == EditState.RevertingFromLocal) && ((((int)serverDay.LockInfo.Lock) & 2) <= 0)) {
+                        if (serverDay.IsLocked && (localEntry.EditState == EditState.Deleted) && ((((int)serverDay.LockInfo.Lock) & 2) <= 0)) {
                             await DeleteEntryAsync(section,syncEntryResult.Date, localEntry, RequiredDataSource.Local);
                             continue;
                         }
@@ -682,7 +682,7 @@ namespace GalroVan.Core.Services.Implementations
             try {
                 var header = await GetHeaderAsync(section, date, RequiredDataSource.Local);
                 if (header != null) {
-                    res = (header.EditState != EditState.Unknown);
+                    res = (header.EditState != EditState.Unchanged);
                 }
             }
             catch (JalvaTro.Core.ApiService.NotFoundException ex) {

@@ -150,7 +150,7 @@ namespace GalroVan.Core.Services.Implementations
         {
             // Marked as a local creation first so an offline store keeps it pending for upload;
             // the server paths reset it to None once posted.
-            entry.EditState = EditState.Create;
+            entry.EditState = EditState.New;
             switch (requiredServerData)
             {
                 case RequiredDataSource.Server:
@@ -161,7 +161,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
 
                     int entryId = await serverApiService.PostCreateEntryAsync(section, date, entry);
-                    entry.EditState = EditState.None;
+                    entry.EditState = EditState.Unchanged;
                     // A negative Id marks an entry that exists only locally; the local copy is
                     // removed before the Id is replaced by the server's, otherwise a second local
                     // row would survive next to the stored server entry.
@@ -192,7 +192,7 @@ namespace GalroVan.Core.Services.Implementations
                     catch
                     {
                         int entryId = await serverApiService.PostCreateEntryAsync(section, date, entry);
-                        entry.EditState = EditState.None;
+                        entry.EditState = EditState.Unchanged;
                         if (entry.Id < 0)
                         {
                             await DeleteEntryAsync(section, date, entry, RequiredDataSource.Local);
@@ -210,7 +210,7 @@ namespace GalroVan.Core.Services.Implementations
                     if (ConnectivityService.IsConnected())
                     {
                         int entryId = await serverApiService.PostCreateEntryAsync(section, date, entry);
-                        entry.EditState = EditState.None;
+                        entry.EditState = EditState.Unchanged;
                         if (entry.Id < 0)
                         {
                             await DeleteEntryAsync(section, date, entry, RequiredDataSource.Local);
@@ -235,9 +235,9 @@ namespace GalroVan.Core.Services.Implementations
         {
             // An entry never uploaded stays marked as Create, so syncing still posts it instead of
             // trying to update a record the server lacks.
-            if (entry.EditState != EditState.Create)
+            if (entry.EditState != EditState.New)
             {
-                entry.EditState = EditState.Change;
+                entry.EditState = EditState.Changed;
             }
             switch (requiredServerData)
             {
@@ -249,7 +249,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     await serverApiService.PutUpdateEntryAsync(section, date, entry);
                     entry = await serverApiService.GetEntryAsync(entry, section, date);
-                    entry.EditState = EditState.None;
+                    entry.EditState = EditState.Unchanged;
                     // With disableServerChangesToLocal set, the server result is returned but the
                     // local store keeps its copy.
                     if (!disableServerChangesToLocal)
@@ -275,7 +275,7 @@ namespace GalroVan.Core.Services.Implementations
                     {
                         await serverApiService.PutUpdateEntryAsync(section, date, entry);
                         entry = await serverApiService.GetEntryAsync(entry, section, date);
-                        entry.EditState = EditState.None;
+                        entry.EditState = EditState.Unchanged;
                         if (!disableServerChangesToLocal)
                         {
                             await offlineService.StoreEntryAsync(entry, entry.UpdatedAt);
@@ -350,7 +350,7 @@ namespace GalroVan.Core.Services.Implementations
             {
                 // Offline the header is marked changed so the header sync picks it up later;
                 // online it is posted directly.
-                header.EditState = EditState.Change;
+                header.EditState = EditState.Changed;
                 await offlineService.StoreHeaderAsync(header);
             }
             else
@@ -383,13 +383,13 @@ namespace GalroVan.Core.Services.Implementations
 
                 // Entries with no pending local change are returned as they are without touching
                 // the server.
-                if (localEntry != null && localEntry.EditState != EditState.None)
+                if (localEntry != null && localEntry.EditState != EditState.Unchanged)
                 {
                     if (!ConnectivityService.IsConnected())
                     {
                         throw new NotConnectedException();
                     }
-                    if (localEntry.EditState == EditState.Create)
+                    if (localEntry.EditState == EditState.New)
                     {
                         // A locally created entry is posted as new; no server version exists to
                         // compare against.
@@ -409,7 +409,7 @@ namespace GalroVan.Core.Services.Implementations
                                 throw new ServerDataChangedSyncException();
                             }
 
-                            if (localEntry.EditState == EditState.Change)
+                            if (localEntry.EditState == EditState.Changed)
                             {
                                 if (localEntry.Header == null)
                                 {
@@ -433,7 +433,7 @@ namespace GalroVan.Core.Services.Implementations
                                     throw new DeltaSyncLocalChangesExceptionInvalidRequest();
                                 }
                             }
-                            else if (localEntry.EditState == EditState.Delete)
+                            else if (localEntry.EditState == EditState.Deleted)
                             {
                                 if (localEntry.Header == null)
                                 {
@@ -457,7 +457,7 @@ namespace GalroVan.Core.Services.Implementations
                         // Reached only when the server no longer has the entry: a pending delete
                         // is done locally, otherwise the caller chooses between a warning and
                         // dropping the local copy.
-                        if (localEntry.EditState == EditState.Delete)
+                        if (localEntry.EditState == EditState.Deleted)
                         {
                             await offlineService.DeleteEntryAsync(localEntry);
                         }
@@ -729,7 +729,7 @@ namespace GalroVan.Core.Services.Implementations
                         // the rest of the loop, so no result is recorded for this id; a section
                         // lock falls through to the normal lock checks instead.
                         if (serverDay.IsLocked &&
-                            localEntry.EditState == EditState.Delete &&
+                            localEntry.EditState == EditState.Deleted &&
                             (serverDay.LockInfo.Lock & Lock.TemporaryLock) <= 0)
                         {
                             //There is no issue if day locked in case deleting entries
@@ -826,7 +826,7 @@ namespace GalroVan.Core.Services.Implementations
                 MaterialHeader header = await this.GetHeaderAsync(section, date, RequiredDataSource.Local);
                 if (header != null)
                 {
-                    res = (header.EditState != EditState.None);
+                    res = (header.EditState != EditState.Unchanged);
                 }
             }
             catch (NotFoundException ex)

@@ -114,7 +114,7 @@ namespace GalroVan.Core.Services.Implementations
 
             // With no sync time given, an edited entry keeps its stored LastSyncDateTime; an Added
             // entry takes the given value, which is null when none was passed.
-            if (syncDateTime == null && entry.EditState != Data.Classes.EditState.Added)
+            if (syncDateTime == null && entry.EditState != Data.Classes.EditState.New)
             {
                 /*Try to get sync date time*/
                 try
@@ -155,7 +155,7 @@ namespace GalroVan.Core.Services.Implementations
             if (entryOffline != null)
             {
                 /*Newly Added*/
-                if (entryOffline.EditState == Data.Classes.EditState.Added)
+                if (entryOffline.EditState == Data.Classes.EditState.New)
                 {
                     await DeleteEntryAsync(entry);
                     return;

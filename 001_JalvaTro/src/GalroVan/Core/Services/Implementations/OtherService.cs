@@ -138,14 +138,14 @@ namespace GalroVan.Core.Services.Implementations
         /// </summary>
         public async Task<OtherEntry> CreateEntryAsync(Section section, DateTime date, OtherEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst, bool requireClientTimeForOffline = false)
         {
-            entry.EditState = EditState.Create;
+            entry.EditState = EditState.New;
             switch (requiredServerData)
             {
                 case RequiredDataSource.ServerFirst:
                     if (ConnectivityService.IsConnected())
                     {
                         int entryId = await serverApiService.PostCreateEntryAsync(section, date, entry);
-                        entry.EditState = EditState.Original;
+                        entry.EditState = EditState.Unchanged;
                         // A negative id marks an entry that exists only offline. Its local row is
                         // removed before the id is replaced with the server id, so the store does
                         // not keep both copies.
@@ -175,7 +175,7 @@ namespace GalroVan.Core.Services.Implementations
                     if (ConnectivityService.IsConnected())
                     {
                         int entryId = await serverApiService.PostCreateEntryAsync(section, date, entry);
-                        entry.EditState = EditState.Original;
+                        entry.EditState = EditState.Unchanged;
                         if (entry.Id < 0)
                         {
                             await DeleteEntryAsync(section, date, entry, RequiredDataSource.Local);
@@ -204,7 +204,7 @@ namespace GalroVan.Core.Services.Implementations
                     catch
                     {
                         int entryId = await serverApiService.PostCreateEntryAsync(section, date, entry);
-                        entry.EditState = EditState.Original;
+                        entry.EditState = EditState.Unchanged;
                         if (entry.Id < 0)
                         {
                             await DeleteEntryAsync(section, date, entry, RequiredDataSource.Local);
@@ -229,9 +229,9 @@ namespace GalroVan.Core.Services.Implementations
         {
             // An entry that is still pending creation keeps EditState Create so a later sync posts
             // it rather than putting it.
-            if (entry.EditState != EditState.Create)
+            if (entry.EditState != EditState.New)
             {
-                entry.EditState = EditState.Update;
+                entry.EditState = EditState.Changed;
             }
 
             switch (requiredServerData)
@@ -241,7 +241,7 @@ namespace GalroVan.Core.Services.Implementations
                     {
                         await serverApiService.PutUpdateEntryAsync(section, date, entry);
                         entry = await serverApiService.GetEntryAsync(entry, section, date);
-                        entry.EditState = EditState.Original;
+                        entry.EditState = EditState.Unchanged;
                         // When disableServerChangesToLocal is set, the offline store keeps its
                         // current copy while the caller still receives the server version.
                         if (!disableServerChangesToLocal)
@@ -259,7 +259,7 @@ namespace GalroVan.Core.Services.Implementations
                     {
                         await serverApiService.PutUpdateEntryAsync(section, date, entry);
                         entry = await serverApiService.GetEntryAsync(entry, section, date);
-                        entry.EditState = EditState.Original;
+                        entry.EditState = EditState.Unchanged;
                         if (!disableServerChangesToLocal)
                         {
                             await offlineService.StoreEntryAsync(entry, entry.UpdatedAt);
@@ -417,7 +417,7 @@ namespace GalroVan.Core.Services.Implementations
 
                 // Only entries whose EditState is Create, Update or Delete need pushing. Unchanged
                 // or absent local entries are returned as they are.
-                if ((localEntry != null) && (localEntry.EditState != EditState.Original))
+                if ((localEntry != null) && (localEntry.EditState != EditState.Unchanged))
                 {
                     if (!ConnectivityService.IsConnected())
                     {
@@ -425,7 +425,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     // An entry created offline has no server copy yet, so it is posted as a new
                     // entry and not compared against the server.
-                    if (localEntry.EditState == EditState.Create)
+                    if (localEntry.EditState == EditState.New)
                     {
                         OtherEntry otherEntry = null;
                         try
@@ -476,7 +476,7 @@ namespace GalroVan.Core.Services.Implementations
                                 // unless it already holds the same field values as the local copy.
                                 // A pending local delete is always reported as a conflict, so a
                                 // server edit is never silently deleted.
-                                if (!CompareEntryFields(localEntry, residualEntry) || localEntry.EditState == EditState.Delete)
+                                if (!CompareEntryFields(localEntry, residualEntry) || localEntry.EditState == EditState.Deleted)
                                 {
                                     throw new ServerDataChangedSyncException();
                                 }
@@ -494,7 +494,7 @@ namespace GalroVan.Core.Services.Implementations
                             // When the server copy has not moved since the last sync, the local
                             // edit is pushed only if a compared field differs. Otherwise the
                             // server copy is stored locally and the entry becomes unchanged.
-                            if (localEntry.EditState == EditState.Update)
+                            if (localEntry.EditState == EditState.Changed)
                             {
                                 try
                                 {
@@ -528,7 +528,7 @@ namespace GalroVan.Core.Services.Implementations
                                 }
                             }
 
-                            if (localEntry.EditState == EditState.Delete)
+                            if (localEntry.EditState == EditState.Deleted)
                             {
                                 if (localEntry.Header == null)
                                 {
@@ -547,7 +547,7 @@ namespace GalroVan.Core.Services.Implementations
 
                         if (localEntry != null)
                         {
-                            if (localEntry.EditState == EditState.Delete)
+                            if (localEntry.EditState == EditState.Deleted)
                             {
                                 await offlineService.DeleteEntryAsync(localEntry);
                             }
@@ -699,7 +699,7 @@ namespace GalroVan.Core.Services.Implementations
 
                         // A pending delete on a locked day without a management lock is applied
                         // locally only, and no result is recorded for it.
-                        if (serverDay.IsLocked && localEntry.EditState == EditState.Delete && (serverDay.LockInfo.Lock & Lock.TemporaryLock) <= 0)
+                        if (serverDay.IsLocked && localEntry.EditState == EditState.Deleted && (serverDay.LockInfo.Lock & Lock.TemporaryLock) <= 0)
                         {
                             await DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.Local);
                             continue;

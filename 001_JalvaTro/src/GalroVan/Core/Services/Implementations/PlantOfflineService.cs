@@ -118,7 +118,7 @@ namespace GalroVan.Core.Services.Implementations
             // With no sync time given, a non-local entry keeps the last sync time already on disk,
             // so a plain edit does not clear it. Entries in the Local state take syncDateTime
             // here, which is null on this path.
-            if (!syncDateTime.HasValue && entry.EditState != EditState.Local)
+            if (!syncDateTime.HasValue && entry.EditState != EditState.New)
             {
                 // A failed lookup leaves LastSyncDateTime as the mapper set it and still lets the
                 // entry be saved.
@@ -160,7 +160,7 @@ namespace GalroVan.Core.Services.Implementations
 
             if (plantOfflineEntry != null)
             {
-                if (plantOfflineEntry.EditState == EditState.Local)
+                if (plantOfflineEntry.EditState == EditState.New)
                 {
                     await DeleteEntryAsync(entry);
                 }

@@ -151,7 +151,7 @@ namespace GalroVan.Core.Services.Implementations
                         // The server assigns the real id; a negative id marks an entry created
                         // offline.
                         int newId = await serverApiService.PostCreateEntryAsync(section, date, entry);
-                        plantEntry.EditState = EditState.Unmodified;
+                        plantEntry.EditState = EditState.Unchanged;
 
                         if (plantEntry.Id < 0)
                         {
@@ -188,7 +188,7 @@ namespace GalroVan.Core.Services.Implementations
                             // The server path runs only when the local store fails, so the entry
                             // still ends up stored.
                             int newId = await serverApiService.PostCreateEntryAsync(section, date, plantEntry);
-                            plantEntry.EditState = EditState.Unmodified;
+                            plantEntry.EditState = EditState.Unchanged;
 
                             if (plantEntry.Id < 0)
                                 await offlineService.DeleteEntryAsync(plantEntry); // delete offline entry with local id (negative)
@@ -204,7 +204,7 @@ namespace GalroVan.Core.Services.Implementations
                         if (ConnectivityService.IsConnected())
                         {
                             int newId = await serverApiService.PostCreateEntryAsync(section, date, plantEntry);
-                            plantEntry.EditState = EditState.Unmodified;
+                            plantEntry.EditState = EditState.Unchanged;
 
                             if (plantEntry.Id < 0)
                                 await offlineService.DeleteEntryAsync(plantEntry); // delete offline entry with local id (negative)
@@ -233,7 +233,7 @@ namespace GalroVan.Core.Services.Implementations
             // does not try to update them.
             if (plantEntry.EditState != EditState.New)
             {
-                plantEntry.EditState = EditState.Modified; // we must to set edit state as "Modified" because, for example, only quantity was changed
+                plantEntry.EditState = EditState.Changed; // we must to set edit state as "Modified" because, for example, only quantity was changed
             }
 
             switch (requiredServerData)
@@ -245,7 +245,7 @@ namespace GalroVan.Core.Services.Implementations
 
                         await serverApiService.PutUpdateEntryAsync(section, date, plantEntry);
                         plantEntry = await serverApiService.GetEntryAsync(plantEntry, section, date);
-                        plantEntry.EditState = EditState.Unmodified;
+                        plantEntry.EditState = EditState.Unchanged;
 
                         // If this is set, the server result is returned but the local copy is left
                         // unchanged.
@@ -271,7 +271,7 @@ namespace GalroVan.Core.Services.Implementations
                         {
                             await serverApiService.PutUpdateEntryAsync(section, date, plantEntry);
                             plantEntry = await serverApiService.GetEntryAsync(plantEntry, section, date);
-                            plantEntry.EditState = EditState.Unmodified;
+                            plantEntry.EditState = EditState.Unchanged;
 
                             if (!disableServerChangesToLocal)
                             {
@@ -347,7 +347,7 @@ namespace GalroVan.Core.Services.Implementations
             else
             {
                 // Offline edits are marked Modified so GetChangedHeaders picks them up for upload.
-                header.EditState = EditState.Modified;
+                header.EditState = EditState.Changed;
                 await offlineService.StoreHeaderAsync(header);
             }
         }
@@ -372,7 +372,7 @@ namespace GalroVan.Core.Services.Implementations
                     entry = null;
                 }
 
-                if (entry != null && entry.EditState != EditState.Unmodified)
+                if (entry != null && entry.EditState != EditState.Unchanged)
                 {
                     // Connectivity is checked again because the first check happened before the
                     // local read.
@@ -401,7 +401,7 @@ namespace GalroVan.Core.Services.Implementations
                             throw new ServerDataChangedSyncException();
                         }
 
-                        if (entry.EditState == EditState.New || entry.EditState == EditState.Modified)
+                        if (entry.EditState == EditState.New || entry.EditState == EditState.Changed)
                         {
                             try
                             {
@@ -807,7 +807,7 @@ namespace GalroVan.Core.Services.Implementations
                 var localHeader = await GetHeaderAsync(section: section, date: date, requiredServerData: RequiredDataSource.Local);
                 if (localHeader != null)
                 {
-                    res = localHeader.EditState != EditState.Unmodified;
+                    res = localHeader.EditState != EditState.Unchanged;
                 }
             }
             catch (NotFoundException)

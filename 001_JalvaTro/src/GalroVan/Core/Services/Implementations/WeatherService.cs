@@ -56,7 +56,7 @@ namespace GalroVan.Core.Services.Implementations
         {
             if (!ConnectivityService.IsConnected(false))
             {
-                header.EditState = EditState.Edited;
+                header.EditState = EditState.Changed;
                 return await offlineService.StoreWeatherAsync(header);
             }
             else
@@ -211,7 +211,7 @@ namespace GalroVan.Core.Services.Implementations
         {
             if (!ConnectivityService.IsConnected(false))
             {
-                weatherHeader.EditState = EditState.Edited;
+                weatherHeader.EditState = EditState.Changed;
                 await offlineService.StoreWeatherAsync(weatherHeader);
             }
             else

@@ -121,7 +121,7 @@ namespace GalroVan.Core.Services.Implementations
             // Without a sync time, a non-local entry keeps the last sync time already stored, so a
             // plain edit does not clear it. Local entries take syncDateTime, which is null on this
             // path.
-            if (!syncDateTime.HasValue && entry.EditState != EditState.Local)
+            if (!syncDateTime.HasValue && entry.EditState != EditState.New)
             {
                 // If the lookup fails, the entry is still saved with the sync time the mapper set.
                 try
@@ -165,7 +165,7 @@ namespace GalroVan.Core.Services.Implementations
 
             if(workOfflineEntry != null)
             { 
-                if (workOfflineEntry.EditState == EditState.Local)
+                if (workOfflineEntry.EditState == EditState.New)
                 {
                     await DeleteEntryAsync(entry);
                 }

@@ -123,13 +123,13 @@ namespace GalroVan.Core.Services.Implementations
 
 		public async Task<WorkEntry> CreateEntryAsync(Section section, DateTime date, WorkEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst, bool requireClientTimeForOffline = false)
 		{
-			entry.EditState = EditState.EditNew;
+			entry.EditState = EditState.New;
 			switch (requiredServerData)
 			{
 				case RequiredDataSource.Server:
 					if ((ConnectivityService.IsConnected() == false)) throw new NotConnectedException();
 					int id = await serverApiService.PostCreateEntryAsync(section, date, entry);
-					entry.EditState = EditState.NotEdit;
+					entry.EditState = EditState.Unchanged;
 					// A negative Id marks a record created offline. Its local row is removed
 					// before Id is replaced with the server id, because the delete uses the old
 					// Id. Reversing these two steps would leave the offline copy orphaned.
@@ -157,7 +157,7 @@ namespace GalroVan.Core.Services.Implementations
 					catch
 					{
 						id = await serverApiService.PostCreateEntryAsync(section, date, entry);
-						entry.EditState = EditState.NotEdit;
+						entry.EditState = EditState.Unchanged;
 						if (entry.Id < 0)
 							await this.DeleteEntryAsync(section, date, entry, RequiredDataSource.Local);
 						entry.Id = id;
@@ -170,7 +170,7 @@ namespace GalroVan.Core.Services.Implementations
 					if (ConnectivityService.IsConnected())
 					{
 						id = await serverApiService.PostCreateEntryAsync(section, date, entry);
-						entry.EditState = EditState.NotEdit;
+						entry.EditState = EditState.Unchanged;
 						if (entry.Id < 0)
 							await this.DeleteEntryAsync(section, date, entry, RequiredDataSource.Local);
 						entry.Id = id;
@@ -191,18 +191,18 @@ namespace GalroVan.Core.Services.Implementations
 		{
 			// A record created offline keeps EditNew so that a later sync still posts it as a
 			// create instead of a put.
-			if (entry.EditState != EditState.EditNew)
-				entry.EditState = EditState.EditChanged;
+			if (entry.EditState != EditState.New)
+				entry.EditState = EditState.Changed;
 			switch (requiredServerData)
 			{
 				case RequiredDataSource.Server:
 					if ((ConnectivityService.IsConnected() == false)) throw new NotConnectedException();
 					// In this branch EditState can only be EditNew or EditChanged, because of the
 					// assignment at the top of the method.
-					if (entry.EditState == EditState.EditNew)
+					if (entry.EditState == EditState.New)
 					{
 						int id = await serverApiService.PostCreateEntryAsync(section, date, entry);
-						entry.EditState = EditState.NotEdit;
+						entry.EditState = EditState.Unchanged;
 						if (entry.Id < 0)
 							await this.DeleteEntryAsync(section, date, entry, RequiredDataSource.Local);
 						entry.Id = id;
@@ -210,7 +210,7 @@ namespace GalroVan.Core.Services.Implementations
 					else
 						await serverApiService.PutUpdateEntryAsync(section, date, entry);
 					entry = await serverApiService.GetEntryAsync(entry, section, date);
-					entry.EditState = EditState.NotEdit;
+					entry.EditState = EditState.Unchanged;
 					// When disableServerChangesToLocal is set, the server result is returned but
 					// the offline copy is left as it was.
 					if (!disableServerChangesToLocal)
@@ -230,10 +230,10 @@ namespace GalroVan.Core.Services.Implementations
 				case RequiredDataSource.ServerFirst:
 					if (ConnectivityService.IsConnected())
 					{
-						if (entry.EditState == EditState.EditNew)
+						if (entry.EditState == EditState.New)
 						{
 							int id = await serverApiService.PostCreateEntryAsync(section, date, entry);
-							entry.EditState = EditState.NotEdit;
+							entry.EditState = EditState.Unchanged;
 							if (entry.Id < 0)
 								await this.DeleteEntryAsync(section, date, entry, RequiredDataSource.Local);
 							entry.Id = id;
@@ -241,7 +241,7 @@ namespace GalroVan.Core.Services.Implementations
 						else
 							await serverApiService.PutUpdateEntryAsync(section, date, entry);
 						entry = await serverApiService.GetEntryAsync(entry, section, date);
-						entry.EditState = EditState.NotEdit;
+						entry.EditState = EditState.Unchanged;
 						if (!disableServerChangesToLocal)
 							await offlineService.StoreEntryAsync(entry, entry.UpdatedAt);
 					}
@@ -321,10 +321,10 @@ namespace GalroVan.Core.Services.Implementations
 
                 // A record missing offline, or one that is unchanged, is returned as found and no
                 // server call is made.
-                if (localEntry != null && localEntry.EditState != EditState.NotEdit)
+                if (localEntry != null && localEntry.EditState != EditState.Unchanged)
                 {
                     if (!ConnectivityService.IsConnected()) throw new NotConnectedException();
-                    if (localEntry.EditState == EditState.EditNew)
+                    if (localEntry.EditState == EditState.New)
                     {
                         var entry = await this.CreateEntryAsync(section, date, localEntry, RequiredDataSource.Server);
                         //###################################################################
@@ -361,7 +361,7 @@ namespace GalroVan.Core.Services.Implementations
                                 // copy is kept only if its compared fields still match the server.
                                 // A differing field, or a local delete, is reported as a conflict
                                 // and nothing is overwritten.
-                                if (this.CompareEntryFields(localEntry, serverEntry) == false || localEntry.EditState == EditState.EditDelete)
+                                if (this.CompareEntryFields(localEntry, serverEntry) == false || localEntry.EditState == EditState.Deleted)
                                 {
                                     throw new ServerDataChangedSyncException();
                                 }
@@ -373,7 +373,7 @@ namespace GalroVan.Core.Services.Implementations
                                 await offlineService.StoreEntryAsync(serverEntry, serverEntry.UpdatedAt);
                                 return serverEntry;
                             }
-                            else if (localEntry.EditState == EditState.EditChanged)
+                            else if (localEntry.EditState == EditState.Changed)
                             {
                                 try
                                 {
@@ -410,7 +410,7 @@ namespace GalroVan.Core.Services.Implementations
                                     throw new DeltaSyncLocalChangesExceptionInvalidRequest();
                                 }
                             }
-                            else if (localEntry.EditState == EditState.EditDelete)
+                            else if (localEntry.EditState == EditState.Deleted)
                             {
                                 if (localEntry.Header == null)
                                     localEntry.Header = new WorkHeader() { Date = date };
@@ -426,7 +426,7 @@ namespace GalroVan.Core.Services.Implementations
                         {
                             // A record already missing on the server that was pending deletion
                             // only needs its local row removed.
-                            if (localEntry.EditState == EditState.EditDelete)
+                            if (localEntry.EditState == EditState.Deleted)
                                 await offlineService.DeleteEntryAsync(localEntry, true);
                             else
                             {
@@ -564,7 +564,7 @@ namespace GalroVan.Core.Services.Implementations
                         // On a locked day whose lock excludes CreateDelete, a pending local delete
                         // is dropped only locally and the server is never called. The loop then
                         // moves on without adding a result for this id.
-                        if (serverDay.IsLocked && localEntry.EditState == EditState.EditDelete && (serverDay.LockInfo.Lock & Lock.TemporaryLock) <= 0)
+                        if (serverDay.IsLocked && localEntry.EditState == EditState.Deleted && (serverDay.LockInfo.Lock & Lock.TemporaryLock) <= 0)
                         {
                             await this.DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.Local);
                             continue;

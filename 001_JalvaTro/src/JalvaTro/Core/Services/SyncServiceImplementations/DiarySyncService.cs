@@ -297,7 +297,7 @@ namespace JalvaTro.Core.Services.SyncServiceImplementations
                 // Dropping a header change fetches nothing from the server. It only marks the
                 // local header Synced, so it is no longer treated as a pending change.
                 var header = await labourOfflineService.GetHeaderAsync(item.Section ,item.Date);
-                header.EditState = EditState.Synced;
+                header.EditState = EditState.Unchanged;
                 await labourOfflineService.StoreHeaderAsync(header);
             }
             else
@@ -352,7 +352,7 @@ namespace JalvaTro.Core.Services.SyncServiceImplementations
             else if (item.SyncRecordType == SyncRecordType.Header)
             {
                 var header = await plantOfflineService.GetHeaderAsync(item.Section, item.Date);
-                header.EditState = EditState.Synced;
+                header.EditState = EditState.Unchanged;
                 await plantOfflineService.StoreHeaderAsync(header);
             }
             else
@@ -403,7 +403,7 @@ namespace JalvaTro.Core.Services.SyncServiceImplementations
             else if (item.SyncRecordType == SyncRecordType.Header)
             {
                 var header = await materialOfflineService.GetHeaderAsync(item.Section, item.Date);
-                header.EditState = EditState.Synced;
+                header.EditState = EditState.Unchanged;
                 await materialOfflineService.StoreHeaderAsync(header);
             }
             else
