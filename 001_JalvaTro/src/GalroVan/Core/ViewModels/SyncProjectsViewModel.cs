@@ -537,7 +537,7 @@ namespace GalroVan.Core.ViewModels
 
             switch (projectSyncServiceAction)
             {
-                case DailyLogSyncServiceAction.EntrySync:
+                case DailyLogSyncServiceAction.SyncLocalEntryChages:
                     this.EntriesPercentage = step;
                     this.ActualEntryName = message;
                     break;

@@ -16,7 +16,7 @@ namespace JalvaTro.Core.Converters
             var res = "";
             switch (value)
             {
-                case DocumentType.BasicDocuments:
+                case DocumentType.BasicDocument:
                     res = CoreResourceManager.GetResourceString("diaryDocumentType_BasicDocument");
                     break;
                 case DocumentType.ProjectDocumentation:

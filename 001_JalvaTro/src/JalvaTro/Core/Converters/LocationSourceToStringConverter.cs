@@ -30,7 +30,7 @@ namespace JalvaTro.Core.Converters
                             res = CoreResourceManager.GetResourceString("gps_SourceManual");
                         }
                         break;
-                        case LocationSource.FromProvider:
+                        case LocationSource.Satellites:
                         {
                             res = CoreResourceManager.GetResourceString("gps_SourceFromProvider");
                         }

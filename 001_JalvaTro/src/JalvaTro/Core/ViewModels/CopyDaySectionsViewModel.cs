@@ -128,7 +128,7 @@ namespace JalvaTro.Core.ViewModels
                     SelectableSections.Add(new SelectableSection()
                     {
                         Section = section,
-                        IsSelected = section.Type != SectionType.WeatherCapture
+                        IsSelected = section.Type != SectionType.Weather
                     });
                 }
 

@@ -37,7 +37,7 @@ namespace JalvaTro.Core.ViewModels
                 try
                 {
                     return MainViewModel != null
-                        && MainViewModel.Section.Fields.Exists(f => f.Name == "UpdatedAt" && f.Mode == SectionFieldMode.Readonly)
+                        && MainViewModel.Section.Fields.Exists(f => f.Name == "UpdatedAt" && f.Mode == SectionFieldMode.ReadOnly)
                         && HoursAfterLegalDeadline != null
                         && HoursAfterLegalDeadline.Value > 0;
                 }

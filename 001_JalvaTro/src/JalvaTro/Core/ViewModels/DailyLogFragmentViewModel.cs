@@ -413,7 +413,7 @@ namespace JalvaTro.Core.ViewModels
 			CanUserLock = false;
 			foreach (var section in Sections)
 			{
-				if (section.CanMakeData && section.Type != SectionType.SectionWork)
+				if (section.CanMakeData && section.Type != SectionType.Work)
 				{
 					CanUserLock = true;
 					break;

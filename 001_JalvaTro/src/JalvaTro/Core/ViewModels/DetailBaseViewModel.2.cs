@@ -62,7 +62,7 @@ namespace JalvaTro.Core.ViewModels
             {
                 // Shown only when the section has UpdatedAt as an open field and the entry is past
                 // its deadline; for example 0 or null hours hide the warning and 3 shows it.
-                if (Section.Fields.Exists(f => f.Name == "UpdatedAt" && f.Mode == SectionFieldMode.Open))
+                if (Section.Fields.Exists(f => f.Name == "UpdatedAt" && f.Mode == SectionFieldMode.Normal))
                 {
                     if (HoursAfterLegalDeadline.HasValue)
                     {

@@ -151,7 +151,7 @@ namespace JalvaTro.Core.ViewModels
 
         public bool DocumentTypeIsTest
         {
-            get { return Type == DocumentType.Test; }
+            get { return Type == DocumentType.TestAndMeasurement; }
         }
 
         public int ItemNumber

@@ -424,7 +424,7 @@ namespace JalvaTro.Core.ViewModels
         {
             switch (dailyLogServiceAction)
             {
-                case DailyLogSyncServiceAction.synchronizingChanges:
+                case DailyLogSyncServiceAction.SyncLocalEntryChages:
                     // Progress is shown as a percentage. Every other action is reported as a toast
                     // carrying the message text.
                     UserDialogs.Instance.Progress(GetResourceString("dailyLog_SyncLocalChanges"), null, null, true, MaskType.Black).PercentComplete=messageObject.Value;

@@ -945,7 +945,7 @@ namespace JalvaTro.Core.ViewModels
                 UserDialogs.Instance.Progress(GetResourceString("dailyLog_SyncLocalHeaderChanges"),
                 maskType: MaskType.Black).PercentComplete = messageObject.Value;
             }
-            else if (dailyLogServiceAction == DailyLogSyncServiceAction.SyncLocalChages)
+            else if (dailyLogServiceAction == DailyLogSyncServiceAction.SyncLocalEntryChages)
             {
                 UserDialogs.Instance.Progress(GetResourceString("dailyLog_SyncLocalChanges"),
                     maskType: MaskType.Black).PercentComplete = messageObject.Value;

@@ -36,7 +36,7 @@ namespace JalvaTro.Core.ViewModels
             foreach (var Field in section.Fields)
             {
                 var data = "";
-                if (Field.SectionType == SectionFieldType.Text && Field.Mode != SectionFieldMode.NotUsed)
+                if (Field.SectionType == SectionFieldType.Text && Field.Mode != SectionFieldMode.Hidden)
                 {
                     index++;
                     if (Field.Name == "Name")

@@ -58,7 +58,7 @@ namespace JalvaTro.Core.ViewModels
             foreach (var sectionField in section.Fields)
             {
                 string text = "";
-                if (sectionField.SectionType == SectionFieldType.TextInput && sectionField.Mode != SectionFieldMode.RequiredCheckHideInList)
+                if (sectionField.SectionType == SectionFieldType.Text && sectionField.Mode != SectionFieldMode.Hidden)
                 {
                     i++;
                     // A visible text field with any other name still takes a slot, filled with an

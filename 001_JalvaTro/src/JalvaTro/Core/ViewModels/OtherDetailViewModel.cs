@@ -167,7 +167,7 @@ namespace JalvaTro.Core.ViewModels
                     // The map shows at once only when the entry already has a location and the
                     // Location field is not invisible. FirstOrDefault assumes the section defines
                     // a "Location" field; if it does not, .Mode throws.
-                    MapVisibility = Section.Fields.FirstOrDefault(p => p.Name == "Location").Mode != Mobile.Data.SectionFieldMode.Invisible;
+                    MapVisibility = Section.Fields.FirstOrDefault(p => p.Name == "Location").Mode != JalvaTro.Data.SectionFieldMode.Hidden;
                 }
             }
             else
@@ -208,12 +208,12 @@ namespace JalvaTro.Core.ViewModels
 			};
 
 			await base.Initialize();
-            var tmp = await structureNodeService.GetStructureNodesAsync(jalvaTroState.Project.Id, Mobile.Data.RequiredDataSource.Server);
+            var tmp = await structureNodeService.GetStructureNodesAsync(jalvaTroState.Project.Id, JalvaTro.Data.RequiredDataSource.Server);
 			this.AutoCompleteStructureNodesList = new ObservableCollection<StructureNode>(tmp);
 
             // A required location with no map shown yet starts GPS right away, so the user does
             // not have to open the map.
-            if (!MapVisibility && Section.Fields.FirstOrDefault(p => p.Name == "Location").Mode == Mobile.Data.SectionFieldMode.Required)
+            if (!MapVisibility && Section.Fields.FirstOrDefault(p => p.Name == "Location").Mode == JalvaTro.Data.SectionFieldMode.Required)
             {
                 await SetGPSCommand.ExecuteAsync();
             }
@@ -275,37 +275,37 @@ namespace JalvaTro.Core.ViewModels
 			Validator.AddRule(nameof(OtherDetailDescription),
 				 () => MvvmValidation.RuleResult.Assert(
 					     !string.IsNullOrEmpty(OtherDetailDescription) ||
-					      Section.Fields.Find(r => r.Name == "Description").Mode != Mobile.Data.SectionFieldMode.Required,
+					      Section.Fields.Find(r => r.Name == "Description").Mode != JalvaTro.Data.SectionFieldMode.Required,
 					 "Description"));
 
 			Validator.AddRule(nameof(OtherDetailContractor),
 				 () => MvvmValidation.RuleResult.Assert(
 						!string.IsNullOrEmpty(OtherDetailContractor) ||
-						  Section.Fields.Find(r => r.Name == "Contractor").Mode != Mobile.Data.SectionFieldMode.Required,
+						  Section.Fields.Find(r => r.Name == "Contractor").Mode != JalvaTro.Data.SectionFieldMode.Required,
 						 "Contractor"));
 
 			Validator.AddRule(nameof(OtherDetailSpecification),
 				 () => MvvmValidation.RuleResult.Assert(
 						!string.IsNullOrEmpty(OtherDetailSpecification) ||
-						 Section.Fields.Find(r => r.Name == "Specification").Mode != Mobile.Data.SectionFieldMode.Required,
+						 Section.Fields.Find(r => r.Name == "Specification").Mode != JalvaTro.Data.SectionFieldMode.Required,
 						 "Specification"));
 
             Validator.AddRule(nameof(SelectedCategory),
                  () => MvvmValidation.RuleResult.Assert(
                      !(OtherEntryCategoryId == 0) ||
-                      Section.Fields.Find(r => r.Name == "Category").Mode != Mobile.Data.SectionFieldMode.Required,
+                      Section.Fields.Find(r => r.Name == "Category").Mode != JalvaTro.Data.SectionFieldMode.Required,
                      "Category"));
 
 			Validator.AddRule(nameof(Location),
 				 () => MvvmValidation.RuleResult.Assert(
 						 Location != null ||
-						 Section.Fields.Find(r => r.Name == "Location").Mode != Mobile.Data.SectionFieldMode.Required,
+						 Section.Fields.Find(r => r.Name == "Location").Mode != JalvaTro.Data.SectionFieldMode.Required,
 						 GetResourceString("dailyLog_LocationIsRequired")));
 
 			Validator.AddRule(nameof(_Entry.DrawingId),
 				 () => MvvmValidation.RuleResult.Assert(
 						 _Entry.DrawingId != null ||
-						 Section.Fields.Find(r => r.Name == "Drawing").Mode != Mobile.Data.SectionFieldMode.Required,
+						 Section.Fields.Find(r => r.Name == "Drawing").Mode != JalvaTro.Data.SectionFieldMode.Required,
 						 GetResourceString("dailyLog_DrawingIsRequired")));
 
             // At least one of description, contractor, specification or category must be filled.
@@ -331,7 +331,7 @@ namespace JalvaTro.Core.ViewModels
 
 			if (_Entry.DrawingId != null && DrawingPreviewViewModel.Preview == null)
 			{
-				_Entry.Drawing = await drawingService.GetDrawingAsync(jalvaTroState.Project.Id, (int)_Entry.DrawingId, Mobile.Data.RequiredDataSource.Local);
+				_Entry.Drawing = await drawingService.GetDrawingAsync(jalvaTroState.Project.Id, (int)_Entry.DrawingId, JalvaTro.Data.RequiredDataSource.Local);
 				await GetDrawingPreview();
 			}
 
@@ -357,7 +357,7 @@ namespace JalvaTro.Core.ViewModels
             get
             {
                 var fields = Section.Fields.FirstOrDefault(p => p.Name == "Drawing");
-                return (fields == null || fields.Mode != Mobile.Data.SectionFieldMode.Invisible) && HasDrawing;
+                return (fields == null || fields.Mode != JalvaTro.Data.SectionFieldMode.Hidden) && HasDrawing;
             }
         }
         public Boolean StructureNodeVisibility
@@ -369,7 +369,7 @@ namespace JalvaTro.Core.ViewModels
                 {
                     return true;
                 }
-                return fields.Mode != Mobile.Data.SectionFieldMode.Invisible;
+                return fields.Mode != JalvaTro.Data.SectionFieldMode.Hidden;
             }
         }
         public Boolean StructureNodeControlsVisibility
@@ -377,7 +377,7 @@ namespace JalvaTro.Core.ViewModels
             get
             {
                 var fields = Section.Fields.FirstOrDefault(p => p.Name == "Drawing");
-                return (fields == null || fields.Mode != Mobile.Data.SectionFieldMode.Invisible) && CanEditFields;
+                return (fields == null || fields.Mode != JalvaTro.Data.SectionFieldMode.Hidden) && CanEditFields;
             }
         }
 
@@ -522,7 +522,7 @@ namespace JalvaTro.Core.ViewModels
 		{
 			get
 			{
-				return !MapVisibility && !ReadOnly && Section.Fields.FirstOrDefault(p => p.Name == "Location").Mode != Mobile.Data.SectionFieldMode.Invisible;
+				return !MapVisibility && !ReadOnly && Section.Fields.FirstOrDefault(p => p.Name == "Location").Mode != JalvaTro.Data.SectionFieldMode.Hidden;
 			}
 
 		}
@@ -532,7 +532,7 @@ namespace JalvaTro.Core.ViewModels
 			get
 			{
 				var fields = Section.Fields.FirstOrDefault(p => p.Name == "Drawing");
-				return !HasDrawing && !ReadOnly && (fields == null || fields.Mode != Mobile.Data.SectionFieldMode.Invisible);
+				return !HasDrawing && !ReadOnly && (fields == null || fields.Mode != JalvaTro.Data.SectionFieldMode.Hidden);
 			}
 
 		}
@@ -650,7 +650,7 @@ namespace JalvaTro.Core.ViewModels
 				// replace it, because the comparison against a null Accuracy is false.
 				Location.Accuracy = null;
 				GPSTime = null;
-				LocationSource = Mobile.Data.LocationSource.PositionedFromMap;
+				LocationSource = JalvaTro.Data.LocationSource.Manual;
 				await RaisePropertyChanged("SetCoordinates");
 				GpsAlertVisibility = false;
 			}
@@ -786,7 +786,7 @@ namespace JalvaTro.Core.ViewModels
                    (entryLocation == null || entryLocation.Accuracy > location.Accuracy))
                 {
                     entryLocation = location;
-                    LocationSource = Mobile.Data.LocationSource.PositionedFromGPS;
+                    LocationSource = JalvaTro.Data.LocationSource.Satellites;
                     initialLocation = location;
                     await RaisePropertyChanged("SetCoordinates");
                     await RaisePropertyChanged("SetMapCenter");
@@ -814,7 +814,7 @@ namespace JalvaTro.Core.ViewModels
 			result.IsAuthor = true;
 			result.CanChange = true;
 			result.CreatedAt = DateTime.UtcNow;
-			result = await otherService.CreateEntryAsync(Section, ParentDailyLogViewModel.JalvaTroState.Date, result, Mobile.Data.RequiredDataSource.Server, jalvaTroState.Project.RequireClientTime);
+			result = await otherService.CreateEntryAsync(Section, ParentDailyLogViewModel.JalvaTroState.Date, result, JalvaTro.Data.RequiredDataSource.Server, jalvaTroState.Project.RequireClientTime);
 
 			return result;
 		}
@@ -1204,7 +1204,7 @@ namespace JalvaTro.Core.ViewModels
 						if (currentNode.ParentId == null)
 							break;
 
-						currentNode = await structureNodeService.GetStructureNodeAsync(jalvaTroState.Project.Id, (int)currentNode.ParentId, Mobile.Data.RequiredDataSource.Local);
+						currentNode = await structureNodeService.GetStructureNodeAsync(jalvaTroState.Project.Id, (int)currentNode.ParentId, JalvaTro.Data.RequiredDataSource.Local);
 					}
 				}
 				
@@ -1388,7 +1388,7 @@ namespace JalvaTro.Core.ViewModels
 				else
 				{
 					if(_Entry.Drawing == null)
-						_Entry.Drawing = await drawingService.GetDrawingAsync(jalvaTroState.Project.Id, (int)_Entry.DrawingId, Mobile.Data.RequiredDataSource.Local);
+						_Entry.Drawing = await drawingService.GetDrawingAsync(jalvaTroState.Project.Id, (int)_Entry.DrawingId, JalvaTro.Data.RequiredDataSource.Local);
 					// Marks store pixel positions, so dividing by the drawing size gives the 0..1
 					// fraction the viewer centres on. Example: Left 400 on a drawing 1600 wide
 					// gives 0.25.

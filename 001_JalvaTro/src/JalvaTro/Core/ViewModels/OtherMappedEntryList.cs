@@ -69,8 +69,8 @@ namespace JalvaTro.Core.ViewModels
                 string fieldValue = "";
 
                 // Non-short-circuit "&" evaluates both sides, but the result is the same as "&&".
-                if (sf.SectionType == SectionFieldType.Base
-                    & sf.Mode != SectionFieldMode.HiddenForAll )
+                if (sf.SectionType == SectionFieldType.Text
+                    & sf.Mode != SectionFieldMode.Hidden )
                 {
                     FieldIndex ++;
 

@@ -33,7 +33,7 @@ namespace JalvaTro.Core.ViewModels
         /// Read again for each mapped item, so a large thread re-scans the section fields once per
         /// entry.
         /// </summary>
-        public Boolean UpdatedAtVisible => otherEntry.Header.Section.Fields.Exists(f => f.Name == "UpdatedAt" && f.Mode != SectionFieldMode.SpecialHidden);
+        public Boolean UpdatedAtVisible => otherEntry.Header.Section.Fields.Exists(f => f.Name == "UpdatedAt" && f.Mode != SectionFieldMode.Hidden);
 
         public OtherReleatedEntriesViewModel(IMvxNavigationService navigationService, IMvxLogProvider logProvider, IDeltaUserDialogService deltaUserDialogService, JalvaTroState jalvaTroState, ISettings settings, IOtherService otherService,
             IDocumentViewer documentViewer, IEntryAttachmentService entryAttachmentService, IAppLoader appLoader)

@@ -568,18 +568,18 @@ namespace JalvaTro.Core.ViewModels
             // null if the section has no field with that name, and reading Mode would then throw
             // whenever the value is empty.
             Validator.AddRule("PlantDetailName", () =>
-            RuleResult.Assert(!string.IsNullOrEmpty(PlantDetailName) || Section.Fields.Find(r => r.Name == "Name").Mode != SectionFieldMode.REQUIRED, "Name"));
+            RuleResult.Assert(!string.IsNullOrEmpty(PlantDetailName) || Section.Fields.Find(r => r.Name == "Name").Mode != SectionFieldMode.Required, "Name"));
             Validator.AddRule("PlantDetailCrew", () =>
-            RuleResult.Assert(!string.IsNullOrEmpty(PlantDetailCrew) || Section.Fields.Find(r => r.Name == "Crew").Mode != SectionFieldMode.REQUIRED, "Crew"));
+            RuleResult.Assert(!string.IsNullOrEmpty(PlantDetailCrew) || Section.Fields.Find(r => r.Name == "Crew").Mode != SectionFieldMode.Required, "Crew"));
             Validator.AddRule("PlantDetailContractor", () =>
-            RuleResult.Assert(!string.IsNullOrEmpty(PlantDetailContractor) || Section.Fields.Find(r => r.Name == "Contractor").Mode != SectionFieldMode.REQUIRED, "Contractor"));
+            RuleResult.Assert(!string.IsNullOrEmpty(PlantDetailContractor) || Section.Fields.Find(r => r.Name == "Contractor").Mode != SectionFieldMode.Required, "Contractor"));
             // Equals(null) on a nullable is true only when it has no value. A quantity of 0
             // therefore counts as filled.
             Validator.AddRule("PlantDetailQuantity", () =>
-            RuleResult.Assert(!PlantDetailQuantity.Equals(null) || Section.Fields.Find(r => r.Name == "Quantity").Mode != SectionFieldMode.REQUIRED, "Quantity"));
+            RuleResult.Assert(!PlantDetailQuantity.Equals(null) || Section.Fields.Find(r => r.Name == "Quantity").Mode != SectionFieldMode.Required, "Quantity"));
 
             Validator.AddRule("PlantDetailHours", () =>
-            RuleResult.Assert(!PlantDetailHours.Equals(null) || Section.Fields.Find(r => r.Name == "Hours").Mode != SectionFieldMode.REQUIRED, "Hours"));
+            RuleResult.Assert(!PlantDetailHours.Equals(null) || Section.Fields.Find(r => r.Name == "Hours").Mode != SectionFieldMode.Required, "Hours"));
 
             // Even when no field is required, an entry with all five fields empty fails. Any
             // single field, hours included, satisfies this rule.

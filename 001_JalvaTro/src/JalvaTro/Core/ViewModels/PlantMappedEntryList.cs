@@ -34,7 +34,7 @@ namespace JalvaTro.Core.ViewModels
             foreach (var f in section.Fields)
             {
                 string fieldValue = "";
-                if(f.SectionType == SectionFieldType.TEXTBOX && f.Mode != SectionFieldMode.DISABLED)
+                if(f.SectionType == SectionFieldType.Text && f.Mode != SectionFieldMode.Hidden)
                 {
                     fieldCount++;
                     if (f.Name == "Name")

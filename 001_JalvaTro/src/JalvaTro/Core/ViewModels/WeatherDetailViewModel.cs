@@ -161,13 +161,13 @@ namespace JalvaTro.Core.ViewModels
                     this.ReadOnly = this.ReadOnly || !this.ParentDailyLogViewModel.WeatherHeader.IsAuthor;
                     // Temperature can be locked by the whole screen, by the entry itself, or by
                     // the section's field mode; any one of them is enough.
-                    this.TemperatureReadOnly = this.ReadOnly || this._Entry.TemperatureReadOnly || this.Section.Fields.Find(f => f.Name == "Temperature").Mode == SectionFieldMode.Read;
+                    this.TemperatureReadOnly = this.ReadOnly || this._Entry.TemperatureReadOnly || this.Section.Fields.Find(f => f.Name == "Temperature").Mode == SectionFieldMode.ReadOnly;
                     // Returning here skips the new-entry path below, which has no entry flag to
                     // consult.
                     return;
                 }
 
-                this.TemperatureReadOnly = this.ReadOnly || this.Section.Fields.Find(f => f.Name == "Temperature").Mode == SectionFieldMode.Read;
+                this.TemperatureReadOnly = this.ReadOnly || this.Section.Fields.Find(f => f.Name == "Temperature").Mode == SectionFieldMode.ReadOnly;
             }
         }
 

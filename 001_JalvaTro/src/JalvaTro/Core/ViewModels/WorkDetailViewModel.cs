@@ -118,7 +118,7 @@ namespace JalvaTro.Core.ViewModels
                     // The button is hidden while the map is already shown or the screen is
                     // read-only. Otherwise the Location field's mode decides.
                     var field = Section.Fields.FirstOrDefault(p => p.Name == "Location");
-                    return field.Mode != SectionFieldMode.Editable;
+                    return field.Mode != SectionFieldMode.Hidden;
                 }
 
                 return false;
@@ -140,7 +140,7 @@ namespace JalvaTro.Core.ViewModels
                 {
                     var field = Section.Fields.FirstOrDefault(p => p.Name == "Drawing");
                     
-                    return field?.Mode != SectionFieldMode.Editable;
+                    return field?.Mode != SectionFieldMode.Hidden;
                 }
 
                 return false;
@@ -161,7 +161,7 @@ namespace JalvaTro.Core.ViewModels
 
                 // A drawing is shown only when one is attached and the Drawing field is not in
                 // Editable mode.
-                return (field?.Mode != SectionFieldMode.Editable) && HasDrawing;
+                return (field?.Mode != SectionFieldMode.Hidden) && HasDrawing;
             }
         }
 
@@ -178,7 +178,7 @@ namespace JalvaTro.Core.ViewModels
                 // The structure node row follows the Drawing field's mode, not a field of its own.
                 var field = Section.Fields.FirstOrDefault(p => p.Name == "Drawing");
 
-                return field?.Mode != SectionFieldMode.Editable;
+                return field?.Mode != SectionFieldMode.Hidden;
             }
         }
 
@@ -189,7 +189,7 @@ namespace JalvaTro.Core.ViewModels
                 var field = Section.Fields.FirstOrDefault(p => p.Name == "Drawing");
 
                 // As above, and the controls also require the fields to be editable.
-                return (field?.Mode != SectionFieldMode.Editable) && CanEditFields;
+                return (field?.Mode != SectionFieldMode.Hidden) && CanEditFields;
             }
         }
 
@@ -472,7 +472,7 @@ namespace JalvaTro.Core.ViewModels
                 // replace a point picked on the map.
                 Location.Accuracy = null;
                 GPSTime = null;
-                LocationSource = JalvaTro.Data.LocationSource.Map;
+                LocationSource = JalvaTro.Data.LocationSource.Manual;
 
                 await RaisePropertyChanged("SetCoordinates");
 
@@ -515,7 +515,7 @@ namespace JalvaTro.Core.ViewModels
                     // "SetCoordinates" and "SetMapCenter" notifications instead of the property
                     // setters.
                     entryLocation = newLocation;
-                    LocationSource = JalvaTro.Data.LocationSource.GPS;
+                    LocationSource = JalvaTro.Data.LocationSource.Satellites;
                     initialLocation = newLocation;
 
                     await RaisePropertyChanged("SetCoordinates");
@@ -562,7 +562,7 @@ namespace JalvaTro.Core.ViewModels
 
                     // The map is opened straight away only for a location field that is not in
                     // Editable mode.
-                    MapVisibility = (field.Mode != SectionFieldMode.Editable);
+                    MapVisibility = (field.Mode != SectionFieldMode.Hidden);
                 }
             }
             else

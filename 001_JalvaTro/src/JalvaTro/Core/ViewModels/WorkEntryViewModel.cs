@@ -119,7 +119,7 @@ namespace JalvaTro.Core.ViewModels
             foreach (var item in section.Fields)
             {
                 string label = "";
-                if (item.SectionType == SectionFieldType.Standard && item.Mode != SectionFieldMode.ReadOnly)
+                if (item.SectionType == SectionFieldType.Text && item.Mode != SectionFieldMode.ReadOnly)
                 {
                     counter++;
                     if (item.Name == "Description")

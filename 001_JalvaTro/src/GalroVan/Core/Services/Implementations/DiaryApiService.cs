@@ -344,7 +344,7 @@ namespace GalroVan.Core.Services.Implementations
         /// the server duplicated.
         /// </summary>
         public async Task<int> CopySectionDay(Diary diary, List<int> sectionIds, DateTime dateFrom, DateTime dateTo, bool copyWithAttachments = true, 
-            CopyEntriesAuthorOption copyEntriesAuthorOption = CopyEntriesAuthorOption.CopyAllAuthors)
+            CopyEntriesAuthorOption copyEntriesAuthorOption = CopyEntriesAuthorOption.All)
         {
             const string dateFormat = "yyyy-MM-dd";
 

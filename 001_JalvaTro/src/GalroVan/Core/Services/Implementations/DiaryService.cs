@@ -383,7 +383,7 @@ namespace GalroVan.Core.Services.Implementations
             DateTime dateFrom,
             DateTime dateTo,
             bool copyWithAttachments = true,
-            CopyEntriesAuthorOption copyEntriesAuthorOption = CopyEntriesAuthorOption.CopiedDayAuthor
+            CopyEntriesAuthorOption copyEntriesAuthorOption = CopyEntriesAuthorOption.All
         ) {
             if (!ConnectivityService.IsConnected()) {
                 throw new NotConnectedException();

@@ -675,7 +675,7 @@ namespace GalroVan.Core.Services.Implementations
                     {
                         Id = header.Id,
                         Section = section,
-                        SyncRecordType = SyncRecordType.PlantHeader
+                        SyncRecordType = SyncRecordType.Header
                     };
 
                     if (callBackMessageAction != null)

@@ -271,7 +271,7 @@ namespace GalroVan.Core.Services.Implementations
                     {
                         Id = header.Id,
                         Section = section,
-                        SyncRecordType = SyncRecordType.Record
+                        SyncRecordType = SyncRecordType.Header
                     };
 
                     callBackMessageAction?.Invoke(DailyLogSyncServiceAction.SyncLocalHeaderChages, new SyncServiceActionTextValueObject

@@ -57,7 +57,7 @@ namespace GalroVan.Core.Services.Interfaces
         /// Copies the chosen sections from dateFrom to dateTo. By default it copies attachments and
         /// keeps the original authors, and it returns a count from the server.
         /// </summary>
-        Task<int> CopySectionDay(Diary diary, List<int> sectionIds, DateTime dateFrom, DateTime dateTo, bool copyWithAttachments = true, CopyEntriesAuthorOption copyEntriesAuthorOption = CopyEntriesAuthorOption.KeepOriginal);
+        Task<int> CopySectionDay(Diary diary, List<int> sectionIds, DateTime dateFrom, DateTime dateTo, bool copyWithAttachments = true, CopyEntriesAuthorOption copyEntriesAuthorOption = CopyEntriesAuthorOption.All);
 
         Task<AuthorizedPerson> GetCurrentLoggedAuthorizedPerson(Diary diary);
     }

@@ -72,7 +72,7 @@ namespace GalroVan.Core.Services.Interfaces
 
         Task<List<string>> GetPartnerHistoryAsync(Diary diary);
 
-        Task<int> CopySectionDay(Diary diary, List<int> sectionIds, DateTime dateFrom, DateTime dateTo, bool copyWithAttachments = true, CopyEntriesAuthorOption copyEntriesAuthorOption = CopyEntriesAuthorOption.KeepOriginal);
+        Task<int> CopySectionDay(Diary diary, List<int> sectionIds, DateTime dateFrom, DateTime dateTo, bool copyWithAttachments = true, CopyEntriesAuthorOption copyEntriesAuthorOption = CopyEntriesAuthorOption.All);
 
         Task<AuthorizedPerson> GetCurrentLoggedAuthorizedPerson(Diary diary);
 

@@ -171,13 +171,13 @@ namespace JalvaTro.Core.Sync.SyncAdapters
                                 // The day is stored as Modified before its sections are refreshed.
                                 // It is marked Synced and given a refresh time only after every
                                 // section has finished.
-                                actualSyncedDay.DataState = Data.DataState.Modified;
+                                actualSyncedDay.DataState = Data.DataState.Refreshing;
                                 await this.diaryOfflineService.StoreDiaryDayAsync(actualSyncedDay);
 
                                 // sections
                                 await RefreshDay(diary, actualSyncedDay);
 
-								actualSyncedDay.DataState = Data.DataState.Synced;
+								actualSyncedDay.DataState = Data.DataState.Done;
 								// The stored UpdatedAt becomes the LastFullRefresh that
 								// ChangedDays later compares against.
 								await this.diaryOfflineService.UpdateLastDayRefreshAsync(actualSyncedDay, actualSyncedDay.UpdatedAt);
