@@ -19,7 +19,7 @@ using JalvaTro.Core.Utils;
 using JalvaTro.Core.ViewModels;
 using JalvaTro.Core.ViewModels.Billing;
 using JalvaTro.Data;
-using JalvaTro.Data.BillingEnum;
+using static JalvaTro.Data.BillingEnum;
 using JalvaTro.Core.Services;
 using MvvmCross;
 using MvvmCross.Commands;
@@ -464,7 +464,7 @@ namespace GalroVan.Core.ViewModels
                                 var result = selectedProject.DomainBillingModeExpiration;
                                 // When the domain already has a billing mode, only the billing
                                 // information page is opened.
-                                if (result != BillingModeExpiration.NoneBilling)
+                                if (result != BillingModeExpiration.Unexpired)
                                 {
                                     await Browser.OpenAsync(JalvaTroCompanySettings.BillingInformationUrl, BrowserLaunchMode.SystemPreferred);
                                 }

@@ -4,6 +4,7 @@ using System;
 using System.Globalization;
  
 using JalvaTro.Data;
+using CostEstimateItemTypes = JalvaTro.Data.CostEstimateItemTypes;
 using GalroVan.Core.Classes;
 
 namespace JalvaTro.Core.Converters
@@ -19,25 +20,25 @@ namespace JalvaTro.Core.Converters
             var res ="";
             switch (value)
             {
-                case CostEstimateItemTypes.RecordType.Unspecified:
+                case CostEstimateItemTypes.RecordType.Pr:
                     res =CoreResourceManager.GetResourceString("costEstimate_RecordTypePr");
                     break;
-                case CostEstimateItemTypes.RecordType.Section:
+                case CostEstimateItemTypes.RecordType.Sp:
                     res = CoreResourceManager.GetResourceString("costEstimate_RecordTypeSp");
                     break;
-                case CostEstimateItemTypes.RecordType.Parameter:
+                case CostEstimateItemTypes.RecordType.Pa:
                     res = CoreResourceManager.GetResourceString("costEstimate_RecordTypePa");
                     break;
-                case CostEstimateItemTypes.RecordType.SheetItem:
+                case CostEstimateItemTypes.RecordType.Se:
                     res = CoreResourceManager.GetResourceString("costEstimate_RecordTypeSe");
                     break;
-                case CostEstimateItemTypes.RecordType.Item:
+                case CostEstimateItemTypes.RecordType.I:
                     res = CoreResourceManager.GetResourceString("costEstimate_RecordTypeI");
                     break;
-                case CostEstimateItemTypes.RecordType.Amount:
+                case CostEstimateItemTypes.RecordType.Si:
                     res = CoreResourceManager.GetResourceString("costEstimate_RecordTypeSi");
                     break;
-                case CostEstimateItemTypes.RecordType.GMTitle:
+                case CostEstimateItemTypes.RecordType.Sg:
                     res = CoreResourceManager.GetResourceString("costEstimate_RecordTypeSg");
                     break;
                 // Unknown types still get the "Type:" label, with an empty name after it.

@@ -599,7 +599,7 @@ namespace JalvaTro.Core.ViewModels
                                                     // Only a trial domain gets the choice of an
                                                     // individual subscription; any other expiration mode
                                                     // goes straight to the billing information page.
-                                                    if (Data.BillingEnum.BillingModeExpiration.Trial != JalvaTroState.Project.DomainBillingModeExpiration)
+                                                    if (Data.BillingEnum.BillingModeExpiration.Unexpired != JalvaTroState.Project.DomainBillingModeExpiration)
                                                     {
                                                         await Browser.OpenAsync(JalvaTroCompanySettings.BillingInformationUrl);
                                                     }

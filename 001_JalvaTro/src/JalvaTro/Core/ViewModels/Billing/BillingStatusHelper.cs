@@ -34,8 +34,8 @@ namespace JalvaTro.Core.ViewModels.Billing
                 case BillingMode.Standard:
                     switch (expiration)
                     {
-                        case BillingModeExpiration.FinishingStandardWarning:
-                        case BillingModeExpiration.FinishingStandardExpired:
+                        case BillingModeExpiration.Finished | BillingModeExpiration.Warning:
+                        case BillingModeExpiration.Finished | BillingModeExpiration.Expired:
                         case BillingModeExpiration.Warning:
                         case BillingModeExpiration.Expired:
                             result = true;
@@ -47,8 +47,8 @@ namespace JalvaTro.Core.ViewModels.Billing
                 case BillingMode.Individual:
                     switch (expiration)
                     {
-                        case BillingModeExpiration.FinishingIndividualWarning:
-                        case BillingModeExpiration.FinishingIndividualExpired:
+                        case BillingModeExpiration.Finished | BillingModeExpiration.Warning:
+                        case BillingModeExpiration.Finished | BillingModeExpiration.Expired:
                             result = true;
                             break;
                     }
@@ -78,10 +78,10 @@ namespace JalvaTro.Core.ViewModels.Billing
                 case BillingMode.Standard:
                     switch (expiration)
                     {
-                        case BillingModeExpiration.FinishingStandardWarning:
+                        case BillingModeExpiration.Finished | BillingModeExpiration.Warning:
                             result = GetPlatformResourceString("billing_standardFinishedWarning");
                             break;
-                        case BillingModeExpiration.FinishingStandardExpired:
+                        case BillingModeExpiration.Finished | BillingModeExpiration.Expired:
                             result = GetPlatformResourceString("billing_standardFinishedExpired");
                             break;
                         case BillingModeExpiration.Warning:
@@ -95,10 +95,10 @@ namespace JalvaTro.Core.ViewModels.Billing
                 case BillingMode.Individual:
                     switch (expiration)
                     {
-                        case BillingModeExpiration.FinishingIndividualWarning:
+                        case BillingModeExpiration.Finished | BillingModeExpiration.Warning:
                             result = GetPlatformResourceString("billing_individualFinishedWarning");
                             break;
-                        case BillingModeExpiration.FinishingIndividualExpired:
+                        case BillingModeExpiration.Finished | BillingModeExpiration.Expired:
                             result = GetPlatformResourceString("billing_individualFinishedExpired");
                             break;
                     }
