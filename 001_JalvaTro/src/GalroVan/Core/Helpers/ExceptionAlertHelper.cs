@@ -3,7 +3,6 @@ using Acr.UserDialogs;
 using JalvaTro.Core.ApiService;
 using JalvaTro.Core.Properties;
 using Serilog;
-using JalvaTro.Core.NavigationShippingServices.Data;
 using MvvmCross;
 using JalvaTro.Core.Classes;
 using JalvaTro.Data;

@@ -1,4 +1,3 @@
-using GalroVan.Core.ApiService;
 using GalroVan.Core.Classes;
 using GalroVan.Core.Helpers;
 using GalroVan.Core.OfflineDataProvider;

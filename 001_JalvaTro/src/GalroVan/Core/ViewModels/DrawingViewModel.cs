@@ -2,7 +2,6 @@ using System.Drawing;
 using System.Threading.Tasks;
 using GalroVan.Core.Services;
 using GalroVan.Core.Services.Interfaces;
-using GalroVan.Data.Interfaces;
 using GalroVan.Data.Models;
 using JalvaTro.Core.ViewModels;
 using JalvaTro.Data;
@@ -14,7 +13,6 @@ using MvvmCross.ViewModels;
 using JalvaTro.Core.ViewModels.Drawings;
 using System.Collections.ObjectModel;
 using GalroVan.Core.OfflineDataProvider;
-using GalroVan.Localization;
 using Acr.UserDialogs;
 using GalroVan.Data.Classes;
 

@@ -1,7 +1,5 @@
 using GalroVan.Core;
-using GalroVan.Core.ApiService;
 using GalroVan.Core.Classes;
-using GalroVan.Core.Extensions;
 using GalroVan.Core.Helpers;
 using GalroVan.Core.OfflineDataProvider;
 using GalroVan.Core.Services.Interfaces;

@@ -1,5 +1,4 @@
 using GalroVan.Data.Classes;
-using GalroVan.Data.Interfaces;
 using GalroVan.Data.Models;
 using JalvaTro.Data.Interfaces;
 using System.Collections.ObjectModel;

@@ -14,7 +14,6 @@ using GalroVan.Core.ViewModels.Projects;
 using JalvaTro.Core;
 using JalvaTro.Core.ApiService;
 using JalvaTro.Core.Classes;
-using JalvaTro.Core.Services.Interfaces;
 using JalvaTro.Core.Utils;
 using JalvaTro.Core.ViewModels;
 using JalvaTro.Core.ViewModels.Billing;

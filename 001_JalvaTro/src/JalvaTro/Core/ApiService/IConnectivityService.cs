@@ -1,4 +1,3 @@
-using GalroVan.Core.ApiRequests;
 
 namespace JalvaTro.Core.ApiService
 {

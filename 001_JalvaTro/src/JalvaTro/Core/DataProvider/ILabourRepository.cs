@@ -4,8 +4,6 @@ using JalvaTro.Data;
 using System.Threading.Tasks;
 using System;
 using JalvaTro.Data.Models.Day.Labour;
-using JalvaTro.Data.Models.Analysis.Resorces;
-using JalvaTro.Data.Models.Dashboards;
 
 namespace JalvaTro.Core.DataProvider
 {

@@ -1,4 +1,3 @@
-using JalvaTro.Core.Options;
 using MvvmCross.ViewModels;
 
 namespace JalvaTro.Core.Helpers

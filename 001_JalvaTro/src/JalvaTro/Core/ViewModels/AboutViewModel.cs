@@ -1,5 +1,4 @@
 using JalvaTro.Core.ApiService.Auth;
-using JalvaTro.Core.Interfaces;
 using JalvaTro.Data;
 using JalvaTro.Data.Models.Domain;
 using Microsoft.AppCenter.Analytics;

@@ -18,7 +18,6 @@ using JalvaTro.Core.Helpers;
 using JalvaTro.Core.Properties;
 using JalvaTro.Core.Utils;
 using JalvaTro.Core.ViewModels;
-using JalvaTro.Core.ViewModels.Dtos;
 using JalvaTro.Data;
 using JalvaTro.Data.Models.Day.EntryAttachments;
 using JalvaTro.Core.Services;

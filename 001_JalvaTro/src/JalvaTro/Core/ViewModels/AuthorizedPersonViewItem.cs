@@ -1,5 +1,4 @@
 using System;
-using JalvaTro.Core.Data.Database;
 using MvvmCross.Commands;
 using JalvaTro.Data;
 

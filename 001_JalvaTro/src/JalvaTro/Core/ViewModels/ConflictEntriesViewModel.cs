@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using JalvaTro.Core.Helpers.PlatformInterfaces;
-using JalvaTro.Core.Services.Sync;
 using JalvaTro.Core.ViewModels.Sync;
 using JalvaTro.Data;
 using JalvaTro.Data.Models.Sync;

@@ -18,7 +18,6 @@ using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
 using JalvaTro.Data.Classes;
-using GalroVan.Core.Exceptions;
 using GalroVan.Data.Classes;
 using GalroVan.Core.Helpers;
 using System.Threading;

@@ -3,7 +3,6 @@ using GalroVan.Core.Classes;
 using GalroVan.Core.Helpers;
 using JalvaTro.Core.ApiService;
 using JalvaTro.Core.Classes;
-using JalvaTro.Core.Constants;
 using JalvaTro.Core.Helpers;
 using JalvaTro.Core.Properties;
 using JalvaTro.Core.Utils;

@@ -5,7 +5,6 @@ using GalroVan.Core.Services.SyncServiceImplementations;
 using GalroVan.Core.ViewModels;
 using JalvaTro.Core.ApiService;
 using JalvaTro.Core.Classes;
-using JalvaTro.Core.Classes.SyncHelper;
 using JalvaTro.Core.Properties;
 using JalvaTro.Core.Services.SyncServiceImplementations;
 using JalvaTro.Core.Utils;

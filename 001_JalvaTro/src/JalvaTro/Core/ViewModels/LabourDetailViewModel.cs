@@ -8,8 +8,6 @@ using GalroVan.Core.Services.Interfaces;
 using GalroVan.Data;
 using JalvaTro.Core.ApiService;
 using JalvaTro.Core.Classes;
-using JalvaTro.Core.Classes.AppLinking;
-using JalvaTro.Core.Classes.AppLinking.Notification;
 using JalvaTro.Data;
 using JalvaTro.Data.Models.Day.Labour;
 using MvvmCross.Logging;

@@ -6,13 +6,9 @@ using System.Threading.Tasks;
 using MvvmCross.Logging;
 using MvvmCross.Navigation;
 using JalvaTro.Data;
-using JalvaTro.Core.Services.Connect;
-using JalvaTro.Data.Models.Connect;
 using JalvaTro.Core.ApiService;
-using JalvaTro.Core.Models;
 using Microsoft.AppCenter.Crashes;
 using MvvmCross.ViewModels;
-using JalvaTro.Data.Attachments;
 using Xamarin.Essentials;
 using MvvmCross.ViewModels.Async;
 using MvvmCross.Commands;
@@ -43,7 +39,7 @@ namespace JalvaTro.Core.ViewModels
         private MaterialMappedEntryList _MappedEntryList;
 
 
-        public MaterialDailyLogViewModel(IMvxNavigationService navigationService, IMvxLogProvider logProvider, IObledexUserDialogService obledexUserDialogService, JalvaTroState jalvaTroState, IMaterialService materialService, ISettings settings) : 
+        public MaterialDailyLogViewModel(IMvxNavigationService navigationService, IMvxLogProvider logProvider, IDeltaUserDialogService obledexUserDialogService, JalvaTroState jalvaTroState, IMaterialService materialService, ISettings settings) : 
             base(navigationService, logProvider, obledexUserDialogService, jalvaTroState, settings)
         {
             _log.Warn("MaterialDailyLogViewModel.Constructor");
@@ -232,7 +228,7 @@ namespace JalvaTro.Core.ViewModels
                         {
                             try
                             {
-                                ObledexUserDialogs.ShowLoading(GetResourceString(""));
+                                DeltaUserDialogs.ShowLoading(GetResourceString(""));
                                 entry = await materialService.SyncLocalEntry(entry.Id, Section, SelectedDay.Date, true);
 
                                 // The synced entry replaces the old one at the same position so
@@ -255,7 +251,7 @@ namespace JalvaTro.Core.ViewModels
                                     // returns, the entry is not opened and the error is reported
                                     // instead.
                                     if (syncResultValue.EntrySyncResultInfos.Where(p => p.ErrorType != SyncErrorType.None).Count() > 0)
-                                        throw new ObledexSyncException();
+                                        throw new DeltaSyncException();
 
                                     // When conflict resolution ends with the entry deleted, it is
                                     // removed from the header and nothing is opened, because the
@@ -287,7 +283,7 @@ namespace JalvaTro.Core.ViewModels
                             {
                                 // The loading dialog is hidden whether sync succeeds, is skipped
                                 // because there is no connection, or fails.
-                                ObledexUserDialogs.HideLoading();
+                                DeltaUserDialogs.HideLoading();
                             }
                         }
 
@@ -299,7 +295,7 @@ namespace JalvaTro.Core.ViewModels
                     catch (Exception ex)
                     {
                         Crashes.TrackError(ex, null, new ErrorAttachmentLog[] { });
-                        await new ExceptionAlertHelper(ObledexUserDialogService, SendCrashLogLevel.BaseException).ShowAlertAsync(ex, GetType().ToString());
+                        await new ExceptionAlertHelper(DeltaUserDialogService, SendCrashLogLevel.BaseException).ShowAlertAsync(ex, GetType().ToString());
                         // After a failure the list is rebuilt from the data already held, without
                         // fetching again, so the view matches the header in memory.
                         await RefreshDataRequestAsync(refreshSourceData: false, broadcastSectionHeader:false);
@@ -326,7 +322,7 @@ namespace JalvaTro.Core.ViewModels
             {
                 try
                 {
-                    ObledexUserDialogs.Toast(Properties.Resources.ResourceManager.GetString("dailyLog_CanNotDeleteOtherAuthorEntry"));
+                    DeltaUserDialogs.Toast(Properties.Resources.ResourceManager.GetString("dailyLog_CanNotDeleteOtherAuthorEntry"));
 
                 }
                 catch (Exception ex)

@@ -5,7 +5,6 @@ using System;
 using System.Threading.Tasks;
 using MvvmCross.Logging;
 using System.Linq;
-using GalroVan.Core.Enums;
 using JalvaTro.Core.Classes;
 using JalvaTro.Core.ApiService;
 using Plugin.Settings.Abstractions;

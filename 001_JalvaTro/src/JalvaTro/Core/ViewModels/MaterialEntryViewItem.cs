@@ -1,4 +1,3 @@
-using GalroVan.Core.Resources;
 using JalvaTro.Data;
 using JalvaTro.Data.Models.Day.Material;
 

@@ -5,7 +5,6 @@ using GalroVan.Core.Services.Interfaces;
 using GalroVan.Data.Classes;
 using JalvaTro.Data;
 using JalvaTro.Data.Models.Sync;
-using JalvaTro.Data.Repositories;
 using JalvaTro.Core.Services;
 using MvvmCross.Commands;
 using MvvmCross.Logging;

@@ -3,7 +3,6 @@ using JalvaTro.Core.ApiService.Auth;
 using JalvaTro.Core.Classes;
 using JalvaTro.Core.DataProvider;
 using JalvaTro.Core.Helpers.PlatformInterfaces;
-using JalvaTro.Core.Helpers.ProgressBarMenu;
 using JalvaTro.Core.ViewModels;
 using MvvmCross.Logging;
 using MvvmCross.Navigation;

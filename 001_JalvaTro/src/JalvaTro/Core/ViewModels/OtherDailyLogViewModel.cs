@@ -20,7 +20,6 @@ using JalvaTro.Core.Helpers;
 using JalvaTro.Core.Helpers.PlatformInterfaces;
 using JalvaTro.Core.Services.SyncServiceImplementations;
 using JalvaTro.Data;
-using JalvaTro.Data.Extensions;
 using Microsoft.AppCenter.Crashes;
 using MimeMapping;
 using MvvmCross.Commands;

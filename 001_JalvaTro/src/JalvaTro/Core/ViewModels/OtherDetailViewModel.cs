@@ -26,7 +26,6 @@ using DeltaLocation = JalvaTro.Data.EntryLocation;
 using JalvaTro.Core.Classes;
 using Xamarin.Essentials;
 using System.Drawing;
-using GalroVan.Core.LocalizationHelpers;
 using Acr.UserDialogs;
 
 namespace JalvaTro.Core.ViewModels

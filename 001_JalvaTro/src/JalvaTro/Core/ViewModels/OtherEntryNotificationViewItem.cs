@@ -1,4 +1,3 @@
-using JalvaTro.Core.Data.Database;
 using MvvmCross.Commands;
 using JalvaTro.Data;
 using JalvaTro.Data.Models.Day.Other;

@@ -1,8 +1,5 @@
 using GalroVan.Data;
-using JalvaTro.Core.Extension;
-using JalvaTro.Core.Data.Database;
 using JalvaTro.Data;
-using JalvaTro.Core.Services.Interfaces;
 using Acr.UserDialogs;
 using JalvaTro.Core.ApiService;
 using JalvaTro.Core.ViewModels;

@@ -7,8 +7,6 @@ using GalroVan.Core.Helpers;
 using GalroVan.Core.Services.Interfaces;
 using JalvaTro.Core.ApiService;
 using JalvaTro.Core.Classes;
-using JalvaTro.Core.Data.Database;
-using JalvaTro.Core.Services.Interfaces;
 using JalvaTro.Core.ViewModels;
 using JalvaTro.Data;
 using JalvaTro.Core.Services;

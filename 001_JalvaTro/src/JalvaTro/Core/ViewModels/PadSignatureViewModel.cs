@@ -12,7 +12,6 @@ using Plugin.Settings.Abstractions;
 
 using JalvaTro.Core.Classes;
 using JalvaTro.Data;
-using JalvaTro.Data.Test.Models;
 using JalvaTro.Core.ApiService.Auth;
 using System;
 using JalvaTro.Core.Services;

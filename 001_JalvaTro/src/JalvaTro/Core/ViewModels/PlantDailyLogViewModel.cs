@@ -1,7 +1,6 @@
 using Acr.UserDialogs;
 using GalroVan.Core.ViewModels;
 using JalvaTro.Core.Classes;
-using JalvaTro.Core.ViewModels.Base;
 using JalvaTro.Data;
 using JalvaTro.Data.Models.Sync;
 using JalvaTro.Core.Services;
@@ -21,7 +20,6 @@ using GalroVan.Data;
 
 using Plugin.Settings.Abstractions;
 using GalroVan.Data.Classes;
-using JalvaTro.Core.Helpers.Localization;
 using Microsoft.AppCenter.Crashes;
 using JalvaTro.Core.Properties;
 using GalroVan.Core.Helpers;

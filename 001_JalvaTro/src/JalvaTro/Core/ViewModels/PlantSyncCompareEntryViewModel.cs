@@ -4,7 +4,6 @@ using Acr.UserDialogs;
 using JalvaTro.Core.Classes;
 using JalvaTro.Data;
 using JalvaTro.Data.Models.Sync;
-using JalvaTro.Data.Test.Models;
 using MvvmCross.Commands;
 using MvvmCross.Logging;
 using MvvmCross.Navigation;

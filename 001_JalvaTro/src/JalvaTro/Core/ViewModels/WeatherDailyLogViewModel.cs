@@ -1,10 +1,7 @@
-using Sytalia.Core.Services.Interfaces;
 using GalroVan.Core.Helpers;
 using GalroVan.Core.Services.Interfaces;
-using GalroVan.Extensions;
 using JalvaTro.Core.ApiService;
 using JalvaTro.Core.Classes;
-using JalvaTro.Core.Extensions;
 using JalvaTro.Core.Helpers;
 using JalvaTro.Core.Modules.Weather;
 using JalvaTro.Core.Services;

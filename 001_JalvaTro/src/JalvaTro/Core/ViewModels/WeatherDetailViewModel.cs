@@ -2,7 +2,6 @@ using GalroVan.Core.Services.Interfaces;
 using JalvaTro.Core;
 using JalvaTro.Core.ApiService;
 using JalvaTro.Core.Classes;
-using JalvaTro.Core.Resources;
 using JalvaTro.Core.Services;
 using JalvaTro.Core.ViewModels;
 using JalvaTro.Core.Modules.Weather;

@@ -1,16 +1,12 @@
 using System;
 using System.Collections.Generic;
 using JalvaTro.Data;
-using JalvaTro.Core.ViewModels.ItemsList;
 using System.Threading.Tasks;
-using JalvaTro.Core.Services.Checklist.Interfaces;
 using JalvaTro.Core.Services;
 using JalvaTro.Data.Models;
 using Acr.UserDialogs;
 using System.Data.Common;
-using JalvaTro.Core.Services.Exceptions;
 using Microsoft.AppCenter.Crashes;
-using static JalvaTro.Core.Constants;
 using MvvmCross.Navigation;
 using MvvmCross.Logging;
 using MvvmCross.Commands;
@@ -21,7 +17,6 @@ using MvvmCross.Plugin.Json;
 using Newtonsoft.Json;
 using GalroVan.Core.Services.Interfaces;
 using GalroVan.Data.Classes;
-using JalvaTro.Core.Services.Api;
 using JalvaTro.Data.Models.Sync;
 using MvvmCross.ViewModels;
 

@@ -1,10 +1,6 @@
 using GalroVan.Core.OfflineDataProvider.Repository;
 using GalroVan.Core.Services.Interfaces;
-using GalroVan.Data.Classes.Settings;
-using GalroVan.Data.Structures.Sync;
-using GalroVan.Data.Structures.Sync.SyncResults;
 using JalvaTro.Data;
-using JalvaTro.Data.DataSample;
 using Newtonsoft.Json;
 using Plugin.Settings;
 using Plugin.Settings.Abstractions;

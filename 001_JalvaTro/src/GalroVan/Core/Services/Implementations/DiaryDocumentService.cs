@@ -4,7 +4,6 @@ using GalroVan.Core.Services.Interfaces;
 using GalroVan.Data;
 using GalroVan.Data.Models;
 using JalvaTro.Core.ApiService;
-using JalvaTro.Core.Services.Interfaces;
 using JalvaTro.Data;
 using System;
 using System.Threading;

@@ -1,13 +1,10 @@
-using GalroVan.Core.Database.Interfaces;
 using GalroVan.Core.Rest;
 using GalroVan.Core.Rest.Implementations;
 using GalroVan.Core.Rest.Interfaces;
 using GalroVan.Core.Services.Interfaces;
 using GalroVan.Data;
-using GalroVan.UI.Core.ViewModels.Directory;
 using JalvaTro.Core.ApiService;
 using JalvaTro.Core.ApiService.Auth;
-using JalvaTro.Core.Services.Interfaces;
 using JalvaTro.Data;
 using JalvaTro.Data.Models.Domain;
 using MvvmCross.Base;

@@ -1,4 +1,3 @@
-using GalroVan.Core.Handlers;
 using GalroVan.Core.Rest;
 using GalroVan.Core.Rest.Implementations;
 using GalroVan.Core.Rest.Interfaces;

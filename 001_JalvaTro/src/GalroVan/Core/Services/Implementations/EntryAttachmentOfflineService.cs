@@ -5,12 +5,9 @@ using GalroVan.Core.Classes;
 using GalroVan.Core.OfflineDataProvider;
 using GalroVan.Core.OfflineDataProvider.Repository;
 using GalroVan.Core.Services.Interfaces;
-using GalroVan.Data.Converters;
 using GalroVan.Data.Classes;
-using GalroVan.Data.Structures;
 
 using JalvaTro.Data;
-using JalvaTro.Data.Structures.Day.AttachmentPicker;
 using Microsoft.AppCenter.Crashes;
 using Xamarin.Essentials;
 

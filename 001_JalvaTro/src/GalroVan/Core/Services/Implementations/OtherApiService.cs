@@ -7,7 +7,6 @@ using JalvaTro.Data;
 using JalvaTro.Data.Models;
 using JalvaTro.Data.Models.Day;
 using JalvaTro.Data.Models.Day.Other;
-using JalvaTro.Data.Models.Files;
 using MvvmCross.Base;
 using MvvmCross.Logging;
 using MvvmCross.Plugin.Messenger;

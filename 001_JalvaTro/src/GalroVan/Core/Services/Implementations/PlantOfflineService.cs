@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using GalroVan.Data;
 using JalvaTro.Core.DataProvider;
 using JalvaTro.Data;
-using JalvaTro.Core.Services.Interfaces;
 using GalroVan.Core.OfflineDataProvider;
 using GalroVan.Core.Services.Interfaces;
 using GalroVan.Core.Classes;

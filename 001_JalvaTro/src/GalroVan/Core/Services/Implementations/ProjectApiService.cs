@@ -1,13 +1,9 @@
-using GalroVan.Core.Database.Interfaces;
 using GalroVan.Core.Rest.Implementations;
 using GalroVan.Core.Rest.Interfaces;
 using GalroVan.Core.Services.Interfaces;
-using GalroVan.UI.Core.ServiceModels.Requests;
-using GalroVan.UI.Core.ServiceModels.Responses;
 using GalroVan.Data;
 using JalvaTro.Core.ApiService;
 using JalvaTro.Core.ApiService.Auth;
-using JalvaTro.Core.Services.Interfaces;
 using JalvaTro.Data;
 using JalvaTro.Data.Models.Day.Other;
 using MvvmCross.Base;

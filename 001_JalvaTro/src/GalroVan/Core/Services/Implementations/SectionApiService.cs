@@ -2,7 +2,6 @@ using GalroVan.Core.Rest;
 using GalroVan.Core.Rest.Implementations;
 using GalroVan.Core.Rest.Interfaces;
 using GalroVan.Core.Services.Interfaces;
-using GalroVan.UI.Core.ServiceModels.Responses;
 using GalroVan.Data;
 using JalvaTro.Core.ApiService;
 using JalvaTro.Core.ApiService.Auth;

@@ -8,7 +8,6 @@ using JalvaTro.Core.ApiService.Auth;
 using JalvaTro.Data;
 using JalvaTro.Data.Models.Day;
 using JalvaTro.Data.Models.Day.Weather;
-using JalvaTro.Data.Models.WorkTemplate;
 using MvvmCross.Base;
 using MvvmCross.Logging;
 using MvvmCross.Plugin.Messenger;

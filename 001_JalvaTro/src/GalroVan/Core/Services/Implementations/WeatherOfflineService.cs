@@ -1,11 +1,8 @@
 using System;
-using JalvaTro.Core.Providers;
-using JalvaTro.Core.Services.Interfaces;
 using JalvaTro.Data;
 using JalvaTro.Data.Models;
 using System.Threading.Tasks;
 using GalroVan.Data;
-using GalroVan.Core.DataProvider;
 using System.Collections.Generic;
 using GalroVan.Core.OfflineDataProvider;
 using GalroVan.Core.Services.Interfaces;

@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using GalroVan.Core.DataProvider;
 using GalroVan.Core.OfflineDataProvider;
 using GalroVan.Core.Services.Interfaces;
 using JalvaTro.Core.DataProvider;
-using JalvaTro.Core.Models;
-using JalvaTro.Core.Services.Interfaces;
 using JalvaTro.Data;
-using GalroVan.Data.Migrations;
 using GalroVan.Core.Classes;
 using GalroVan.Data.Classes;
 using JalvaTro.Data.Models;

@@ -1,4 +1,3 @@
-using GalroVan.Data.Classes.Settings;
 
 namespace GalroVan.Core.Services.Interfaces
 {

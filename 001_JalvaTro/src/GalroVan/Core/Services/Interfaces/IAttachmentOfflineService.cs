@@ -1,4 +1,3 @@
-using GalroVan.Data.Structures.Picker;
 
 namespace GalroVan.Core.Services.Interfaces
 {

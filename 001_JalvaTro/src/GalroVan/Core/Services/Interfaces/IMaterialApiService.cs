@@ -1,4 +1,3 @@
-using JalvaTro.Core.Services.ApiServiceImplementations.MyApiService;
 using JalvaTro.Data;
 using JalvaTro.Data.Models.Day;
 using JalvaTro.Data.Models.Day.Material;

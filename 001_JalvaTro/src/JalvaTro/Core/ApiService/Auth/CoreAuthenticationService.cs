@@ -3,7 +3,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using GalroVan.Core.Classes;
-using GalroVan.Core.Rest.Auth;
 using Plugin.Settings.Abstractions;
 using Xamarin.Auth;
 

@@ -1,4 +1,3 @@
-using JalvaTro.Core.Models;
 using System.Threading.Tasks;
 using Xamarin.Auth;
 

@@ -1,4 +1,3 @@
-using GalroVan.Core.Rest.Auth;
 using System;
 using System.Threading.Tasks;
 using Xamarin.Auth;

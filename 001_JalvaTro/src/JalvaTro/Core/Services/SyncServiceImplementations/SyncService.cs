@@ -1,5 +1,4 @@
 using GalroVan.Core.Rest.Implementations;
-using GalroVan.Core.Services.Context.Implementations.Diary;
 using GalroVan.Core.Services.Interfaces;
 using JalvaTro.Core.ApiService;
 using JalvaTro.Core.ApiService.Auth;
