@@ -12,7 +12,7 @@ namespace GalroVan.Core.Services
     /// </summary>
     public interface IDiaryDocumentService
     {
-        Task<DiaryDocumentsModel> GetDiaryDocumentsAsync(Diary diary, DocumentType? documentType, CancellationToken cancellationToken, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
+        Task<DiaryDocumentsModel> GetDiaryDocumentsAsync(Diary diary, DocumentType? documentType = null, CancellationToken cancellationToken = default, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst);
 
         Task<DiaryDocumentLookups> GetDiaryDocumentLookups(Diary diary);
 
@@ -26,9 +26,9 @@ namespace GalroVan.Core.Services
         /// Unlike the API service, this takes no diary; the attachment alone must identify its
         /// document.
         /// </summary>
-        Task<byte[]> GetDiaryDocumentPreviewAsync(DiaryDocumentAttachment diaryDocumentAttachment, CancellationToken cancellationToken);
+        Task<byte[]> GetDiaryDocumentPreviewAsync(DiaryDocumentAttachment diaryDocumentAttachment, CancellationToken cancellationToken = default);
 
-        Task<byte[]> DownloadDiaryDocumentAsync(DiaryDocumentAttachment diaryDocumentAttachment, CancellationToken cancellationToken);
+        Task<byte[]> DownloadDiaryDocumentAsync(DiaryDocumentAttachment diaryDocumentAttachment, CancellationToken cancellationToken = default);
 
         Task<int> CreateAttachmentAsync(DiaryDocumentAttachment documentAttachment);
 

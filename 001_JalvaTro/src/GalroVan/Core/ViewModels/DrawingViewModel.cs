@@ -96,7 +96,7 @@ namespace GalroVan.Core.ViewModels
             {
                 if (parameter.Drawing != null)
                 {
-                    deltaUserDialogService.ShowLoading(mask: MaskType.Black);
+                    deltaUserDialogService.ShowLoading(maskType: MaskType.Black);
                     try
                     {
                         // Reads only from offline storage; a drawing not saved offline raises

@@ -53,7 +53,7 @@ namespace JalvaTro.Core.ApiService
         /// MyRestClient.BaseApiUrl. If that value cannot form a Uri, the configured server URL is
         /// used instead.
         /// </summary>
-        public async Task<RestRequest> CreateRestRequest(string resource, Method method)
+        public async Task<RestRequest> CreateRestRequest(string resource, Method method = Method.GET)
         {
             try
             {

@@ -980,7 +980,7 @@ namespace JalvaTro.Core.ViewModels
                 case "DailyLogClose":
                     // After DailyLogClose, messages stop arriving, including the later refresh
                     // requests.
-                    MvxMessenger.Unsubscribe(_token);
+                    MvxMessenger.Unsubscribe<DeltaDataUpdatedMessage>(_token);
                     break;
                 default:
                     break;

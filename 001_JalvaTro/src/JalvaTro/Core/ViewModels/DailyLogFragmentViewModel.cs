@@ -895,14 +895,14 @@ namespace JalvaTro.Core.ViewModels
 				// converted to local time, is sent with the upload.
 				case "ShowDocumentAndWaitFinished":
 					{
-						_= deltaUserDialogService.Toast(Properties.Resources.dailyLog_UploadingSigned);					    
+						deltaUserDialogService.Toast(Properties.Resources.dailyLog_UploadingSigned);					    
 						var docStream = MvxFileStore.OpenRead(obj.MessageContent as string);
 						try
 						{
 							await DiaryService.UploadDiaryDayAsync(JalvaTroState.Diary,
 		                        JalvaTroState.Date, MvxFileStore.GetLastWriteTimeUtc(obj.MessageContent as string).ToLocalTime(),
 		                        obj.MessageContent as string, docStream);
-							_= deltaUserDialogService.Toast(Properties.Resources.dailyLog_UploadFinished);
+							deltaUserDialogService.Toast(Properties.Resources.dailyLog_UploadFinished);
 						}
 						catch (Exception ex)
 						{
@@ -1097,7 +1097,7 @@ namespace JalvaTro.Core.ViewModels
 			{
 				try
 				{
-					_= deltaUserDialogService.Toast(GetResourceString("dailyLog_DonwloadingForSigning"));
+					deltaUserDialogService.Toast(GetResourceString("dailyLog_DonwloadingForSigning"));
 					deltaUserDialogService.ShowLoading(GetResourceString("dailyLog_DonwloadingForSigning"), MaskType.Black);
 
 					var downloadStream = await DiaryService.DownloadDiaryDayAsync(JalvaTroState.Diary, JalvaTroState.Date, true);
@@ -1133,7 +1133,7 @@ namespace JalvaTro.Core.ViewModels
                         var dateString = JalvaTroState.Date.ToString(format);
 					    var fileName = "denni_zaznam_" + JalvaTroState.Diary.Id + "_" + dateString + ".pdf";
 
-						_= deltaUserDialogService.Toast(GetResourceString("dailyLog_UploadingSigned"));
+						deltaUserDialogService.Toast(GetResourceString("dailyLog_UploadingSigned"));
 						deltaUserDialogService.ShowLoading(GetResourceString("dailyLog_UploadingSigned"), MaskType.Black);
 						await DiaryService.UploadDiaryDayAsync(JalvaTroState.Diary, JalvaTroState.Date, DateTime.Now, fileName, signedStream);
 						deltaUserDialogService.HideLoading();

@@ -299,7 +299,7 @@ namespace JalvaTro.Core.ViewModels
         }
         public System.Drawing.Color DayColor(Day day)
         {
-            return new SingleBackgroundValueConverter().Convert(day, null);
+            return new SingleBackgroundValueConverter().Convert(day);
         }
     }
 }

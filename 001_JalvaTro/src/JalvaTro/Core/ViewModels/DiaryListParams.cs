@@ -11,7 +11,7 @@ namespace JalvaTro.Core.ViewModels
         public Project Project { get; set; }
         public bool NavigateFromProjectList { get; set; }
 
-        public DiaryListParams(Project project, bool navigateFromProjectList)
+        public DiaryListParams(Project project, bool navigateFromProjectList = false)
         {
             Project = project;
             NavigateFromProjectList = navigateFromProjectList;

@@ -330,7 +330,7 @@ namespace JalvaTro.Core.ViewModels
             }
             else
             {
-                await ParentDailyLogViewModel.RefreshDataRequestAsync(offlineRefreshNeeded: true, showLoaders: false);
+                await ParentDailyLogViewModel.RefreshDataRequestAsync(forceRefresh: true, skipSync: false);
             }
 
             // Only the contractor is recorded to the partner history; name and profession are not.

@@ -21,7 +21,7 @@ namespace JalvaTro.Core.ViewModels
         /// Fills the row from the entry; quantity and hours become empty strings when they have no
         /// value.
         /// </summary>
-        public override LabourEntryViewItem Map(LabourEntryViewItem targetEntry, LabourEntry sourceEntry, Section section, DailyLogBaseViewModel mainViewModel)
+        public override LabourEntryViewItem Map(LabourEntryViewItem targetEntry, LabourEntry sourceEntry, Section section, DailyLogBaseViewModel mainViewModel = null)
         {
             base.Map(targetEntry, sourceEntry, section, mainViewModel);
             targetEntry.MainViewModel = mainViewModel;

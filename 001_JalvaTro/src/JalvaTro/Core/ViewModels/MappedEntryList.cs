@@ -74,7 +74,7 @@ namespace JalvaTro.Core.ViewModels
         /// Copies only the fields shared by all entry types; subclasses override it to add their
         /// own fields.
         /// </summary>
-        public virtual Target Map(Target targetEntry, Source sourceEntry, Section section, DailyLogBaseViewModel mainViewModel){
+        public virtual Target Map(Target targetEntry, Source sourceEntry, Section section, DailyLogBaseViewModel mainViewModel = null){
             targetEntry.HoursAfterLegalDeadline = sourceEntry.HoursAfterLegalDeadline;
             targetEntry.EditState = sourceEntry.EditState;
             targetEntry.MainViewModel = mainViewModel;

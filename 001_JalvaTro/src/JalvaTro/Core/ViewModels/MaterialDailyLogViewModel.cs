@@ -298,7 +298,7 @@ namespace JalvaTro.Core.ViewModels
                         await new ExceptionAlertHelper(DeltaUserDialogService, SendCrashLogLevel.BaseException).ShowAlertAsync(ex, GetType().ToString());
                         // After a failure the list is rebuilt from the data already held, without
                         // fetching again, so the view matches the header in memory.
-                        await RefreshDataRequestAsync(refreshSourceData: false, broadcastSectionHeader:false);
+                        await RefreshDataRequestAsync(forceRefresh: false, skipSync:false);
                     }
                 }
             }));
@@ -452,7 +452,7 @@ namespace JalvaTro.Core.ViewModels
                 var entry = MaterialHeader.MaterialEntries.ToList()[0];
                 entry.Contractor = "Server";
 
-                await materialService.UpdateEntryAsync(Section, SelectedDay, entry, RequiredDataSource.Server, userServerIdIfAvailable: true);
+                await materialService.UpdateEntryAsync(Section, SelectedDay, entry, RequiredDataSource.Server, disableServerChangesToLocal: true);
             }
             return false;
         }

@@ -36,7 +36,7 @@ namespace JalvaTro.Core.ViewModels
         /// <summary>
         /// Maps the data model entity to the main viewmodel's entry viewitem.
         /// </summary>
-        public override MaterialEntryViewItem Map(MaterialEntryViewItem targetEntry, MaterialEntry sourceEntry, Section section, DailyLogBaseViewModel mainViewModel)
+        public override MaterialEntryViewItem Map(MaterialEntryViewItem targetEntry, MaterialEntry sourceEntry, Section section, DailyLogBaseViewModel mainViewModel = null)
         {
             base.Map(targetEntry, sourceEntry, section, mainViewModel);
 

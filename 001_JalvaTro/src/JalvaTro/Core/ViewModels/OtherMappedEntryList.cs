@@ -26,7 +26,7 @@ namespace JalvaTro.Core.ViewModels
         /// <summary>
         /// Mapping OtherEntry entry to OtherViewItem
         /// </summary>
-        override public OtherEntryViewItem Map(OtherEntryViewItem targetEntry, OtherEntry sourceEntry, Section section, DailyLogBaseViewModel mainViewModel)
+        override public OtherEntryViewItem Map(OtherEntryViewItem targetEntry, OtherEntry sourceEntry, Section section, DailyLogBaseViewModel mainViewModel = null)
         {
 
             // Base mapping

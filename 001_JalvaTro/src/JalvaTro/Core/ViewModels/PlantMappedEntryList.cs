@@ -15,7 +15,7 @@ namespace JalvaTro.Core.ViewModels
 
         }
 
-        public override PlantEntryViewItem Map(PlantEntryViewItem targetEntry, PlantEntry sourceEntry, Section section, DailyLogBaseViewModel mainViewModel)
+        public override PlantEntryViewItem Map(PlantEntryViewItem targetEntry, PlantEntry sourceEntry, Section section, DailyLogBaseViewModel mainViewModel = null)
         {
             base.Map(targetEntry, sourceEntry, section, mainViewModel);
             targetEntry.MainViewModel = mainViewModel;

@@ -274,7 +274,7 @@ namespace JalvaTro.Core.ViewModels
                     ExceptionAlertHelper exceptionAlertHelper = new ExceptionAlertHelper(DeltaUserDialogService);
                     await exceptionAlertHelper.ShowAlertAsync(ex, GetResourceString("taskPageDetail_RefreshError"));
                     
-                    await RefreshDataRequestAsync(sendUserMessages: false, useInteractor: false);
+                    await RefreshDataRequestAsync(forceRefresh: false, skipSync: false);
                 }
             }
         }));

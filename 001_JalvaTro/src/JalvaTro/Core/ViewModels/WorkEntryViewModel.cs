@@ -92,7 +92,7 @@ namespace JalvaTro.Core.ViewModels
         /// Fills a row from a work entry; the compare screen passes a null mainViewModel, which
         /// leaves the row without click forwarding.
         /// </summary>
-        public override WorkEntryViewItem Map(WorkEntryViewItem targetEntry, WorkEntry sourceEntry, Section section, DailyLogBaseViewModel mainViewModel)
+        public override WorkEntryViewItem Map(WorkEntryViewItem targetEntry, WorkEntry sourceEntry, Section section, DailyLogBaseViewModel mainViewModel = null)
         {
             base.Map(targetEntry, sourceEntry, section, mainViewModel);
             targetEntry.MainViewModel = mainViewModel;

@@ -32,7 +32,7 @@ namespace GalroVan.Core.Services.Interfaces
         /// <summary>
         /// Returns a Stream, whereas the API service returns bytes.
         /// </summary>
-        Task<Stream> DownloadDiaryDayAsync(Diary diary, DateTime date, bool forSigning, CancellationToken cancellationToken);
+        Task<Stream> DownloadDiaryDayAsync(Diary diary, DateTime date, bool forSigning = false, CancellationToken cancellationToken = default);
 
         Task UploadDiaryDayAsync(Diary diary, DateTime date, DateTime fileUpdatedAt, string fileName, Stream stream);
 
