@@ -910,11 +910,11 @@ namespace JalvaTro.Core.ViewModels
                                 {
                                     if (se.ErrorType == SyncErrorType.DayNonWorking)
                                     {
-                                        await diaryService.SetDiaryNonWorkingDay(JalvaTroState.Diary, se.Date);
+                                        await diaryService.SetDiaryNonWorkingDay(JalvaTroState.Diary, se.Date, false);
                                     }
                                     else if (se.ErrorType == SyncErrorType.DayUserLock)
                                     {
-                                        await diaryService.SetDiaryDayUserLock(JalvaTroState.Diary, se.Date);
+                                        await diaryService.SetDiaryDayUserLock(JalvaTroState.Diary, se.Date, false);
                                     }
                                 }
                             }

@@ -6,6 +6,7 @@ using GalroVan.Data;
 using GalroVan.Data.Models.User;
 using JalvaTro.Core.ApiService;
 using JalvaTro.Core.ApiService.Auth;
+using JalvaTro.Data;
 using MvvmCross.Base;
 using MvvmCross.Logging;
 using MvvmCross.Plugin.Messenger;
