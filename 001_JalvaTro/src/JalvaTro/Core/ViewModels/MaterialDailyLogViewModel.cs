@@ -10,7 +10,6 @@ using JalvaTro.Core.ApiService;
 using Microsoft.AppCenter.Crashes;
 using MvvmCross.ViewModels;
 using Xamarin.Essentials;
-using MvvmCross.ViewModels.Async;
 using MvvmCross.Commands;
 using JalvaTro.Core.Classes;
 using GalroVan.Core.Services.Interfaces;

@@ -12,7 +12,6 @@ using MvvmCross.Logging;
 using MvvmCross.Commands;
 using JalvaTro.Core.Services;
 using Plugin.Permissions.Abstractions;
-using Acr.UserDialogs.Forms;
 using MvvmCross.Plugin.Json;
 using Newtonsoft.Json;
 using GalroVan.Core.Services.Interfaces;
