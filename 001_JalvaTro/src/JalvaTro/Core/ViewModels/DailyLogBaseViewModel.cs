@@ -361,8 +361,8 @@ namespace JalvaTro.Core.ViewModels
                     else
                     {
                         ClearData();
-                        // If the user declines the retry, an empty day with Lock.Unknown is
-                        // stored. ReadOnly then returns true, because only NonBlocking allows
+                        // If the user declines the retry, an empty day with Lock.Changing is
+                        // stored. ReadOnly then returns true, because only None allows
                         // editing.
                         JalvaTroState.Day = new Day() { LockInfo = new LockInfo() { Lock = Lock.Changing }, Date = JalvaTroState.Date };
                         DailyLogFragmentViewModel.Day = JalvaTroState.Day;
