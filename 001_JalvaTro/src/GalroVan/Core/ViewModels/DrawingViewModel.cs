@@ -2,7 +2,6 @@ using System.Drawing;
 using System.Threading.Tasks;
 using GalroVan.Core.Services;
 using GalroVan.Core.Services.Interfaces;
-using GalroVan.Data.Interfaces;
 using GalroVan.Data.Models;
 using JalvaTro.Core.ViewModels;
 using JalvaTro.Data;
@@ -14,7 +13,6 @@ using MvvmCross.ViewModels;
 using JalvaTro.Core.ViewModels.Drawings;
 using System.Collections.ObjectModel;
 using GalroVan.Core.OfflineDataProvider;
-using GalroVan.Localization;
 using Acr.UserDialogs;
 using GalroVan.Data.Classes;
 
@@ -102,12 +100,12 @@ namespace GalroVan.Core.ViewModels
             {
                 if (parameter.Drawing != null)
                 {
-                    deltaUserDialogService.ShowLoading(mask: MaskType.Black);
+                    deltaUserDialogService.ShowLoading(maskType: MaskType.Black);
                     try
                     {
                         // Reads only from offline storage; a drawing not saved offline raises
                         // NotFoundOfflineException.
-                        Drawing = await DrawingService.GetDrawingAsync(parameter.Project.Id, parameter.Drawing.Id, JalvaTro.Data.RequiredDataSource.Offline);
+                        Drawing = await DrawingService.GetDrawingAsync(parameter.Project.Id, parameter.Drawing.Id, JalvaTro.Data.RequiredDataSource.Local);
                     }
                     catch (NotFoundOfflineException)
                     {
@@ -146,7 +144,7 @@ namespace GalroVan.Core.ViewModels
             {
                 drawing = Drawing;
             }
-            return await DrawingService.GetDrawingTileAsync(drawing.ProjectId, drawing.Id, index, JalvaTro.Data.RequiredDataSource.Offline);
+            return await DrawingService.GetDrawingTileAsync(drawing.ProjectId, drawing.Id, index, JalvaTro.Data.RequiredDataSource.Local);
         }
 
         public void CenerToPoint()

@@ -1,7 +1,5 @@
 using GalroVan.Core;
-using GalroVan.Core.ApiService;
 using GalroVan.Core.Classes;
-using GalroVan.Core.Extensions;
 using GalroVan.Core.Helpers;
 using GalroVan.Core.OfflineDataProvider;
 using GalroVan.Core.Services.Interfaces;
@@ -81,7 +79,7 @@ namespace GalroVan.Core.ViewModels
                 // storage, and nothing is fetched from the network.
                 if (attachment.Data == null || attachment.Data.Length == 0)
                 {
-                    data = await EntryAttachmentService.GetAttachmentDataAsync(attachment, RequiredDataSource.OnlyOffline);
+                    data = await EntryAttachmentService.GetAttachmentDataAsync(attachment, RequiredDataSource.Local);
                 }
                 else
                 {
@@ -132,7 +130,7 @@ namespace GalroVan.Core.ViewModels
                 byte[] data = null;
                 if (attachment.Data == null || attachment.Data.Length == 0)
                 {
-                    data = await EntryAttachmentService.GetAttachmentDataAsync(attachment, RequiredDataSource.OnlyOffline);
+                    data = await EntryAttachmentService.GetAttachmentDataAsync(attachment, RequiredDataSource.Local);
                 }
                 else
                 {
@@ -193,7 +191,7 @@ namespace GalroVan.Core.ViewModels
                         try
                         {
 
-                            var data = await EntryAttachmentService.GetAttachmentPrewiewAsync(attachment, RequiredDataSource.OnlyOffline);
+                            var data = await EntryAttachmentService.GetAttachmentPrewiewAsync(attachment, RequiredDataSource.Local);
                             attachment.Preview = new EntryAttachmentPreview(attachment) { Data = data };
 
                         }
@@ -231,7 +229,7 @@ namespace GalroVan.Core.ViewModels
             }
             else
             {
-                attachment.EditState = EditState.Delete;
+                attachment.EditState = EditState.Deleted;
             }
             res = true;
 

@@ -14,12 +14,11 @@ using GalroVan.Core.ViewModels.Projects;
 using JalvaTro.Core;
 using JalvaTro.Core.ApiService;
 using JalvaTro.Core.Classes;
-using JalvaTro.Core.Services.Interfaces;
 using JalvaTro.Core.Utils;
 using JalvaTro.Core.ViewModels;
 using JalvaTro.Core.ViewModels.Billing;
 using JalvaTro.Data;
-using JalvaTro.Data.BillingEnum;
+using static JalvaTro.Data.BillingEnum;
 using JalvaTro.Core.Services;
 using MvvmCross;
 using MvvmCross.Commands;
@@ -210,7 +209,7 @@ namespace GalroVan.Core.ViewModels
                     {
                         try
                         {
-                            project.PreviewData = await projectService.GetProjectPrewiewAsync(project, true, RequiredDataSource.Cache);
+                            project.PreviewData = await projectService.GetProjectPrewiewAsync(project, true, RequiredDataSource.Local);
                         }
                         catch (Exception ex)
                         {
@@ -430,7 +429,7 @@ namespace GalroVan.Core.ViewModels
                             jalvaTroState.Project.OtherEntryCategories = await projectService.GetOtherEntriesCategoriesAsync(jalvaTroState.Project, RequiredDataSource.Server);
                             if (jalvaTroState.Project.HasPicture)
                             {
-                                jalvaTroState.Project.PreviewData = await projectService.GetProjectPrewiewAsync(jalvaTroState.Project, true, RequiredDataSource.Cache);
+                                jalvaTroState.Project.PreviewData = await projectService.GetProjectPrewiewAsync(jalvaTroState.Project, true, RequiredDataSource.Local);
                             }
 
                             // The messenger is published after the loading overlay is hidden, and
@@ -473,7 +472,7 @@ namespace GalroVan.Core.ViewModels
                                 var result = selectedProject.DomainBillingModeExpiration;
                                 // When the domain already has a billing mode, only the billing
                                 // information page is opened.
-                                if (result != BillingModeExpiration.NoneBilling)
+                                if (result != BillingModeExpiration.Unexpired)
                                 {
                                     await Browser.OpenAsync(JalvaTroCompanySettings.BillingInformationUrl, BrowserLaunchMode.SystemPreferred);
                                 }

@@ -18,7 +18,6 @@ using JalvaTro.Core.Helpers;
 using JalvaTro.Core.Properties;
 using JalvaTro.Core.Utils;
 using JalvaTro.Core.ViewModels;
-using JalvaTro.Core.ViewModels.Dtos;
 using JalvaTro.Data;
 using JalvaTro.Data.Models.Day.EntryAttachments;
 using JalvaTro.Core.Services;
@@ -112,7 +111,7 @@ namespace JalvaTro.Core.ViewModels
                     try
                     {
                         attachment.EntryId = entryId;
-                        var id = await entryAttachmentService.PostAttachmentAsync(attachment, noOfflineMode ? RequiredDataSource.Online : RequiredDataSource.Hybrid);
+                        var id = await entryAttachmentService.PostAttachmentAsync(attachment, noOfflineMode ? RequiredDataSource.Server : RequiredDataSource.ServerFirst);
                         attachment.Id = id;
                     }
 
@@ -134,7 +133,7 @@ namespace JalvaTro.Core.ViewModels
                     {
                         try
                         {
-                            await entryAttachmentService.DeleteAttachmentAsync(attachment, noOfflineMode ? RequiredDataSource.Online : RequiredDataSource.Hybrid);
+                            await entryAttachmentService.DeleteAttachmentAsync(attachment, noOfflineMode ? RequiredDataSource.Server : RequiredDataSource.ServerFirst);
                         }
                         catch (NotFoundException nfex)
                         {

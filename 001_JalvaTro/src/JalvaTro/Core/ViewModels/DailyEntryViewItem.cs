@@ -37,7 +37,7 @@ namespace JalvaTro.Core.ViewModels
                 try
                 {
                     return MainViewModel != null
-                        && MainViewModel.Section.Fields.Exists(f => f.Name == "UpdatedAt" && f.Mode == SectionFieldMode.Readonly)
+                        && MainViewModel.Section.Fields.Exists(f => f.Name == "UpdatedAt" && f.Mode == SectionFieldMode.ReadOnly)
                         && HoursAfterLegalDeadline != null
                         && HoursAfterLegalDeadline.Value > 0;
                 }
@@ -109,7 +109,7 @@ namespace JalvaTro.Core.ViewModels
         // Newly entered and modified entries are considered to be local changes
         public bool LocalChanges
         {
-            get { return EditState == EditState.Edited || EditState == EditState.New; }
+            get { return EditState == EditState.Changed || EditState == EditState.New; }
         }
 
         //  Multiselect
@@ -192,7 +192,7 @@ namespace JalvaTro.Core.ViewModels
             if (item.Preview == null)
                 item.Preview = new EntryAttachmentPreview() { Attachment = item };
 
-            item.Preview.Data = await EntryAttachmentService.GetAttachmentPrewiewAsync(item, RequiredDataSource.Cache);
+            item.Preview.Data = await EntryAttachmentService.GetAttachmentPrewiewAsync(item, RequiredDataSource.Local);
         }
     }
 }

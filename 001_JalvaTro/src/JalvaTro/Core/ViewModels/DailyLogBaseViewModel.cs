@@ -18,7 +18,6 @@ using MvvmCross.Navigation;
 using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
 using JalvaTro.Data.Classes;
-using GalroVan.Core.Exceptions;
 using GalroVan.Data.Classes;
 using GalroVan.Core.Helpers;
 using System.Threading;
@@ -256,21 +255,21 @@ namespace JalvaTro.Core.ViewModels
                         {
                             localDay = await DailyLogFragmentViewModel.DiaryService.GetDiaryDayAsync(JalvaTroState.Diary, JalvaTroState.Date, RequiredDataSource.Local);
                         }
-                        catch (NotFoundOfflineException) { localDay = new Day() { EditState = EditState.Existing }; }
+                        catch (NotFoundOfflineException) { localDay = new Day() { EditState = EditState.Unchanged }; }
 
                         try
                         {
                             // A local day that is not Existing carries offline header edits. It is
                             // pushed with SyncLocalDay instead of being read, so the server copy
                             // does not overwrite it.
-                            if (localDay.EditState != EditState.Existing)
+                            if (localDay.EditState != EditState.Unchanged)
                             {
                                 day = await DailyLogFragmentViewModel.DiaryService.SyncLocalDay(JalvaTroState.Diary, JalvaTroState.Date);
                             }
                             else
                             {
                                 day = await DailyLogFragmentViewModel.DiaryService.GetDiaryDayAsync
-                                    (JalvaTroState.Diary, JalvaTroState.Date, RequiredDataSource.Auto, true, true);
+                                    (JalvaTroState.Diary, JalvaTroState.Date, RequiredDataSource.ServerFirst, true, true);
                             }
                         }
                         catch (InvalidRequestException ex)
@@ -279,7 +278,7 @@ namespace JalvaTro.Core.ViewModels
                             // After the sync error alert the day is read again with the fourth
                             // argument false, unlike the normal read, which passes true.
                             day = await DailyLogFragmentViewModel.DiaryService.GetDiaryDayAsync
-                                (JalvaTroState.Diary, JalvaTroState.Date, RequiredDataSource.Auto, false, true);
+                                (JalvaTroState.Diary, JalvaTroState.Date, RequiredDataSource.ServerFirst, false, true);
                         }
                         catch (System.Exception allex)
                         {
@@ -362,10 +361,10 @@ namespace JalvaTro.Core.ViewModels
                     else
                     {
                         ClearData();
-                        // If the user declines the retry, an empty day with Lock.Unknown is
-                        // stored. ReadOnly then returns true, because only NonBlocking allows
+                        // If the user declines the retry, an empty day with Lock.Changing is
+                        // stored. ReadOnly then returns true, because only None allows
                         // editing.
-                        JalvaTroState.Day = new Day() { LockInfo = new LockInfo() { Lock = Lock.Unknown }, Date = JalvaTroState.Date };
+                        JalvaTroState.Day = new Day() { LockInfo = new LockInfo() { Lock = Lock.Changing }, Date = JalvaTroState.Date };
                         DailyLogFragmentViewModel.Day = JalvaTroState.Day;
                     }
                 }
@@ -445,7 +444,7 @@ namespace JalvaTro.Core.ViewModels
                     // An entry is editable only when the day lock is NonBlocking and the section
                     // allows new data. Any missing object makes the getter throw, which is logged
                     // and returns read-only.
-                    result = (JalvaTroState.Day.LockInfo.Lock != Lock.NonBlocking || !Section.CanMakeData);
+                    result = (JalvaTroState.Day.LockInfo.Lock != Lock.None || !Section.CanMakeData);
                 }
                 catch (Exception ex)
                 {
@@ -511,7 +510,7 @@ namespace JalvaTro.Core.ViewModels
                         // A temporary lock mismatch asks the user only when the server-priority
                         // setting is on. Choosing drop ends the loop, and choosing try again
                         // repeats the header sync.
-                        if (syncResultInfos.Where(p => p.ErrorType == SyncErrorType.TemporaryLockMismatch).Any() &&
+                        if (syncResultInfos.Where(p => p.ErrorType == SyncErrorType.DayTemporaryLock).Any() &&
                             settings.GetValueOrDefault(GlobalSettings.ServerSyncPriorityPreference, false))
                         {
                             bool confirmed = await DeltaUserDialogs.ConfirmAlertAsync(GetResourceString("sync_TemporaryLockConflictTryAgain"), null,
@@ -529,8 +528,8 @@ namespace JalvaTro.Core.ViewModels
                             if (syncResultInfos.Where(p => p.ErrorType != SyncErrorType.None).Count() > 0)
                             {
                                 // обработать ошибки
-                                if (syncResultInfos.FirstOrDefault().ErrorType != SyncErrorType.NonWorkingDay &&
-                                    syncResultInfos.FirstOrDefault().ErrorType != SyncErrorType.UserLocked)
+                                if (syncResultInfos.FirstOrDefault().ErrorType != SyncErrorType.DayNonWorking &&
+                                    syncResultInfos.FirstOrDefault().ErrorType != SyncErrorType.DayUserLock)
                                 {
                                     continue;
                                 }
@@ -544,13 +543,13 @@ namespace JalvaTro.Core.ViewModels
 
                                 switch (syncResultInfos.FirstOrDefault().ErrorType)
                                 {
-                                    case SyncErrorType.NonWorkingDay:
+                                    case SyncErrorType.DayNonWorking:
                                         // The local non-working-day flag or user lock is cleared
                                         // so the header can sync. Then the method calls itself
                                         // once to push the header again.
                                         await DailyLogFragmentViewModel.DiaryService.SetDiaryNonWorkingDay(JalvaTroState.Diary, JalvaTroState.Date, false);
                                         break;
-                                    case SyncErrorType.UserLocked:
+                                    case SyncErrorType.DayUserLock:
                                         await DailyLogFragmentViewModel.DiaryService.SetDiaryDayUserLock(JalvaTroState.Diary, JalvaTroState.Date, false);
                                         break;
                                 }
@@ -622,7 +621,7 @@ namespace JalvaTro.Core.ViewModels
                         // changed and forces a reload.
                         defaultSynchronizationResult.ServerDataChanged = syncResultInfos.Count > 0;
 
-                        if (syncResultInfos.Where(p => p.ErrorType == SyncErrorType.TemporaryLockMismatch).Any() &&
+                        if (syncResultInfos.Where(p => p.ErrorType == SyncErrorType.DayTemporaryLock).Any() &&
                             settings.GetValueOrDefault(GlobalSettings.ServerSyncPriorityPreference, false))
                         {
                             bool confirmed = await DeltaUserDialogs.ConfirmAlertAsync(GetResourceString("sync_TemporaryLockConflictTryAgain"), null,
@@ -981,7 +980,7 @@ namespace JalvaTro.Core.ViewModels
                 case "DailyLogClose":
                     // After DailyLogClose, messages stop arriving, including the later refresh
                     // requests.
-                    MvxMessenger.Unsubscribe(_token);
+                    MvxMessenger.Unsubscribe<DeltaDataUpdatedMessage>(_token);
                     break;
                 default:
                     break;

@@ -191,7 +191,7 @@ namespace JalvaTro.Core.ViewModels
 			{
 				if (_Day != null)
 				{
-					if (_Day.LockInfo == null || _Day.LockInfo.Lock == Lock.Unlocked)
+					if (_Day.LockInfo == null || _Day.LockInfo.Lock == Lock.None)
 						return CanMakeRegularEntry || CanMakeOtherEntry;
 				}
 				return false;
@@ -221,7 +221,7 @@ namespace JalvaTro.Core.ViewModels
 		{
 			get
 			{
-				return Day == null || (Day.LockInfo.Lock & Lock.UserLock) != Lock.Unlocked;
+				return Day == null || (Day.LockInfo.Lock & Lock.UserLock) != Lock.None;
 			}
 		}
 		public bool UserLockVisibility
@@ -230,7 +230,7 @@ namespace JalvaTro.Core.ViewModels
 			{
 				// Visible only when the day is unlocked or locked by the user alone; any other
 				// lock bit hides it. Day and LockInfo must not be null here.
-				return CanUserLock && (Day.LockInfo.Lock == Lock.Unlocked || Day.LockInfo.Lock == Lock.UserLock);
+				return CanUserLock && (Day.LockInfo.Lock == Lock.None || Day.LockInfo.Lock == Lock.UserLock);
 			}
 		}
 		public bool DownloadDayVisibility
@@ -284,7 +284,7 @@ namespace JalvaTro.Core.ViewModels
 							{
 								if (Day.LockInfo != null)
 								{
-									if ((Day.LockInfo.Lock & Lock.ReportingOrganizationLock) != Lock.Unlocked)
+									if ((Day.LockInfo.Lock & Lock.Changing) != Lock.None)
 									{
 										return true;
 									}
@@ -418,7 +418,7 @@ namespace JalvaTro.Core.ViewModels
 			CanUserLock = false;
 			foreach (var section in Sections)
 			{
-				if (section.CanMakeData && section.Type != SectionType.SectionWork)
+				if (section.CanMakeData && section.Type != SectionType.Work)
 				{
 					CanUserLock = true;
 					break;
@@ -610,7 +610,7 @@ namespace JalvaTro.Core.ViewModels
 						deltaUserDialogService.ShowLoading(Properties.Resources.common_SendData, MaskType.Black);
 						await DiaryService.SetDiaryNonWorkingDay(JalvaTroState.Diary, JalvaTroState.Date, !Day.NonWorkingDay);
 						JalvaTroState.Day = await DiaryService.GetDiaryDayAsync(JalvaTroState.Diary,
-							JalvaTroState.Date, RequiredDataSource.AllData, true, false);
+							JalvaTroState.Date, RequiredDataSource.ServerFirst, true, false);
 						Day = JalvaTroState.Day;
 						var message = new DeltaDataUpdatedMessage(this, "InvalidateDayData");
 						MvxMessenger.Publish(message);
@@ -658,9 +658,9 @@ namespace JalvaTro.Core.ViewModels
 						deltaUserDialogService.ShowLoading(Properties.Resources.common_SendData, MaskType.Black);
 						// The lock is toggled: it is requested when the user-lock bit is clear and
 						// released when it is set.
-						await DiaryService.SetDiaryDayUserLock(JalvaTroState.Diary, JalvaTroState.Date, (Day.LockInfo.Lock & Lock.UserLock) == Lock.Unlocked);
+						await DiaryService.SetDiaryDayUserLock(JalvaTroState.Diary, JalvaTroState.Date, (Day.LockInfo.Lock & Lock.UserLock) == Lock.None);
 						JalvaTroState.Day = await DiaryService.GetDiaryDayAsync(JalvaTroState.Diary,
-							JalvaTroState.Date, RequiredDataSource.AllData, true, false);
+							JalvaTroState.Date, RequiredDataSource.ServerFirst, true, false);
 						Day = JalvaTroState.Day;
 						var message = new DeltaDataUpdatedMessage(this, "InvalidateDayData");
 						MvxMessenger.Publish(message);
@@ -865,7 +865,7 @@ namespace JalvaTro.Core.ViewModels
 					try
 					{
 						day = await DiaryService.GetDiaryDayAsync(JalvaTroState.Diary,
-						JalvaTroState.Date, RequiredDataSource.LocalOnly, true, false);
+						JalvaTroState.Date, RequiredDataSource.Local, true, false);
 					}
 					catch (ServerException ex)
 					{
@@ -885,7 +885,7 @@ namespace JalvaTro.Core.ViewModels
 				// argument differs (false instead of true).
 				case "DataChanged":
 					day = await DiaryService.GetDiaryDayAsync(JalvaTroState.Diary,
-					JalvaTroState.Date, RequiredDataSource.LocalOnly, false, false);
+					JalvaTroState.Date, RequiredDataSource.Local, false, false);
 					if (day != null)
 					{
 						JalvaTroState.Day = day;
@@ -900,14 +900,14 @@ namespace JalvaTro.Core.ViewModels
 				// converted to local time, is sent with the upload.
 				case "ShowDocumentAndWaitFinished":
 					{
-						_= deltaUserDialogService.Toast(Properties.Resources.dailyLog_UploadingSigned);					    
+						deltaUserDialogService.Toast(Properties.Resources.dailyLog_UploadingSigned);					    
 						var docStream = MvxFileStore.OpenRead(obj.MessageContent as string);
 						try
 						{
 							await DiaryService.UploadDiaryDayAsync(JalvaTroState.Diary,
 		                        JalvaTroState.Date, MvxFileStore.GetLastWriteTimeUtc(obj.MessageContent as string).ToLocalTime(),
 		                        obj.MessageContent as string, docStream);
-							_= deltaUserDialogService.Toast(Properties.Resources.dailyLog_UploadFinished);
+							deltaUserDialogService.Toast(Properties.Resources.dailyLog_UploadFinished);
 						}
 						catch (Exception ex)
 						{
@@ -1052,7 +1052,7 @@ namespace JalvaTro.Core.ViewModels
 					// After the download for signing the day is reread from local data only,
 					// whether or not the download succeeded, so lock and sign state refresh.
 					Day = await DiaryService.GetDiaryDayAsync(JalvaTroState.Diary,
-						JalvaTroState.Date, RequiredDataSource.LocalOnly, true, false);
+						JalvaTroState.Date, RequiredDataSource.Local, true, false);
 				}));
 		}
 
@@ -1075,7 +1075,7 @@ namespace JalvaTro.Core.ViewModels
 							await DiaryService.UploadDiaryDayAsync(JalvaTroState.Diary,
 								JalvaTroState.Date, DateTime.Now, fileResult.FileName, str);
 							JalvaTroState.Day = await DiaryService.GetDiaryDayAsync(JalvaTroState.Diary,
-								JalvaTroState.Date, RequiredDataSource.LocalOnly, true, false);
+								JalvaTroState.Date, RequiredDataSource.Local, true, false);
 							// Loading is hidden only on success; on an exception the alert is
 							// shown while loading may still be visible.
 							deltaUserDialogService.HideLoading();
@@ -1102,7 +1102,7 @@ namespace JalvaTro.Core.ViewModels
 			{
 				try
 				{
-					_= deltaUserDialogService.Toast(GetResourceString("dailyLog_DonwloadingForSigning"));
+					deltaUserDialogService.Toast(GetResourceString("dailyLog_DonwloadingForSigning"));
 					deltaUserDialogService.ShowLoading(GetResourceString("dailyLog_DonwloadingForSigning"), MaskType.Black);
 
 					var downloadStream = await DiaryService.DownloadDiaryDayAsync(JalvaTroState.Diary, JalvaTroState.Date, true);
@@ -1138,7 +1138,7 @@ namespace JalvaTro.Core.ViewModels
                         var dateString = JalvaTroState.Date.ToString(format);
 					    var fileName = "denni_zaznam_" + JalvaTroState.Diary.Id + "_" + dateString + ".pdf";
 
-						_= deltaUserDialogService.Toast(GetResourceString("dailyLog_UploadingSigned"));
+						deltaUserDialogService.Toast(GetResourceString("dailyLog_UploadingSigned"));
 						deltaUserDialogService.ShowLoading(GetResourceString("dailyLog_UploadingSigned"), MaskType.Black);
 						await DiaryService.UploadDiaryDayAsync(JalvaTroState.Diary, JalvaTroState.Date, DateTime.Now, fileName, signedStream);
 						deltaUserDialogService.HideLoading();

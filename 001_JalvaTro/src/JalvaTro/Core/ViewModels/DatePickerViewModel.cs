@@ -243,7 +243,7 @@ namespace JalvaTro.Core.ViewModels
         }
         public async Task<List<Day>> GetDays(DateTime fromDate, DateTime toDate)
         {
-            var result = await diaryService.GetDiaryDaysAsync(JalvaTroState.Diary, fromDate, toDate, RequiredDataSource.Hybrid);
+            var result = await diaryService.GetDiaryDaysAsync(JalvaTroState.Diary, fromDate, toDate, RequiredDataSource.ServerFirst);
             return result;
         }
 
@@ -294,11 +294,11 @@ namespace JalvaTro.Core.ViewModels
             }
             if (value.NonWorkingDay)
                 return GetResourceString("dailyLog_Day_NonWorkinDay");
-            else if (value.LockInfo.Lock == Lock.Temporary)
+            else if (value.LockInfo.Lock == Lock.TemporaryLock)
                 return GetResourceString("dailyLog_Day_TemponaryLock");
-            else if (value.LockInfo.Lock == Lock.Permanent)
+            else if (value.LockInfo.Lock == Lock.PernamentLock)
                 return GetResourceString("dailyLog_Day_PermanentLock");
-            else if (value.LockInfo.Lock == Lock.User)
+            else if (value.LockInfo.Lock == Lock.UserLock)
                 return GetResourceString("dailyLog_Day_UserLock");
             else if (value.HasAnyData)
                 return GetResourceString("dailyLog_Day_HasAnyData");
@@ -307,7 +307,7 @@ namespace JalvaTro.Core.ViewModels
         }
         public System.Drawing.Color DayColor(Day day)
         {
-            return new SingleBackgroundValueConverter().Convert(day, null);
+            return new SingleBackgroundValueConverter().Convert(day);
         }
     }
 }

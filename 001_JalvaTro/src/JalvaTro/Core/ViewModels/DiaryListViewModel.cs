@@ -5,7 +5,6 @@ using GalroVan.Core.Services.SyncServiceImplementations;
 using GalroVan.Core.ViewModels;
 using JalvaTro.Core.ApiService;
 using JalvaTro.Core.Classes;
-using JalvaTro.Core.Classes.SyncHelper;
 using JalvaTro.Core.Properties;
 using JalvaTro.Core.Services.SyncServiceImplementations;
 using JalvaTro.Core.Utils;
@@ -378,7 +377,7 @@ namespace JalvaTro.Core.ViewModels
 
                 // Only records with an error need a decision. A null result or an all-clean result
                 // passes straight through to navigation.
-                if (syncResultInfos.Where(p => p.ErrorType != ErrorType.NoError).Count() > 0)
+                if (syncResultInfos.Where(p => p.ErrorType != SyncErrorType.None).Count() > 0)
                 {
                     bool solved = false;
 
@@ -392,7 +391,7 @@ namespace JalvaTro.Core.ViewModels
                             case SyncHelperQueryResult.dropLocalConflictChanges:
                                 // Only the failing records are dropped, so changes that synced
                                 // stay on the server.
-                                await this.diarySyncService.DropLocalChangesIfConnected(syncResultInfos.Where(p => p.ErrorType != ErrorType.NoError).ToList(), ShowDiarySyncServiceActionMessage);
+                                await this.diarySyncService.DropLocalChangesIfConnected(syncResultInfos.Where(p => p.ErrorType != SyncErrorType.None).ToList(), ShowDiarySyncServiceActionMessage);
                                 UserDialogs.Instance.Progress().Hide();
                                 solved = true;
                                 break;
@@ -402,7 +401,7 @@ namespace JalvaTro.Core.ViewModels
                                 // the exception stops the diary from opening. It propagates
                                 // through the command's finally, which still hides loading and
                                 // clears busy.
-                                if (syncEntriesConflictsResult.EntrySyncResultInfos.Where(p => p.ErrorType != ErrorType.NoError).Count() > 0)
+                                if (syncEntriesConflictsResult.EntrySyncResultInfos.Where(p => p.ErrorType != SyncErrorType.None).Count() > 0)
                                 {
                                     throw new DeltaSyncException();
                                 }
@@ -410,7 +409,7 @@ namespace JalvaTro.Core.ViewModels
                                 solved = true;
                                 break;
                             case SyncHelperQueryResult.showLocalConflicts:
-                                await this.navigationService.Navigate<ConflictEntriesViewModel, List<RecordSyncResultInfo>, List<RecordSyncResultInfo>>(syncResultInfos.Where(p => p.ErrorType != ErrorType.NoError).ToList());
+                                await this.navigationService.Navigate<ConflictEntriesViewModel, List<RecordSyncResultInfo>, List<RecordSyncResultInfo>>(syncResultInfos.Where(p => p.ErrorType != SyncErrorType.None).ToList());
                                 break;
                             default:
                                 break;
@@ -424,7 +423,7 @@ namespace JalvaTro.Core.ViewModels
         {
             switch (dailyLogServiceAction)
             {
-                case DailyLogSyncServiceAction.synchronizingChanges:
+                case DailyLogSyncServiceAction.SyncLocalEntryChages:
                     // Progress is shown as a percentage. Every other action is reported as a toast
                     // carrying the message text.
                     UserDialogs.Instance.Progress(GetResourceString("dailyLog_SyncLocalChanges"), null, null, true, MaskType.Black).PercentComplete=messageObject.Value;

@@ -8,8 +8,6 @@ using GalroVan.Core.Services.Interfaces;
 using GalroVan.Data;
 using JalvaTro.Core.ApiService;
 using JalvaTro.Core.Classes;
-using JalvaTro.Core.Classes.AppLinking;
-using JalvaTro.Core.Classes.AppLinking.Notification;
 using JalvaTro.Data;
 using JalvaTro.Data.Models.Day.Labour;
 using MvvmCross.Logging;
@@ -332,7 +330,7 @@ namespace JalvaTro.Core.ViewModels
             }
             else
             {
-                await ParentDailyLogViewModel.RefreshDataRequestAsync(offlineRefreshNeeded: true, showLoaders: false);
+                await ParentDailyLogViewModel.RefreshDataRequestAsync(forceRefresh: true, skipSync: false);
             }
 
             // Only the contractor is recorded to the partner history; name and profession are not.

@@ -6,15 +6,10 @@ using System.Threading.Tasks;
 using MvvmCross.Logging;
 using MvvmCross.Navigation;
 using JalvaTro.Data;
-using JalvaTro.Core.Services.Connect;
-using JalvaTro.Data.Models.Connect;
 using JalvaTro.Core.ApiService;
-using JalvaTro.Core.Models;
 using Microsoft.AppCenter.Crashes;
 using MvvmCross.ViewModels;
-using JalvaTro.Data.Attachments;
 using Xamarin.Essentials;
-using MvvmCross.ViewModels.Async;
 using MvvmCross.Commands;
 using JalvaTro.Core.Classes;
 using GalroVan.Core.Services.Interfaces;
@@ -43,7 +38,7 @@ namespace JalvaTro.Core.ViewModels
         private MaterialMappedEntryList _MappedEntryList;
 
 
-        public MaterialDailyLogViewModel(IMvxNavigationService navigationService, IMvxLogProvider logProvider, IObledexUserDialogService obledexUserDialogService, JalvaTroState jalvaTroState, IMaterialService materialService, ISettings settings) : 
+        public MaterialDailyLogViewModel(IMvxNavigationService navigationService, IMvxLogProvider logProvider, IDeltaUserDialogService obledexUserDialogService, JalvaTroState jalvaTroState, IMaterialService materialService, ISettings settings) : 
             base(navigationService, logProvider, obledexUserDialogService, jalvaTroState, settings)
         {
             _log.Warn("MaterialDailyLogViewModel.Constructor");
@@ -228,11 +223,11 @@ namespace JalvaTro.Core.ViewModels
 
                         // An entry with local edits is pushed to the server before it is opened,
                         // so the detail view shows the synced version.
-                        if (entry.EditState != EditState.Original)
+                        if (entry.EditState != EditState.Unchanged)
                         {
                             try
                             {
-                                ObledexUserDialogs.ShowLoading(GetResourceString(""));
+                                DeltaUserDialogs.ShowLoading(GetResourceString(""));
                                 entry = await materialService.SyncLocalEntry(entry.Id, Section, SelectedDay.Date, true);
 
                                 // The synced entry replaces the old one at the same position so
@@ -255,7 +250,7 @@ namespace JalvaTro.Core.ViewModels
                                     // returns, the entry is not opened and the error is reported
                                     // instead.
                                     if (syncResultValue.EntrySyncResultInfos.Where(p => p.ErrorType != SyncErrorType.None).Count() > 0)
-                                        throw new ObledexSyncException();
+                                        throw new DeltaSyncException();
 
                                     // When conflict resolution ends with the entry deleted, it is
                                     // removed from the header and nothing is opened, because the
@@ -287,7 +282,7 @@ namespace JalvaTro.Core.ViewModels
                             {
                                 // The loading dialog is hidden whether sync succeeds, is skipped
                                 // because there is no connection, or fails.
-                                ObledexUserDialogs.HideLoading();
+                                DeltaUserDialogs.HideLoading();
                             }
                         }
 
@@ -299,10 +294,10 @@ namespace JalvaTro.Core.ViewModels
                     catch (Exception ex)
                     {
                         Crashes.TrackError(ex, null, new ErrorAttachmentLog[] { });
-                        await new ExceptionAlertHelper(ObledexUserDialogService, SendCrashLogLevel.BaseException).ShowAlertAsync(ex, GetType().ToString());
+                        await new ExceptionAlertHelper(DeltaUserDialogService, SendCrashLogLevel.BaseException).ShowAlertAsync(ex, GetType().ToString());
                         // After a failure the list is rebuilt from the data already held, without
                         // fetching again, so the view matches the header in memory.
-                        await RefreshDataRequestAsync(refreshSourceData: false, broadcastSectionHeader:false);
+                        await RefreshDataRequestAsync(forceRefresh: false, skipSync:false);
                     }
                 }
             }));
@@ -326,7 +321,7 @@ namespace JalvaTro.Core.ViewModels
             {
                 try
                 {
-                    ObledexUserDialogs.Toast(Properties.Resources.ResourceManager.GetString("dailyLog_CanNotDeleteOtherAuthorEntry"));
+                    DeltaUserDialogs.Toast(Properties.Resources.ResourceManager.GetString("dailyLog_CanNotDeleteOtherAuthorEntry"));
 
                 }
                 catch (Exception ex)
@@ -458,7 +453,7 @@ namespace JalvaTro.Core.ViewModels
                 var entry = MaterialHeader.MaterialEntries.ToList()[0];
                 entry.Contractor = "Server";
 
-                await materialService.UpdateEntryAsync(Section, SelectedDay, entry, RequiredDataSource.Server, userServerIdIfAvailable: true);
+                await materialService.UpdateEntryAsync(Section, SelectedDay, entry, RequiredDataSource.Server, disableServerChangesToLocal: true);
             }
             return false;
         }

@@ -5,7 +5,6 @@ using System;
 using System.Threading.Tasks;
 using MvvmCross.Logging;
 using System.Linq;
-using GalroVan.Core.Enums;
 using JalvaTro.Core.Classes;
 using JalvaTro.Core.ApiService;
 using Plugin.Settings.Abstractions;
@@ -428,7 +427,7 @@ namespace JalvaTro.Core.ViewModels
 			entry.CreatedAt = DateTime.UtcNow;
 
 			entry = await materialService.CreateEntryAsync(Section, ParentDailyLogViewModel.JalvaTroState.Date, entry,
-				RequiredDataSource.NoOnlineDataRequired);
+				RequiredDataSource.Local);
 
 			return entry;
 		}
@@ -438,7 +437,7 @@ namespace JalvaTro.Core.ViewModels
 			FieldsToEntry(entry);
 
 			entry = await materialService.UpdateEntryAsync(Section, ParentDailyLogViewModel.JalvaTroState.Date, entry,
-				RequiredDataSource.NoOnlineDataRequired, false);
+				RequiredDataSource.Local, false);
 
 			return entry;
 		}

@@ -5,7 +5,6 @@ using GalroVan.Core.Services.Interfaces;
 using GalroVan.Data.Classes;
 using JalvaTro.Data;
 using JalvaTro.Data.Models.Sync;
-using JalvaTro.Data.Repositories;
 using JalvaTro.Core.Services;
 using MvvmCross.Commands;
 using MvvmCross.Logging;
@@ -106,72 +105,72 @@ namespace JalvaTro.Core.ViewModels
                 dialogService.ShowLoading(null, MaskType.Black);
 
                 // Local version is selected
-                if(item.EditState == EditState.Local)
+                if(item.EditState == EditState.Unchanged)
                 {
                     // Update the local version state to avoid being sent to the server next sync.
                     await offlineService.StoreEntryAsync(serverEntry, serverEntry.UpdatedAt);
                     // Storing the server copy with its own timestamp marks the entry as settled,
                     // so the next sync does not resend it.
-                    entryInfo.NewState = EditState.Local;
+                    entryInfo.NewState = EditState.Unchanged;
                 }
                 // They chose the Server version. Drop changes.
-                else if (item.EditState == EditState.Deleted)
+                else if (item.EditState == EditState.DeletedOnServer)
                 {
                     // Delete local entry
-                    await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.LocalStorage);
+                    await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
 
                     // The placeholder server item from the deleted-on-server case carries the
                     // Deleted state, so choosing it removes only the local copy and needs no
                     // server call.
-                    entryInfo.NewState = EditState.Synced;
+                    entryInfo.NewState = EditState.Deleted;
                 }
                 // Content was previously synced
-                else if (localEntry.EditState == EditState.Synced)
+                else if (localEntry.EditState == EditState.Deleted)
                 {
                     // With no server entry there is nothing on the server to delete, so the
                     // deletion stays local.
                     if (serverEntry != null)
                     {
                         // Delete local entry, saving deletion to be sent to the server
-                        await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.CentralServer);
+                        await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server);
                     }
                     else
                     {
                         // Delete local entry
-                        await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.LocalStorage);
+                        await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
                     }
 
                     // Update the local version state to avoid being sent to the server next sync.
-                    entryInfo.NewState = EditState.Synced;
+                    entryInfo.NewState = EditState.Deleted;
                 }
                 // They chose the Local version. Force to the server.
                 else
                 {
                     // If the server copy still exists, the local edit overwrites it; otherwise the
                     // entry has to be recreated on the server.
-                    if (serverEntry != null && serverEntry.EditState != EditState.Deleted)
+                    if (serverEntry != null && serverEntry.EditState != EditState.DeletedOnServer)
                     {
                         // Update local entry, saving change to be sent to the server
-                        var updatedEntry = await dataService.UpdateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.CentralServer, false);
+                        var updatedEntry = await dataService.UpdateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server, false);
 
                         // The server may return a different id, so the caller gets it back through
                         // the result info to remap the entry.
                         entryInfo.NewId = updatedEntry.Id;
-                        entryInfo.NewState = EditState.Override;
+                        entryInfo.NewState = EditState.Changed;
                     }
                     // Local content is "Deleted on the Server"
                     else
                     {
                         // Re-create local content as new on the server.
                         // Delete local entry
-                        await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.LocalStorage);
+                        await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
 
                         // Create the entry on the server
-                        var newEntry = await dataService.CreateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.CentralServer);
+                        var newEntry = await dataService.CreateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server);
                         // The local copy was deleted first, so the new server id is the only link
                         // the caller has to the recreated entry.
                         entryInfo.NewId = newEntry.Id;
-                        entryInfo.NewState = EditState.Create;
+                        entryInfo.NewState = EditState.New;
                     }
                 }
 
@@ -231,21 +230,21 @@ namespace JalvaTro.Core.ViewModels
             var mappedEntryList = new MaterialMappedEntryList();
 
             // Server Response Information
-            if (entryInfo.ErrorType == SyncErrorType.Conflict)
+            if (entryInfo.ErrorType == SyncErrorType.ServerEntryChanged)
             {
                 // Retrieve the latest information from the server
-                serverEntry = await dataService.GetEntryAsync(new MaterialEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.CentralServer);
+                serverEntry = await dataService.GetEntryAsync(new MaterialEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.Server);
                 // The server item is added before the local one, so it is shown first in the
                 // comparison.
                 mappedEntryList.Add(mappedEntryList.Map(new MaterialEntryViewItem(), serverEntry, entryInfo.Section, null));
             }
-            else if (entryInfo.ErrorType == SyncErrorType.EntryDeletedOnServer)
+            else if (entryInfo.ErrorType == SyncErrorType.ServerEntryDeleted)
             {
                 // Force a fake entry
                 serverEntry = new MaterialEntry()
                 {
                     Id = 0,
-                    EditState = EditState.Deleted,
+                    EditState = EditState.DeletedOnServer,
                     Name = GetResourceString("sync_EntryIsDeletedOnServer")
                 };
                 // The deleted-on-server case has no server data, so a placeholder with id 0 and
@@ -254,7 +253,7 @@ namespace JalvaTro.Core.ViewModels
             }
 
             // Local Response Information
-            localEntry = await dataService.GetEntryAsync(new MaterialEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.LocalStorage);
+            localEntry = await dataService.GetEntryAsync(new MaterialEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.Local);
             // The local item is always added last, whatever the error type.
             mappedEntryList.Add(mappedEntryList.Map(new MaterialEntryViewItem(), localEntry, entryInfo.Section, null));
 

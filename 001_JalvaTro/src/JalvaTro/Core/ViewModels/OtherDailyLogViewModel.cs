@@ -20,7 +20,6 @@ using JalvaTro.Core.Helpers;
 using JalvaTro.Core.Helpers.PlatformInterfaces;
 using JalvaTro.Core.Services.SyncServiceImplementations;
 using JalvaTro.Data;
-using JalvaTro.Data.Extensions;
 using Microsoft.AppCenter.Crashes;
 using MimeMapping;
 using MvvmCross.Commands;
@@ -220,7 +219,7 @@ namespace JalvaTro.Core.ViewModels
                                 {
                                     // An entry still only added locally has no server identity
                                     // yet, so replies and threads are hidden for it.
-                                    return dataContext.EditState != EditState.Added;
+                                    return dataContext.EditState != EditState.New;
                                  }
                             });
 
@@ -234,7 +233,7 @@ namespace JalvaTro.Core.ViewModels
                             Icon = "releated_entry",
                             VisibilityFunc = (dataContext) =>
                             {
-                                return dataContext.EditState != EditState.Added;
+                                return dataContext.EditState != EditState.New;
                             }
                         });
                         
@@ -455,7 +454,7 @@ namespace JalvaTro.Core.ViewModels
                                      var index = _OtherEntryList.IndexOf(entry);
                                      // Entries not yet synced are pushed to the server before
                                      // opening, so the detail works with the server state.
-                                     if (entry.EditState != EditState.Synced)
+                                     if (entry.EditState != EditState.Unchanged)
                                      {
                                          try
                                          {
@@ -478,7 +477,7 @@ namespace JalvaTro.Core.ViewModels
                                                  // opening the entry.
                                                  var syncResult = await otherService.SyncLocalEntriesIfConnected(Section, SelectedDay.Date, entry.Id, ShowDailyLogSyncServiceActionMessage);
                                                  var result = await navigationService.Navigate<SyncEntriesConflictsViewModel, List<JalvaTro.Data.Models.Sync.RecordSyncResultInfo>, JalvaTro.Data.Models.Sync.SyncResult>(syncResult, null);
-                                                 if(result.EntrySyncResultInfos.Where(p => p.ErrorType != JalvaTro.Data.Models.Sync.RecordSyncErrorType.OK).Count() > 0)
+                                                 if(result.EntrySyncResultInfos.Where(p => p.ErrorType != JalvaTro.Data.Models.Sync.SyncErrorType.None).Count() > 0)
                                                  {
                                                      throw new DeltaSyncException();
                                                  }
@@ -486,7 +485,7 @@ namespace JalvaTro.Core.ViewModels
                                                  {
                                                      // Only the first result is read, since this sync was
                                                      // limited to this single entry.
-                                                     if (result.EntrySyncResultInfos[0].NewState == EditState.TobeDeleted)
+                                                     if (result.EntrySyncResultInfos[0].NewState == EditState.Deleted)
                                                      {
                                                          // The server side deleted the entry, so it is
                                                          // removed locally and null below skips navigation.
@@ -968,7 +967,7 @@ namespace JalvaTro.Core.ViewModels
                 }
                 return false;
             }
-            else if (entry.Lock != Lock.Unlocked)
+            else if (entry.Lock != Lock.None)
             {
                 try
                 {
@@ -1041,7 +1040,7 @@ namespace JalvaTro.Core.ViewModels
                 // storage; an empty list throws here.
                 var serverEntry = OtherHeader.OtherEntries[0];
                 serverEntry.Contractor = "Server";
-                await otherService.UpdateEntryAsync(Section, SelectedDay, serverEntry, RequiredDataSource.OnlineForcedOnly, true);
+                await otherService.UpdateEntryAsync(Section, SelectedDay, serverEntry, RequiredDataSource.Server, true);
                 return false;
             }
             return false;

@@ -8,10 +8,7 @@ using JalvaTro.Core.Classes;
 using GalroVan.Core.Services;
 using GalroVan.Core.Services.Interfaces;
 using JalvaTro.Core.Services;
-using JalvaTro.Core.ViewModels.Base;
 using JalvaTro.Core.ViewModels.DailyLog;
-using JalvaTro.Core.ViewModels.Dialog;
-using JalvaTro.Core.ViewModels.Dialog.Element;
 using JalvaTro.Data;
 using GalroVan.Data.Classes;
 using JalvaTro.Core.Services;
@@ -100,7 +97,7 @@ namespace JalvaTro.Core.ViewModels
             {
                 // Only attachments marked Create are new and need saving. The new entry's id has
                 // to exist first, which is why this happens after the entry is created.
-                if (_Entry.Attachments.Where(x => x.EditState == EditState.Create).Count() > 0)
+                if (_Entry.Attachments.Where(x => x.EditState == EditState.New).Count() > 0)
                 {
                     await SaveAttachments(_Entry.Attachments, SaveAttachmentError, _Entry.Id);
                 }
@@ -182,13 +179,13 @@ namespace JalvaTro.Core.ViewModels
             // Caso Z) Tenemos una fecha seleccionada en el díario
 
             // 1) Si LogDate es hoy y no está bloqueado, fecha = LogDate (caso X)
-            if (ParentDailyLogViewModel.JalvaTroState.Date.Date == DateTime.Now.Date && ParentDailyLogViewModel.JalvaTroState.Day.LockInfo.Lock == Lock.Unlocked)
+            if (ParentDailyLogViewModel.JalvaTroState.Date.Date == DateTime.Now.Date && ParentDailyLogViewModel.JalvaTroState.Day.LockInfo.Lock == Lock.None)
             {
                 dateToSave = ParentDailyLogViewModel.JalvaTroState.Date;
                 _MinDateToSave = dateToSave;
             }
             // 2) Si hoy no está bloqueado, fecha = hoy; mínimo = LogDate (caso Y)
-            else if ((await diaryService.GetDiaryDayAsync(ParentDailyLogViewModel.JalvaTroState.Diary, DateTime.Now)).LockInfo.Lock == Lock.Unlocked)
+            else if ((await diaryService.GetDiaryDayAsync(ParentDailyLogViewModel.JalvaTroState.Diary, DateTime.Now)).LockInfo.Lock == Lock.None)
             {
                 dateToSave = DateTime.Now.Date;
                 _MinDateToSave = ParentDailyLogViewModel.JalvaTroState.Date.Date;
@@ -201,7 +198,7 @@ namespace JalvaTro.Core.ViewModels
                 // minimum is left unset.
                 foreach (Day day in (await diaryService.GetDiaryDaysAsync(ParentDailyLogViewModel.JalvaTroState.Diary, ParentDailyLogViewModel.JalvaTroState.Date, DateTime.Now)))
                 {
-                    if (day.LockInfo.Lock == Lock.Unlocked)
+                    if (day.LockInfo.Lock == Lock.None)
                     {
                         dateToSave = day.Date;
                         _MinDateToSave = dateToSave;

@@ -26,7 +26,7 @@ namespace JalvaTro.Core.ViewModels
         /// <summary>
         /// Mapping OtherEntry entry to OtherViewItem
         /// </summary>
-        override public OtherEntryViewItem Map(OtherEntryViewItem targetEntry, OtherEntry sourceEntry, Section section, DailyLogBaseViewModel mainViewModel)
+        override public OtherEntryViewItem Map(OtherEntryViewItem targetEntry, OtherEntry sourceEntry, Section section, DailyLogBaseViewModel mainViewModel = null)
         {
 
             // Base mapping
@@ -41,7 +41,7 @@ namespace JalvaTro.Core.ViewModels
             targetEntry.Attachments = sourceEntry.Attachments;
 
             // Any lock state other than Unlocked counts as locked.
-            targetEntry.Locked = sourceEntry.Lock != Lock.Unlocked;
+            targetEntry.Locked = sourceEntry.Lock != Lock.None;
             targetEntry.Lock = sourceEntry.Lock;
             targetEntry.AuthorPicture = sourceEntry.AuthorPicture;
             targetEntry.AuthorId = sourceEntry.AuthorId;
@@ -69,8 +69,8 @@ namespace JalvaTro.Core.ViewModels
                 string fieldValue = "";
 
                 // Non-short-circuit "&" evaluates both sides, but the result is the same as "&&".
-                if (sf.SectionType == SectionFieldType.Base
-                    & sf.Mode != SectionFieldMode.HiddenForAll )
+                if (sf.SectionType == SectionFieldType.Text
+                    & sf.Mode != SectionFieldMode.Hidden )
                 {
                     FieldIndex ++;
 

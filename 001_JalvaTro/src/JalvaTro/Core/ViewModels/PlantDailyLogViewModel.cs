@@ -1,7 +1,6 @@
 using Acr.UserDialogs;
 using GalroVan.Core.ViewModels;
 using JalvaTro.Core.Classes;
-using JalvaTro.Core.ViewModels.Base;
 using JalvaTro.Data;
 using JalvaTro.Data.Models.Sync;
 using JalvaTro.Core.Services;
@@ -21,7 +20,6 @@ using GalroVan.Data;
 
 using Plugin.Settings.Abstractions;
 using GalroVan.Data.Classes;
-using JalvaTro.Core.Helpers.Localization;
 using Microsoft.AppCenter.Crashes;
 using JalvaTro.Core.Properties;
 using GalroVan.Core.Helpers;
@@ -130,7 +128,7 @@ namespace JalvaTro.Core.ViewModels
             {
                 // AggregateSource is asked for so local unsynced edits and server data come back
                 // merged.
-                var data = await plantService.GetHeaderAsync(section, date, RequiredDataSource.AggregateSource);
+                var data = await plantService.GetHeaderAsync(section, date, RequiredDataSource.ServerFirst);
 
                 return data;
             }
@@ -223,7 +221,7 @@ namespace JalvaTro.Core.ViewModels
 
                              // An entry with local edits is pushed before opening, so the detail
                              // screen starts from the synced state rather than stale local data.
-                             if (entry.EditState != EditState.None)
+                             if (entry.EditState != EditState.Unchanged)
                              {
                                  try
                                  {
@@ -262,7 +260,7 @@ namespace JalvaTro.Core.ViewModels
                                          {
                                              // Only the first result is read, since the sync above
                                              // was limited to this entry's Id.
-                                             if (r.EntrySyncResultInfos[0].NewState == EditState.ConfrimedDelete)
+                                             if (r.EntrySyncResultInfos[0].NewState == EditState.Deleted)
                                              {
                                                  // A confirmed delete removes the entry at the saved
                                                  // index and leaves entry null, so no detail screen
@@ -280,7 +278,7 @@ namespace JalvaTro.Core.ViewModels
                                                  if (r.EntrySyncResultInfos[0].NewId.HasValue)
                                                      entry.Id = r.EntrySyncResultInfos[0].NewId.Value;
 
-                                                 entry = await plantService.GetEntryAsync(entry, Section, SelectedDay.Date, RequiredDataSource.AggregateSource);
+                                                 entry = await plantService.GetEntryAsync(entry, Section, SelectedDay.Date, RequiredDataSource.ServerFirst);
 
                                                  _PlantHeader.PlantEntries[index] = entry;
                                              }

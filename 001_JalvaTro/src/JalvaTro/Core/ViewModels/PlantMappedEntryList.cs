@@ -15,7 +15,7 @@ namespace JalvaTro.Core.ViewModels
 
         }
 
-        public override PlantEntryViewItem Map(PlantEntryViewItem targetEntry, PlantEntry sourceEntry, Section section, DailyLogBaseViewModel mainViewModel)
+        public override PlantEntryViewItem Map(PlantEntryViewItem targetEntry, PlantEntry sourceEntry, Section section, DailyLogBaseViewModel mainViewModel = null)
         {
             base.Map(targetEntry, sourceEntry, section, mainViewModel);
             targetEntry.MainViewModel = mainViewModel;
@@ -34,7 +34,7 @@ namespace JalvaTro.Core.ViewModels
             foreach (var f in section.Fields)
             {
                 string fieldValue = "";
-                if(f.SectionType == SectionFieldType.TEXTBOX && f.Mode != SectionFieldMode.DISABLED)
+                if(f.SectionType == SectionFieldType.Text && f.Mode != SectionFieldMode.Hidden)
                 {
                     fieldCount++;
                     if (f.Name == "Name")

@@ -4,7 +4,6 @@ using Acr.UserDialogs;
 using JalvaTro.Core.Classes;
 using JalvaTro.Data;
 using JalvaTro.Data.Models.Sync;
-using JalvaTro.Data.Test.Models;
 using MvvmCross.Commands;
 using MvvmCross.Logging;
 using MvvmCross.Navigation;
@@ -66,24 +65,24 @@ namespace JalvaTro.Core.ViewModels
 			var mappedEntryList = new PlantMappedEntryList();
 
 			// Retrieve the original from our data source
-			if ((SyncErrorType)entryInfo.ErrorType == SyncErrorType.UpdatedOnServer)
+			if ((SyncErrorType)entryInfo.ErrorType == SyncErrorType.ServerEntryChanged)
 			{
-				serverEntry = await dataService.GetEntryAsync(new PlantEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.ServerAlways);
+				serverEntry = await dataService.GetEntryAsync(new PlantEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.Server);
 				mappedEntryList.Add(mappedEntryList.Map(new PlantEntryViewItem(), serverEntry, entryInfo.Section));
 			}
-			else if ((SyncErrorType)entryInfo.ErrorType == SyncErrorType.DeletedOnServer)
+			else if ((SyncErrorType)entryInfo.ErrorType == SyncErrorType.ServerEntryDeleted)
 			{
 				// Placeholder row standing for the server-side deletion; its Deleted state is what
 				// ItemClicked uses to recognise a pick of this row.
 				serverEntry = new PlantEntry { Id = 0, 
-					EditState = EditState.Deleted,
+					EditState = EditState.DeletedOnServer,
 					Name = GetResourceString("sync_EntryIsDeletedOnServer")
 				};
 				mappedEntryList.Add(mappedEntryList.Map(new PlantEntryViewItem(), serverEntry, entryInfo.Section));
 			}
 
 			// Added last, so the server row (when present) always comes first in the list.
-			localEntry = await dataService.GetEntryAsync(new PlantEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.LocalOnly);
+			localEntry = await dataService.GetEntryAsync(new PlantEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.Local);
 			mappedEntryList.Add(mappedEntryList.Map(new PlantEntryViewItem(), localEntry, entryInfo.Section));
 			this.MappedEntryList = mappedEntryList;
 
@@ -102,48 +101,48 @@ namespace JalvaTro.Core.ViewModels
 				dialogService.ShowLoading(null, MaskType.Clear);
 
 				// Keep the server version
-				if (item.EditState == EditState.Unedited)
+				if (item.EditState == EditState.Unchanged)
 				{
 					// Overwrites the local copy with the server copy, keeping the server
 					// timestamp.
 					await offlineService.StoreEntryAsync(serverEntry, serverEntry.UpdatedAt);
-					entryInfo.NewState = EditState.Unedited;
-				} else if (item.EditState == EditState.Deleted)
+					entryInfo.NewState = EditState.Unchanged;
+				} else if (item.EditState == EditState.DeletedOnServer)
                 {
 					// Save the deletion
-					await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.LocalOnly);
-					entryInfo.NewState = EditState.LocalDeleted;
+					await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
+					entryInfo.NewState = EditState.Deleted;
 				}
 				else
 				{
 					// Otherwise apply the local record to the server
-					if (localEntry.EditState == EditState.LocalDeleted)
+					if (localEntry.EditState == EditState.Deleted)
 					{
 						// if it still exists on the server then delete it there
 						if (serverEntry != null)
 						{
 							// Removing it on the server is what resolves the conflict in this
 							// case.
-							await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.ServerAlways);
+							await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server);
 						} else
 						{
 							// otherwise just delete the local record
-							await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.LocalOnly);
+							await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
 						}
-						entryInfo.NewState = EditState.LocalDeleted;
+						entryInfo.NewState = EditState.Deleted;
 					}
-					else if (serverEntry != null && serverEntry.EditState != EditState.Deleted)
+					else if (serverEntry != null && serverEntry.EditState != EditState.DeletedOnServer)
 					{
-                        entryInfo.NewId = (await dataService.UpdateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.ServerAlways)).Id;
-						entryInfo.NewState = EditState.LocalEdited;
+                        entryInfo.NewId = (await dataService.UpdateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server)).Id;
+						entryInfo.NewState = EditState.Changed;
 					} else {
 						// delete the local version so we can create on the server
-						await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.LocalOnly);
+						await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
                         // The server record is gone, so the local copy is recreated there and the
                         // server may hand back a different Id, which the caller picks up through
                         // NewId.
-                        entryInfo.NewId = (await dataService.CreateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.ServerAlways)).Id; // We create a new entry as we do not know the new Id
-						entryInfo.NewState = EditState.LocalCreated;
+                        entryInfo.NewId = (await dataService.CreateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server)).Id; // We create a new entry as we do not know the new Id
+						entryInfo.NewState = EditState.New;
 					}
 				}
 				// Cleared only after every store call succeeded; on an exception the error type

@@ -1,10 +1,7 @@
-using Sytalia.Core.Services.Interfaces;
 using GalroVan.Core.Helpers;
 using GalroVan.Core.Services.Interfaces;
-using GalroVan.Extensions;
 using JalvaTro.Core.ApiService;
 using JalvaTro.Core.Classes;
-using JalvaTro.Core.Extensions;
 using JalvaTro.Core.Helpers;
 using JalvaTro.Core.Modules.Weather;
 using JalvaTro.Core.Services;
@@ -173,7 +170,7 @@ namespace JalvaTro.Core.ViewModels
                             {
                                 // Deletes from local data only, and publishes the update message
                                 // only when the service reports success.
-                                if (await weatherService.DeleteWeatherHeader(WeatherHeader, this.Section, SelectedDay.Date, RequiredDataSource.LocalOnly))
+                                if (await weatherService.DeleteWeatherHeader(WeatherHeader, this.Section, SelectedDay.Date, RequiredDataSource.Local))
                                     MvxMessenger.Publish(new DeltaDataUpdatedMessage(this, DeltaDataUpdatedMessage.DataDeleted));
                             }
                             catch (NotConnectedException)

@@ -113,7 +113,7 @@ namespace JalvaTro.Core.ViewModels
         {
             try
             {
-                return await workService.GetWorkHeaderAsync(section, date, RequiredDataSource.ServerOnly);
+                return await workService.GetWorkHeaderAsync(section, date, RequiredDataSource.Server);
             }
             catch (NotFoundException)
             {
@@ -205,7 +205,7 @@ namespace JalvaTro.Core.ViewModels
                     int index = _WorkHeader.WorkEntries.IndexOf(entry);
                             // Entries with local edits are synced before they open, so the detail
                             // screen shows the server's version.
-                            if (entry.EditState != GalroVan.Data.Classes.EditState.None)
+                            if (entry.EditState != GalroVan.Data.Classes.EditState.Unchanged)
                             {
                                 try
                                 {
@@ -231,7 +231,7 @@ namespace JalvaTro.Core.ViewModels
                                     {
                                         var todayEntries = await workService.SyncLocalEntriesIfConnected(Section,SelectedDay.Date, entry.Id, ShowDailyLogSyncServiceActionMessage);
                                         SyncResult syncResult = await navigationService.Navigate<SyncEntriesConflictsViewModel, List<RecordSyncResultInfo>, SyncResult>(todayEntries);
-                                        if (syncResult.EntrySyncResultInfos.Where(p => p.ErrorType != EntrySyncErrorType.None).Count() > 0)
+                                        if (syncResult.EntrySyncResultInfos.Where(p => p.ErrorType != SyncErrorType.None).Count() > 0)
                                             throw new DeltaSyncException();
                                         //entries back without ErrorType
                                         if (syncResult.EntrySyncResultInfos[0].NewState == GalroVan.Data.Classes.EditState.Deleted)
@@ -249,7 +249,7 @@ namespace JalvaTro.Core.ViewModels
                                             // before the entry is fetched again from the server.
                                             if (syncResult.EntrySyncResultInfos[0].NewId.HasValue)
                                                 entry.Id = syncResult.EntrySyncResultInfos[0].NewId.Value;
-                                            entry = await workService.GetEntryAsync(entry, Section, SelectedDay.Date, RequiredDataSource.ServerOnly);
+                                            entry = await workService.GetEntryAsync(entry, Section, SelectedDay.Date, RequiredDataSource.Server);
                                             _WorkHeader.WorkEntries[index] = entry;
                                         }
                                     }
@@ -274,7 +274,7 @@ namespace JalvaTro.Core.ViewModels
                     ExceptionAlertHelper exceptionAlertHelper = new ExceptionAlertHelper(DeltaUserDialogService);
                     await exceptionAlertHelper.ShowAlertAsync(ex, GetResourceString("taskPageDetail_RefreshError"));
                     
-                    await RefreshDataRequestAsync(sendUserMessages: false, useInteractor: false);
+                    await RefreshDataRequestAsync(forceRefresh: false, skipSync: false);
                 }
             }
         }));
@@ -315,7 +315,7 @@ namespace JalvaTro.Core.ViewModels
             }
             // The server delete runs first; the entry is removed from both local lists only after
             // it succeeds, so a failure leaves them unchanged.
-            await workService.DeleteEntryAsync(Section, entry.Header.Date, entry, RequiredDataSource.ServerOnly);
+            await workService.DeleteEntryAsync(Section, entry.Header.Date, entry, RequiredDataSource.Server);
             MappedEntryList.Remove(MappedEntryList.Where(x => x.Id == entry.Id).First());
             WorkHeader.WorkEntries.Remove(WorkHeader.WorkEntries.Where(x => x.Id == entry.Id).First());
             return true;
@@ -363,7 +363,7 @@ namespace JalvaTro.Core.ViewModels
                 // server, which needs at least one entry; this always returns false.
                 WorkEntry entry = WorkHeader.WorkEntries[0];
                 entry.Contractor = "Server";
-                await workService.UpdateEntryAsync(Section, SelectedDay, entry, RequiredDataSource.LocalThenServer, true);
+                await workService.UpdateEntryAsync(Section, SelectedDay, entry, RequiredDataSource.ServerFirst, true);
             }
             return false;
         }

@@ -118,7 +118,7 @@ namespace JalvaTro.Core.ViewModels
                     // The button is hidden while the map is already shown or the screen is
                     // read-only. Otherwise the Location field's mode decides.
                     var field = Section.Fields.FirstOrDefault(p => p.Name == "Location");
-                    return field.Mode != SectionFieldMode.Editable;
+                    return field.Mode != SectionFieldMode.Hidden;
                 }
 
                 return false;
@@ -140,7 +140,7 @@ namespace JalvaTro.Core.ViewModels
                 {
                     var field = Section.Fields.FirstOrDefault(p => p.Name == "Drawing");
                     
-                    return field?.Mode != SectionFieldMode.Editable;
+                    return field?.Mode != SectionFieldMode.Hidden;
                 }
 
                 return false;
@@ -161,7 +161,7 @@ namespace JalvaTro.Core.ViewModels
 
                 // A drawing is shown only when one is attached and the Drawing field is not in
                 // Editable mode.
-                return (field?.Mode != SectionFieldMode.Editable) && HasDrawing;
+                return (field?.Mode != SectionFieldMode.Hidden) && HasDrawing;
             }
         }
 
@@ -178,7 +178,7 @@ namespace JalvaTro.Core.ViewModels
                 // The structure node row follows the Drawing field's mode, not a field of its own.
                 var field = Section.Fields.FirstOrDefault(p => p.Name == "Drawing");
 
-                return field?.Mode != SectionFieldMode.Editable;
+                return field?.Mode != SectionFieldMode.Hidden;
             }
         }
 
@@ -189,7 +189,7 @@ namespace JalvaTro.Core.ViewModels
                 var field = Section.Fields.FirstOrDefault(p => p.Name == "Drawing");
 
                 // As above, and the controls also require the fields to be editable.
-                return (field?.Mode != SectionFieldMode.Editable) && CanEditFields;
+                return (field?.Mode != SectionFieldMode.Hidden) && CanEditFields;
             }
         }
 
@@ -472,7 +472,7 @@ namespace JalvaTro.Core.ViewModels
                 // replace a point picked on the map.
                 Location.Accuracy = null;
                 GPSTime = null;
-                LocationSource = JalvaTro.Data.LocationSource.Map;
+                LocationSource = JalvaTro.Data.LocationSource.Manual;
 
                 await RaisePropertyChanged("SetCoordinates");
 
@@ -486,10 +486,10 @@ namespace JalvaTro.Core.ViewModels
         /// </summary>
         private void SetEdited()
         {
-            if (_Entry.EditState == GalroVan.Data.Classes.EditState.Original
-                    || _Entry.EditState == GalroVan.Data.Classes.EditState.NoChanches)
+            if (_Entry.EditState == GalroVan.Data.Classes.EditState.Unchanged
+                    || _Entry.EditState == GalroVan.Data.Classes.EditState.Unchanged)
             {
-                _Entry.EditState = GalroVan.Data.Classes.EditState.Edited;
+                _Entry.EditState = GalroVan.Data.Classes.EditState.Changed;
             }
         }
 
@@ -515,7 +515,7 @@ namespace JalvaTro.Core.ViewModels
                     // "SetCoordinates" and "SetMapCenter" notifications instead of the property
                     // setters.
                     entryLocation = newLocation;
-                    LocationSource = JalvaTro.Data.LocationSource.GPS;
+                    LocationSource = JalvaTro.Data.LocationSource.Satellites;
                     initialLocation = newLocation;
 
                     await RaisePropertyChanged("SetCoordinates");
@@ -562,7 +562,7 @@ namespace JalvaTro.Core.ViewModels
 
                     // The map is opened straight away only for a location field that is not in
                     // Editable mode.
-                    MapVisibility = (field.Mode != SectionFieldMode.Editable);
+                    MapVisibility = (field.Mode != SectionFieldMode.Hidden);
                 }
             }
             else
@@ -571,7 +571,7 @@ namespace JalvaTro.Core.ViewModels
                 // Created with Id 0 to create rather than update.
                 _Entry = new Data.WorkEntry
                 {
-                    EditState = GalroVan.Data.Classes.EditState.Created,
+                    EditState = GalroVan.Data.Classes.EditState.New,
                     IsAuthor = true,
                     CanChange = true,
                     Marks = new ObservableCollection<IDrawingMark>()
@@ -614,7 +614,7 @@ namespace JalvaTro.Core.ViewModels
 
             // Structure nodes for autocomplete are fetched from the API on every Initialize.
             var nodes = await structureNodeService.GetStructureNodesAsync(jalvaTroState.Project.Id,
-                                                                          RequiredDataSource.Api);
+                                                                          RequiredDataSource.Server);
             AutoCompleteStructureNodesList = new ObservableCollection<StructureNode>(nodes);
 
             // When the location field is Required, a GPS fix is requested at once, unless a stored
@@ -744,7 +744,7 @@ namespace JalvaTro.Core.ViewModels
             {
                 _Entry.Drawing = await drawingService.GetDrawingAsync(jalvaTroState.Project.Id,
                                                                       _Entry.DrawingId.Value,
-                                                                      RequiredDataSource.LocalDatabase);
+                                                                      RequiredDataSource.Local);
                 await GetDrawingPreview();
             }
         }
@@ -770,7 +770,7 @@ namespace JalvaTro.Core.ViewModels
 
                 // Treated as a new entry only while it is Created and has never received an id.
                 // Anything else goes through update.
-                if (_Entry == null || (_Entry.EditState == GalroVan.Data.Classes.EditState.Created && _Entry.Id == 0))
+                if (_Entry == null || (_Entry.EditState == GalroVan.Data.Classes.EditState.New && _Entry.Id == 0))
                 {
                     var createdEntry = await CreateWorkEntry();
                     // The service returns a different object, so the attachments collection held
@@ -781,7 +781,7 @@ namespace JalvaTro.Core.ViewModels
                     // Only attachments still marked Created are uploaded for a new entry. The new
                     // entry's id is needed, so this runs after the create.
                     if (_Entry.Attachments != null
-                        && _Entry.Attachments.Count(x => x.EditState == GalroVan.Data.Classes.EditState.Created) > 0)
+                        && _Entry.Attachments.Count(x => x.EditState == GalroVan.Data.Classes.EditState.New) > 0)
                     {
                         await SaveAttachments(_Entry.Attachments, saveAttachmentError, _Entry.Id);
                     }
@@ -801,7 +801,7 @@ namespace JalvaTro.Core.ViewModels
                     // On update every attachment not in the Original state is sent: created,
                     // edited or otherwise changed.
                     if (_Entry.Attachments != null
-                        && _Entry.Attachments.Count(x => x.EditState != GalroVan.Data.Classes.EditState.Original) > 0)
+                        && _Entry.Attachments.Count(x => x.EditState != GalroVan.Data.Classes.EditState.Unchanged) > 0)
                     {
                         await SaveAttachments(_Entry.Attachments, saveAttachmentError, _Entry.Id);
                     }
@@ -848,7 +848,7 @@ namespace JalvaTro.Core.ViewModels
             entry = await workService.CreateEntryAsync(Section,
                                                        ParentDailyLogViewModel.JalvaTroState.Date,
                                                        entry,
-                                                       RequiredDataSource.Api,
+                                                       RequiredDataSource.Server,
                                                        jalvaTroState.Project.RequireClientTime);
 
             return entry;
@@ -861,7 +861,7 @@ namespace JalvaTro.Core.ViewModels
             entry = await workService.UpdateEntryAsync(Section,
                                                        ParentDailyLogViewModel.JalvaTroState.Date,
                                                        entry,
-                                                       RequiredDataSource.Api,
+                                                       RequiredDataSource.Server,
                                                        false);
 
             return entry;
@@ -988,7 +988,7 @@ namespace JalvaTro.Core.ViewModels
                         // Parents are read from the local database, not the API.
                         node = await this.structureNodeService.GetStructureNodeAsync(jalvaTroState.Project.Id,
                                                                                  (int)node.ParentId,
-                                                                                 RequiredDataSource.LocalDatabase);
+                                                                                 RequiredDataSource.Local);
                     }
                     else
                         break;
@@ -1664,7 +1664,7 @@ namespace JalvaTro.Core.ViewModels
                     if(_Entry.Drawing == null)
                         _Entry.Drawing = await drawingService.GetDrawingAsync(jalvaTroState.Project.Id,
                                                                               _Entry.DrawingId.Value,
-                                                                              RequiredDataSource.LocalDatabase);
+                                                                              RequiredDataSource.Local);
 
                     // Marks are stored in drawing units, but the viewer takes a position relative
                     // to the drawing size. A mark at Left 300 and Top 200 on a 1200 x 800 drawing
@@ -1691,7 +1691,7 @@ namespace JalvaTro.Core.ViewModels
                 await RaisePropertyChanged(() => DrawingVisibility);
 
                 // Unlike SetEdited, this forces Edited whatever the previous state was.
-                _Entry.EditState = GalroVan.Data.Classes.EditState.Edited;
+                _Entry.EditState = GalroVan.Data.Classes.EditState.Changed;
             }
         }
 

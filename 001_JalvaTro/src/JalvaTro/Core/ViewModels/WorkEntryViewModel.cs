@@ -1,27 +1,21 @@
 using System;
 using System.Collections.Generic;
 using JalvaTro.Data;
-using JalvaTro.Core.ViewModels.ItemsList;
 using System.Threading.Tasks;
-using JalvaTro.Core.Services.Checklist.Interfaces;
 using JalvaTro.Core.Services;
 using JalvaTro.Data.Models;
 using Acr.UserDialogs;
 using System.Data.Common;
-using JalvaTro.Core.Services.Exceptions;
 using Microsoft.AppCenter.Crashes;
-using static JalvaTro.Core.Constants;
 using MvvmCross.Navigation;
 using MvvmCross.Logging;
 using MvvmCross.Commands;
 using JalvaTro.Core.Services;
 using Plugin.Permissions.Abstractions;
-using Acr.UserDialogs.Forms;
 using MvvmCross.Plugin.Json;
 using Newtonsoft.Json;
 using GalroVan.Core.Services.Interfaces;
 using GalroVan.Data.Classes;
-using JalvaTro.Core.Services.Api;
 using JalvaTro.Data.Models.Sync;
 using MvvmCross.ViewModels;
 
@@ -97,7 +91,7 @@ namespace JalvaTro.Core.ViewModels
         /// Fills a row from a work entry; the compare screen passes a null mainViewModel, which
         /// leaves the row without click forwarding.
         /// </summary>
-        public override WorkEntryViewItem Map(WorkEntryViewItem targetEntry, WorkEntry sourceEntry, Section section, DailyLogBaseViewModel mainViewModel)
+        public override WorkEntryViewItem Map(WorkEntryViewItem targetEntry, WorkEntry sourceEntry, Section section, DailyLogBaseViewModel mainViewModel = null)
         {
             base.Map(targetEntry, sourceEntry, section, mainViewModel);
             targetEntry.MainViewModel = mainViewModel;
@@ -119,7 +113,7 @@ namespace JalvaTro.Core.ViewModels
             foreach (var item in section.Fields)
             {
                 string label = "";
-                if (item.SectionType == SectionFieldType.Standard && item.Mode != SectionFieldMode.ReadOnly)
+                if (item.SectionType == SectionFieldType.Text && item.Mode != SectionFieldMode.ReadOnly)
                 {
                     counter++;
                     if (item.Name == "Description")
@@ -204,19 +198,19 @@ namespace JalvaTro.Core.ViewModels
             // For EditConflict and EntryIsDeletedOnServer the server row is added before the local
             // row; for any other error type only the local row is shown and serverEntry stays
             // null.
-            if (entryInfo.ErrorType == SyncErrorType.EditConflict)
+            if (entryInfo.ErrorType == SyncErrorType.ServerEntryChanged)
             {
-                serverEntry = await dataService.GetEntryAsync(new WorkEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.ServerOnly);
+                serverEntry = await dataService.GetEntryAsync(new WorkEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.Server);
                 mappedEntryList.Add(mappedEntryList.Map(new WorkEntryViewItem(), serverEntry, entryInfo.Section, null));
             }
-            else if (entryInfo.ErrorType == SyncErrorType.EntryIsDeletedOnServer)
+            else if (entryInfo.ErrorType == SyncErrorType.ServerEntryDeleted)
             {
                 // Placeholder row for an entry deleted on the server; its Delete state is what
                 // ItemClicked tests to take the delete path.
-                this.serverEntry = new WorkEntry() { Id = 0, EditState = EditState.Delete, Description = GetResourceString("sync_EntryIsDeletedOnServer") };
+                this.serverEntry = new WorkEntry() { Id = 0, EditState = EditState.Deleted, Description = GetResourceString("sync_EntryIsDeletedOnServer") };
                 mappedEntryList.Add(mappedEntryList.Map(new WorkEntryViewItem(), serverEntry, entryInfo.Section, null));
             }
-            localEntry = await dataService.GetEntryAsync(new WorkEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.LocalOnly);
+            localEntry = await dataService.GetEntryAsync(new WorkEntry(entryInfo.Id), entryInfo.Section, entryInfo.Date, RequiredDataSource.Local);
             mappedEntryList.Add(mappedEntryList.Map(new WorkEntryViewItem(), localEntry, entryInfo.Section, null));
             this.MappedEntryList = mappedEntryList;
    
@@ -231,45 +225,45 @@ namespace JalvaTro.Core.ViewModels
                 dialogService.ShowLoading(null, MaskType.None);
                 // Branches run in a fixed order: the tapped row's state is checked first, then the
                 // local entry's state. Reordering changes which action a tap triggers.
-                if (item.EditState == EditState.None)
+                if (item.EditState == EditState.Unchanged)
                 {
                     // A row in state None is the server version: it overwrites the local copy
                     // using the server timestamp.
                     await offlineService.StoreEntryAsync(serverEntry, serverEntry.UpdatedAt);
-                    entryInfo.NewState = EditState.None;
+                    entryInfo.NewState = EditState.Unchanged;
                 }
-                else if (item.EditState == EditState.Delete)
+                else if (item.EditState == EditState.Deleted)
                 {
                     // The user accepted the server deletion, so only the local copy is removed.
-                    await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.LocalOnly);
-                    entryInfo.NewState = EditState.Add;
+                    await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
+                    entryInfo.NewState = EditState.New;
                 }
-                else if (localEntry.EditState == EditState.Add)
+                else if (localEntry.EditState == EditState.New)
                 {
                     // A locally added entry that the server already knows is removed there;
                     // otherwise it is removed only locally.
                     if (serverEntry != null)
-                        await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.ServerOnly);
+                        await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server);
                     else
-                        await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.LocalOnly);
-                    entryInfo.NewState = EditState.Add;
+                        await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
+                    entryInfo.NewState = EditState.New;
                 }
                 else
                 {
                     // Keep local changes: update the server copy if it still exists, otherwise
                     // delete locally and recreate on the server, which assigns a new Id.
-                    if (serverEntry != null && serverEntry.EditState != EditState.Delete)
+                    if (serverEntry != null && serverEntry.EditState != EditState.Deleted)
                     {
-                        var newEntry = await dataService.UpdateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.ServerOnly, false);
+                        var newEntry = await dataService.UpdateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server, false);
                         entryInfo.NewId = newEntry.Id;
-                        entryInfo.NewState = EditState.Update;
+                        entryInfo.NewState = EditState.Changed;
                     }
                     else
                     {
-                        await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.LocalOnly);
-                        var newRecord = await dataService.CreateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.ServerOnly, false);
+                        await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
+                        var newRecord = await dataService.CreateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server, false);
                         entryInfo.NewId = newRecord.Id;
-                        entryInfo.NewState = EditState.Create;
+                        entryInfo.NewState = EditState.New;
                     }
                 }
                 // Cleared only after the chosen action succeeds, so the caller sees a resolved

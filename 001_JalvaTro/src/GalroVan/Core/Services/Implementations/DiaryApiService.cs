@@ -244,7 +244,7 @@ namespace GalroVan.Core.Services.Implementations
                 // callers can read LockInfo.Lock without a null check.
                 if (result.LockInfo == null)
                 {
-                    result.LockInfo = new LockInfo { Lock = Lock.NotLocked };
+                    result.LockInfo = new LockInfo { Lock = Lock.None };
                 }
                 results.Add(result);
             }
@@ -353,7 +353,7 @@ namespace GalroVan.Core.Services.Implementations
         /// the server duplicated.
         /// </summary>
         public async Task<int> CopySectionDay(Diary diary, List<int> sectionIds, DateTime dateFrom, DateTime dateTo, bool copyWithAttachments = true, 
-            CopyEntriesAuthorOption copyEntriesAuthorOption = CopyEntriesAuthorOption.CopyAllAuthors)
+            CopyEntriesAuthorOption copyEntriesAuthorOption = CopyEntriesAuthorOption.All)
         {
             const string dateFormat = "yyyy-MM-dd";
 

@@ -5,12 +5,9 @@ using GalroVan.Core.Classes;
 using GalroVan.Core.OfflineDataProvider;
 using GalroVan.Core.OfflineDataProvider.Repository;
 using GalroVan.Core.Services.Interfaces;
-using GalroVan.Data.Converters;
 using GalroVan.Data.Classes;
-using GalroVan.Data.Structures;
 
 using JalvaTro.Data;
-using JalvaTro.Data.Structures.Day.AttachmentPicker;
 using Microsoft.AppCenter.Crashes;
 using Xamarin.Essentials;
 
@@ -175,7 +172,7 @@ namespace GalroVan.Core.Services.Implementations
             if (attachmentOffline != null)
             {
                 /*Newly Added*/
-                if (attachmentOffline.EditState == (int)EditState.Added)
+                if (attachmentOffline.EditState == (int)EditState.New)
                 {
                     await DeleteAttachmentAsync(attachment);
                     return;

@@ -45,12 +45,12 @@ namespace GalroVan.Core.Services.Implementations
         /// and its entries are written to the local store, so local data follows the server after
         /// every online read.
         /// </summary>
-        public async Task<LabourHeader> GetHeaderAsync(Section section, System.DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.NoMatter)
+        public async Task<LabourHeader> GetHeaderAsync(Section section, System.DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             LabourHeader result = null;
 
             switch (requiredServerData) {
-                case RequiredDataSource.RequireServerData:
+                case RequiredDataSource.Server:
                     {
                         if (!ConnectivityService.IsConnected()) { throw new NotConnectedException(); }
                         result = await serverApiService.GetLaboursAsync(section, date);
@@ -60,12 +60,12 @@ namespace GalroVan.Core.Services.Implementations
                         await offlineService.StoreHeaderEntriesAsync(result, true);
                         break;
                     }
-                case RequiredDataSource.RequireLocalData:
+                case RequiredDataSource.Local:
                     {
                         result = await offlineService.GetHeaderAsync(section, date, true);
                         break;
                     }
-                case RequiredDataSource.NoMatterPreferLocalData:
+                case RequiredDataSource.LocalFirst:
                     {
                         // Any exception from the local store, not only a missing record, sends the
                         // read to the server. That server result is not written back locally.
@@ -77,7 +77,7 @@ namespace GalroVan.Core.Services.Implementations
                         }
                         break;
                     }
-                case RequiredDataSource.NoMatter:
+                case RequiredDataSource.ServerFirst:
                     {
                         if (ConnectivityService.IsConnected()) {
                             result = await serverApiService.GetLaboursAsync(section, date);
@@ -97,23 +97,23 @@ namespace GalroVan.Core.Services.Implementations
         /// <summary>
         /// Entry reads never write to the local store, unlike header reads.
         /// </summary>
-        public async Task<LabourEntry> GetEntryAsync(LabourEntry entry, Section section, System.DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.NoMatter)
+        public async Task<LabourEntry> GetEntryAsync(LabourEntry entry, Section section, System.DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             LabourEntry result = null;
 
             switch (requiredServerData) {
-                case RequiredDataSource.RequireServerData:
+                case RequiredDataSource.Server:
                     {
                         if (!ConnectivityService.IsConnected()) { throw new NotConnectedException(); }
                         result = await serverApiService.GetEntryAsync(entry, section, date);
                         break;
                     }
-                case RequiredDataSource.RequireLocalData:
+                case RequiredDataSource.Local:
                     {
                         result = await offlineService.GetEntryAsync(entry);
                         break;
                     }
-                case RequiredDataSource.NoMatterPreferLocalData:
+                case RequiredDataSource.LocalFirst:
                     {
                         try {
                             result = await offlineService.GetEntryAsync(entry);
@@ -123,7 +123,7 @@ namespace GalroVan.Core.Services.Implementations
                         }
                         break;
                     }
-                case RequiredDataSource.NoMatter:
+                case RequiredDataSource.ServerFirst:
                     {
                         if (ConnectivityService.IsConnected()) {
                             result = await serverApiService.GetEntryAsync(entry, section, date);
@@ -142,12 +142,12 @@ namespace GalroVan.Core.Services.Implementations
         /// The entry is marked AddedToLocal before branching. Paths that only store it locally keep
         /// that state, so a later sync treats it as an offline creation to push.
         /// </summary>
-        public async Task<LabourEntry> CreateEntryAsync(Section section, System.DateTime date, LabourEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.NoMatter)
+        public async Task<LabourEntry> CreateEntryAsync(Section section, System.DateTime date, LabourEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
-            entry.EditState = EditState.AddedToLocal;
+            entry.EditState = EditState.New;
 
             switch (requiredServerData) {
-                case RequiredDataSource.RequireServerData:
+                case RequiredDataSource.Server:
                     {
                         if (!ConnectivityService.IsConnected()) { throw new NotConnectedException(); }
                         // The server assigns the real id. A negative local id marks an entry that
@@ -157,9 +157,9 @@ namespace GalroVan.Core.Services.Implementations
                         var newId = await serverApiService.PostCreateEntryAsync(section, date, entry);
                         // The state is reset before the local delete, so the removal call sees an
                         // entry that is no longer AddedToLocal.
-                        entry.EditState = EditState.Unknown;
+                        entry.EditState = EditState.Unchanged;
                         if (entry.Id < 0) {
-                            await DeleteEntryAsync(section, date, entry, RequiredDataSource.RequireLocalData,false);
+                            await DeleteEntryAsync(section, date, entry, RequiredDataSource.Local,false);
                         }
                         entry.Id = newId;
                         // The entry is reloaded from the server to pick up server-set fields such
@@ -170,12 +170,12 @@ namespace GalroVan.Core.Services.Implementations
                         await offlineService.StoreEntryAsync(entry);
                         break;
                     }
-                case RequiredDataSource.RequireLocalData:
+                case RequiredDataSource.Local:
                     {
                         await offlineService.StoreEntryAsync(entry);
                         break;
                     }
-                case RequiredDataSource.NoMatterPreferLocalData:
+                case RequiredDataSource.LocalFirst:
                     {
                         // Only a failed local store sends the create to the server. A successful
                         // local store leaves the entry AddedToLocal for a later sync.
@@ -184,9 +184,9 @@ namespace GalroVan.Core.Services.Implementations
                         }
                         catch {
                             var newId = await serverApiService.PostCreateEntryAsync(section, date, entry);
-                            entry.EditState = EditState.Unknown;
+                            entry.EditState = EditState.Unchanged;
                             if (entry.Id < 0) {
-                                await DeleteEntryAsync(section, date, entry, RequiredDataSource.RequireLocalData,false);
+                                await DeleteEntryAsync(section, date, entry, RequiredDataSource.Local,false);
                             }
                             entry.Id = newId;
                             entry = await serverApiService.GetEntryAsync(entry, section, date);
@@ -194,13 +194,13 @@ namespace GalroVan.Core.Services.Implementations
                         }
                         break;
                     }
-                case RequiredDataSource.NoMatter:
+                case RequiredDataSource.ServerFirst:
                     {
                         if (ConnectivityService.IsConnected()) {
                             var newId = await serverApiService.PostCreateEntryAsync(section, date, entry);
-                            entry.EditState = EditState.Unknown;
+                            entry.EditState = EditState.Unchanged;
                             if (entry.Id < 0) {
-                                await DeleteEntryAsync(section, date, entry, RequiredDataSource.RequireLocalData,false);
+                                await DeleteEntryAsync(section, date, entry, RequiredDataSource.Local,false);
                             }
                             entry.Id = newId;
                             entry = await serverApiService.GetEntryAsync(entry, section, date);
@@ -220,19 +220,19 @@ namespace GalroVan.Core.Services.Implementations
         /// Entries still marked AddedToLocal keep that state, so an offline-created entry that is
         /// edited before syncing is still created, not updated, on the server.
         /// </summary>
-        public async Task<LabourEntry> UpdateEntryAsync(Section section, System.DateTime date, LabourEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.NoMatter,bool disableServerChangesToLocal=false)
+        public async Task<LabourEntry> UpdateEntryAsync(Section section, System.DateTime date, LabourEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst,bool disableServerChangesToLocal=false)
         {
-            if (entry.EditState != EditState.AddedToLocal) {
-                entry.EditState = EditState.ChangedInLocal;
+            if (entry.EditState != EditState.New) {
+                entry.EditState = EditState.Changed;
             }
 
             switch (requiredServerData) {
-                case RequiredDataSource.RequireServerData:
+                case RequiredDataSource.Server:
                     {
                         if (!ConnectivityService.IsConnected()) { throw new NotConnectedException(); }
                         await serverApiService.PutUpdateEntryAsync(section, date, entry);
                         entry = await serverApiService.GetEntryAsync(entry, section, date);
-                        entry.EditState = EditState.Unknown;
+                        entry.EditState = EditState.Unchanged;
                         // Passing disableServerChangesToLocal leaves the local copy untouched
                         // after a server write. The returned entry still carries the server state.
                         if (!disableServerChangesToLocal) {
@@ -240,24 +240,24 @@ namespace GalroVan.Core.Services.Implementations
                         }
                         break;
                     }
-                case RequiredDataSource.RequireLocalData:
+                case RequiredDataSource.Local:
                     {
                         await offlineService.StoreEntryAsync(entry);
                         break;
                     }
                 // Unlike the other operations, this mode never falls back to the server. It only
                 // stores locally.
-                case RequiredDataSource.NoMatterPreferLocalData:
+                case RequiredDataSource.LocalFirst:
                     {
                         await offlineService.StoreEntryAsync(entry);
                         break;
                     }
-                case RequiredDataSource.NoMatter:
+                case RequiredDataSource.ServerFirst:
                     {
                         if (ConnectivityService.IsConnected()) {
                             await serverApiService.PutUpdateEntryAsync(section, date, entry);
                             entry = await serverApiService.GetEntryAsync(entry, section, date);
-                            entry.EditState = EditState.Unknown;
+                            entry.EditState = EditState.Unchanged;
                             if (!disableServerChangesToLocal) {
                                 await offlineService.StoreEntryAsync(entry, entry.UpdatedAt);
                             }
@@ -278,10 +278,10 @@ namespace GalroVan.Core.Services.Implementations
         /// offline store to carry into a later sync. RequireLocalData deletes the local row
         /// outright and sends nothing to the server.
         /// </summary>
-        public async Task DeleteEntryAsync(Section section, System.DateTime date, LabourEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.NoMatter,bool disableServerChangesToLocal=false)
+        public async Task DeleteEntryAsync(Section section, System.DateTime date, LabourEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst,bool disableServerChangesToLocal=false)
         {
             switch (requiredServerData) {
-                case RequiredDataSource.RequireServerData:
+                case RequiredDataSource.Server:
                     {
                         if (!ConnectivityService.IsConnected()) { throw new NotConnectedException(); }
                         await serverApiService.DeleteEntryAsync(section, date, entry);
@@ -290,12 +290,12 @@ namespace GalroVan.Core.Services.Implementations
                         }
                         break;
                     }
-                case RequiredDataSource.RequireLocalData:
+                case RequiredDataSource.Local:
                     {
                         await offlineService.DeleteEntryAsync(entry);
                         break;
                     }
-                case RequiredDataSource.NoMatterPreferLocalData:
+                case RequiredDataSource.LocalFirst:
                     {
                         try {
                             await offlineService.SyncDeleteEntryAsync(entry);
@@ -306,7 +306,7 @@ namespace GalroVan.Core.Services.Implementations
                         }
                         break;
                     }
-                case RequiredDataSource.NoMatter:
+                case RequiredDataSource.ServerFirst:
                     {
                         if (ConnectivityService.IsConnected()) {
                             await serverApiService.DeleteEntryAsync(section, date, entry);
@@ -330,7 +330,7 @@ namespace GalroVan.Core.Services.Implementations
         public async Task SaveHeaderDescriptionAsync(LabourHeader header)
         {
             if (!ConnectivityService.IsConnected()) {
-                header.EditState = EditState.ChangedInLocal;
+                header.EditState = EditState.Changed;
                 await offlineService.StoreHeaderAsync(header);
             }
             else {
@@ -357,18 +357,18 @@ namespace GalroVan.Core.Services.Implementations
                 catch (NotFoundOfflineException ex) {
                     localEntry = null;
                 }
-                if ((localEntry != null) && (localEntry.EditState != EditState.Unknown)) {
+                if ((localEntry != null) && (localEntry.EditState != EditState.Unchanged)) {
                     // Connectivity is checked again because it can drop between the first check
                     // and the local read.
                     if (!ConnectivityService.IsConnected()) { throw new NotConnectedException(); }
                     switch (localEntry.EditState) {
-                        case EditState.AddedToLocal:
+                        case EditState.New:
                             {
-                                var res = await CreateEntryAsync(section, date, localEntry, RequiredDataSource.RequireServerData);
+                                var res = await CreateEntryAsync(section, date, localEntry, RequiredDataSource.Server);
                                 return res;
                             }
-                        case EditState.ChangedInLocal:
-                        case EditState.RevertingFromLocal:
+                        case EditState.Changed:
+                        case EditState.Deleted:
                             {
                                 try {
                                     var item = await serverApiService.GetEntryAsync(localEntry, section, date);
@@ -384,13 +384,13 @@ namespace GalroVan.Core.Services.Implementations
                                     // RevertingFromLocal entries are deleted on the server instead
                                     // of updated. They fall through to return null, because
                                     // localEntry is cleared.
-                                    if (localEntry.EditState != EditState.RevertingFromLocal) {
+                                    if (localEntry.EditState != EditState.Deleted) {
                                         try {
                                             // A header carrying the date is supplied when none is
                                             // loaded, since the later server calls receive the
                                             // entry with its header.
                                             if (localEntry.Header == null) { localEntry.Header = new LabourHeader { Date = date }; }
-                                            var result = await UpdateEntryAsync(section, date, localEntry, RequiredDataSource.RequireServerData);
+                                            var result = await UpdateEntryAsync(section, date, localEntry, RequiredDataSource.Server);
                                             return result;
                                         }
                                         catch (JalvaTro.Core.ApiService.InternalServerErrorException ex) {
@@ -402,18 +402,18 @@ namespace GalroVan.Core.Services.Implementations
                                     }
                                     else {
                                         if (localEntry.Header == null) { localEntry.Header = new LabourHeader { Date = date }; }
-                                        await DeleteEntryAsync(section,date,localEntry, RequiredDataSource.RequireServerData);
+                                        await DeleteEntryAsync(section,date,localEntry, RequiredDataSource.Server);
                                         localEntry = null;
                                     }
                                 }
                                 catch (JalvaTro.Core.ApiService.NotFoundException ex) {
-                                    if (localEntry.EditState == EditState.RevertingFromLocal) {
+                                    if (localEntry.EditState == EditState.Deleted) {
                                         // A reverting entry missing on the server is re-created
                                         // there, then stored locally as Unknown with its sync time
                                         // set from the server copy. The server's new id is not
                                         // captured, so the local id stays as it was.
                                         await serverApiService.PostCreateEntryAsync(section, date, localEntry);
-                                        localEntry.EditState = EditState.Unknown;
+                                        localEntry.EditState = EditState.Unchanged;
                                         await offlineService.StoreEntryAsync(localEntry);
                                         localEntry = await offlineService.GetEntryAsync(localEntry.Id);
 
@@ -421,7 +421,7 @@ namespace GalroVan.Core.Services.Implementations
 
                                         localEntry.LastLocalSyncDateTime = res.UpdatedAt;
                                         await offlineService.StoreEntryAsync(localEntry);
-                                        localEntry.EditState = EditState.Unknown;
+                                        localEntry.EditState = EditState.Unchanged;
                                         return localEntry;
                                     }
                                     // A changed entry that no longer exists on the server is
@@ -430,7 +430,7 @@ namespace GalroVan.Core.Services.Implementations
                                 }
                                 break;
                             }
-                        case EditState.RemovedFromLocal:
+                        case EditState.DeletedOnServer:
                             {
                                 // By default a locally removed entry raises
                                 // ServerDataNotFoundSyncException instead of being deleted from
@@ -503,16 +503,16 @@ namespace GalroVan.Core.Services.Implementations
                         // tested before 2 and 8, so when several bits are set the first match
                         // decides the error type.
                         if (serverDay.NonWorkingDay) {
-                            syncResult.ErrorType = SyncErrorType.DayIsLocked;
+                            syncResult.ErrorType = SyncErrorType.DayNonWorking;
                         }
                         else if ((((int)serverDay.LockInfo.Lock) & 4) > 0) {
-                            syncResult.ErrorType = SyncErrorType.DayIsPrivateLocked;
+                            syncResult.ErrorType = SyncErrorType.DayPermanentLock;
                         }
                         else if ((((int)serverDay.LockInfo.Lock) & 2) > 0) {
-                            syncResult.ErrorType = SyncErrorType.DayIsPublicLocked;
+                            syncResult.ErrorType = SyncErrorType.DayTemporaryLock;
                         }
                         else if ((((int)serverDay.LockInfo.Lock) & 8) > 0) {
-                            syncResult.ErrorType = SyncErrorType.DayIsRoleLocked;
+                            syncResult.ErrorType = SyncErrorType.DayUserLock;
                         }
                         else {
                             try {
@@ -541,21 +541,21 @@ namespace GalroVan.Core.Services.Implementations
                                 await SaveHeaderDescriptionAsync(serverHeader);
                                 // The header is reloaded from the server so the local copy and its
                                 // entries match what was saved.
-                                await GetHeaderAsync(serverHeader.Section, serverHeader.Date, RequiredDataSource.RequireServerData);
+                                await GetHeaderAsync(serverHeader.Section, serverHeader.Date, RequiredDataSource.Server);
                             }
                             catch (ServerDataNotFoundSyncException ex) {
-                                syncResult.ErrorType = SyncErrorType.NotInServer;
+                                syncResult.ErrorType = SyncErrorType.ServerEntryDeleted;
                             }
                         }
                     }
                     catch (ServerDataChangedSyncException ex) {
-                        syncResult.ErrorType = SyncErrorType.ChangedInServer;
+                        syncResult.ErrorType = SyncErrorType.ServerEntryChanged;
                     }
                     catch (ServerDataNotFoundSyncException ex) {
-                        syncResult.ErrorType = SyncErrorType.NotInServer;
+                        syncResult.ErrorType = SyncErrorType.ServerEntryDeleted;
                     }
                     catch (System.Exception ex) {
-                        syncResult.ErrorType = SyncErrorType.InnerError;
+                        syncResult.ErrorType = SyncErrorType.Other;
                     }
                     res.Add(syncResult);
                     count++;
@@ -611,36 +611,36 @@ namespace GalroVan.Core.Services.Implementations
                         // A revert on a locked day without the public-lock bit 2 cannot be
                         // applied, so the local change is dropped. No result is recorded for that
                         // entry.
-                        if (serverDay.IsLocked && (localEntry.EditState == EditState.RevertingFromLocal) && ((((int)serverDay.LockInfo.Lock) & 2) <= 0)) {
-                            await DeleteEntryAsync(section,syncEntryResult.Date, localEntry, RequiredDataSource.RequireLocalData);
+                        if (serverDay.IsLocked && (localEntry.EditState == EditState.Deleted) && ((((int)serverDay.LockInfo.Lock) & 2) <= 0)) {
+                            await DeleteEntryAsync(section,syncEntryResult.Date, localEntry, RequiredDataSource.Local);
                             continue;
                         }
                         if (serverDay.NonWorkingDay) {
-                            syncEntryResult.ErrorType = SyncErrorType.DayIsLocked;
+                            syncEntryResult.ErrorType = SyncErrorType.DayNonWorking;
                         }
                         else if ((((int)serverDay.LockInfo.Lock) & 4) > 0) {
-                            syncEntryResult.ErrorType = SyncErrorType.DayIsPrivateLocked;
+                            syncEntryResult.ErrorType = SyncErrorType.DayPermanentLock;
                         }
                         else if ((((int)serverDay.LockInfo.Lock) & 2) > 0) {
-                            syncEntryResult.ErrorType = SyncErrorType.DayIsPublicLocked;
+                            syncEntryResult.ErrorType = SyncErrorType.DayTemporaryLock;
                         }
                         else if ((((int)serverDay.LockInfo.Lock) & 8) > 0) {
-                            syncEntryResult.ErrorType = SyncErrorType.DayIsRoleLocked;
+                            syncEntryResult.ErrorType = SyncErrorType.DayUserLock;
                         }
                         else {
                             try {
                                 await SyncLocalEntry(localEntry.Id,section,syncEntryResult.Date);
                             }
                             catch (ServerDataNotFoundSyncException ex) {
-                                syncEntryResult.ErrorType = SyncErrorType.NotInServer;
+                                syncEntryResult.ErrorType = SyncErrorType.ServerEntryDeleted;
                             }
                         }
                     }
                     catch (ServerDataChangedSyncException ex) {
-                        syncEntryResult.ErrorType = SyncErrorType.ChangedInServer;
+                        syncEntryResult.ErrorType = SyncErrorType.ServerEntryChanged;
                     }
                     catch (ServerDataNotFoundSyncException ex) {
-                        syncEntryResult.ErrorType = SyncErrorType.NotInServer;
+                        syncEntryResult.ErrorType = SyncErrorType.ServerEntryDeleted;
                     }
                     catch (JalvaTro.Core.ApiService.NotFoundException) {
                         // A NotFoundException from the server triggers deletion of the local copy
@@ -649,13 +649,13 @@ namespace GalroVan.Core.Services.Implementations
                         needToDelete = 1;
                     }
                     catch (System.Exception ex) {
-                        syncEntryResult.ErrorType = SyncErrorType.InnerError;
+                        syncEntryResult.ErrorType = SyncErrorType.Other;
                         if (callBackMessageAction != null) { callBackMessageAction(DailyLogSyncServiceAction.SyncLocalEntryChagesException,new SyncServiceActionTextValueObject() { Text = ex.Message }); }
                     }
                     // The deletion runs outside the try, so an exception here is not caught per
                     // entry and ends the whole loop.
                     if ((needToDelete == 1) && (localEntry != null)) {
-                        await DeleteEntryAsync(section, syncEntryResult.Date, localEntry,RequiredDataSource.RequireLocalData);
+                        await DeleteEntryAsync(section, syncEntryResult.Date, localEntry,RequiredDataSource.Local);
                     }
 
                     res.Add(syncEntryResult);
@@ -680,9 +680,9 @@ namespace GalroVan.Core.Services.Implementations
         {
             var res = false;
             try {
-                var header = await GetHeaderAsync(section, date, RequiredDataSource.RequireLocalData);
+                var header = await GetHeaderAsync(section, date, RequiredDataSource.Local);
                 if (header != null) {
-                    res = (header.EditState != EditState.Unknown);
+                    res = (header.EditState != EditState.Unchanged);
                 }
             }
             catch (JalvaTro.Core.ApiService.NotFoundException ex) {

@@ -40,12 +40,12 @@ namespace GalroVan.Core.Services.Implementations
         /// the server only when the local read throws.
         /// </summary>
         public async Task<MaterialHeader> GetHeaderAsync(Section section, DateTime date, 
-            RequiredDataSource requiredServerData = RequiredDataSource.Online)
+            RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             MaterialHeader result = null;
             switch (requiredServerData)
             {
-                case RequiredDataSource.MandatoryServer:
+                case RequiredDataSource.Server:
                     {
                         if (!ConnectivityService.IsConnected())
                         {
@@ -56,12 +56,12 @@ namespace GalroVan.Core.Services.Implementations
                         await offlineService.StoreHeaderEntriesAsync(result, true);
                         break;
                     }
-                case RequiredDataSource.MandatoryOffline:
+                case RequiredDataSource.Local:
                     {
                         result = await offlineService.GetHeaderAsync(section, date, true);
                         break;
                     }
-                case RequiredDataSource.OfflineFirst:
+                case RequiredDataSource.LocalFirst:
                     {
                         try
                         {
@@ -73,7 +73,7 @@ namespace GalroVan.Core.Services.Implementations
                         }
                         break;
                     }
-                case RequiredDataSource.Online:
+                case RequiredDataSource.ServerFirst:
                     {
                         if (ConnectivityService.IsConnected())
                         {
@@ -96,12 +96,12 @@ namespace GalroVan.Core.Services.Implementations
         /// </summary>
         public async Task<MaterialEntry> GetEntryAsync(MaterialEntry entry, Section section, 
             DateTime date,
-            RequiredDataSource requiredServerData = RequiredDataSource.Online)
+            RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             MaterialEntry result = null;
             switch (requiredServerData)
             {
-                case RequiredDataSource.MandatoryServer:
+                case RequiredDataSource.Server:
                 {
                     if (!ConnectivityService.IsConnected())
                     {
@@ -110,12 +110,12 @@ namespace GalroVan.Core.Services.Implementations
                     result = await serverApiService.GetEntryAsync(entry, section, date);
                     break;
                 }
-                case RequiredDataSource.MandatoryOffline:
+                case RequiredDataSource.Local:
                 {
                     result = await offlineService.GetEntryAsync(entry);
                     break;
                 }
-                case RequiredDataSource.OfflineFirst:
+                case RequiredDataSource.LocalFirst:
                 {
                     try
                     {
@@ -127,7 +127,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     break;
                 }
-                case RequiredDataSource.Online:
+                case RequiredDataSource.ServerFirst:
                 {
                  
                     if (ConnectivityService.IsConnected())
@@ -146,14 +146,14 @@ namespace GalroVan.Core.Services.Implementations
         }
 
         public async Task<MaterialEntry> CreateEntryAsync(Section section, DateTime date, MaterialEntry entry, 
-            RequiredDataSource requiredServerData = RequiredDataSource.Online)
+            RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             // Marked as a local creation first so an offline store keeps it pending for upload;
             // the server paths reset it to None once posted.
-            entry.EditState = EditState.Create;
+            entry.EditState = EditState.New;
             switch (requiredServerData)
             {
-                case RequiredDataSource.MandatoryServer:
+                case RequiredDataSource.Server:
                 {
                     if (!ConnectivityService.IsConnected())
                     {
@@ -161,13 +161,13 @@ namespace GalroVan.Core.Services.Implementations
                     }
 
                     int entryId = await serverApiService.PostCreateEntryAsync(section, date, entry);
-                    entry.EditState = EditState.None;
+                    entry.EditState = EditState.Unchanged;
                     // A negative Id marks an entry that exists only locally; the local copy is
                     // removed before the Id is replaced by the server's, otherwise a second local
                     // row would survive next to the stored server entry.
                     if (entry.Id < 0)
                     {
-                        await DeleteEntryAsync(section, date, entry, RequiredDataSource.MandatoryOffline);
+                        await DeleteEntryAsync(section, date, entry, RequiredDataSource.Local);
                     }
 
                     entry.Id = entryId;
@@ -178,12 +178,12 @@ namespace GalroVan.Core.Services.Implementations
                     await offlineService.StoreEntryAsync(entry);
                     break;
                 }
-                case RequiredDataSource.MandatoryOffline:
+                case RequiredDataSource.Local:
                 {
                     await offlineService.StoreEntryAsync(entry);
                     break;
                 }
-                case RequiredDataSource.OfflineFirst:
+                case RequiredDataSource.LocalFirst:
                 {
                     try
                     {
@@ -192,10 +192,10 @@ namespace GalroVan.Core.Services.Implementations
                     catch
                     {
                         int entryId = await serverApiService.PostCreateEntryAsync(section, date, entry);
-                        entry.EditState = EditState.None;
+                        entry.EditState = EditState.Unchanged;
                         if (entry.Id < 0)
                         {
-                            await DeleteEntryAsync(section, date, entry, RequiredDataSource.MandatoryOffline);
+                            await DeleteEntryAsync(section, date, entry, RequiredDataSource.Local);
                         }
 
                         entry.Id = entryId;
@@ -204,16 +204,16 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     break;
                 }
-                case RequiredDataSource.Online:
+                case RequiredDataSource.ServerFirst:
                 {
                                            
                     if (ConnectivityService.IsConnected())
                     {
                         int entryId = await serverApiService.PostCreateEntryAsync(section, date, entry);
-                        entry.EditState = EditState.None;
+                        entry.EditState = EditState.Unchanged;
                         if (entry.Id < 0)
                         {
-                            await DeleteEntryAsync(section, date, entry, RequiredDataSource.MandatoryOffline);
+                            await DeleteEntryAsync(section, date, entry, RequiredDataSource.Local);
                         }
 
                         entry.Id = entryId;
@@ -231,17 +231,17 @@ namespace GalroVan.Core.Services.Implementations
         }
 
         public async Task<MaterialEntry> UpdateEntryAsync(Section section, DateTime date, MaterialEntry entry, 
-            RequiredDataSource requiredServerData = RequiredDataSource.Online, bool disableServerChangesToLocal = false)
+            RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst, bool disableServerChangesToLocal = false)
         {
             // An entry never uploaded stays marked as Create, so syncing still posts it instead of
             // trying to update a record the server lacks.
-            if (entry.EditState != EditState.Create)
+            if (entry.EditState != EditState.New)
             {
-                entry.EditState = EditState.Change;
+                entry.EditState = EditState.Changed;
             }
             switch (requiredServerData)
             {
-                case RequiredDataSource.MandatoryServer:
+                case RequiredDataSource.Server:
                 {
                     if (!ConnectivityService.IsConnected())
                     {
@@ -249,7 +249,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     await serverApiService.PutUpdateEntryAsync(section, date, entry);
                     entry = await serverApiService.GetEntryAsync(entry, section, date);
-                    entry.EditState = EditState.None;
+                    entry.EditState = EditState.Unchanged;
                     // With disableServerChangesToLocal set, the server result is returned but the
                     // local store keeps its copy.
                     if (!disableServerChangesToLocal)
@@ -258,24 +258,24 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     break;
                 }
-                case RequiredDataSource.MandatoryOffline:
+                case RequiredDataSource.Local:
                 {
                     await offlineService.StoreEntryAsync(entry);
                     break;
                 }
                 // OfflineFirst updates only the local store and leaves the upload to a later sync.
-                case RequiredDataSource.OfflineFirst:
+                case RequiredDataSource.LocalFirst:
                 {
                     await offlineService.StoreEntryAsync(entry);
                     break;
                 }
-                case RequiredDataSource.Online:
+                case RequiredDataSource.ServerFirst:
                 {
                     if (ConnectivityService.IsConnected())
                     {
                         await serverApiService.PutUpdateEntryAsync(section, date, entry);
                         entry = await serverApiService.GetEntryAsync(entry, section, date);
-                        entry.EditState = EditState.None;
+                        entry.EditState = EditState.Unchanged;
                         if (!disableServerChangesToLocal)
                         {
                             await offlineService.StoreEntryAsync(entry, entry.UpdatedAt);
@@ -292,11 +292,11 @@ namespace GalroVan.Core.Services.Implementations
         }
 
         public async Task DeleteEntryAsync(Section section, DateTime date, MaterialEntry entry,
-            RequiredDataSource requiredServerData = RequiredDataSource.Online)
+            RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             switch (requiredServerData)
             {
-                case RequiredDataSource.MandatoryServer:
+                case RequiredDataSource.Server:
                 {
                     if (!ConnectivityService.IsConnected())
                     {
@@ -306,12 +306,12 @@ namespace GalroVan.Core.Services.Implementations
                     await offlineService.DeleteEntryAsync(entry);
                     break;
                 }
-                case RequiredDataSource.MandatoryOffline:
+                case RequiredDataSource.Local:
                 {
                     await offlineService.DeleteEntryAsync(entry);
                     break;
                 }
-                case RequiredDataSource.OfflineFirst:
+                case RequiredDataSource.LocalFirst:
                 {
                     try
                     {
@@ -326,7 +326,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     break;
                 }
-                case RequiredDataSource.Online:
+                case RequiredDataSource.ServerFirst:
                 {
                     // Online deletes go to the server first, so a server failure leaves the local
                     // entry in place.
@@ -350,7 +350,7 @@ namespace GalroVan.Core.Services.Implementations
             {
                 // Offline the header is marked changed so the header sync picks it up later;
                 // online it is posted directly.
-                header.EditState = EditState.Change;
+                header.EditState = EditState.Changed;
                 await offlineService.StoreHeaderAsync(header);
             }
             else
@@ -383,23 +383,23 @@ namespace GalroVan.Core.Services.Implementations
 
                 // Entries with no pending local change are returned as they are without touching
                 // the server.
-                if (localEntry != null && localEntry.EditState != EditState.None)
+                if (localEntry != null && localEntry.EditState != EditState.Unchanged)
                 {
                     if (!ConnectivityService.IsConnected())
                     {
                         throw new NotConnectedException();
                     }
-                    if (localEntry.EditState == EditState.Create)
+                    if (localEntry.EditState == EditState.New)
                     {
                         // A locally created entry is posted as new; no server version exists to
                         // compare against.
-                        return await CreateEntryAsync(section, date, localEntry, RequiredDataSource.MandatoryServer);
+                        return await CreateEntryAsync(section, date, localEntry, RequiredDataSource.Server);
                     }
                     else
                     {
                         try
                         {
-                            MaterialEntry serverEntry = await GetEntryAsync(localEntry, section, date, RequiredDataSource.MandatoryServer);
+                            MaterialEntry serverEntry = await GetEntryAsync(localEntry, section, date, RequiredDataSource.Server);
                             // The one-second allowance absorbs timestamp rounding between the
                             // stored sync time and the server's UpdatedAt; anything newer than
                             // that means the server copy changed after the last local sync, so the
@@ -409,7 +409,7 @@ namespace GalroVan.Core.Services.Implementations
                                 throw new ServerDataChangedSyncException();
                             }
 
-                            if (localEntry.EditState == EditState.Change)
+                            if (localEntry.EditState == EditState.Changed)
                             {
                                 if (localEntry.Header == null)
                                 {
@@ -422,7 +422,7 @@ namespace GalroVan.Core.Services.Implementations
                                 try
                                 {
                                     return await UpdateEntryAsync(section, date, localEntry,
-                                        RequiredDataSource.MandatoryServer);
+                                        RequiredDataSource.Server);
                                 }
                                 catch (InternalServerErrorException)
                                 {
@@ -433,7 +433,7 @@ namespace GalroVan.Core.Services.Implementations
                                     throw new DeltaSyncLocalChangesExceptionInvalidRequest();
                                 }
                             }
-                            else if (localEntry.EditState == EditState.Delete)
+                            else if (localEntry.EditState == EditState.Deleted)
                             {
                                 if (localEntry.Header == null)
                                 {
@@ -442,7 +442,7 @@ namespace GalroVan.Core.Services.Implementations
                                         Date = date
                                     };
                                 }
-                                await DeleteEntryAsync(section, date, localEntry, RequiredDataSource.MandatoryServer);
+                                await DeleteEntryAsync(section, date, localEntry, RequiredDataSource.Server);
                                 localEntry = null;
                             }
 
@@ -457,7 +457,7 @@ namespace GalroVan.Core.Services.Implementations
                         // Reached only when the server no longer has the entry: a pending delete
                         // is done locally, otherwise the caller chooses between a warning and
                         // dropping the local copy.
-                        if (localEntry.EditState == EditState.Delete)
+                        if (localEntry.EditState == EditState.Deleted)
                         {
                             await offlineService.DeleteEntryAsync(localEntry);
                         }
@@ -563,19 +563,19 @@ namespace GalroVan.Core.Services.Implementations
 
                             if (serverDay.NonWorkingDay)
                             {
-                                syncResult.ErrorType = SyncErrorType.DayIsNonWorkingDay;
+                                syncResult.ErrorType = SyncErrorType.DayNonWorking;
                             }
-                            else if ((serverDay.LockInfo.Lock & DeltaLockType.DayLocked) > 0)
+                            else if ((serverDay.LockInfo.Lock & Lock.PernamentLock) > 0)
                             {
-                                syncResult.ErrorType = SyncErrorType.DayLocked;
+                                syncResult.ErrorType = SyncErrorType.DayPermanentLock;
                             }
-                            else if ((serverDay.LockInfo.Lock & DeltaLockType.SectionLocked) > 0)
+                            else if ((serverDay.LockInfo.Lock & Lock.TemporaryLock) > 0)
                             {
-                                syncResult.ErrorType = SyncErrorType.SectionLocked;
+                                syncResult.ErrorType = SyncErrorType.DayTemporaryLock;
                             }
-                            else if ((serverDay.LockInfo.Lock & DeltaLockType.LogTypeLocked) > 0)
+                            else if ((serverDay.LockInfo.Lock & Lock.UserLock) > 0)
                             {
-                                syncResult.ErrorType = SyncErrorType.LogTypeLocked;
+                                syncResult.ErrorType = SyncErrorType.DayUserLock;
                             }
                             else
                             {
@@ -616,25 +616,25 @@ namespace GalroVan.Core.Services.Implementations
                                     // local header and its entries with the merged result.
                                     await this.SaveHeaderDescriptionAsync(serverHeader);
                                     await this.GetHeaderAsync(serverHeader.Section, serverHeader.Date,
-                                        RequiredDataSource.MandatoryServer);
+                                        RequiredDataSource.Server);
                                 }
                                 catch (ServerDataNotFoundSyncException ex)
                                 {
-                                    syncResult.ErrorType = SyncErrorType.DataNotFound;
+                                    syncResult.ErrorType = SyncErrorType.ServerEntryDeleted;
                                 }
                             }
                         }
                         catch (ServerDataChangedSyncException ex)
                         {
-                            syncResult.ErrorType = SyncErrorType.ServerDataChanged;
+                            syncResult.ErrorType = SyncErrorType.ServerEntryChanged;
                         }
                         catch (ServerDataNotFoundSyncException ex)
                         {
-                            syncResult.ErrorType = SyncErrorType.DataNotFound;
+                            syncResult.ErrorType = SyncErrorType.ServerEntryDeleted;
                         }
                         catch (Exception ex)
                         {
-                            syncResult.ErrorType = SyncErrorType.Unknown;
+                            syncResult.ErrorType = SyncErrorType.Other;
                         }
 
                         // Only results that reached this point are recorded and counted; a
@@ -729,29 +729,29 @@ namespace GalroVan.Core.Services.Implementations
                         // the rest of the loop, so no result is recorded for this id; a section
                         // lock falls through to the normal lock checks instead.
                         if (serverDay.IsLocked &&
-                            localEntry.EditState == EditState.Delete &&
-                            (serverDay.LockInfo.Lock & DeltaLockType.SectionLocked) <= 0)
+                            localEntry.EditState == EditState.Deleted &&
+                            (serverDay.LockInfo.Lock & Lock.TemporaryLock) <= 0)
                         {
                             //There is no issue if day locked in case deleting entries
-                            await this.DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.MandatoryOffline);
+                            await this.DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.Local);
                             continue;
                         }
 
                         if (serverDay.NonWorkingDay)
                         {
-                            syncEntryResult.ErrorType = SyncErrorType.DayIsNonWorkingDay;
+                            syncEntryResult.ErrorType = SyncErrorType.DayNonWorking;
                         }
-                        else if ((serverDay.LockInfo.Lock & DeltaLockType.DayLocked) > 0)
+                        else if ((serverDay.LockInfo.Lock & Lock.PernamentLock) > 0)
                         {
-                            syncEntryResult.ErrorType = SyncErrorType.DayLocked;
+                            syncEntryResult.ErrorType = SyncErrorType.DayPermanentLock;
                         }
-                        else if ((serverDay.LockInfo.Lock & DeltaLockType.SectionLocked) > 0)
+                        else if ((serverDay.LockInfo.Lock & Lock.TemporaryLock) > 0)
                         {
-                            syncEntryResult.ErrorType = SyncErrorType.SectionLocked;
+                            syncEntryResult.ErrorType = SyncErrorType.DayTemporaryLock;
                         }
-                        else if ((serverDay.LockInfo.Lock & DeltaLockType.LogTypeLocked) > 0)
+                        else if ((serverDay.LockInfo.Lock & Lock.UserLock) > 0)
                         {
-                            syncEntryResult.ErrorType = SyncErrorType.LogTypeLocked;
+                            syncEntryResult.ErrorType = SyncErrorType.DayUserLock;
                         }
                         else
                         {
@@ -761,17 +761,17 @@ namespace GalroVan.Core.Services.Implementations
                             }
                             catch (ServerDataNotFoundSyncException ex)
                             {
-                                syncEntryResult.ErrorType = SyncErrorType.DataNotFound;
+                                syncEntryResult.ErrorType = SyncErrorType.ServerEntryDeleted;
                             }
                         }
                     }
                     catch (ServerDataChangedSyncException ex)
                     {
-                        syncEntryResult.ErrorType = SyncErrorType.ServerDataChanged;
+                        syncEntryResult.ErrorType = SyncErrorType.ServerEntryChanged;
                     }
                     catch (ServerDataNotFoundSyncException ex)
                     {
-                        syncEntryResult.ErrorType = SyncErrorType.DataNotFound;
+                        syncEntryResult.ErrorType = SyncErrorType.ServerEntryDeleted;
                     }
                     catch (NotFoundException ex)
                     {
@@ -779,7 +779,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     catch (Exception ex)
                     {
-                        syncEntryResult.ErrorType = SyncErrorType.Unknown;
+                        syncEntryResult.ErrorType = SyncErrorType.Other;
                         if (callBackMessageAction != null)
                         {
                             callBackMessageAction(
@@ -796,7 +796,7 @@ namespace GalroVan.Core.Services.Implementations
                     // for upload again; localEntry is null when the local read itself failed.
                     if (notFoundOnServer && localEntry != null)
                     {
-                        await this.DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.MandatoryOffline);
+                        await this.DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.Local);
                     }
                     res.Add(syncEntryResult);
                     count++;
@@ -823,10 +823,10 @@ namespace GalroVan.Core.Services.Implementations
             bool res = false;
             try
             {
-                MaterialHeader header = await this.GetHeaderAsync(section, date, RequiredDataSource.MandatoryOffline);
+                MaterialHeader header = await this.GetHeaderAsync(section, date, RequiredDataSource.Local);
                 if (header != null)
                 {
-                    res = (header.EditState != EditState.None);
+                    res = (header.EditState != EditState.Unchanged);
                 }
             }
             catch (NotFoundException ex)

@@ -33,14 +33,14 @@ namespace GalroVan.Core.Services.Implementations
 
         #region IPlantService Members
 
-        public async Task<PlantHeader> GetHeaderAsync(Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.Unspecified)
+        public async Task<PlantHeader> GetHeaderAsync(Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             var header = default(PlantHeader);
             switch (requiredServerData)
             {
                 // OnlyServer needs a connection; the fetched header and its entries overwrite the
                 // local copies.
-                case RequiredDataSource.OnlyServer:
+                case RequiredDataSource.Server:
                     {
                         if (!ConnectivityService.IsConnected())
                             throw new NotConnectedException();
@@ -50,12 +50,12 @@ namespace GalroVan.Core.Services.Implementations
                         await offlineService.StoreHeaderEntriesAsync(header);
                     }
                     break;
-                case RequiredDataSource.OnlyLocal:
+                case RequiredDataSource.Local:
                     header = await offlineService.GetHeaderAsync(section, date);
                     break;
                 // Local first; any local failure falls back to the server, and the result is not
                 // stored locally.
-                case RequiredDataSource.OnlyLocalDontUpdateFromServer:
+                case RequiredDataSource.LocalFirst:
                     try
                     {
                         header = await offlineService.GetHeaderAsync(section, date);
@@ -65,7 +65,7 @@ namespace GalroVan.Core.Services.Implementations
                         header = await serverApiService.GetPlantsAsync(section, date);
                     }
                     break;
-                case RequiredDataSource.Unspecified:
+                case RequiredDataSource.ServerFirst:
                     {
                         // When connected, the server wins and refreshes the local store; otherwise
                         // the local copy is used.
@@ -85,12 +85,12 @@ namespace GalroVan.Core.Services.Implementations
             return header;
         }
 
-        public async Task<PlantEntry> GetEntryAsync(PlantEntry entry, Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.Unspecified)
+        public async Task<PlantEntry> GetEntryAsync(PlantEntry entry, Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             var plantEntry = default(PlantEntry);
             switch (requiredServerData)
             {
-                case RequiredDataSource.OnlyServer:
+                case RequiredDataSource.Server:
                     {
                         if (!ConnectivityService.IsConnected())
                             throw new NotConnectedException();
@@ -98,12 +98,12 @@ namespace GalroVan.Core.Services.Implementations
                         plantEntry = await serverApiService.GetEntryAsync(entry, section, date);
                     }
                     break;
-                case RequiredDataSource.OnlyLocal:
+                case RequiredDataSource.Local:
                     {
                         plantEntry = await offlineService.GetEntryAsync(entry);
                     }
                     break;
-                case RequiredDataSource.OnlyLocalDontUpdateFromServer:
+                case RequiredDataSource.LocalFirst:
                     {
                         try
                         {
@@ -115,7 +115,7 @@ namespace GalroVan.Core.Services.Implementations
                         }
                     }
                     break;
-                case RequiredDataSource.Unspecified:
+                case RequiredDataSource.ServerFirst:
                     {
                         // Unlike the header, an entry read from the server is not written to the
                         // local store.
@@ -133,7 +133,7 @@ namespace GalroVan.Core.Services.Implementations
             return plantEntry;
         }
 
-        public async Task<PlantEntry> CreateEntryAsync(Section section, DateTime date, PlantEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.Unspecified)
+        public async Task<PlantEntry> CreateEntryAsync(Section section, DateTime date, PlantEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
 
             var plantEntry = entry;
@@ -143,7 +143,7 @@ namespace GalroVan.Core.Services.Implementations
 
             switch (requiredServerData)
             {
-                case RequiredDataSource.OnlyServer:
+                case RequiredDataSource.Server:
                     {
                         if (!ConnectivityService.IsConnected())
                             throw new NotConnectedException();
@@ -151,7 +151,7 @@ namespace GalroVan.Core.Services.Implementations
                         // The server assigns the real id; a negative id marks an entry created
                         // offline.
                         int newId = await serverApiService.PostCreateEntryAsync(section, date, entry);
-                        plantEntry.EditState = EditState.Unmodified;
+                        plantEntry.EditState = EditState.Unchanged;
 
                         if (plantEntry.Id < 0)
                         {
@@ -172,12 +172,12 @@ namespace GalroVan.Core.Services.Implementations
                         await offlineService.StoreEntryAsync(plantEntry);
                     }
                     break;
-                case RequiredDataSource.OnlyLocal:
+                case RequiredDataSource.Local:
                     {
                         await offlineService.StoreEntryAsync(plantEntry);
                     }
                     break;
-                case RequiredDataSource.OnlyLocalDontUpdateFromServer:
+                case RequiredDataSource.LocalFirst:
                     {
                         try
                         {
@@ -188,7 +188,7 @@ namespace GalroVan.Core.Services.Implementations
                             // The server path runs only when the local store fails, so the entry
                             // still ends up stored.
                             int newId = await serverApiService.PostCreateEntryAsync(section, date, plantEntry);
-                            plantEntry.EditState = EditState.Unmodified;
+                            plantEntry.EditState = EditState.Unchanged;
 
                             if (plantEntry.Id < 0)
                                 await offlineService.DeleteEntryAsync(plantEntry); // delete offline entry with local id (negative)
@@ -199,12 +199,12 @@ namespace GalroVan.Core.Services.Implementations
                         }
                     }
                     break;
-                case RequiredDataSource.Unspecified:
+                case RequiredDataSource.ServerFirst:
                     {
                         if (ConnectivityService.IsConnected())
                         {
                             int newId = await serverApiService.PostCreateEntryAsync(section, date, plantEntry);
-                            plantEntry.EditState = EditState.Unmodified;
+                            plantEntry.EditState = EditState.Unchanged;
 
                             if (plantEntry.Id < 0)
                                 await offlineService.DeleteEntryAsync(plantEntry); // delete offline entry with local id (negative)
@@ -226,26 +226,26 @@ namespace GalroVan.Core.Services.Implementations
             return plantEntry;
         }
                 
-        public async Task<PlantEntry> UpdateEntryAsync(Section section, DateTime date, PlantEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.Unspecified, bool disableServerChangesToLocal = false)
+        public async Task<PlantEntry> UpdateEntryAsync(Section section, DateTime date, PlantEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst, bool disableServerChangesToLocal = false)
         {
             var plantEntry = entry;
             // New entries keep the New state, so a later sync still creates them on the server and
             // does not try to update them.
             if (plantEntry.EditState != EditState.New)
             {
-                plantEntry.EditState = EditState.Modified; // we must to set edit state as "Modified" because, for example, only quantity was changed
+                plantEntry.EditState = EditState.Changed; // we must to set edit state as "Modified" because, for example, only quantity was changed
             }
 
             switch (requiredServerData)
             {
-                case RequiredDataSource.OnlyServer:
+                case RequiredDataSource.Server:
                     {
                         if (!ConnectivityService.IsConnected())
                             throw new NotConnectedException();
 
                         await serverApiService.PutUpdateEntryAsync(section, date, plantEntry);
                         plantEntry = await serverApiService.GetEntryAsync(plantEntry, section, date);
-                        plantEntry.EditState = EditState.Unmodified;
+                        plantEntry.EditState = EditState.Unchanged;
 
                         // If this is set, the server result is returned but the local copy is left
                         // unchanged.
@@ -255,23 +255,23 @@ namespace GalroVan.Core.Services.Implementations
                         }
                     }
                     break;
-                case RequiredDataSource.OnlyLocal:
+                case RequiredDataSource.Local:
                     {
                         await offlineService.StoreEntryAsync(plantEntry);
                     }
                     break;
-                case RequiredDataSource.OnlyLocalDontUpdateFromServer:
+                case RequiredDataSource.LocalFirst:
                     {
                         await offlineService.StoreEntryAsync(plantEntry);
                     }
                     break;
-                case RequiredDataSource.Unspecified:
+                case RequiredDataSource.ServerFirst:
                     {
                         if (ConnectivityService.IsConnected())
                         {
                             await serverApiService.PutUpdateEntryAsync(section, date, plantEntry);
                             plantEntry = await serverApiService.GetEntryAsync(plantEntry, section, date);
-                            plantEntry.EditState = EditState.Unmodified;
+                            plantEntry.EditState = EditState.Unchanged;
 
                             if (!disableServerChangesToLocal)
                             {
@@ -288,11 +288,11 @@ namespace GalroVan.Core.Services.Implementations
             return plantEntry;
         }
 
-        public async Task DeleteEntryAsync(Section section, DateTime date, PlantEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.Unspecified)
+        public async Task DeleteEntryAsync(Section section, DateTime date, PlantEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             switch (requiredServerData)
             {
-                case RequiredDataSource.OnlyServer:
+                case RequiredDataSource.Server:
                     {
                         if (!ConnectivityService.IsConnected())
                             throw new NotConnectedException();
@@ -301,12 +301,12 @@ namespace GalroVan.Core.Services.Implementations
                         await offlineService.DeleteEntryAsync(entry);
                     }
                     break;
-                case RequiredDataSource.OnlyLocal:
+                case RequiredDataSource.Local:
                     {
                         await offlineService.DeleteEntryAsync(entry);
                     }
                     break;
-                case RequiredDataSource.OnlyLocalDontUpdateFromServer:
+                case RequiredDataSource.LocalFirst:
                     {
                         try
                         {
@@ -321,7 +321,7 @@ namespace GalroVan.Core.Services.Implementations
                         }
                     }
                     break;
-                case RequiredDataSource.Unspecified:
+                case RequiredDataSource.ServerFirst:
                     {
                         if (ConnectivityService.IsConnected())
                         {
@@ -347,7 +347,7 @@ namespace GalroVan.Core.Services.Implementations
             else
             {
                 // Offline edits are marked Modified so GetChangedHeaders picks them up for upload.
-                header.EditState = EditState.Modified;
+                header.EditState = EditState.Changed;
                 await offlineService.StoreHeaderAsync(header);
             }
         }
@@ -372,7 +372,7 @@ namespace GalroVan.Core.Services.Implementations
                     entry = null;
                 }
 
-                if (entry != null && entry.EditState != EditState.Unmodified)
+                if (entry != null && entry.EditState != EditState.Unchanged)
                 {
                     // Connectivity is checked again because the first check happened before the
                     // local read.
@@ -385,14 +385,14 @@ namespace GalroVan.Core.Services.Implementations
                     {
                         // A New entry is posted as a create, with no conflict check against the
                         // server.
-                        var updatedEntry = await CreateEntryAsync(section, date, entry, RequiredDataSource.OnlyServer);
+                        var updatedEntry = await CreateEntryAsync(section, date, entry, RequiredDataSource.Server);
                         return updatedEntry;
                     }
 
                     try
                     {
                         // server entry
-                        var serverEntry = await GetEntryAsync(entry, section, date, RequiredDataSource.OnlyServer);
+                        var serverEntry = await GetEntryAsync(entry, section, date, RequiredDataSource.Server);
                         // A one-second tolerance absorbs timestamp rounding between the stored
                         // sync time and the server's UpdatedAt; only a server change more than a
                         // second newer than the last local sync counts as a conflict.
@@ -401,7 +401,7 @@ namespace GalroVan.Core.Services.Implementations
                             throw new ServerDataChangedSyncException();
                         }
 
-                        if (entry.EditState == EditState.New || entry.EditState == EditState.Modified)
+                        if (entry.EditState == EditState.New || entry.EditState == EditState.Changed)
                         {
                             try
                             {
@@ -411,7 +411,7 @@ namespace GalroVan.Core.Services.Implementations
                                 {
                                     entry.Header = new PlantHeader { Date = date };
                                 }
-                                var updatedEntry = await UpdateEntryAsync(section, date, entry, RequiredDataSource.OnlyServer);
+                                var updatedEntry = await UpdateEntryAsync(section, date, entry, RequiredDataSource.Server);
                                 return updatedEntry;
                             }
                             catch (InternalServerErrorException)
@@ -430,7 +430,7 @@ namespace GalroVan.Core.Services.Implementations
                             {
                                 entry.Header = new PlantHeader { Date = date };
                             }
-                            await DeleteEntryAsync(section, date, entry, RequiredDataSource.OnlyServer);
+                            await DeleteEntryAsync(section, date, entry, RequiredDataSource.Server);
 
                             // The method still returns the server copy read before the delete, not
                             // null.
@@ -559,10 +559,10 @@ namespace GalroVan.Core.Services.Implementations
                         // A locally deleted entry on a locked day is only dropped from the local
                         // store when the lock is not a day lock; nothing is sent to the server and
                         // no result is recorded for it.
-                        if (serverDay.IsLocked && localEntry.EditState == EditState.Deleted && (serverDay.LockInfo.Lock & DiaryLock.Day) <= 0)
+                        if (serverDay.IsLocked && localEntry.EditState == EditState.Deleted && (serverDay.LockInfo.Lock & Lock.TemporaryLock) <= 0)
                         {
                             // we need to delete 'abandoned' record
-                            await DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.OnlyLocal);
+                            await DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.Local);
                             continue;
                         }
 
@@ -571,19 +571,19 @@ namespace GalroVan.Core.Services.Implementations
                         // lock.
                         if (serverDay.NonWorkingDay)
                         {
-                            syncEntryResult.ErrorType = SyncErrorType.DayIsNotWorking;
+                            syncEntryResult.ErrorType = SyncErrorType.DayNonWorking;
                         }
-                        else if ((serverDay.LockInfo.Lock & DiaryLock.All) > 0)
+                        else if ((serverDay.LockInfo.Lock & Lock.PernamentLock) > 0)
                         {
-                            syncEntryResult.ErrorType = SyncErrorType.DiaryFrozenByTheSystem;
+                            syncEntryResult.ErrorType = SyncErrorType.DayPermanentLock;
                         }
-                        else if ((serverDay.LockInfo.Lock & DiaryLock.Day) > 0)
+                        else if ((serverDay.LockInfo.Lock & Lock.TemporaryLock) > 0)
                         {
-                            syncEntryResult.ErrorType = SyncErrorType.DiaryFrozenByTheserver;
+                            syncEntryResult.ErrorType = SyncErrorType.DayTemporaryLock;
                         }
-                        else if ((serverDay.LockInfo.Lock & DiaryLock.PlantLog) > 0)
+                        else if ((serverDay.LockInfo.Lock & Lock.UserLock) > 0)
                         {
-                            syncEntryResult.ErrorType = SyncErrorType.DiaryTransactionFrozenByTheserver;
+                            syncEntryResult.ErrorType = SyncErrorType.DayUserLock;
                         }
                         else
                         {
@@ -595,17 +595,17 @@ namespace GalroVan.Core.Services.Implementations
                             }
                             catch (ServerDataNotFoundSyncException)
                             {
-                                syncEntryResult.ErrorType = SyncErrorType.NotFoundInserverUpdating;
+                                syncEntryResult.ErrorType = SyncErrorType.ServerEntryDeleted;
                             }
                         }
                     }
                     catch (ServerDataChangedSyncException)
                     {
-                        syncEntryResult.ErrorType = SyncErrorType.ChangedInBothCannotBeResolved;
+                        syncEntryResult.ErrorType = SyncErrorType.ServerEntryChanged;
                     }
                     catch (ServerDataNotFoundSyncException)
                     {
-                        syncEntryResult.ErrorType = SyncErrorType.NotFoundInserverUpdating;
+                        syncEntryResult.ErrorType = SyncErrorType.ServerEntryDeleted;
                     }
                     catch (NotFoundException)
                     {
@@ -616,7 +616,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     catch (Exception ex)
                     {
-                        syncEntryResult.ErrorType = SyncErrorType.SyncError;
+                        syncEntryResult.ErrorType = SyncErrorType.Other;
                         if (callBackMessageAction != null)
                         {
                             callBackMessageAction(DailyLogSyncServiceAction.SyncLocalEntryChagesException, new SyncServiceActionTextValueObject { Text = ex.Message });
@@ -628,7 +628,7 @@ namespace GalroVan.Core.Services.Implementations
                         // nothing to remove.
                         if (localEntry != null)
                         {
-                            await DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.OnlyLocal);
+                            await DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.Local);
                         }
                     }
                     res.Add(syncEntryResult);
@@ -675,7 +675,7 @@ namespace GalroVan.Core.Services.Implementations
                     {
                         Id = header.Id,
                         Section = section,
-                        SyncRecordType = SyncRecordType.PlantHeader
+                        SyncRecordType = SyncRecordType.Header
                     };
 
                     if (callBackMessageAction != null)
@@ -703,19 +703,19 @@ namespace GalroVan.Core.Services.Implementations
 
                             if (serverDay.NonWorkingDay)
                             {
-                                syncResult.ErrorType = SyncErrorType.DayIsNotWorking;
+                                syncResult.ErrorType = SyncErrorType.DayNonWorking;
                             }
-                            else if ((serverDay.LockInfo.Lock & DiaryLock.All) > 0)
+                            else if ((serverDay.LockInfo.Lock & Lock.PernamentLock) > 0)
                             {
-                                syncResult.ErrorType = SyncErrorType.DiaryFrozenByTheSystem;
+                                syncResult.ErrorType = SyncErrorType.DayPermanentLock;
                             }
-                            else if ((serverDay.LockInfo.Lock & DiaryLock.Day) > 0)
+                            else if ((serverDay.LockInfo.Lock & Lock.TemporaryLock) > 0)
                             {
-                                syncResult.ErrorType = SyncErrorType.DiaryFrozenByTheserver;
+                                syncResult.ErrorType = SyncErrorType.DayTemporaryLock;
                             }
-                            else if ((serverDay.LockInfo.Lock & DiaryLock.PlantLog) > 0)
+                            else if ((serverDay.LockInfo.Lock & Lock.UserLock) > 0)
                             {
-                                syncResult.ErrorType = SyncErrorType.DiaryTransactionFrozenByTheserver;
+                                syncResult.ErrorType = SyncErrorType.DayUserLock;
                             }
                             else
                             {
@@ -756,27 +756,27 @@ namespace GalroVan.Core.Services.Implementations
                                     // OnlyServer read then refreshes the local header and entries
                                     // from the server.
                                     await SaveHeaderDescriptionAsync(serverHeader);
-                                    await GetHeaderAsync(serverHeader.Section, serverHeader.Date, RequiredDataSource.OnlyServer);
+                                    await GetHeaderAsync(serverHeader.Section, serverHeader.Date, RequiredDataSource.Server);
 
                                 }
                                 catch (ServerDataNotFoundSyncException)
                                 {
-                                    syncResult.ErrorType = SyncErrorType.NotFoundInserverUpdating;
+                                    syncResult.ErrorType = SyncErrorType.ServerEntryDeleted;
                                 }
                             }
                         }
                         catch (ServerDataChangedSyncException)
                         {
-                            syncResult.ErrorType = SyncErrorType.ChangedInBothCannotBeResolved;
+                            syncResult.ErrorType = SyncErrorType.ServerEntryChanged;
                         }
                         catch (ServerDataNotFoundSyncException)
                         {
-                            syncResult.ErrorType = SyncErrorType.NotFoundInserverUpdating;
+                            syncResult.ErrorType = SyncErrorType.ServerEntryDeleted;
 
                         }
                         catch (Exception)
                         {
-                            syncResult.ErrorType = SyncErrorType.SyncError;
+                            syncResult.ErrorType = SyncErrorType.Other;
                         }
 
                         res.Add(syncResult);
@@ -804,10 +804,10 @@ namespace GalroVan.Core.Services.Implementations
             {
                 // A missing local header, or a null one, leaves the result false; other failures
                 // are reported to App Center and also give false.
-                var localHeader = await GetHeaderAsync(section: section, date: date, requiredServerData: RequiredDataSource.OnlyLocal);
+                var localHeader = await GetHeaderAsync(section: section, date: date, requiredServerData: RequiredDataSource.Local);
                 if (localHeader != null)
                 {
-                    res = localHeader.EditState != EditState.Unmodified;
+                    res = localHeader.EditState != EditState.Unchanged;
                 }
             }
             catch (NotFoundException)

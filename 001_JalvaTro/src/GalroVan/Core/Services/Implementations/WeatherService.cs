@@ -56,7 +56,7 @@ namespace GalroVan.Core.Services.Implementations
         {
             if (!ConnectivityService.IsConnected(false))
             {
-                header.EditState = EditState.Edited;
+                header.EditState = EditState.Changed;
                 return await offlineService.StoreWeatherAsync(header);
             }
             else
@@ -79,11 +79,11 @@ namespace GalroVan.Core.Services.Implementations
         public async Task<bool> DeleteWeatherHeader(WeatherHeader weatherHeader,
                                                     Section section,
                                                     DateTime date,
-                                                    RequiredDataSource requiredServerData = RequiredDataSource.LocalFirstServerIfOffline)
+                                                    RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             switch (requiredServerData)
             {
-                case RequiredDataSource.ServerOnly:
+                case RequiredDataSource.Server:
 
                     if (!ConnectivityService.IsConnected(false))
                     {
@@ -95,12 +95,12 @@ namespace GalroVan.Core.Services.Implementations
                     await offlineService.DeleteWeatherAsync(weatherHeader);
                     break;
 
-                case RequiredDataSource.LocalOnly:
+                case RequiredDataSource.Local:
                     await offlineService.DeleteWeatherAsync(weatherHeader);
                     break;
 
                 // Reads as local-first: the server delete runs only if the local delete throws.
-                case RequiredDataSource.ServerFirstLocalIfOffline:
+                case RequiredDataSource.LocalFirst:
                     try
                     {
                         await offlineService.DeleteWeatherAsync(weatherHeader);
@@ -111,7 +111,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     break;
 
-                case RequiredDataSource.LocalFirstServerIfOffline:
+                case RequiredDataSource.ServerFirst:
 
                     if (ConnectivityService.IsConnected(false))
                     {
@@ -132,13 +132,13 @@ namespace GalroVan.Core.Services.Implementations
         /// A header fetched from the server in ServerOnly and the connected mode is stored locally;
         /// the server fallback below is not stored.
         /// </summary>
-        public async Task<WeatherHeader> GetWeatherAsync(Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.LocalFirstServerIfOffline)
+        public async Task<WeatherHeader> GetWeatherAsync(Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
         {
             WeatherHeader weatherHeader = null;
 
             switch (requiredServerData)
             {
-                case RequiredDataSource.ServerOnly:
+                case RequiredDataSource.Server:
 
                     if (!ConnectivityService.IsConnected(false))
                     {
@@ -149,11 +149,11 @@ namespace GalroVan.Core.Services.Implementations
                     await offlineService.StoreWeatherAsync(weatherHeader);
                     break;
 
-                case RequiredDataSource.LocalOnly:
+                case RequiredDataSource.Local:
                     weatherHeader = await offlineService.GetWeatherAsync(section, date);
                     break;
 
-                case RequiredDataSource.ServerFirstLocalIfOffline:
+                case RequiredDataSource.LocalFirst:
                     try
                     {
                         weatherHeader = await offlineService.GetWeatherAsync(section, date);
@@ -164,7 +164,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     break;
 
-                case RequiredDataSource.LocalFirstServerIfOffline:
+                case RequiredDataSource.ServerFirst:
 
                     if (ConnectivityService.IsConnected(false))
                     {
@@ -211,7 +211,7 @@ namespace GalroVan.Core.Services.Implementations
         {
             if (!ConnectivityService.IsConnected(false))
             {
-                weatherHeader.EditState = EditState.Edited;
+                weatherHeader.EditState = EditState.Changed;
                 await offlineService.StoreWeatherAsync(weatherHeader);
             }
             else
@@ -271,7 +271,7 @@ namespace GalroVan.Core.Services.Implementations
                     {
                         Id = header.Id,
                         Section = section,
-                        SyncRecordType = SyncRecordType.Record
+                        SyncRecordType = SyncRecordType.Header
                     };
 
                     callBackMessageAction?.Invoke(DailyLogSyncServiceAction.SyncLocalHeaderChages, new SyncServiceActionTextValueObject
@@ -297,19 +297,19 @@ namespace GalroVan.Core.Services.Implementations
                         // this order, so a non-working locked day reports as non-working.
                         if (serverDay.NonWorkingDay)
                         {
-                            syncResult.ErrorType = SyncErrorType.DayIsNonWorking;
+                            syncResult.ErrorType = SyncErrorType.DayNonWorking;
                         }
-                        else if ((serverDay.LockInfo.Lock & LockLevel.Day) > 0)
+                        else if ((serverDay.LockInfo.Lock & Lock.PernamentLock) > 0)
                         {
-                            syncResult.ErrorType = SyncErrorType.DayIsLockedByAdmin;
+                            syncResult.ErrorType = SyncErrorType.DayPermanentLock;
                         }
-                        else if ((serverDay.LockInfo.Lock & LockLevel.Diary) > 0)
+                        else if ((serverDay.LockInfo.Lock & Lock.TemporaryLock) > 0)
                         {
-                            syncResult.ErrorType = SyncErrorType.DayIsLockedBySupervisor;
+                            syncResult.ErrorType = SyncErrorType.DayTemporaryLock;
                         }
-                        else if ((serverDay.LockInfo.Lock & LockLevel.Section) > 0)
+                        else if ((serverDay.LockInfo.Lock & Lock.UserLock) > 0)
                         {
-                            syncResult.ErrorType = SyncErrorType.DayIsLockedByCommonUser;
+                            syncResult.ErrorType = SyncErrorType.DayUserLock;
                         }
                         else
                         {
@@ -390,29 +390,29 @@ namespace GalroVan.Core.Services.Implementations
                                 // Local day data is replaced by a fresh server copy so the Edited
                                 // state is cleared after upload.
                                 await DeleteLocalDayDataAsync(serverHeader.Section, serverHeader.Date);
-                                await GetWeatherAsync(serverHeader.Section, serverHeader.Date, RequiredDataSource.ServerOnly);
+                                await GetWeatherAsync(serverHeader.Section, serverHeader.Date, RequiredDataSource.Server);
                             }
                             catch (ServerDataNotFoundSyncException)
                             {
-                                syncResult.ErrorType = SyncErrorType.RecordNotFound;
+                                syncResult.ErrorType = SyncErrorType.ServerEntryDeleted;
                             }
                         }
                     }
                     catch (ServerDataChangedSyncException)
                     {
-                        syncResult.ErrorType = SyncErrorType.RecordChanged;
+                        syncResult.ErrorType = SyncErrorType.ServerEntryChanged;
                     }
 
                     catch (ServerDataNotFoundSyncException)
                     {
-                        syncResult.ErrorType = SyncErrorType.RecordNotFound;
+                        syncResult.ErrorType = SyncErrorType.ServerEntryDeleted;
                     }
 
                     catch (Exception)
                     {
                         // Any other failure is recorded on the result and the loop moves on to the
                         // next header, so one header never stops the sync.
-                        syncResult.ErrorType = SyncErrorType.Unknown;
+                        syncResult.ErrorType = SyncErrorType.Other;
                     }
                     res.Add(syncResult);
                     count++;
@@ -430,7 +430,7 @@ namespace GalroVan.Core.Services.Implementations
             var res = false;
             try
             {
-                var localObject = await GetWeatherAsync(section, date, RequiredDataSource.LocalOnly);
+                var localObject = await GetWeatherAsync(section, date, RequiredDataSource.Local);
                 if (localObject != null)
                 {
                     res = localObject.EditState != EditState.Unchanged;

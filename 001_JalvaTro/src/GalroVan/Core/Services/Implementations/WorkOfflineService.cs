@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using GalroVan.Core.DataProvider;
 using GalroVan.Core.OfflineDataProvider;
 using GalroVan.Core.Services.Interfaces;
 using JalvaTro.Core.DataProvider;
-using JalvaTro.Core.Models;
-using JalvaTro.Core.Services.Interfaces;
 using JalvaTro.Data;
-using GalroVan.Data.Migrations;
 using GalroVan.Core.Classes;
 using GalroVan.Data.Classes;
 using JalvaTro.Data.Models;
@@ -121,7 +117,7 @@ namespace GalroVan.Core.Services.Implementations
             // Without a sync time, a non-local entry keeps the last sync time already stored, so a
             // plain edit does not clear it. Local entries take syncDateTime, which is null on this
             // path.
-            if (!syncDateTime.HasValue && entry.EditState != EditState.Local)
+            if (!syncDateTime.HasValue && entry.EditState != EditState.New)
             {
                 // If the lookup fails, the entry is still saved with the sync time the mapper set.
                 try
@@ -165,7 +161,7 @@ namespace GalroVan.Core.Services.Implementations
 
             if(workOfflineEntry != null)
             { 
-                if (workOfflineEntry.EditState == EditState.Local)
+                if (workOfflineEntry.EditState == EditState.New)
                 {
                     await DeleteEntryAsync(entry);
                 }

@@ -34,12 +34,12 @@ namespace GalroVan.Core.Services.Implementations
 			ConnectivityService = connectivityService;
 		}
 		
-		public async Task<WorkHeader> GetWorkHeaderAsync(Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.SmartOrServer)
+		public async Task<WorkHeader> GetWorkHeaderAsync(Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
 		{
 			WorkHeader res = null;
 			switch (requiredServerData)
 			{
-				case RequiredDataSource.ServerOnly:
+				case RequiredDataSource.Server:
 					if ((ConnectivityService.IsConnected()==false)) throw new NotConnectedException();
 					res = await serverApiService.GetWorksAsync(section, date);
 					// Local rows for the day are cleared before the fresh server header is stored.
@@ -50,11 +50,11 @@ namespace GalroVan.Core.Services.Implementations
 					await offlineService.StoreHeaderEntriesAsync(res);
 					break;
 
-				case RequiredDataSource.OfflineOnly:
+				case RequiredDataSource.Local:
 					res = await offlineService.GetHeaderAsync(section, date);
 					break;
 
-				case RequiredDataSource.OfflineOrServer:
+				case RequiredDataSource.LocalFirst:
 					try
 					{
 						res = await offlineService.GetHeaderAsync(section, date);
@@ -65,7 +65,7 @@ namespace GalroVan.Core.Services.Implementations
 					}
 					break;
 
-				case RequiredDataSource.SmartOrServer:
+				case RequiredDataSource.ServerFirst:
 					if (ConnectivityService.IsConnected())
 					{
 						res = await serverApiService.GetWorksAsync(section, date);
@@ -82,21 +82,21 @@ namespace GalroVan.Core.Services.Implementations
 			return res;
 		}
 
-		public async Task<WorkEntry> GetEntryAsync(WorkEntry entry, Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.SmartOrServer)
+		public async Task<WorkEntry> GetEntryAsync(WorkEntry entry, Section section, DateTime date, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
 		{
 			WorkEntry res = null;
 			switch (requiredServerData)
 			{
-				case RequiredDataSource.ServerOnly:
+				case RequiredDataSource.Server:
 					if ((ConnectivityService.IsConnected() == false)) throw new NotConnectedException();
 					res = await serverApiService.GetEntryAsync(entry, section, date);
 					break;
 
-				case RequiredDataSource.OfflineOnly:
+				case RequiredDataSource.Local:
 					res = await offlineService.GetEntryAsync(entry);
 					break;
 
-				case RequiredDataSource.OfflineOrServer:
+				case RequiredDataSource.LocalFirst:
 					try
 					{
 						res = await offlineService.GetEntryAsync(entry);
@@ -107,7 +107,7 @@ namespace GalroVan.Core.Services.Implementations
 					}
 					break;
 
-				case RequiredDataSource.SmartOrServer:
+				case RequiredDataSource.ServerFirst:
 					if (ConnectivityService.IsConnected())
 					{
 						res = await serverApiService.GetEntryAsync(entry, section, date);
@@ -121,20 +121,20 @@ namespace GalroVan.Core.Services.Implementations
 			return res;
 		}
 
-		public async Task<WorkEntry> CreateEntryAsync(Section section, DateTime date, WorkEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.SmartOrServer, bool requireClientTimeForOffline = false)
+		public async Task<WorkEntry> CreateEntryAsync(Section section, DateTime date, WorkEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst, bool requireClientTimeForOffline = false)
 		{
-			entry.EditState = EditState.EditNew;
+			entry.EditState = EditState.New;
 			switch (requiredServerData)
 			{
-				case RequiredDataSource.ServerOnly:
+				case RequiredDataSource.Server:
 					if ((ConnectivityService.IsConnected() == false)) throw new NotConnectedException();
 					int id = await serverApiService.PostCreateEntryAsync(section, date, entry);
-					entry.EditState = EditState.NotEdit;
+					entry.EditState = EditState.Unchanged;
 					// A negative Id marks a record created offline. Its local row is removed
 					// before Id is replaced with the server id, because the delete uses the old
 					// Id. Reversing these two steps would leave the offline copy orphaned.
 					if (entry.Id < 0)
-						await this.DeleteEntryAsync(section, date, entry, RequiredDataSource.OfflineOnly);
+						await this.DeleteEntryAsync(section, date, entry, RequiredDataSource.Local);
 					entry.Id = id;
 					entry = await serverApiService.GetEntryAsync(entry, section, date);
 					// Recording UpdatedAt as the last sync time is what lets SyncLocalEntry detect
@@ -143,12 +143,12 @@ namespace GalroVan.Core.Services.Implementations
 					await offlineService.StoreEntryAsync(entry);
 					break;
 
-				case RequiredDataSource.OfflineOnly:
+				case RequiredDataSource.Local:
 					if (requireClientTimeForOffline && entry.Location == null) throw new RequireClientTimeForOfflineException();
 					await offlineService.StoreEntryAsync(entry);
 					break;
 
-				case RequiredDataSource.OfflineOrServer:
+				case RequiredDataSource.LocalFirst:
 					try
 					{
 						if (requireClientTimeForOffline && entry.Location == null) throw new RequireClientTimeForOfflineException();
@@ -157,22 +157,22 @@ namespace GalroVan.Core.Services.Implementations
 					catch
 					{
 						id = await serverApiService.PostCreateEntryAsync(section, date, entry);
-						entry.EditState = EditState.NotEdit;
+						entry.EditState = EditState.Unchanged;
 						if (entry.Id < 0)
-							await this.DeleteEntryAsync(section, date, entry, RequiredDataSource.OfflineOnly);
+							await this.DeleteEntryAsync(section, date, entry, RequiredDataSource.Local);
 						entry.Id = id;
 						entry = await serverApiService.GetEntryAsync(entry, section, date);
 						await offlineService.StoreEntryAsync(entry, entry.UpdatedAt);
 					}
 					break;
 
-				case RequiredDataSource.SmartOrServer:
+				case RequiredDataSource.ServerFirst:
 					if (ConnectivityService.IsConnected())
 					{
 						id = await serverApiService.PostCreateEntryAsync(section, date, entry);
-						entry.EditState = EditState.NotEdit;
+						entry.EditState = EditState.Unchanged;
 						if (entry.Id < 0)
-							await this.DeleteEntryAsync(section, date, entry, RequiredDataSource.OfflineOnly);
+							await this.DeleteEntryAsync(section, date, entry, RequiredDataSource.Local);
 						entry.Id = id;
 						entry = await serverApiService.GetEntryAsync(entry, section, date);
 						await offlineService.StoreEntryAsync(entry, entry.UpdatedAt);
@@ -187,61 +187,61 @@ namespace GalroVan.Core.Services.Implementations
 			return entry;
 		}
 
-		public async Task<WorkEntry> UpdateEntryAsync(Section section, DateTime date, WorkEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.SmartOrServer, bool disableServerChangesToLocal = false)
+		public async Task<WorkEntry> UpdateEntryAsync(Section section, DateTime date, WorkEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst, bool disableServerChangesToLocal = false)
 		{
 			// A record created offline keeps EditNew so that a later sync still posts it as a
 			// create instead of a put.
-			if (entry.EditState != EditState.EditNew)
-				entry.EditState = EditState.EditChanged;
+			if (entry.EditState != EditState.New)
+				entry.EditState = EditState.Changed;
 			switch (requiredServerData)
 			{
-				case RequiredDataSource.ServerOnly:
+				case RequiredDataSource.Server:
 					if ((ConnectivityService.IsConnected() == false)) throw new NotConnectedException();
 					// In this branch EditState can only be EditNew or EditChanged, because of the
 					// assignment at the top of the method.
-					if (entry.EditState == EditState.EditNew)
+					if (entry.EditState == EditState.New)
 					{
 						int id = await serverApiService.PostCreateEntryAsync(section, date, entry);
-						entry.EditState = EditState.NotEdit;
+						entry.EditState = EditState.Unchanged;
 						if (entry.Id < 0)
-							await this.DeleteEntryAsync(section, date, entry, RequiredDataSource.OfflineOnly);
+							await this.DeleteEntryAsync(section, date, entry, RequiredDataSource.Local);
 						entry.Id = id;
 					}
 					else
 						await serverApiService.PutUpdateEntryAsync(section, date, entry);
 					entry = await serverApiService.GetEntryAsync(entry, section, date);
-					entry.EditState = EditState.NotEdit;
+					entry.EditState = EditState.Unchanged;
 					// When disableServerChangesToLocal is set, the server result is returned but
 					// the offline copy is left as it was.
 					if (!disableServerChangesToLocal)
 						await offlineService.StoreEntryAsync(entry, entry.UpdatedAt);
 					break;
 
-				case RequiredDataSource.OfflineOnly:
+				case RequiredDataSource.Local:
 					await offlineService.StoreEntryAsync(entry);
 					break;
 
-				case RequiredDataSource.OfflineOrServer:
+				case RequiredDataSource.LocalFirst:
 					// OfflineOrServer only ever stores locally, unlike the same mode in create and
 					// delete.
 					await offlineService.StoreEntryAsync(entry);
 					break;
 
-				case RequiredDataSource.SmartOrServer:
+				case RequiredDataSource.ServerFirst:
 					if (ConnectivityService.IsConnected())
 					{
-						if (entry.EditState == EditState.EditNew)
+						if (entry.EditState == EditState.New)
 						{
 							int id = await serverApiService.PostCreateEntryAsync(section, date, entry);
-							entry.EditState = EditState.NotEdit;
+							entry.EditState = EditState.Unchanged;
 							if (entry.Id < 0)
-								await this.DeleteEntryAsync(section, date, entry, RequiredDataSource.OfflineOnly);
+								await this.DeleteEntryAsync(section, date, entry, RequiredDataSource.Local);
 							entry.Id = id;
 						}
 						else
 							await serverApiService.PutUpdateEntryAsync(section, date, entry);
 						entry = await serverApiService.GetEntryAsync(entry, section, date);
-						entry.EditState = EditState.NotEdit;
+						entry.EditState = EditState.Unchanged;
 						if (!disableServerChangesToLocal)
 							await offlineService.StoreEntryAsync(entry, entry.UpdatedAt);
 					}
@@ -254,21 +254,21 @@ namespace GalroVan.Core.Services.Implementations
 			return entry;
 		}
 
-		public async Task DeleteEntryAsync(Section section, DateTime date, WorkEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.SmartOrServer)
+		public async Task DeleteEntryAsync(Section section, DateTime date, WorkEntry entry, RequiredDataSource requiredServerData = RequiredDataSource.ServerFirst)
 		{
 			switch (requiredServerData)
 			{
-				case RequiredDataSource.ServerOnly:
+				case RequiredDataSource.Server:
 					if ((ConnectivityService.IsConnected() == false)) throw new NotConnectedException();
 					await serverApiService.DeleteEntryAsync(section, date, entry);
 					await offlineService.DeleteEntryAsync(entry, true);
 					break;
 
-				case RequiredDataSource.OfflineOnly:
+				case RequiredDataSource.Local:
 					await offlineService.DeleteEntryAsync(entry, true);
 					break;
 
-				case RequiredDataSource.OfflineOrServer:
+				case RequiredDataSource.LocalFirst:
 					try
 					{
 						// The offline store marks the record for deletion on the next sync rather
@@ -282,7 +282,7 @@ namespace GalroVan.Core.Services.Implementations
 					}
 					break;
 
-				case RequiredDataSource.SmartOrServer:
+				case RequiredDataSource.ServerFirst:
 					if (ConnectivityService.IsConnected())
 					{
 						await serverApiService.DeleteEntryAsync(section, date, entry);
@@ -321,12 +321,12 @@ namespace GalroVan.Core.Services.Implementations
 
                 // A record missing offline, or one that is unchanged, is returned as found and no
                 // server call is made.
-                if (localEntry != null && localEntry.EditState != EditState.NotEdit)
+                if (localEntry != null && localEntry.EditState != EditState.Unchanged)
                 {
                     if (!ConnectivityService.IsConnected()) throw new NotConnectedException();
-                    if (localEntry.EditState == EditState.EditNew)
+                    if (localEntry.EditState == EditState.New)
                     {
-                        var entry = await this.CreateEntryAsync(section, date, localEntry, RequiredDataSource.ServerOnly);
+                        var entry = await this.CreateEntryAsync(section, date, localEntry, RequiredDataSource.Server);
                         //###################################################################
                         //################## SYNK ATATACHMENT FILES #########################
                         //###################################################################
@@ -335,7 +335,7 @@ namespace GalroVan.Core.Services.Implementations
                             // Attachments are pushed against the new server id and the record is
                             // then reread, so that the returned entry lists them.
                             bool success = await attachmentDataService.SyncAttachmentsToServer(localEntry.Attachments, entry.Id, section);
-                            entry = await this.GetEntryAsync(localEntry, section, date, RequiredDataSource.ServerOnly);
+                            entry = await this.GetEntryAsync(localEntry, section, date, RequiredDataSource.Server);
                         }
                         return entry;
                     }
@@ -344,7 +344,7 @@ namespace GalroVan.Core.Services.Implementations
                         //######################### Завантажуємо дані запису з серверу, для порівняння important fields ##################################
                         try
                         {
-                            var serverEntry = await this.GetEntryAsync(localEntry, section, date, RequiredDataSource.ServerOnly);
+                            var serverEntry = await this.GetEntryAsync(localEntry, section, date, RequiredDataSource.Server);
 
                             // The one-second slack keeps a server timestamp that differs only by
                             // rounding from the stored sync time from counting as a newer server
@@ -361,19 +361,19 @@ namespace GalroVan.Core.Services.Implementations
                                 // copy is kept only if its compared fields still match the server.
                                 // A differing field, or a local delete, is reported as a conflict
                                 // and nothing is overwritten.
-                                if (this.CompareEntryFields(localEntry, serverEntry) == false || localEntry.EditState == EditState.EditDelete)
+                                if (this.CompareEntryFields(localEntry, serverEntry) == false || localEntry.EditState == EditState.Deleted)
                                 {
                                     throw new ServerDataChangedSyncException();
                                 }
 
                                 // The record is reread after the attachment upload so the stored
                                 // copy reflects it.
-                                serverEntry = await this.GetEntryAsync(localEntry, section, date, RequiredDataSource.ServerOnly);
+                                serverEntry = await this.GetEntryAsync(localEntry, section, date, RequiredDataSource.Server);
 
                                 await offlineService.StoreEntryAsync(serverEntry, serverEntry.UpdatedAt);
                                 return serverEntry;
                             }
-                            else if (localEntry.EditState == EditState.EditChanged)
+                            else if (localEntry.EditState == EditState.Changed)
                             {
                                 try
                                 {
@@ -393,7 +393,7 @@ namespace GalroVan.Core.Services.Implementations
                                     // pending change.
                                     if (!this.CompareEntryFields(localEntry, serverEntry))
                                     {
-                                        var result = await this.UpdateEntryAsync(section, date, localEntry, RequiredDataSource.ServerOnly);
+                                        var result = await this.UpdateEntryAsync(section, date, localEntry, RequiredDataSource.Server);
                                         return result;
                                     }
 
@@ -410,12 +410,12 @@ namespace GalroVan.Core.Services.Implementations
                                     throw new DeltaSyncLocalChangesExceptionInvalidRequest();
                                 }
                             }
-                            else if (localEntry.EditState == EditState.EditDelete)
+                            else if (localEntry.EditState == EditState.Deleted)
                             {
                                 if (localEntry.Header == null)
                                     localEntry.Header = new WorkHeader() { Date = date };
 
-                                await this.DeleteEntryAsync(section, date, localEntry, RequiredDataSource.ServerOnly);
+                                await this.DeleteEntryAsync(section, date, localEntry, RequiredDataSource.Server);
                                 localEntry = null;
                             }
                             // For a delete, the server copy read before the delete is returned and
@@ -426,7 +426,7 @@ namespace GalroVan.Core.Services.Implementations
                         {
                             // A record already missing on the server that was pending deletion
                             // only needs its local row removed.
-                            if (localEntry.EditState == EditState.EditDelete)
+                            if (localEntry.EditState == EditState.Deleted)
                                 await offlineService.DeleteEntryAsync(localEntry, true);
                             else
                             {
@@ -564,9 +564,9 @@ namespace GalroVan.Core.Services.Implementations
                         // On a locked day whose lock excludes CreateDelete, a pending local delete
                         // is dropped only locally and the server is never called. The loop then
                         // moves on without adding a result for this id.
-                        if (serverDay.IsLocked && localEntry.EditState == EditState.EditDelete && (serverDay.LockInfo.Lock & Data.Classes.Lock.CreateDelete) <= 0)
+                        if (serverDay.IsLocked && localEntry.EditState == EditState.Deleted && (serverDay.LockInfo.Lock & Lock.TemporaryLock) <= 0)
                         {
-                            await this.DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.OfflineOnly);
+                            await this.DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.Local);
                             continue;
                         }
                         if (serverDay.NonWorkingDay)
@@ -574,19 +574,19 @@ namespace GalroVan.Core.Services.Implementations
                             // The checks run in order. A non-working day takes precedence over any
                             // lock, and a full lock over the narrower CreateDelete and Edit locks.
                             // The first match decides the error, and the record is not synced.
-                            syncEntryResult.ErrorType = SyncErrorType.ErrorNonWorking;
+                            syncEntryResult.ErrorType = SyncErrorType.DayNonWorking;
                         }
-                        else if ((serverDay.LockInfo.Lock & Data.Classes.Lock.All) > 0)
+                        else if ((serverDay.LockInfo.Lock & Lock.PernamentLock) > 0)
                         {
-                            syncEntryResult.ErrorType = SyncErrorType.ErrorDayAlreadyLocked;
+                            syncEntryResult.ErrorType = SyncErrorType.DayPermanentLock;
                         }
-                        else if ((serverDay.LockInfo.Lock & Data.Classes.Lock.CreateDelete) > 0)
+                        else if ((serverDay.LockInfo.Lock & Lock.TemporaryLock) > 0)
                         {
-                            syncEntryResult.ErrorType = SyncErrorType.ErrorDayCreateDeleteLocked;
+                            syncEntryResult.ErrorType = SyncErrorType.DayTemporaryLock;
                         }
-                        else if ((serverDay.LockInfo.Lock & Data.Classes.Lock.Edit) > 0)
+                        else if ((serverDay.LockInfo.Lock & Lock.UserLock) > 0)
                         {
-                            syncEntryResult.ErrorType = SyncErrorType.ErrorDayEditLocked;
+                            syncEntryResult.ErrorType = SyncErrorType.DayUserLock;
                         }
                         else
                         {
@@ -599,17 +599,17 @@ namespace GalroVan.Core.Services.Implementations
                             }
                             catch (ServerDataNotFoundSyncException ex)
                             {
-                                syncEntryResult.ErrorType = SyncErrorType.ErrorEntryNotFound;
+                                syncEntryResult.ErrorType = SyncErrorType.ServerEntryDeleted;
                             }
                         }
                     }
                     catch (ServerDataChangedSyncException ex)
                     {
-                        syncEntryResult.ErrorType = SyncErrorType.ErrorEntry;
+                        syncEntryResult.ErrorType = SyncErrorType.ServerEntryChanged;
                     }
                     catch (ServerDataNotFoundSyncException ex)
                     {
-                        syncEntryResult.ErrorType = SyncErrorType.ErrorEntryNotFound;
+                        syncEntryResult.ErrorType = SyncErrorType.ServerEntryDeleted;
                     }
                     catch (JalvaTro.Core.ApiService.NotFoundException ex)
                     {
@@ -620,7 +620,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
                     catch (System.Exception ex)
                     {
-                        syncEntryResult.ErrorType = SyncErrorType.Error;
+                        syncEntryResult.ErrorType = SyncErrorType.Other;
                         if (callBackMessageAction != null)
                             callBackMessageAction(DailyLogSyncServiceAction.SyncLocalEntryChagesException, new SyncServiceActionTextValueObject
                             {
@@ -629,7 +629,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
 
                     if (entryNotFoundOnServer && localEntry != null) //entry not found still deleting
-                        await this.DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.OfflineOnly);
+                        await this.DeleteEntryAsync(section, syncEntryResult.Date, localEntry, RequiredDataSource.Local);
 
                     res.Add(syncEntryResult);
                     count++;

@@ -276,7 +276,7 @@ namespace JalvaTro.Core.Services.SyncServiceImplementations
                     // Every item is marked NoError after its drop step, whatever branch ran. This
                     // includes the one where the server fetch failed and the local copy was
                     // deleted instead.
-                    item.ErrorType = SyncErrorType.NoError;
+                    item.ErrorType = SyncErrorType.None;
                 }
             }
 
@@ -288,7 +288,7 @@ namespace JalvaTro.Core.Services.SyncServiceImplementations
             Exception exception = null;
             // The Deleted check comes first, so a record flagged Deleted removes the whole day's
             // data for the section even when it is a header.
-            if (item.ErrorType == SyncErrorType.Deleted)
+            if (item.ErrorType == SyncErrorType.ServerEntryDeleted)
             {
                 await labourOfflineService.DeleteDayDataAsync(item.Date, item.Section);
             }
@@ -297,7 +297,7 @@ namespace JalvaTro.Core.Services.SyncServiceImplementations
                 // Dropping a header change fetches nothing from the server. It only marks the
                 // local header Synced, so it is no longer treated as a pending change.
                 var header = await labourOfflineService.GetHeaderAsync(item.Section ,item.Date);
-                header.EditState = EditState.Synced;
+                header.EditState = EditState.Unchanged;
                 await labourOfflineService.StoreHeaderAsync(header);
             }
             else
@@ -308,7 +308,7 @@ namespace JalvaTro.Core.Services.SyncServiceImplementations
                 {
                     // The entry is re-read from the server only. It is stored with the server's
                     // UpdatedAt so the local copy matches the remote version.
-                    entry = await labourService.GetEntryAsync(new LabourEntry(item.Id), item.Section, item.Date,RequiredDataSource.Remote);
+                    entry = await labourService.GetEntryAsync(new LabourEntry(item.Id), item.Section, item.Date,RequiredDataSource.Server);
                     await labourOfflineService.StoreEntryAsync(entry, entry.UpdatedAt);
                 }
                 catch (NotFoundException ex)
@@ -345,14 +345,14 @@ namespace JalvaTro.Core.Services.SyncServiceImplementations
         private async Task DropPlantLocalChanges(RecordSyncResultInfo item)
         {
             Exception exception = null;
-            if (item.ErrorType == SyncErrorType.Deleted)
+            if (item.ErrorType == SyncErrorType.ServerEntryDeleted)
             {
                 await plantOfflineService.DeleteDayDataAsync(item.Date, item.Section);
             }
             else if (item.SyncRecordType == SyncRecordType.Header)
             {
                 var header = await plantOfflineService.GetHeaderAsync(item.Section, item.Date);
-                header.EditState = EditState.Synced;
+                header.EditState = EditState.Unchanged;
                 await plantOfflineService.StoreHeaderAsync(header);
             }
             else
@@ -364,7 +364,7 @@ namespace JalvaTro.Core.Services.SyncServiceImplementations
                    
                     // Same restore-or-delete steps as the Labour entry path, using the Plant
                     // services.
-                    entry = await plantService.GetEntryAsync(new PlantEntry(item.Id), item.Section, item.Date,RequiredDataSource.Remote);
+                    entry = await plantService.GetEntryAsync(new PlantEntry(item.Id), item.Section, item.Date,RequiredDataSource.Server);
                     await plantOfflineService.StoreEntryAsync(entry, entry.UpdatedAt);
                 }
                 catch (NotFoundException ex)
@@ -396,14 +396,14 @@ namespace JalvaTro.Core.Services.SyncServiceImplementations
         private async Task DropMaterialLocalChanges(RecordSyncResultInfo item)
         {
             Exception exception = null;
-            if (item.ErrorType == SyncErrorType.Deleted)
+            if (item.ErrorType == SyncErrorType.ServerEntryDeleted)
             {
                 await materialOfflineService.DeleteDayDataAsync(item.Date, item.Section);
             }
             else if (item.SyncRecordType == SyncRecordType.Header)
             {
                 var header = await materialOfflineService.GetHeaderAsync(item.Section, item.Date);
-                header.EditState = EditState.Synced;
+                header.EditState = EditState.Unchanged;
                 await materialOfflineService.StoreHeaderAsync(header);
             }
             else
@@ -414,7 +414,7 @@ namespace JalvaTro.Core.Services.SyncServiceImplementations
                 {
                     // Same restore-or-delete steps as the Labour entry path, using the Material
                     // services.
-                    entry = await materialService.GetEntryAsync(new MaterialEntry(item.Id), item.Section, item.Date,RequiredDataSource.Remote);
+                    entry = await materialService.GetEntryAsync(new MaterialEntry(item.Id), item.Section, item.Date,RequiredDataSource.Server);
                     await materialOfflineService.StoreEntryAsync(entry, entry.UpdatedAt);
                 }
                 catch (NotFoundException ex)
@@ -449,7 +449,7 @@ namespace JalvaTro.Core.Services.SyncServiceImplementations
 
             // Work has no header branch. Any record that is not flagged Deleted is treated as an
             // entry and fetched by its Id.
-            if (item.ErrorType == SyncErrorType.Deleted)
+            if (item.ErrorType == SyncErrorType.ServerEntryDeleted)
             {
                 await workOfflineService.DeleteDayDataAsync(item.Date, item.Section);
             }
@@ -462,7 +462,7 @@ namespace JalvaTro.Core.Services.SyncServiceImplementations
                 {
                     // The server copy replaces the local one. If the fetch or store fails, the
                     // switch below removes the local entry.
-                    entry = await workService.GetEntryAsync(new WorkEntry(item.Id), item.Section, item.Date, RequiredDataSource.Remote);
+                    entry = await workService.GetEntryAsync(new WorkEntry(item.Id), item.Section, item.Date, RequiredDataSource.Server);
                     await workOfflineService.StoreEntryAsync(entry, entry.UpdatedAt);
                 }
                 catch (NotFoundException ex)
@@ -497,7 +497,7 @@ namespace JalvaTro.Core.Services.SyncServiceImplementations
             Exception exception = null;
             // Other has no header branch, like Work. Records not flagged Deleted go through the
             // entry restore.
-            if (item.ErrorType == SyncErrorType.Deleted)
+            if (item.ErrorType == SyncErrorType.ServerEntryDeleted)
             {
                 await otherOfflineService.DeleteDayDataAsync(item.Date, item.Section);
             }
@@ -510,7 +510,7 @@ namespace JalvaTro.Core.Services.SyncServiceImplementations
                     
                     // The server copy replaces the local one. If the fetch or store fails, the
                     // switch below removes the local entry.
-                    entry = await otherService.GetEntryAsync(new OtherEntry(item.Id), item.Section, item.Date, RequiredDataSource.Remote);
+                    entry = await otherService.GetEntryAsync(new OtherEntry(item.Id), item.Section, item.Date, RequiredDataSource.Server);
                     await otherOfflineService.StoreEntryAsync(entry, entry.UpdatedAt);
                 }
                 catch (NotFoundException ex)
@@ -545,7 +545,7 @@ namespace JalvaTro.Core.Services.SyncServiceImplementations
             Exception exception = null;
             // Weather has no header branch, so a Weather header record that is not flagged Deleted
             // takes the remote-fetch path below.
-            if (item.ErrorType == SyncErrorType.Deleted)
+            if (item.ErrorType == SyncErrorType.ServerEntryDeleted)
             {
                 await weatherOfflineService.DeleteDayDataAsync(item.Date, item.Section);
             }
@@ -557,7 +557,7 @@ namespace JalvaTro.Core.Services.SyncServiceImplementations
                     // The fetched weather is not stored here. Only the exceptions decide the
                     // outcome. Any effect on the local store comes from GetWeatherAsync with the
                     // Remote source.
-                    await weatherService.GetWeatherAsync(item.Section, item.Date,RequiredDataSource.Remote);
+                    await weatherService.GetWeatherAsync(item.Section, item.Date,RequiredDataSource.Server);
                 }
                 catch (NotFoundException ex)
                 {
@@ -625,7 +625,7 @@ namespace JalvaTro.Core.Services.SyncServiceImplementations
                 // Set only after the drop step finishes. If a drop step throws (for example from
                 // the header or day-data store calls outside the try blocks), the record keeps its
                 // previous ErrorType.
-                recordSyncResultInfo.ErrorType = SyncErrorType.NoError;
+                recordSyncResultInfo.ErrorType = SyncErrorType.None;
             }
         }
     }
