@@ -174,6 +174,27 @@ namespace JalvaTro.Droid
 			// aapt resource value: 0x7F070025
 			public const int trash_over = 2131165221;
 			
+			// aapt resource value: 0x7F070026
+			public const int ic_file_audio = 2131165222;
+			
+			// aapt resource value: 0x7F070027
+			public const int ic_file_generic = 2131165223;
+			
+			// aapt resource value: 0x7F070028
+			public const int ic_file_image = 2131165224;
+			
+			// aapt resource value: 0x7F070029
+			public const int ic_file_pdf = 2131165225;
+			
+			// aapt resource value: 0x7F07002A
+			public const int ic_file_spreadsheet = 2131165226;
+			
+			// aapt resource value: 0x7F07002B
+			public const int ic_file_text = 2131165227;
+			
+			// aapt resource value: 0x7F07002C
+			public const int ic_file_video = 2131165228;
+			
 			private Drawable()
 			{
 			}
@@ -485,6 +506,15 @@ namespace JalvaTro.Droid
 			// aapt resource value: 0x7F090063
 			public const int WorkSyncCompareEntryRecyclerview = 2131296355;
 			
+			// aapt resource value: 0x7F090064
+			public const int PlantListRecyclerView = 2131296356;
+			
+			// aapt resource value: 0x7F090065
+			public const int signaturePad = 2131296357;
+			
+			// aapt resource value: 0x7F090066
+			public const int WeatherListRecyclerView = 2131296358;
+			
 			private Id()
 			{
 			}
@@ -655,6 +685,33 @@ namespace JalvaTro.Droid
 			// aapt resource value: 0x7F0C0035
 			public const int work_sync_compare_entey_view = 2131492917;
 			
+			// aapt resource value: 0x7F0C0036
+			public const int activity_pad_signature = 2131492918;
+			
+			// aapt resource value: 0x7F0C0037
+			public const int activity_sign_day = 2131492919;
+			
+			// aapt resource value: 0x7F0C0038
+			public const int activity_sync_projects = 2131492920;
+			
+			// aapt resource value: 0x7F0C0039
+			public const int fragment_daily_log_labour_detail = 2131492921;
+			
+			// aapt resource value: 0x7F0C003A
+			public const int fragment_daily_log_plant = 2131492922;
+			
+			// aapt resource value: 0x7F0C003B
+			public const int fragment_daily_log_plant_detail = 2131492923;
+			
+			// aapt resource value: 0x7F0C003C
+			public const int fragment_daily_log_weather = 2131492924;
+			
+			// aapt resource value: 0x7F0C003D
+			public const int fragment_daily_log_work_detail = 2131492925;
+			
+			// aapt resource value: 0x7F0C003E
+			public const int other_detail_react = 2131492926;
+			
 			private Layout()
 			{
 			}
@@ -704,6 +761,12 @@ namespace JalvaTro.Droid
 			
 			// aapt resource value: 0x7F0D000D
 			public const int save_toolbar = 2131558413;
+			
+			// aapt resource value: 0x7F0D000E
+			public const int dailylog_action_mode = 2131558414;
+			
+			// aapt resource value: 0x7F0D000F
+			public const int projects_action_mode = 2131558415;
 			
 			private Menu()
 			{
