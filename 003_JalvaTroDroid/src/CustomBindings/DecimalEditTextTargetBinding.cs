@@ -77,7 +77,7 @@ namespace JalvaTro.Droid.CustomBindings
             if (string.IsNullOrWhiteSpace(text))
                 return null;
 
-            if (decimal.TryParse(text.Trim().Replace(',', '.'), NumberStyles.Number, CultureInfo.InvariantCulture, out decimal result))
+            if (decimal.TryParse(text.Trim().Replace(',', '.'), NumberStyles.Number | NumberStyles.AllowExponent, CultureInfo.InvariantCulture, out decimal result))
                 return result;
 
             return null;

@@ -1,5 +1,4 @@
 using Android.App;
-using Android.OS;
 using AndroidX.AppCompat.App;
 using AndroidX.AppCompat.Widget;
 using MvvmCross.Platforms.Android.Views;

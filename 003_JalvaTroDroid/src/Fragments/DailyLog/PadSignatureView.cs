@@ -1,8 +1,6 @@
 using Android.App;
-using Android.OS;
 using Android.Views;
 using AndroidX.AppCompat.App;
-using AndroidX.AppCompat.Widget;
 using JalvaTro.Core.ViewModels;
 using JalvaTro.Droid.AlbetiaControls;
 using MvvmCross.Platforms.Android.Views;

@@ -3,7 +3,6 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
-using JalvaTro.Core;
 using JalvaTro.Core.ViewModels;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.DroidX.RecyclerView;

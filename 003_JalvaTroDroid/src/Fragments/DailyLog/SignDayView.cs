@@ -6,7 +6,6 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using AndroidX.AppCompat.App;
-using AndroidX.AppCompat.Widget;
 using JalvaTro.Core.ViewModels;
 using MvvmCross.Platforms.Android.Views;
 using Plugin.Permissions;

@@ -1,11 +1,6 @@
 using Android.App;
-using Android.Content;
-using Android.Content.PM;
-using Android.OS;
 using Android.Views;
 using JalvaTro.Core.ViewModels;
-using MvvmCross.Binding;
-using MvvmCross.Binding.BindingContext;
 
 namespace JalvaTro.Droid.Fragments.DailyLog
 {
