@@ -1,6 +1,6 @@
 // Stand-in for MvvmCross.Plugin.File 7 (not served): IMvxFileStore on real files. A relative path is taken under BasePath
-// (the app's files folder; on Android Context.FilesDir, here Environment.SpecialFolder.Personal unless set), an absolute
-// path is used as it is.
+// (the app's files folder; on Android Context.FilesDir, here Environment.SpecialFolder.Personal, made if missing, unless
+// DefaultBasePath is set); an absolute path is used as it is.
 using System;
 using System.IO;
 using MvvmCross.Plugin;
@@ -23,7 +23,7 @@ namespace MvvmCross.Plugin.File
     {
         public MvxFileStore(string basePath = null)
         {
-            BasePath = basePath ?? DefaultBasePath ?? Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            BasePath = basePath ?? DefaultBasePath ?? Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
         }
 
         /// <summary>Base folder for stores made later (e.g. set by a test or host before the plugin loads).</summary>

@@ -203,8 +203,8 @@ namespace MvvmCross.ViewModels
     }
 
     /// <summary>
-    /// Builds a view model through IoC (IoCConstruct) and runs Prepare(), Prepare(param) and Initialize (started, kept in
-    /// InitializeTask, not awaited: await viewModel.InitializeTask.Task to wait for it).
+    /// Builds a view model through IoC (IoCConstruct) and runs Prepare(), Prepare(param) and Initialize (started and kept in
+    /// InitializeTask; the navigation service awaits it after the view model is shown).
     /// </summary>
     public class MvxViewModelLoader : IMvxViewModelLoader
     {
@@ -283,6 +283,12 @@ namespace MvvmCross.Navigation
         Task<bool> Close<TResult>(IMvxViewModelResult<TResult> viewModel, TResult result, CancellationToken cancellationToken = default(CancellationToken));
     }
 
+    /// <summary>
+    /// Navigate: BeforeNavigate, view model built and prepared by the loader (Initialize started), handed to the view
+    /// dispatcher (presenter, or the lifecycle run inline), Initialize awaited, AfterNavigate; the result forms then wait
+    /// for Close(viewModel, result) (default(TResult) if the view model is destroyed without one). Close: BeforeClose, the
+    /// dispatcher closes it (presenter.Close, or ViewDisappearing/ViewDisappeared/ViewDestroy inline), AfterClose.
+    /// </summary>
     public class MvxNavigationService : IMvxNavigationService
     {
         public MvxNavigationService(IMvxViewModelLoader viewModelLoader, IMvxViewDispatcher viewDispatcher)
@@ -308,11 +314,12 @@ namespace MvvmCross.Navigation
             if (args.Cancel || cancellationToken.IsCancellationRequested)
                 return false;
             request.ViewModelInstance = viewModel;
-            var shown = await ViewDispatcher.ShowViewModel(request).ConfigureAwait(true);
-            if (cancellationToken.IsCancellationRequested)
+            if (!await ViewDispatcher.ShowViewModel(request).ConfigureAwait(true) || cancellationToken.IsCancellationRequested)
                 return false;
+            if (viewModel.InitializeTask?.Task != null)
+                await viewModel.InitializeTask.Task.ConfigureAwait(true);
             AfterNavigate?.Invoke(this, args);
-            return shown;
+            return true;
         }
 
         static MvxViewModelRequest Request(Type viewModelType, IMvxBundle presentationBundle)
