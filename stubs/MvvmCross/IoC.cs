@@ -334,7 +334,7 @@ namespace MvvmCross.IoC
     /// <summary>The registration-by-convention chain: CreatableTypes().EndingWith("Service").AsInterfaces().RegisterAsLazySingleton().</summary>
     public static class MvxTypeExtensions
     {
-        /// <summary>Public concrete classes with a public constructor (the ones the container can build).</summary>
+        /// <summary>Concrete classes with a public constructor (the ones the container can build).</summary>
         public static IEnumerable<Type> CreatableTypes(this Assembly assembly)
         {
             Type[] types;
@@ -347,7 +347,6 @@ namespace MvvmCross.IoC
                 types = ex.Types.Where(t => t != null).ToArray();
             }
             return types.Where(t => t.IsClass && !t.IsAbstract && !t.ContainsGenericParameters
-                                    && (t.IsPublic || t.IsNestedPublic)
                                     && t.GetConstructors(BindingFlags.Instance | BindingFlags.Public).Any());
         }
 

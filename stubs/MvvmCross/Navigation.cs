@@ -278,6 +278,8 @@ namespace MvvmCross.Navigation
             where TViewModel : IMvxViewModel<TParameter>;
         Task<TResult> Navigate<TViewModel, TParameter, TResult>(TParameter param, IMvxBundle presentationBundle = null, CancellationToken cancellationToken = default(CancellationToken))
             where TViewModel : IMvxViewModel<TParameter, TResult>;
+        Task<TResult> Navigate<TViewModel, TResult>(IMvxBundle presentationBundle = null, CancellationToken cancellationToken = default(CancellationToken))
+            where TViewModel : IMvxViewModelResult<TResult>;
         Task<bool> ChangePresentation(MvxPresentationHint hint, CancellationToken cancellationToken = default(CancellationToken));
         Task<bool> Close(IMvxViewModel viewModel, CancellationToken cancellationToken = default(CancellationToken));
         Task<bool> Close<TResult>(IMvxViewModelResult<TResult> viewModel, TResult result, CancellationToken cancellationToken = default(CancellationToken));
@@ -291,14 +293,18 @@ namespace MvvmCross.Navigation
     /// </summary>
     public class MvxNavigationService : IMvxNavigationService
     {
-        public MvxNavigationService(IMvxViewModelLoader viewModelLoader, IMvxViewDispatcher viewDispatcher)
+        IMvxViewDispatcher _viewDispatcher;
+
+        public MvxNavigationService(IMvxViewModelLoader viewModelLoader, IMvxViewDispatcher viewDispatcher = null)
         {
             ViewModelLoader = viewModelLoader;
-            ViewDispatcher = viewDispatcher;
+            _viewDispatcher = viewDispatcher;
         }
 
         public IMvxViewModelLoader ViewModelLoader { get; }
-        public IMvxViewDispatcher ViewDispatcher { get; }
+
+        /// <summary>The dispatcher given, else the one registered in IoC (MvxSetup registers it after the app's Initialize).</summary>
+        public IMvxViewDispatcher ViewDispatcher => _viewDispatcher ?? (_viewDispatcher = Mvx.IoCProvider.Resolve<IMvxViewDispatcher>());
 
         public event BeforeNavigateEventHandler BeforeNavigate;
         public event AfterNavigateEventHandler AfterNavigate;
@@ -351,11 +357,24 @@ namespace MvvmCross.Navigation
             return Show(request, viewModel, cancellationToken);
         }
 
-        public virtual async Task<TResult> Navigate<TViewModel, TParameter, TResult>(TParameter param, IMvxBundle presentationBundle = null, CancellationToken cancellationToken = default(CancellationToken))
+        public virtual Task<TResult> Navigate<TViewModel, TParameter, TResult>(TParameter param, IMvxBundle presentationBundle = null, CancellationToken cancellationToken = default(CancellationToken))
             where TViewModel : IMvxViewModel<TParameter, TResult>
         {
             var request = Request(typeof(TViewModel), presentationBundle);
-            var viewModel = (IMvxViewModel<TParameter, TResult>)ViewModelLoader.LoadViewModel(request, param, null);
+            var viewModel = (IMvxViewModelResult<TResult>)ViewModelLoader.LoadViewModel(request, param, null);
+            return ShowForResult(request, viewModel, cancellationToken);
+        }
+
+        public virtual Task<TResult> Navigate<TViewModel, TResult>(IMvxBundle presentationBundle = null, CancellationToken cancellationToken = default(CancellationToken))
+            where TViewModel : IMvxViewModelResult<TResult>
+        {
+            var request = Request(typeof(TViewModel), presentationBundle);
+            var viewModel = (IMvxViewModelResult<TResult>)ViewModelLoader.LoadViewModel(request, null);
+            return ShowForResult(request, viewModel, cancellationToken);
+        }
+
+        protected virtual async Task<TResult> ShowForResult<TResult>(MvxViewModelRequest request, IMvxViewModelResult<TResult> viewModel, CancellationToken cancellationToken)
+        {
             var closed = new TaskCompletionSource<object>();
             viewModel.CloseCompletionSource = closed;
             using (cancellationToken.Register(() => closed.TrySetCanceled()))
