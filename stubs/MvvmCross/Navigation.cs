@@ -203,8 +203,8 @@ namespace MvvmCross.ViewModels
     }
 
     /// <summary>
-    /// Builds a view model through IoC (IoCConstruct) and runs Prepare(), Prepare(param) and Initialize (started, kept in
-    /// InitializeTask, not awaited: await viewModel.InitializeTask.Task to wait for it).
+    /// Builds a view model through IoC (IoCConstruct) and runs Prepare(), Prepare(param) and Initialize (started and kept in
+    /// InitializeTask; the navigation service awaits it after the view model is shown).
     /// </summary>
     public class MvxViewModelLoader : IMvxViewModelLoader
     {
@@ -278,21 +278,33 @@ namespace MvvmCross.Navigation
             where TViewModel : IMvxViewModel<TParameter>;
         Task<TResult> Navigate<TViewModel, TParameter, TResult>(TParameter param, IMvxBundle presentationBundle = null, CancellationToken cancellationToken = default(CancellationToken))
             where TViewModel : IMvxViewModel<TParameter, TResult>;
+        Task<TResult> Navigate<TViewModel, TResult>(IMvxBundle presentationBundle = null, CancellationToken cancellationToken = default(CancellationToken))
+            where TViewModel : IMvxViewModelResult<TResult>;
         Task<bool> ChangePresentation(MvxPresentationHint hint, CancellationToken cancellationToken = default(CancellationToken));
         Task<bool> Close(IMvxViewModel viewModel, CancellationToken cancellationToken = default(CancellationToken));
         Task<bool> Close<TResult>(IMvxViewModelResult<TResult> viewModel, TResult result, CancellationToken cancellationToken = default(CancellationToken));
     }
 
+    /// <summary>
+    /// Navigate: BeforeNavigate, view model built and prepared by the loader (Initialize started), handed to the view
+    /// dispatcher (presenter, or the lifecycle run inline), Initialize awaited, AfterNavigate; the result forms then wait
+    /// for Close(viewModel, result) (default(TResult) if the view model is destroyed without one). Close: BeforeClose, the
+    /// dispatcher closes it (presenter.Close, or ViewDisappearing/ViewDisappeared/ViewDestroy inline), AfterClose.
+    /// </summary>
     public class MvxNavigationService : IMvxNavigationService
     {
-        public MvxNavigationService(IMvxViewModelLoader viewModelLoader, IMvxViewDispatcher viewDispatcher)
+        IMvxViewDispatcher _viewDispatcher;
+
+        public MvxNavigationService(IMvxViewModelLoader viewModelLoader, IMvxViewDispatcher viewDispatcher = null)
         {
             ViewModelLoader = viewModelLoader;
-            ViewDispatcher = viewDispatcher;
+            _viewDispatcher = viewDispatcher;
         }
 
         public IMvxViewModelLoader ViewModelLoader { get; }
-        public IMvxViewDispatcher ViewDispatcher { get; }
+
+        /// <summary>The dispatcher given, else the one registered in IoC (MvxSetup registers it after the app's Initialize).</summary>
+        public IMvxViewDispatcher ViewDispatcher => _viewDispatcher ?? (_viewDispatcher = Mvx.IoCProvider.Resolve<IMvxViewDispatcher>());
 
         public event BeforeNavigateEventHandler BeforeNavigate;
         public event AfterNavigateEventHandler AfterNavigate;
@@ -308,11 +320,12 @@ namespace MvvmCross.Navigation
             if (args.Cancel || cancellationToken.IsCancellationRequested)
                 return false;
             request.ViewModelInstance = viewModel;
-            var shown = await ViewDispatcher.ShowViewModel(request).ConfigureAwait(true);
-            if (cancellationToken.IsCancellationRequested)
+            if (!await ViewDispatcher.ShowViewModel(request).ConfigureAwait(true) || cancellationToken.IsCancellationRequested)
                 return false;
+            if (viewModel.InitializeTask?.Task != null)
+                await viewModel.InitializeTask.Task.ConfigureAwait(true);
             AfterNavigate?.Invoke(this, args);
-            return shown;
+            return true;
         }
 
         static MvxViewModelRequest Request(Type viewModelType, IMvxBundle presentationBundle)
@@ -344,11 +357,24 @@ namespace MvvmCross.Navigation
             return Show(request, viewModel, cancellationToken);
         }
 
-        public virtual async Task<TResult> Navigate<TViewModel, TParameter, TResult>(TParameter param, IMvxBundle presentationBundle = null, CancellationToken cancellationToken = default(CancellationToken))
+        public virtual Task<TResult> Navigate<TViewModel, TParameter, TResult>(TParameter param, IMvxBundle presentationBundle = null, CancellationToken cancellationToken = default(CancellationToken))
             where TViewModel : IMvxViewModel<TParameter, TResult>
         {
             var request = Request(typeof(TViewModel), presentationBundle);
-            var viewModel = (IMvxViewModel<TParameter, TResult>)ViewModelLoader.LoadViewModel(request, param, null);
+            var viewModel = (IMvxViewModelResult<TResult>)ViewModelLoader.LoadViewModel(request, param, null);
+            return ShowForResult(request, viewModel, cancellationToken);
+        }
+
+        public virtual Task<TResult> Navigate<TViewModel, TResult>(IMvxBundle presentationBundle = null, CancellationToken cancellationToken = default(CancellationToken))
+            where TViewModel : IMvxViewModelResult<TResult>
+        {
+            var request = Request(typeof(TViewModel), presentationBundle);
+            var viewModel = (IMvxViewModelResult<TResult>)ViewModelLoader.LoadViewModel(request, null);
+            return ShowForResult(request, viewModel, cancellationToken);
+        }
+
+        protected virtual async Task<TResult> ShowForResult<TResult>(MvxViewModelRequest request, IMvxViewModelResult<TResult> viewModel, CancellationToken cancellationToken)
+        {
             var closed = new TaskCompletionSource<object>();
             viewModel.CloseCompletionSource = closed;
             using (cancellationToken.Register(() => closed.TrySetCanceled()))
