@@ -20,6 +20,7 @@ using JalvaTro.Core.ApiService.Auth;
 using Plugin.Settings.Abstractions;
 using Xamarin.Essentials;
 using JalvaTro.Core.Classes;
+using PermissionStatus = Plugin.Permissions.Abstractions.PermissionStatus;
 
 
 namespace JalvaTro.Core.ViewModels
