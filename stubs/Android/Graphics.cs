@@ -1,0 +1,178 @@
+// Stand-in for Mono.Android's Android.Graphics and Android.Graphics.Drawables: colours are real ARGB values; a bitmap
+// is a plain object with a width and height (read from a PNG, JPEG, GIF or BMP header) and no pixels; the canvas
+// keeps nothing.
+using System;
+using System.IO;
+using Android.Content.Res;
+
+namespace Android.Graphics
+{
+    public struct Color
+    {
+        public Color(int argb) { ToArgb = argb; }
+        public Color(byte r, byte g, byte b) : this(r, g, b, 255) { }
+        public Color(byte r, byte g, byte b, byte a) { ToArgb = (a << 24) | (r << 16) | (g << 8) | b; }
+        public Color(int r, int g, int b) : this((byte)r, (byte)g, (byte)b) { }
+        int ToArgb { get; }
+        public byte A => (byte)(ToArgb >> 24);
+        public byte R => (byte)(ToArgb >> 16);
+        public byte G => (byte)(ToArgb >> 8);
+        public byte B => (byte)ToArgb;
+        public int ToArgbValue() => ToArgb;
+        public static implicit operator int(Color color) => color.ToArgb;
+        public static Color Argb(int alpha, int red, int green, int blue) => new Color((byte)red, (byte)green, (byte)blue, (byte)alpha);
+        public static Color Rgb(int red, int green, int blue) => new Color(red, green, blue);
+        public static Color ParseColor(string colorString)
+        {
+            var hex = colorString.TrimStart('#');
+            var value = Convert.ToUInt32(hex, 16);
+            return new Color(unchecked((int)(hex.Length <= 6 ? value | 0xFF000000 : value)));
+        }
+        public static Color Transparent => new Color(0);
+        public static Color Black => new Color(unchecked((int)0xFF000000));
+        public static Color White => new Color(unchecked((int)0xFFFFFFFF));
+        public static Color Gray => new Color(unchecked((int)0xFF888888));
+        public static Color Red => new Color(unchecked((int)0xFFFF0000));
+        public static Color Green => new Color(unchecked((int)0xFF00FF00));
+        public static Color Blue => new Color(unchecked((int)0xFF0000FF));
+        public override string ToString() => $"#{ToArgb:X8}";
+    }
+
+    public sealed class Bitmap : Java.Lang.Object
+    {
+        internal Bitmap(int width, int height) { Width = width; Height = height; }
+        public int Width { get; }
+        public int Height { get; }
+        public bool IsRecycled { get; private set; }
+        public void Recycle() => IsRecycled = true;
+        public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter) => new Bitmap(dstWidth, dstHeight);
+        public static Bitmap CreateBitmap(int width, int height, Config config) => new Bitmap(width, height);
+        // No pixels to encode: writes nothing and reports success.
+        public bool Compress(CompressFormat format, int quality, Stream stream) => true;
+
+        public sealed class Config : Java.Lang.Object
+        {
+            Config() { }
+            public static readonly Config Argb8888 = new Config(), Rgb565 = new Config();
+        }
+
+        public sealed class CompressFormat : Java.Lang.Object
+        {
+            CompressFormat() { }
+            public static readonly CompressFormat Jpeg = new CompressFormat(), Png = new CompressFormat();
+        }
+    }
+
+    public static class BitmapFactory
+    {
+        // The size of an image read from its header; null for data that is no image (as Android answers).
+        public static Bitmap DecodeByteArray(byte[] data, int offset, int length)
+        {
+            if (data == null || length < 24) return null;
+            var d = new ReadOnlySpan<byte>(data, offset, length);
+            if (d[0] == 0x89 && d[1] == 'P' && d[2] == 'N' && d[3] == 'G')
+                return new Bitmap(BigEndian(d, 16, 4), BigEndian(d, 20, 4));
+            if (d[0] == 'G' && d[1] == 'I' && d[2] == 'F')
+                return new Bitmap(d[6] | d[7] << 8, d[8] | d[9] << 8);
+            if (d[0] == 'B' && d[1] == 'M' && length >= 26)
+                return new Bitmap(BitConverter.ToInt32(data, offset + 18), Math.Abs(BitConverter.ToInt32(data, offset + 22)));
+            if (d[0] == 0xFF && d[1] == 0xD8)
+            {
+                for (int i = 2; i + 9 < length;)
+                {
+                    if (d[i] != 0xFF) { i++; continue; }
+                    byte marker = d[i + 1];
+                    if (marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC)
+                        return new Bitmap(BigEndian(d, i + 7, 2), BigEndian(d, i + 5, 2));
+                    if (marker == 0xD8 || marker == 0x01 || (marker >= 0xD0 && marker <= 0xD7) || marker == 0xFF) { i += marker == 0xFF ? 1 : 2; continue; }
+                    i += 2 + BigEndian(d, i + 2, 2);
+                }
+            }
+            return null;
+        }
+
+        static int BigEndian(ReadOnlySpan<byte> d, int at, int count)
+        {
+            int v = 0;
+            for (int i = 0; i < count; i++) v = v << 8 | d[at + i];
+            return v;
+        }
+
+        public static Bitmap DecodeStream(Stream stream)
+        {
+            using var copy = new MemoryStream();
+            stream.CopyTo(copy);
+            var data = copy.ToArray();
+            return DecodeByteArray(data, 0, data.Length);
+        }
+
+        // No resource files here: a drawable resource decodes to a plain 48x48 bitmap.
+        public static Bitmap DecodeResource(Resources res, int id) => new Bitmap(48, 48);
+    }
+
+    public class Canvas : Java.Lang.Object
+    {
+        int saves;
+        public Canvas(Bitmap bitmap) : this(bitmap.Width, bitmap.Height) { }
+        internal Canvas(int width, int height) { Width = width; Height = height; }
+        public int Width { get; }
+        public int Height { get; }
+        public int Save() => ++saves;
+        public void Restore() { if (saves > 0) saves--; }
+        public void Translate(float dx, float dy) { }
+        public void Scale(float sx, float sy) { }
+        public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint) { }
+        public void DrawColor(Color color) { }
+    }
+
+    public class Paint : Java.Lang.Object
+    {
+        public Color Color { get; set; }
+        public float StrokeWidth { get; set; }
+        public bool AntiAlias { get; set; }
+    }
+
+    public class Rect : Java.Lang.Object
+    {
+        public Rect() { }
+        public Rect(int left, int top, int right, int bottom) => Set(left, top, right, bottom);
+        public int Left, Top, Right, Bottom;
+        public int Width() => Right - Left;
+        public int Height() => Bottom - Top;
+        public void Set(int left, int top, int right, int bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
+    }
+
+    public class Point : Java.Lang.Object
+    {
+        public Point() { }
+        public Point(int x, int y) { X = x; Y = y; }
+        public int X, Y;
+    }
+}
+
+namespace Android.Graphics.Drawables
+{
+    public class Drawable : Java.Lang.Object
+    {
+        // The drawable resource this stands for (0 for one made in code).
+        public int ResourceId { get; internal set; }
+        public virtual int IntrinsicWidth => 48;
+        public virtual int IntrinsicHeight => 48;
+        public void SetTint(int tintColor) { }
+    }
+
+    public class BitmapDrawable : Drawable
+    {
+        public BitmapDrawable(Bitmap bitmap) { Bitmap = bitmap; }
+        public BitmapDrawable(Resources res, Bitmap bitmap) : this(bitmap) { }
+        public Bitmap Bitmap { get; }
+        public override int IntrinsicWidth => Bitmap?.Width ?? 0;
+        public override int IntrinsicHeight => Bitmap?.Height ?? 0;
+    }
+
+    public class ColorDrawable : Drawable
+    {
+        public ColorDrawable(Color color) { Color = color; }
+        public Color Color { get; set; }
+    }
+}

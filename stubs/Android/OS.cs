@@ -1,0 +1,85 @@
+// Stand-in for Mono.Android's Android.OS: Bundle is a real dictionary, Handler.Post runs the action at once on the
+// caller's thread (the stand-in host has one UI thread: the caller), Build and Environment answer plainly.
+using System;
+using System.Collections.Generic;
+
+namespace Android.OS
+{
+    public class BaseBundle : Java.Lang.Object
+    {
+        readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        internal void Put(string key, object value) => values[key] = value;
+        T Get<T>(string key, T defaultValue) => values.TryGetValue(key, out var v) && v is T t ? t : defaultValue;
+        public object Get(string key) => values.TryGetValue(key, out var v) ? v : null;
+        public bool ContainsKey(string key) => values.ContainsKey(key);
+        public ICollection<string> KeySet() => values.Keys;
+        public int Size() => values.Count;
+        public bool IsEmpty => values.Count == 0;
+        public void Remove(string key) => values.Remove(key);
+        public void Clear() => values.Clear();
+        public void PutString(string key, string value) => Put(key, value);
+        public void PutInt(string key, int value) => Put(key, value);
+        public void PutLong(string key, long value) => Put(key, value);
+        public void PutBoolean(string key, bool value) => Put(key, value);
+        public void PutDouble(string key, double value) => Put(key, value);
+        public string GetString(string key) => Get<string>(key, null);
+        public string GetString(string key, string defaultValue) => Get(key, defaultValue);
+        public int GetInt(string key) => Get(key, 0);
+        public int GetInt(string key, int defaultValue) => Get(key, defaultValue);
+        public long GetLong(string key) => Get(key, 0L);
+        public long GetLong(string key, long defaultValue) => Get(key, defaultValue);
+        public bool GetBoolean(string key) => Get(key, false);
+        public bool GetBoolean(string key, bool defaultValue) => Get(key, defaultValue);
+        public double GetDouble(string key) => Get(key, 0d);
+    }
+
+    public sealed class Bundle : BaseBundle
+    {
+        public Bundle() { }
+        public void PutBundle(string key, Bundle value) => Put(key, value);
+        public Bundle GetBundle(string key) => Get(key) as Bundle;
+    }
+
+    public sealed class PersistableBundle : BaseBundle { }
+
+    public sealed class Looper : Java.Lang.Object
+    {
+        static readonly Looper main = new Looper();
+        public static Looper MainLooper => main;
+        public static Looper MyLooper() => main;
+        public static void Prepare() { }
+    }
+
+    public class Handler : Java.Lang.Object
+    {
+        public Handler() { }
+        public Handler(Looper looper) { }
+        public bool Post(Action action) { action(); return true; }
+        public bool Post(Java.Lang.IRunnable r) { r.Run(); return true; }
+        public bool PostDelayed(Action action, long delayMillis) { System.Threading.Tasks.Task.Delay((int)delayMillis).ContinueWith(_ => action()); return true; }
+        public bool PostDelayed(Java.Lang.IRunnable r, long delayMillis) => PostDelayed(r.Run, delayMillis);
+    }
+
+    public enum BuildVersionCodes { Lollipop = 21, LollipopMr1 = 22, M = 23, N = 24, NMr1 = 25, O = 26, OMr1 = 27, P = 28, Q = 29, R = 30, S = 31 }
+
+    public static class Build
+    {
+        public static string Manufacturer => "stand-in";
+        public static string Model => "stand-in";
+        public static string Brand => "stand-in";
+        public static class VERSION
+        {
+            public static BuildVersionCodes SdkInt => BuildVersionCodes.R;
+            public static string Release => "11";
+        }
+    }
+
+    // The device's shared storage is a folder of the user's data folder.
+    public static class Environment
+    {
+        public const string DirectoryDownloads = "Download", DirectoryPictures = "Pictures", DirectoryDocuments = "Documents";
+        public static Java.IO.File ExternalStorageDirectory =>
+            new Java.IO.File(System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "sdcard"));
+        public static Java.IO.File GetExternalStoragePublicDirectory(string type) => new Java.IO.File(ExternalStorageDirectory, type);
+    }
+}

@@ -1,0 +1,493 @@
+// Stand-in for Mono.Android's Android.Views: views that draw nothing but hold what is set on them; FindViewById hands
+// back one instance per id (made on first ask), menus hand back one item per id, inflating gives a plain view.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Android.Content;
+using Android.Content.Res;
+using Android.Graphics;
+using Android.Graphics.Drawables;
+using Android.OS;
+using Android.Runtime;
+using Android.Util;
+
+namespace Android.Views
+{
+    // The views looked up by id in one activity or view: one instance per id, created on first ask with a constructor
+    // taking a Context (or none); asked again for a more derived type, the view of that type takes the id.
+    internal sealed class ViewLookup
+    {
+        readonly Dictionary<int, View> views = new Dictionary<int, View>();
+        public View Root;
+        public View Focused;
+
+        public void Clear() { views.Clear(); Root = null; }
+
+        public T Find<T>(int id, Context context) where T : View
+        {
+            lock (views)
+            {
+                if (views.TryGetValue(id, out var found) && found is T same) return same;
+                var inRoot = Root?.FindInTree(id);
+                if (inRoot is T rooted) return rooted;
+                var view = Create<T>(context);
+                if (view == null) return null;
+                view.Id = id;
+                views[id] = view;
+                return view;
+            }
+        }
+
+        internal static T Create<T>(Context context) where T : View => (T)Create(typeof(T), context);
+
+        internal static View Create(Type type, Context context)
+        {
+            if (type.IsAbstract || type.IsInterface) type = typeof(ViewGroup).IsAssignableFrom(type) ? typeof(FrameLayoutView) : typeof(View);
+            const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+            if (type.GetConstructor(all, null, new[] { typeof(Context) }, null) is ConstructorInfo withContext)
+                return (View)withContext.Invoke(new object[] { context });
+            if (type.GetConstructor(all, null, new[] { typeof(Context), typeof(IAttributeSet) }, null) is ConstructorInfo withAttrs)
+                return (View)withAttrs.Invoke(new object[] { context, null });
+            if (type.GetConstructor(all, null, Type.EmptyTypes, null) is ConstructorInfo plain)
+                return (View)plain.Invoke(null);
+            if (type.GetConstructor(all, null, new[] { typeof(IntPtr), typeof(JniHandleOwnership) }, null) is ConstructorInfo jni)
+            {
+                var view = (View)jni.Invoke(new object[] { IntPtr.Zero, JniHandleOwnership.DoNotTransfer });
+                view.Context = context;
+                return view;
+            }
+            return null;
+        }
+
+        // A plain view group standing where an abstract one is asked for.
+        sealed class FrameLayoutView : ViewGroup { public FrameLayoutView(Context context) : base(context) { } }
+    }
+
+    public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
+
+    public class ContextThemeWrapper : ContextWrapper
+    {
+        public ContextThemeWrapper() { }
+        public ContextThemeWrapper(Context baseContext, int themeResId) : base(baseContext) { }
+        protected ContextThemeWrapper(IntPtr javaReference, JniHandleOwnership transfer) { }
+    }
+
+    public class View : Java.Lang.Object
+    {
+        static int nextId = 0x00FF0000;
+        internal readonly ViewLookup Views = new ViewLookup();
+        int width, height, measuredWidth, measuredHeight;
+
+        public View(Context context) { Context = context; }
+        public View(Context context, IAttributeSet attrs) : this(context) { }
+        public View(Context context, IAttributeSet attrs, int defStyleAttr) : this(context) { }
+        protected View(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+        public Context Context { get; internal set; }
+        public Resources Resources => Context?.Resources ?? App.Application.Context.Resources;
+        public virtual int Id { get; set; } = -1;
+        public virtual Java.Lang.Object Tag { get; set; }
+        public virtual ViewStates Visibility { get; set; }
+        public virtual bool Enabled { get; set; } = true;
+        public bool Clickable { get; set; }
+        public bool LongClickable { get; set; }
+        public bool Focusable { get; set; } = true;
+        public bool ClipToOutline { get; set; }
+        public float Alpha { get; set; } = 1;
+        public ViewGroup.LayoutParams LayoutParameters { get; set; }
+        public int Width => width;
+        public int Height => height;
+        public int Left { get; private set; }
+        public int Top { get; private set; }
+        public int MeasuredWidth => measuredWidth;
+        public int MeasuredHeight => measuredHeight;
+        public int PaddingLeft { get; private set; }
+        public int PaddingTop { get; private set; }
+        public int PaddingRight { get; private set; }
+        public int PaddingBottom { get; private set; }
+        public int MinimumHeight { get; private set; }
+        public int MinimumWidth { get; private set; }
+        public Color BackgroundColor { get; private set; }
+        public int BackgroundResource { get; private set; }
+        public Drawable Background { get; set; }
+        public ViewGroup Parent { get; internal set; }
+        public IBinder WindowToken { get; } = new Binder();
+        public bool IsFocused { get; private set; }
+        public View RootView => Parent?.RootView ?? this;
+        // The layout this view was inflated from (0 for a view made in code).
+        public int LayoutId { get; internal set; }
+
+        public event EventHandler Click;
+        public event EventHandler<LongClickEventArgs> LongClick;
+        public event EventHandler<TouchEventArgs> Touch;
+        public event EventHandler<FocusChangeEventArgs> FocusChange;
+
+        public static int GenerateViewId() => System.Threading.Interlocked.Increment(ref nextId);
+
+        public T FindViewById<T>(int id) where T : View { Views.Root = this; return Views.Find<T>(id, Context); }
+        public View FindViewById(int id) => FindViewById<View>(id);
+        internal virtual View FindInTree(int id) => Id == id ? this : null;
+
+        public void SetOnClickListener(IOnClickListener l) { if (l != null) Click += (s, e) => l.OnClick(this); }
+        // Runs the view's click handlers as a tap would.
+        public virtual bool PerformClick() { Click?.Invoke(this, EventArgs.Empty); return Click != null; }
+        public virtual bool PerformLongClick() { var e = new LongClickEventArgs(true); LongClick?.Invoke(this, e); return e.Handled; }
+        public virtual bool DispatchTouchEvent(MotionEvent e)
+        {
+            if (Touch != null) { var args = new TouchEventArgs(true, e); Touch(this, args); if (args.Handled) return true; }
+            return OnTouchEvent(e);
+        }
+        public virtual bool OnTouchEvent(MotionEvent e) => false;
+
+        public bool RequestFocus() { IsFocused = true; FocusChange?.Invoke(this, new FocusChangeEventArgs(true)); return true; }
+        public virtual void ClearFocus() { if (IsFocused) { IsFocused = false; FocusChange?.Invoke(this, new FocusChangeEventArgs(false)); } }
+
+        public virtual void SetBackgroundColor(Color color) => BackgroundColor = color;
+        public virtual void SetBackgroundResource(int resid) => BackgroundResource = resid;
+        public virtual void SetPadding(int left, int top, int right, int bottom) { PaddingLeft = left; PaddingTop = top; PaddingRight = right; PaddingBottom = bottom; }
+        public virtual void SetMinimumHeight(int minHeight) => MinimumHeight = minHeight;
+        public virtual void SetMinimumWidth(int minWidth) => MinimumWidth = minWidth;
+        public void GetWindowVisibleDisplayFrame(Rect outRect) { var m = Resources.DisplayMetrics; outRect.Set(0, 0, m.WidthPixels, m.HeightPixels); }
+        public void GetLocationOnScreen(int[] location) { location[0] = Left; location[1] = Top; }
+
+        // Nothing is drawn: invalidating draws once onto a canvas that keeps nothing, so OnDraw's code runs.
+        public virtual void Invalidate() { if (width > 0 && height > 0) OnDraw(new Canvas(width, height)); }
+        public void PostInvalidate() => Invalidate();
+        public bool Post(Action action) { action(); return true; }
+        public bool PostDelayed(Action action, long delayMillis) => new Handler().PostDelayed(action, delayMillis);
+        public void RequestLayout() { }
+
+        public void Measure(int widthMeasureSpec, int heightMeasureSpec) => OnMeasure(widthMeasureSpec, heightMeasureSpec);
+        protected virtual void OnMeasure(int widthMeasureSpec, int heightMeasureSpec) =>
+            SetMeasuredDimension(MeasureSpec.GetSize(widthMeasureSpec), MeasureSpec.GetSize(heightMeasureSpec));
+        protected void SetMeasuredDimension(int measuredWidth, int measuredHeight) { this.measuredWidth = measuredWidth; this.measuredHeight = measuredHeight; }
+        public void Layout(int l, int t, int r, int b)
+        {
+            bool changed = l != Left || t != Top || r - l != width || b - t != height;
+            Left = l; Top = t; width = r - l; height = b - t;
+            OnLayout(changed, l, t, r, b);
+        }
+        protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom) { }
+        protected virtual void OnDraw(Canvas canvas) { }
+        public virtual void Draw(Canvas canvas) => OnDraw(canvas);
+        protected virtual void OnSizeChanged(int w, int h, int oldw, int oldh) { }
+        protected virtual void OnAttachedToWindow() { }
+        protected virtual void OnDetachedFromWindow() { }
+
+        public interface IOnClickListener : IJavaObject { void OnClick(View v); }
+        public interface IOnTouchListener : IJavaObject { bool OnTouch(View v, MotionEvent e); }
+
+        public static class MeasureSpec
+        {
+            const int ModeMask = 0x3 << 30;
+            public static int MakeMeasureSpec(int size, MeasureSpecMode mode) => (size & ~ModeMask) | ((int)mode & ModeMask);
+            public static int GetSize(int measureSpec) => measureSpec & ~ModeMask;
+            public static MeasureSpecMode GetMode(int measureSpec) => (MeasureSpecMode)(measureSpec & ModeMask);
+        }
+
+        public class LongClickEventArgs : EventArgs { public LongClickEventArgs(bool handled) { Handled = handled; } public bool Handled { get; set; } }
+        public class TouchEventArgs : EventArgs
+        {
+            public TouchEventArgs(bool handled, MotionEvent e) { Handled = handled; Event = e; }
+            public bool Handled { get; set; }
+            public MotionEvent Event { get; }
+        }
+        public class FocusChangeEventArgs : EventArgs { public FocusChangeEventArgs(bool hasFocus) { HasFocus = hasFocus; } public bool HasFocus { get; } }
+    }
+
+    public enum MeasureSpecMode { Unspecified = 0, AtMost = int.MinValue, Exactly = 1 << 30 }
+
+    public interface IBinder : IJavaObject { }
+    sealed class Binder : Java.Lang.Object, IBinder { }
+
+    public class ViewGroup : View
+    {
+        readonly List<View> children = new List<View>();
+        public ViewGroup(Context context) : base(context) { }
+        public ViewGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        protected ViewGroup(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+        public int ChildCount => children.Count;
+        public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
+        public virtual void AddView(View child) => AddView(child, -1);
+        public virtual void AddView(View child, int index)
+        {
+            child.Parent?.RemoveView(child);
+            if (index < 0 || index > children.Count) children.Add(child); else children.Insert(index, child);
+            child.Parent = this;
+        }
+        public virtual void AddView(View child, LayoutParams @params) { child.LayoutParameters = @params; AddView(child); }
+        public virtual void AddView(View child, int width, int height) => AddView(child, new LayoutParams(width, height));
+        public virtual void RemoveView(View view) { if (children.Remove(view)) view.Parent = null; }
+        public virtual void RemoveAllViews() { foreach (var c in children) c.Parent = null; children.Clear(); }
+        internal override View FindInTree(int id)
+        {
+            if (Id == id) return this;
+            foreach (var c in children) if (c.FindInTree(id) is View v) return v;
+            return null;
+        }
+
+        public class LayoutParams : Java.Lang.Object
+        {
+            public const int MatchParent = -1, WrapContent = -2, FillParent = -1;
+            public LayoutParams(int width, int height) { Width = width; Height = height; }
+            public LayoutParams(LayoutParams source) : this(source.Width, source.Height) { }
+            public int Width { get; set; }
+            public int Height { get; set; }
+        }
+
+        public class MarginLayoutParams : LayoutParams
+        {
+            public MarginLayoutParams(int width, int height) : base(width, height) { }
+            public MarginLayoutParams(LayoutParams source) : base(source) { }
+            public int LeftMargin { get; set; }
+            public int TopMargin { get; set; }
+            public int RightMargin { get; set; }
+            public int BottomMargin { get; set; }
+            public void SetMargins(int left, int top, int right, int bottom) { LeftMargin = left; TopMargin = top; RightMargin = right; BottomMargin = bottom; }
+        }
+    }
+
+    public class Window : Java.Lang.Object
+    {
+        readonly Context context;
+        View decorView;
+        internal Window(Context context) { this.context = context; }
+        public View DecorView => decorView ??= new ViewGroup(context);
+        public void SetStatusBarColor(Color color) { }
+        public void AddFlags(WindowManagerFlags flags) { }
+        public void ClearFlags(WindowManagerFlags flags) { }
+        public void SetSoftInputMode(SoftInput mode) { }
+    }
+
+    [Flags] public enum WindowManagerFlags { KeepScreenOn = 0x80, Secure = 0x2000, DrawsSystemBarBackgrounds = int.MinValue }
+    [Flags] public enum SoftInput { AdjustResize = 0x10, AdjustPan = 0x20, StateHidden = 0x2, StateAlwaysHidden = 0x3 }
+
+    public class LayoutInflater : Java.Lang.Object
+    {
+        readonly Context context;
+        internal LayoutInflater(Context context) { this.context = context; }
+        public Context Context => context;
+        public static LayoutInflater From(Context context) => new LayoutInflater(context);
+        // No layout files here: a plain view group standing for the layout, whose FindViewById hands out one view
+        // per id; attached to the root when asked.
+        public virtual View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
+        public virtual View Inflate(int resource, ViewGroup root, bool attachToRoot)
+        {
+            var view = new ViewGroup(root?.Context ?? context) { LayoutId = resource };
+            if (attachToRoot && root != null) { root.AddView(view); return root; }
+            return view;
+        }
+    }
+
+    [Flags] public enum ShowAsAction { Never = 0, IfRoom = 1, Always = 2, WithText = 4, CollapseActionView = 8 }
+
+    public interface IMenu : IJavaObject
+    {
+        int Size();
+        IMenuItem GetItem(int index);
+        IMenuItem FindItem(int id);
+        IMenuItem Add(string title);
+        IMenuItem Add(int groupId, int itemId, int order, string title);
+        void RemoveItem(int id);
+        void Clear();
+        bool HasVisibleItems { get; }
+    }
+
+    public interface IMenuItem : IJavaObject
+    {
+        int ItemId { get; }
+        int GroupId { get; }
+        string TitleFormatted { get; }
+        bool IsVisible { get; }
+        bool IsEnabled { get; }
+        bool IsChecked { get; }
+        bool IsCheckable { get; }
+        int IconResource { get; }
+        View ActionView { get; }
+        IMenuItem SetTitle(string title);
+        IMenuItem SetTitle(int title);
+        IMenuItem SetVisible(bool visible);
+        IMenuItem SetEnabled(bool enabled);
+        IMenuItem SetChecked(bool @checked);
+        IMenuItem SetCheckable(bool checkable);
+        IMenuItem SetIcon(int iconRes);
+        IMenuItem SetIcon(Drawable icon);
+        IMenuItem SetActionView(View view);
+        void SetShowAsAction(ShowAsAction actionEnum);
+        bool CollapseActionView();
+        bool ExpandActionView();
+    }
+
+    // A menu whose items are made on first ask by id (the menu files are not read here); inflating records the menu.
+    public class Menu : Java.Lang.Object, IMenu
+    {
+        readonly List<MenuItem> items = new List<MenuItem>();
+        readonly Context context;
+        public Menu(Context context) { this.context = context; }
+        // The menu resources inflated into this menu, in order.
+        public List<int> MenuResources { get; } = new List<int>();
+        public int Size() => items.Count;
+        public IMenuItem GetItem(int index) => items[index];
+        public IMenuItem FindItem(int id) => items.Find(i => i.ItemId == id) ?? Add(0, id, items.Count, null);
+        public IMenuItem Add(string title) => Add(0, 0, items.Count, title);
+        public IMenuItem Add(int groupId, int itemId, int order, string title)
+        {
+            var item = new MenuItem(context, groupId, itemId, title);
+            items.Add(item);
+            return item;
+        }
+        public void RemoveItem(int id) => items.RemoveAll(i => i.ItemId == id);
+        public void Clear() => items.Clear();
+        public bool HasVisibleItems => items.Exists(i => i.IsVisible);
+    }
+
+    public class MenuItem : Java.Lang.Object, IMenuItem
+    {
+        readonly Context context;
+        View actionView;
+        internal MenuItem(Context context, int groupId, int itemId, string title) { this.context = context; GroupId = groupId; ItemId = itemId; TitleFormatted = title; }
+        public int ItemId { get; }
+        public int GroupId { get; }
+        public string TitleFormatted { get; private set; }
+        public bool IsVisible { get; private set; } = true;
+        public bool IsEnabled { get; private set; } = true;
+        public bool IsChecked { get; private set; }
+        public bool IsCheckable { get; private set; }
+        public int IconResource { get; private set; }
+        public ShowAsAction ShowAsAction { get; private set; }
+        // The action view a menu file would name (a search view, mostly) is made by the host that knows its type.
+        public static Func<Context, IMenuItem, View> ActionViewFactory { get; set; }
+        public View ActionView => actionView ??= ActionViewFactory?.Invoke(context, this);
+        public IMenuItem SetTitle(string title) { TitleFormatted = title; return this; }
+        public IMenuItem SetTitle(int title) { TitleFormatted = context?.GetString(title); return this; }
+        public IMenuItem SetVisible(bool visible) { IsVisible = visible; return this; }
+        public IMenuItem SetEnabled(bool enabled) { IsEnabled = enabled; return this; }
+        public IMenuItem SetChecked(bool @checked) { IsChecked = @checked; return this; }
+        public IMenuItem SetCheckable(bool checkable) { IsCheckable = checkable; return this; }
+        public IMenuItem SetIcon(int iconRes) { IconResource = iconRes; return this; }
+        public IMenuItem SetIcon(Drawable icon) { IconResource = icon?.ResourceId ?? 0; return this; }
+        public IMenuItem SetActionView(View view) { actionView = view; return this; }
+        public void SetShowAsAction(ShowAsAction actionEnum) => ShowAsAction = actionEnum;
+        public bool CollapseActionView() => true;
+        public bool ExpandActionView() => true;
+        public override string ToString() => TitleFormatted;
+    }
+
+    public class MenuInflater : Java.Lang.Object
+    {
+        public MenuInflater(Context context) { }
+        public void Inflate(int menuRes, IMenu menu) => (menu as Menu)?.MenuResources.Add(menuRes);
+    }
+
+    public enum ActionModeType { Primary = 0, Floating = 1 }
+
+    public class ActionMode : Java.Lang.Object
+    {
+        readonly ICallback callback;
+        ActionMode(Context context, ICallback callback) { this.callback = callback; Menu = new Menu(context); MenuInflater = new MenuInflater(context); }
+        public IMenu Menu { get; }
+        public MenuInflater MenuInflater { get; }
+        public string Title { get; set; }
+        public bool IsFinished { get; private set; }
+        internal static ActionMode Start(Context context, ICallback callback)
+        {
+            var mode = new ActionMode(context, callback);
+            if (!callback.OnCreateActionMode(mode, mode.Menu)) return null;
+            callback.OnPrepareActionMode(mode, mode.Menu);
+            return mode;
+        }
+        public void Invalidate() => callback.OnPrepareActionMode(this, Menu);
+        public void Finish() { if (!IsFinished) { IsFinished = true; callback.OnDestroyActionMode(this); } }
+
+        public interface ICallback : IJavaObject
+        {
+            bool OnActionItemClicked(ActionMode mode, IMenuItem item);
+            bool OnCreateActionMode(ActionMode mode, IMenu menu);
+            void OnDestroyActionMode(ActionMode mode);
+            bool OnPrepareActionMode(ActionMode mode, IMenu menu);
+        }
+    }
+
+    [Flags]
+    public enum MotionEventActions
+    {
+        Down = 0, Up = 1, Move = 2, Cancel = 3, Outside = 4, PointerDown = 5, PointerUp = 6,
+        Mask = 0xFF, PointerIndexMask = 0xFF00, PointerIndexShift = 8,
+    }
+
+    // A touch made by the host or a test (one pointer, or several at given points).
+    public class MotionEvent : Java.Lang.Object
+    {
+        readonly float[] xs, ys;
+        MotionEvent(MotionEventActions action, float[] xs, float[] ys) { Action = action; this.xs = xs; this.ys = ys; }
+        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) =>
+            new MotionEvent(action, new[] { x }, new[] { y });
+        public MotionEventActions Action { get; }
+        public MotionEventActions ActionMasked => Action & MotionEventActions.Mask;
+        public int ActionIndex => ((int)Action & (int)MotionEventActions.PointerIndexMask) >> (int)MotionEventActions.PointerIndexShift;
+        public int PointerCount => xs.Length;
+        public float RawX => xs[0];
+        public float RawY => ys[0];
+        public float GetX() => xs[0];
+        public float GetY() => ys[0];
+        public float GetX(int pointerIndex) => xs[pointerIndex];
+        public float GetY(int pointerIndex) => ys[pointerIndex];
+        public int GetPointerId(int pointerIndex) => pointerIndex;
+        public int FindPointerIndex(int pointerId) => pointerId < xs.Length ? pointerId : -1;
+        public void Recycle() { }
+    }
+
+    // Gestures are not recognised here: the detectors only take the events.
+    public class GestureDetector : Java.Lang.Object
+    {
+        public GestureDetector(Context context, IOnGestureListener listener) { }
+        public bool OnTouchEvent(MotionEvent ev) => false;
+
+        public interface IOnGestureListener : IJavaObject { }
+
+        public class SimpleOnGestureListener : Java.Lang.Object, IOnGestureListener
+        {
+            public virtual bool OnDown(MotionEvent e) => false;
+            public virtual void OnLongPress(MotionEvent e) { }
+            public virtual bool OnSingleTapUp(MotionEvent e) => false;
+            public virtual bool OnDoubleTap(MotionEvent e) => false;
+            public virtual bool OnScroll(MotionEvent e1, MotionEvent e2, float distanceX, float distanceY) => false;
+            public virtual bool OnFling(MotionEvent e1, MotionEvent e2, float velocityX, float velocityY) => false;
+        }
+    }
+
+    public class ScaleGestureDetector : Java.Lang.Object
+    {
+        public ScaleGestureDetector(Context context, IOnScaleGestureListener listener) { }
+        public bool OnTouchEvent(MotionEvent ev) => false;
+        public bool IsInProgress => false;
+        public float ScaleFactor => 1;
+        public float FocusX => 0;
+        public float FocusY => 0;
+
+        public interface IOnScaleGestureListener : IJavaObject { }
+
+        public class SimpleOnScaleGestureListener : Java.Lang.Object, IOnScaleGestureListener
+        {
+            public virtual bool OnScale(ScaleGestureDetector detector) => false;
+            public virtual bool OnScaleBegin(ScaleGestureDetector detector) => true;
+            public virtual void OnScaleEnd(ScaleGestureDetector detector) { }
+        }
+    }
+}
+
+namespace Android.Views.InputMethods
+{
+    [Flags] public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1, NotAlways = 2 }
+    [Flags] public enum ShowFlags { Implicit = 1, Forced = 2 }
+
+    // There is no soft keyboard: hiding or showing it succeeds.
+    public class InputMethodManager : Java.Lang.Object
+    {
+        public bool HideSoftInputFromWindow(IBinder windowToken, HideSoftInputFlags flags) => true;
+        public bool HideSoftInputFromWindow(IBinder windowToken, int flags) => true;
+        public bool ShowSoftInput(View view, ShowFlags flags) => true;
+        public void ToggleSoftInput(ShowFlags showFlags, HideSoftInputFlags hideFlags) { }
+    }
+}
