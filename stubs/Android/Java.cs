@@ -130,7 +130,7 @@ namespace Java.IO
 
 namespace Java.Util
 {
-    public enum CalendarField { Year = 1, Month = 2, WeekOfYear = 3, DayOfMonth = 5, DayOfYear = 6, DayOfWeek = 7, HourOfDay = 11, Minute = 12, Second = 13, Millisecond = 14 }
+    public enum CalendarField { Year = 1, Month = 2, WeekOfYear = 3, Date = 5, DayOfMonth = 5, DayOfYear = 6, DayOfWeek = 7, HourOfDay = 11, Minute = 12, Second = 13, Millisecond = 14 }
 
     // A Gregorian calendar over DateTime (months counted from 0, as Java does).
     public class Calendar : Java.Lang.Object
@@ -156,6 +156,7 @@ namespace Java.Util
             CalendarField.Millisecond => value.Millisecond,
             _ => 0,
         };
+        public void Set(int year, int month, int day, int hourOfDay, int minute, int second) => value = new DateTime(year, month + 1, day, hourOfDay, minute, second);
         public void Set(int year, int month, int day) => value = new DateTime(year, month + 1, day, value.Hour, value.Minute, value.Second);
         public void Set(CalendarField field, int v)
         {
