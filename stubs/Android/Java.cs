@@ -17,6 +17,9 @@ namespace Java.Lang
         public static implicit operator Object(string value) => new String(value);
         public static implicit operator Object(bool value) => new Boolean(value);
         public static implicit operator Object(int value) => new Integer(value);
+        public static explicit operator bool(Object value) => ((Boolean)value).BooleanValue();
+        public static explicit operator int(Object value) => ((Integer)value).IntValue();
+        public static explicit operator string(Object value) => value?.ToString();
     }
 
     public interface ICharSequence { }

@@ -33,6 +33,7 @@ namespace Android.Views
                 var view = Create<T>(context);
                 if (view == null) return null;
                 view.Id = id;
+                view.LayoutParameters ??= new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
                 views[id] = view;
                 return view;
             }
@@ -213,11 +214,13 @@ namespace Android.Views
         public virtual void AddView(View child, int index)
         {
             child.Parent?.RemoveView(child);
+            child.LayoutParameters ??= GenerateDefaultLayoutParams();
             if (index < 0 || index > children.Count) children.Add(child); else children.Insert(index, child);
             child.Parent = this;
         }
         public virtual void AddView(View child, LayoutParams @params) { child.LayoutParameters = @params; AddView(child); }
         public virtual void AddView(View child, int width, int height) => AddView(child, new LayoutParams(width, height));
+        protected virtual LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
         public virtual void RemoveView(View view) { if (children.Remove(view)) view.Parent = null; }
         public virtual void RemoveAllViews() { foreach (var c in children) c.Parent = null; children.Clear(); }
         internal override View FindInTree(int id)
@@ -239,7 +242,10 @@ namespace Android.Views
         public class MarginLayoutParams : LayoutParams
         {
             public MarginLayoutParams(int width, int height) : base(width, height) { }
-            public MarginLayoutParams(LayoutParams source) : base(source) { }
+            public MarginLayoutParams(LayoutParams source) : base(source)
+            {
+                if (source is MarginLayoutParams m) SetMargins(m.LeftMargin, m.TopMargin, m.RightMargin, m.BottomMargin);
+            }
             public int LeftMargin { get; set; }
             public int TopMargin { get; set; }
             public int RightMargin { get; set; }

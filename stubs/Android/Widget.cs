@@ -27,6 +27,7 @@ namespace Android.Widget
         public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
         protected LinearLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public Orientation Orientation { get; set; }
+        protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
 
         public new class LayoutParams : MarginLayoutParams
         {
@@ -49,11 +50,15 @@ namespace Android.Widget
         public RelativeLayout(Context context) : base(context) { }
         public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
         protected RelativeLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+        protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams() => new LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
 
         public new class LayoutParams : MarginLayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height) { }
-            public LayoutParams(ViewGroup.LayoutParams source) : base(source) { }
+            public LayoutParams(ViewGroup.LayoutParams source) : base(source)
+            {
+                if (source is LayoutParams r) foreach (var rule in r.Rules) Rules[rule.Key] = rule.Value;
+            }
             // The rules added, with their anchor view id (-1 for a rule that takes none).
             public Dictionary<LayoutRules, int> Rules { get; } = new Dictionary<LayoutRules, int>();
             public void AddRule(LayoutRules verb) => Rules[verb] = -1;

@@ -154,7 +154,11 @@ namespace AndroidX.Fragment.App
         public DialogFragment() { }
         protected DialogFragment(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
+        public const int StyleNormal = 0, StyleNoTitle = 1, StyleNoFrame = 2, StyleNoInput = 3;
         public Dialog Dialog { get; private set; }
+        public int Style { get; private set; }
+        public int Theme { get; private set; }
+        public void SetStyle(int style, int theme) { Style = style; Theme = theme; }
         public bool Cancelable { get; set; } = true;
         public bool ShowsDialog { get; set; } = true;
         public virtual Dialog OnCreateDialog(Bundle savedInstanceState) => new Dialog(Activity);
