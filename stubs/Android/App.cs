@@ -105,7 +105,7 @@ namespace Android.App
         public Application() { current ??= this; }
         public Application(IntPtr javaReference, Runtime.JniHandleOwnership transfer) : this() { }
 
-        public static new Context Context => Current;
+        public static Context Context => Current;
         internal static Application Current => current ??= new Application();
         public override Context ApplicationContext => this;
 

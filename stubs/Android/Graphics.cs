@@ -46,21 +46,6 @@ namespace Android.Graphics
         public bool IsRecycled { get; private set; }
         public void Recycle() => IsRecycled = true;
         public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter) => new Bitmap(dstWidth, dstHeight);
-        public static Bitmap CreateBitmap(int width, int height, Config config) => new Bitmap(width, height);
-        // No pixels to encode: writes nothing and reports success.
-        public bool Compress(CompressFormat format, int quality, Stream stream) => true;
-
-        public sealed class Config : Java.Lang.Object
-        {
-            Config() { }
-            public static readonly Config Argb8888 = new Config(), Rgb565 = new Config();
-        }
-
-        public sealed class CompressFormat : Java.Lang.Object
-        {
-            CompressFormat() { }
-            public static readonly CompressFormat Jpeg = new CompressFormat(), Png = new CompressFormat();
-        }
     }
 
     public static class BitmapFactory
@@ -170,9 +155,4 @@ namespace Android.Graphics.Drawables
         public override int IntrinsicHeight => Bitmap?.Height ?? 0;
     }
 
-    public class ColorDrawable : Drawable
-    {
-        public ColorDrawable(Color color) { Color = color; }
-        public Color Color { get; set; }
-    }
 }

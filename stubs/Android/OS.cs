@@ -1,5 +1,5 @@
 // Stand-in for Mono.Android's Android.OS: Bundle is a real dictionary, Handler.Post runs the action at once on the
-// caller's thread (the stand-in host has one UI thread: the caller), Build and Environment answer plainly.
+// caller's thread (the stand-in host has one UI thread: the caller), Environment answers plainly.
 using System;
 using System.Collections.Generic;
 
@@ -58,20 +58,6 @@ namespace Android.OS
         public bool Post(Java.Lang.IRunnable r) { r.Run(); return true; }
         public bool PostDelayed(Action action, long delayMillis) { System.Threading.Tasks.Task.Delay((int)delayMillis).ContinueWith(_ => action()); return true; }
         public bool PostDelayed(Java.Lang.IRunnable r, long delayMillis) => PostDelayed(r.Run, delayMillis);
-    }
-
-    public enum BuildVersionCodes { Lollipop = 21, LollipopMr1 = 22, M = 23, N = 24, NMr1 = 25, O = 26, OMr1 = 27, P = 28, Q = 29, R = 30, S = 31 }
-
-    public static class Build
-    {
-        public static string Manufacturer => "stand-in";
-        public static string Model => "stand-in";
-        public static string Brand => "stand-in";
-        public static class VERSION
-        {
-            public static BuildVersionCodes SdkInt => BuildVersionCodes.R;
-            public static string Release => "11";
-        }
     }
 
     // The device's shared storage is a folder of the user's data folder.

@@ -16,14 +16,6 @@ namespace Android
         public sealed class Layout { public const int SimpleListItem1 = 17367043; }
     }
 
-    public sealed class Manifest
-    {
-        public sealed class Permission
-        {
-            public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION", Camera = "android.permission.CAMERA",
-                ReadExternalStorage = "android.permission.READ_EXTERNAL_STORAGE", WriteExternalStorage = "android.permission.WRITE_EXTERNAL_STORAGE";
-        }
-    }
 }
 
 namespace Android.Util

@@ -39,25 +39,26 @@ namespace Android.Views
             }
         }
 
-        internal static T Create<T>(Context context) where T : View => (T)Create(typeof(T), context);
+        internal static T Create<T>(Context context) where T : View => Create(typeof(T), context) as T;
 
+        // With the first constructor of these that the type has: (Context), (Context, IAttributeSet), (), one taking a
+        // Context first (the rest left default), (IntPtr, JniHandleOwnership).
         internal static View Create(Type type, Context context)
         {
             if (type.IsAbstract || type.IsInterface) type = typeof(ViewGroup).IsAssignableFrom(type) ? typeof(FrameLayoutView) : typeof(View);
-            const BindingFlags all = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-            if (type.GetConstructor(all, null, new[] { typeof(Context) }, null) is ConstructorInfo withContext)
-                return (View)withContext.Invoke(new object[] { context });
-            if (type.GetConstructor(all, null, new[] { typeof(Context), typeof(IAttributeSet) }, null) is ConstructorInfo withAttrs)
-                return (View)withAttrs.Invoke(new object[] { context, null });
-            if (type.GetConstructor(all, null, Type.EmptyTypes, null) is ConstructorInfo plain)
-                return (View)plain.Invoke(null);
-            if (type.GetConstructor(all, null, new[] { typeof(IntPtr), typeof(JniHandleOwnership) }, null) is ConstructorInfo jni)
-            {
-                var view = (View)jni.Invoke(new object[] { IntPtr.Zero, JniHandleOwnership.DoNotTransfer });
-                view.Context = context;
-                return view;
-            }
-            return null;
+            var ctors = type.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            Type[] Params(ConstructorInfo c) => Array.ConvertAll(c.GetParameters(), p => p.ParameterType);
+            bool Is(ConstructorInfo c, params Type[] types) => System.Linq.Enumerable.SequenceEqual(Params(c), types);
+            var ctor = Array.Find(ctors, c => Is(c, typeof(Context))) ?? Array.Find(ctors, c => Is(c, typeof(Context), typeof(IAttributeSet)))
+                ?? Array.Find(ctors, c => Is(c)) ?? Array.Find(ctors, c => Params(c).Length > 0 && Params(c)[0] == typeof(Context))
+                ?? Array.Find(ctors, c => Is(c, typeof(IntPtr), typeof(JniHandleOwnership)));
+            if (ctor == null) return null;
+            var args = Array.ConvertAll(ctor.GetParameters(), p => p.ParameterType == typeof(Context) ? context
+                : p.ParameterType == typeof(JniHandleOwnership) ? JniHandleOwnership.DoNotTransfer
+                : p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null);
+            var view = (View)ctor.Invoke(args);
+            view.Context ??= context;
+            return view;
         }
 
         // A plain view group standing where an abstract one is asked for.
