@@ -1,6 +1,6 @@
 // Stand-in for Mono.Android's Android.Content, Android.Content.PM and Android.Content.Res: a context that hands out
 // plain system services, intents with extras, broadcasts delivered in-process to registered receivers, and
-// resources that answer plainly (no resource files behind them).
+// the configuration of a phone held upright (Resources are in Resources.cs).
 using System;
 using System.Collections.Generic;
 using Android.App;
@@ -259,57 +259,4 @@ namespace Android.Content.Res
         public int ScreenHeightDp { get; set; } = 731;
     }
 
-    // No resource files here: strings are their id, drawables are plain, identifiers are looked up in the app's
-    // generated Resource class by name.
-    public class Resources : Java.Lang.Object
-    {
-        public virtual Util.DisplayMetrics DisplayMetrics { get; } = new Util.DisplayMetrics();
-        public virtual Configuration Configuration { get; } = new Configuration();
-        public virtual string GetString(int id) => "@" + id;
-        public virtual string GetString(int id, params Java.Lang.Object[] formatArgs) => GetString(id);
-        public virtual Drawable GetDrawable(int id) => new Drawable { ResourceId = id };
-        public virtual Drawable GetDrawable(int id, Theme theme) => GetDrawable(id);
-        public virtual Graphics.Color GetColor(int id) => Graphics.Color.Black;
-        public virtual Graphics.Color GetColor(int id, Theme theme) => GetColor(id);
-        public virtual int GetIdentifier(string name, string defType, string defPackage)
-        {
-            if (string.IsNullOrEmpty(name) || string.IsNullOrEmpty(defType)) return 0;
-            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                Type nested;
-                try { nested = Array.Find(assembly.GetTypes(), t => t.IsNested && t.Name.Equals(defType, StringComparison.OrdinalIgnoreCase) && t.DeclaringType.Name == "Resource"); }
-                catch (System.Reflection.ReflectionTypeLoadException) { continue; }
-                var field = nested?.GetField(name);
-                if (field?.GetValue(null) is int value) return value;
-            }
-            return 0;
-        }
-        // The name of a resource id, looked up in the app's generated Resource class.
-        public virtual string GetResourceEntryName(int resid)
-        {
-            foreach (var assembly in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                Type[] types;
-                try { types = assembly.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException) { continue; }
-                foreach (var t in types)
-                    if (t.IsNested && t.DeclaringType.Name == "Resource" && t.DeclaringType.Namespace != "Android")
-                        foreach (var f in t.GetFields())
-                            if (f.IsStatic && f.GetValue(null) is int v && v == resid) return f.Name;
-            }
-            throw new NotFoundException($"Resource ID #0x{resid:x}");
-        }
-        public Theme NewTheme() => new Theme();
-
-        public class NotFoundException : Java.Lang.Exception { public NotFoundException(string message) : base(message) { } }
-
-        public class Theme : Java.Lang.Object
-        {
-            // No theme attributes here: the value resolved is a plain grey.
-            public bool ResolveAttribute(int resid, Util.TypedValue outValue, bool resolveRefs)
-            {
-                outValue.Data = unchecked((int)0xFF808080);
-                return true;
-            }
-        }
-    }
 }

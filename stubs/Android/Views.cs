@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Xml.Linq;
 using Android.Content;
 using Android.Content.Res;
 using Android.Graphics;
@@ -383,8 +384,30 @@ namespace Android.Views
 
     public class MenuInflater : Java.Lang.Object
     {
-        public MenuInflater(Context context) { }
-        public void Inflate(int menuRes, IMenu menu) => (menu as Menu)?.MenuResources.Add(menuRes);
+        readonly Context context;
+        public MenuInflater(Context context) { this.context = context; }
+        // The menu file's items, when the app's menu file is beside it (Resources/menu); the items code asks for
+        // that are not in it are made when asked.
+        public void Inflate(int menuRes, IMenu menu)
+        {
+            (menu as Menu)?.MenuResources.Add(menuRes);
+            var doc = Resources.File("menu", menuRes);
+            if (doc == null) return;
+            XNamespace android = Resources.AndroidNs, app = Resources.AppNs;
+            foreach (var e in doc.Descendants("item"))
+            {
+                var item = menu.Add(0, Resources.Id((string)e.Attribute(android + "id")), menu.Size(), Resources.Text((string)e.Attribute(android + "title")));
+                item.SetVisible((string)e.Attribute(android + "visible") != "false");
+                item.SetEnabled((string)e.Attribute(android + "enabled") != "false");
+                item.SetCheckable((string)e.Attribute(android + "checkable") == "true");
+                item.SetChecked((string)e.Attribute(android + "checked") == "true");
+                var icon = (string)e.Attribute(android + "icon");
+                if (icon != null && context != null) item.SetIcon(context.Resources.GetIdentifier(icon.Substring(icon.IndexOf('/') + 1), icon.Substring(1, icon.IndexOf('/') - 1), null));
+                var show = (string)(e.Attribute(app + "showAsAction") ?? e.Attribute(android + "showAsAction")) ?? "";
+                item.SetShowAsAction((show.Contains("always") ? ShowAsAction.Always : show.Contains("ifRoom") ? ShowAsAction.IfRoom : ShowAsAction.Never)
+                    | (show.Contains("withText") ? ShowAsAction.WithText : 0) | (show.Contains("collapseActionView") ? ShowAsAction.CollapseActionView : 0));
+            }
+        }
     }
 
     public enum ActionModeType { Primary = 0, Floating = 1 }

@@ -111,15 +111,17 @@ namespace AndroidX.Preference
 
         public Preference FindPreference(string key) => PreferenceScreen?.FindPreference(key);
 
-        // The preferences of the screen's XML file (Resources/xml/<name>.xml beside the app, when it is there), each of
-        // the kind its element names.
+        // The preferences of the screen's file (Resources/xml beside the app, when it is there), each of the kind its
+        // element names; without it FindPreference finds nothing, as for a key the file lacks.
         void Load(int preferencesResId)
         {
             PreferenceResources.Add(preferencesResId);
             PreferenceScreen ??= new PreferenceScreen(Context);
-            var path = System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", "xml", Resources.GetResourceEntryName(preferencesResId) + ".xml");
+            var path = System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", "xml", Context.Resources.GetResourceEntryName(preferencesResId) + ".xml");
             if (!System.IO.File.Exists(path)) return;
             System.Xml.Linq.XNamespace android = "http://schemas.android.com/apk/res/android";
+            string Text(string value) => value == null || !value.StartsWith("@string/") ? value
+                : Context.Resources.GetIdentifier(value.Substring(8), "string", null) is int id && id != 0 ? Context.Resources.GetString(id) : value.Substring(8);
             foreach (var element in System.Xml.Linq.XDocument.Load(path).Descendants())
             {
                 var key = (string)element.Attribute(android + "key");
@@ -133,8 +135,8 @@ namespace AndroidX.Preference
                     _ => new Preference(Context),
                 };
                 preference.Key = key;
-                preference.Title = (string)element.Attribute(android + "title");
-                preference.Summary = (string)element.Attribute(android + "summary");
+                preference.Title = Text((string)element.Attribute(android + "title"));
+                preference.Summary = Text((string)element.Attribute(android + "summary"));
                 PreferenceScreen.AddPreference(preference);
             }
         }
