@@ -27,7 +27,8 @@ namespace Android.App
         public int ContentLayoutId { get; private set; }
         public bool IsFinishing { get; private set; }
         public bool IsDestroyed { get; private set; }
-        internal bool IsResumed { get; private set; }
+        // Where the host has brought the activity: 0 created, 1 started, 2 resumed (stopped is 0 again).
+        internal int HostState;
         public Activity Parent => null;
         public Application Application => Application.Current;
         public override Context ApplicationContext => Application.Context;
@@ -40,9 +41,9 @@ namespace Android.App
         public virtual void OnCreate(Bundle savedInstanceState, PersistableBundle persistentState) => OnCreate(savedInstanceState);
         protected internal virtual void OnStart() { }
         protected internal virtual void OnRestart() { }
-        protected internal virtual void OnResume() { IsResumed = true; }
+        protected internal virtual void OnResume() { }
         protected internal virtual void OnPostResume() { }
-        protected internal virtual void OnPause() { IsResumed = false; }
+        protected internal virtual void OnPause() { }
         protected internal virtual void OnStop() { }
         protected internal virtual void OnDestroy() { IsDestroyed = true; }
         protected internal virtual void OnNewIntent(Intent intent) { }
@@ -142,11 +143,11 @@ namespace Android.App
 
         public void CallApplicationOnCreate(Application app) => app.OnCreate();
         public void CallActivityOnCreate(Activity activity, Bundle icicle) { activity.OnCreate(icicle); Application.Current.Each(c => c.OnActivityCreated(activity, icicle)); }
-        public void CallActivityOnStart(Activity activity) { activity.OnStart(); Application.Current.Each(c => c.OnActivityStarted(activity)); }
+        public void CallActivityOnStart(Activity activity) { activity.HostState = 1; activity.OnStart(); Application.Current.Each(c => c.OnActivityStarted(activity)); }
         public void CallActivityOnRestart(Activity activity) => activity.OnRestart();
-        public void CallActivityOnResume(Activity activity) { activity.PerformResume(); Application.Current.Each(c => c.OnActivityResumed(activity)); }
-        public void CallActivityOnPause(Activity activity) { activity.OnPause(); Application.Current.Each(c => c.OnActivityPaused(activity)); }
-        public void CallActivityOnStop(Activity activity) { activity.OnStop(); Application.Current.Each(c => c.OnActivityStopped(activity)); }
+        public void CallActivityOnResume(Activity activity) { activity.HostState = 2; activity.PerformResume(); Application.Current.Each(c => c.OnActivityResumed(activity)); }
+        public void CallActivityOnPause(Activity activity) { activity.HostState = 1; activity.OnPause(); Application.Current.Each(c => c.OnActivityPaused(activity)); }
+        public void CallActivityOnStop(Activity activity) { activity.HostState = 0; activity.OnStop(); Application.Current.Each(c => c.OnActivityStopped(activity)); }
         public void CallActivityOnDestroy(Activity activity) { activity.OnDestroy(); Application.Current.Each(c => c.OnActivityDestroyed(activity)); }
         public void CallActivityOnNewIntent(Activity activity, Intent intent) { activity.Intent = intent; activity.OnNewIntent(intent); }
 
@@ -170,29 +171,29 @@ namespace Android.App
             var activity = NewActivity(intent.Component, intent);
             activity.RequestCode = requestCode;
             activity.Caller = who as Activity;
-            if (top != null && !top.IsFinishing) CallActivityOnPause(top);
+            if (top != null && top.HostState == 2) CallActivityOnPause(top);
             lock (stack) stack.Add(activity);
             CallActivityOnCreate(activity, null);
             if (activity.IsFinishing) return;
             CallActivityOnStart(activity);
-            CallActivityOnResume(activity);
-            if (top != null && !top.IsFinishing) CallActivityOnStop(top);
+            // An activity that started another one from its OnCreate stays below it, stopped.
+            if (CurrentActivity == activity) CallActivityOnResume(activity); else CallActivityOnStop(activity);
+            if (top != null && !top.IsFinishing && top.HostState == 1) CallActivityOnStop(top);
         }
 
         internal void ExecFinish(Activity activity)
         {
             bool wasTop = activity == CurrentActivity;
-            if (activity.IsResumed) CallActivityOnPause(activity);
+            if (activity.HostState == 2) CallActivityOnPause(activity);
             lock (stack) stack.Remove(activity);
             var below = wasTop ? CurrentActivity : null;
-            if (below != null)
+            if (below != null && below.HostState < 2)
             {
                 if (activity.RequestCode >= 0 && activity.Caller == below) below.OnActivityResult(activity.RequestCode, activity.ResultCode, activity.ResultData);
-                CallActivityOnRestart(below);
-                CallActivityOnStart(below);
+                if (below.HostState == 0) { CallActivityOnRestart(below); CallActivityOnStart(below); }
                 CallActivityOnResume(below);
             }
-            CallActivityOnStop(activity);
+            if (activity.HostState == 1) CallActivityOnStop(activity);
             CallActivityOnDestroy(activity);
         }
 

@@ -287,7 +287,7 @@ namespace Android.Widget
 
     public class Toast : Java.Lang.Object
     {
-        // The texts shown, in order (the host prints them).
+        // Raised with the text of each toast shown (the host prints them).
         public static event EventHandler<string> Shown;
         Toast(string text) { Text = text; }
         public string Text { get; }
