@@ -116,6 +116,9 @@ namespace AndroidX.Fragment.App
             {
                 if (State == FragmentState.None)
                 {
+                    // The container view is looked up when the view is made (the parent's view may not have been there
+                    // when the fragment was added).
+                    if (Id != 0) Container = ParentFragment != null ? ParentFragment.View?.FindViewById<ViewGroup>(Id) : Activity?.FindViewById<ViewGroup>(Id);
                     OnAttach(Activity);
                     OnCreate(null);
                     View = OnCreateView(LayoutInflater.From(Activity), Container, null);
@@ -229,9 +232,7 @@ namespace AndroidX.Fragment.App
             fragment.ParentFragment = parent;
             fragment.FragmentManager = this;
             fragment.IsRemoving = false;
-            fragment.Container = containerId == 0 ? null
-                : parent != null ? parent.View?.FindViewById<ViewGroup>(containerId)
-                : activity?.FindViewById<ViewGroup>(containerId);
+            fragment.Container = null;
             fragments.Add(fragment);
             fragment.MoveTo(state);
         }
@@ -315,6 +316,12 @@ namespace AndroidX.Fragment.App
         protected FragmentPagerAdapter(FragmentManager fm, int behavior) : this(fm) { }
         protected FragmentManager FragmentManager { get; }
         public abstract Fragment GetItem(int position);
+        public override Java.Lang.Object InstantiateItem(ViewGroup container, int position)
+        {
+            var fragment = GetItem(position);
+            FragmentManager.BeginTransaction().Add(container.Id, fragment, $"android:switcher:{container.Id}:{position}").Commit();
+            return fragment;
+        }
     }
 
     public abstract class FragmentStatePagerAdapter : FragmentPagerAdapter

@@ -103,6 +103,7 @@ namespace AndroidX.ViewPager.Widget
     {
         public abstract int Count { get; }
         public virtual Java.Lang.ICharSequence GetPageTitleFormatted(int position) => null;
+        public virtual Java.Lang.Object InstantiateItem(ViewGroup container, int position) => null;
         public virtual void NotifyDataSetChanged() { }
     }
 
@@ -116,8 +117,20 @@ namespace AndroidX.ViewPager.Widget
         public ViewPager(Context context, IAttributeSet attrs) : base(context, attrs) { }
         protected ViewPager(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
-        public PagerAdapter Adapter { get; set; }
-        public int OffscreenPageLimit { get; set; } = 1;
+        readonly Dictionary<int, Java.Lang.Object> pages = new Dictionary<int, Java.Lang.Object>();
+        PagerAdapter adapter;
+        int offscreenPageLimit = 1;
+
+        // The pages around the current one (OffscreenPageLimit on each side) are made by the adapter, as the pager
+        // does when it is laid out.
+        public PagerAdapter Adapter { get => adapter; set { adapter = value; pages.Clear(); Populate(); } }
+        public int OffscreenPageLimit { get => offscreenPageLimit; set { offscreenPageLimit = Math.Max(1, value); Populate(); } }
+        void Populate()
+        {
+            if (adapter == null) return;
+            for (int i = Math.Max(0, currentItem - offscreenPageLimit); i <= Math.Min(adapter.Count - 1, currentItem + offscreenPageLimit); i++)
+                if (!pages.ContainsKey(i)) pages[i] = adapter.InstantiateItem(this, i);
+        }
         public int CurrentItem { get => currentItem; set => SetCurrentItem(value, false); }
         public void AddOnPageChangeListener(IOnPageChangeListener listener) => listeners.Add(listener);
         public void RemoveOnPageChangeListener(IOnPageChangeListener listener) => listeners.Remove(listener);
@@ -126,6 +139,7 @@ namespace AndroidX.ViewPager.Widget
             if (Adapter != null) item = Math.Max(0, Math.Min(item, Adapter.Count - 1));
             if (item == currentItem) return;
             currentItem = item;
+            Populate();
             foreach (var l in listeners.ToArray()) l.OnPageSelected(item);
             foreach (var l in listeners.ToArray()) l.OnPageScrollStateChanged(ScrollStateIdle);
         }
