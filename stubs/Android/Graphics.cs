@@ -46,6 +46,44 @@ namespace Android.Graphics
         public bool IsRecycled { get; private set; }
         public void Recycle() => IsRecycled = true;
         public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter) => new Bitmap(dstWidth, dstHeight);
+        public static Bitmap CreateBitmap(int width, int height, Config config) => new Bitmap(width, height);
+
+        // Nothing is drawn here: the bitmap is written as a transparent PNG of its size (any format asked).
+        public bool Compress(CompressFormat format, int quality, Stream stream)
+        {
+            var raw = new byte[Height * (1 + Width * 4)];
+            var idat = new MemoryStream();
+            idat.WriteByte(0x78); idat.WriteByte(0x9C);
+            using (var deflate = new System.IO.Compression.DeflateStream(idat, System.IO.Compression.CompressionLevel.Optimal, true)) deflate.Write(raw, 0, raw.Length);
+            uint a = 1, b = 0;
+            foreach (var x in raw) { a = (a + x) % 65521; b = (b + a) % 65521; }
+            WriteBig(idat, (b << 16) | a);
+            stream.Write(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10 }, 0, 8);
+            var header = new MemoryStream();
+            WriteBig(header, (uint)Width); WriteBig(header, (uint)Height);
+            header.Write(new byte[] { 8, 6, 0, 0, 0 }, 0, 5);
+            Chunk(stream, "IHDR", header.ToArray());
+            Chunk(stream, "IDAT", idat.ToArray());
+            Chunk(stream, "IEND", new byte[0]);
+            return true;
+        }
+
+        static void WriteBig(Stream s, uint v) { s.WriteByte((byte)(v >> 24)); s.WriteByte((byte)(v >> 16)); s.WriteByte((byte)(v >> 8)); s.WriteByte((byte)v); }
+
+        static void Chunk(Stream s, string type, byte[] data)
+        {
+            WriteBig(s, (uint)data.Length);
+            var typed = new byte[4 + data.Length];
+            System.Text.Encoding.ASCII.GetBytes(type, 0, 4, typed, 0);
+            Array.Copy(data, 0, typed, 4, data.Length);
+            s.Write(typed, 0, typed.Length);
+            uint crc = 0xFFFFFFFF;
+            foreach (var x in typed) { crc ^= x; for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1; }
+            WriteBig(s, ~crc);
+        }
+
+        public sealed class Config : Java.Lang.Object { public static readonly Config Argb8888 = new Config(), Rgb565 = new Config(); }
+        public sealed class CompressFormat : Java.Lang.Object { public static readonly CompressFormat Png = new CompressFormat(), Jpeg = new CompressFormat(); }
     }
 
     public static class BitmapFactory
@@ -108,6 +146,7 @@ namespace Android.Graphics
         public void Scale(float sx, float sy) { }
         public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint) { }
         public void DrawColor(Color color) { }
+        public void DrawLine(float startX, float startY, float stopX, float stopY, Paint paint) { }
     }
 
     public class Paint : Java.Lang.Object

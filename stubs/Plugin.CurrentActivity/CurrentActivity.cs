@@ -1,10 +1,10 @@
-// Stand-in for Plugin.CurrentActivity (not served): plain stand-in. It holds the activity that the Android host stand-in
-// sets; typed object so that this assembly needs no Android reference.
+// Stand-in for Plugin.CurrentActivity (not served): plain stand-in. Activity is the one set, else the activity on top of
+// the Android host stand-in's activity stack.
 namespace Plugin.CurrentActivity
 {
     public interface ICurrentActivity
     {
-        object Activity { get; set; }
+        Android.App.Activity Activity { get; set; }
     }
 
     public static class CrossCurrentActivity
@@ -14,6 +14,12 @@ namespace Plugin.CurrentActivity
 
     public class CurrentActivityImplementation : ICurrentActivity
     {
-        public object Activity { get; set; }
+        Android.App.Activity activity;
+
+        public Android.App.Activity Activity
+        {
+            get => activity != null && !activity.IsFinishing ? activity : Android.App.Instrumentation.Instance.CurrentActivity;
+            set => activity = value;
+        }
     }
 }

@@ -67,7 +67,7 @@ namespace Xamarin.Auth
     {
         public bool ClearCookiesBeforeLogin { get; set; }
 
-        public abstract Task<Uri> GetInitialUrlAsync();
+        public abstract Task<Uri> GetInitialUrlAsync(Dictionary<string, string> custom_query_parameters = null);
     }
 
     public class WebRedirectAuthenticator : WebAuthenticator
@@ -82,7 +82,7 @@ namespace Xamarin.Auth
 
         public Uri RedirectUrl { get; }
 
-        public override Task<Uri> GetInitialUrlAsync() => Task.FromResult(initialUrl);
+        public override Task<Uri> GetInitialUrlAsync(Dictionary<string, string> custom_query_parameters = null) => Task.FromResult(initialUrl);
 
         public static IDictionary<string, string> FormDecode(string encoded) =>
             (encoded ?? "").TrimStart('?', '#').Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries)
@@ -139,7 +139,7 @@ namespace Xamarin.Auth
         public Uri AuthorizeUrl { get; }
 
         // The authorize URL with the implicit-flow parameters it does not carry already added.
-        public override Task<Uri> GetInitialUrlAsync()
+        public override Task<Uri> GetInitialUrlAsync(Dictionary<string, string> custom_query_parameters = null)
         {
             var present = FormDecode(AuthorizeUrl.Query);
             var added = new Dictionary<string, string>

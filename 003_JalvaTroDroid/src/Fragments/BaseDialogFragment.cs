@@ -3,6 +3,7 @@ using Android.Content;
 using Android.OS;
 using Android.Views;
 using MvvmCross.Platforms.Android.Views.Fragments;
+using MvvmCross.Platforms.Android.Binding.BindingContext;
 
 namespace JalvaTro.Droid.Fragments
 {

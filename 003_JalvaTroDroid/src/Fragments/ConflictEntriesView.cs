@@ -11,7 +11,6 @@ using AndroidX.AppCompat.Widget;
 using Android.Content;
 using Android.Views;
 using MvvmCross.Binding.Bindings;
-using AndroidX.RecyclerView.Widget.Helper;
 using Microsoft.AppCenter.Crashes;
 using MvvmCross.DroidX.RecyclerView;
 using MvvmCross.Commands;

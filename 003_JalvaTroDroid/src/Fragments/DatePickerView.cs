@@ -129,12 +129,12 @@ namespace JalvaTro.Droid.Fragments
             {
                 case global::Android.Resource.Id.Home:
                 {
-                    ViewModel.ButtonCancelClick.Execute();
+                    ViewModel.ButtonCancelClick.Execute(null);
                 }
                 break;
                 case Resource.Id.ok:
                 {
-                    ViewModel.ButtonOKClick.Execute();
+                    ViewModel.ButtonOKClick.Execute(null);
                 }
                 break;
             }

@@ -117,7 +117,7 @@ namespace JalvaTro.Droid.Fragments
                                  // command from running.
                                  try
                                  {
-									 Log.Information($"menu.MenuItemClick CommandWithResult {((OtherEntryViewItem)dataContext).ToString()} - {commandItem.Caption}");
+									 Serilog.Log.Information($"menu.MenuItemClick CommandWithResult {((OtherEntryViewItem)dataContext).ToString()} - {commandItem.Caption}");
 								 }
                                  catch { }
 								 commandItem.CommandWithResult.Execute((OtherEntryViewItem)dataContext);
@@ -126,7 +126,7 @@ namespace JalvaTro.Droid.Fragments
 							 {
                                  try
                                  {
-									 Log.Information($"menu.MenuItemClick Command {((OtherEntryViewItem)dataContext).ToString()} - {commandItem.Caption}");
+									 Serilog.Log.Information($"menu.MenuItemClick Command {((OtherEntryViewItem)dataContext).ToString()} - {commandItem.Caption}");
 								 }
 								 catch { }
                                  commandItem.Command.Execute();

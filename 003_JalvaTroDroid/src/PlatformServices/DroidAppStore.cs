@@ -85,6 +85,15 @@ namespace JalvaTro.Droid.PlatformServices
             mContext.FinishAffinity();
         }
 
+        /// <summary>
+        /// True when the store page shows a version that sorts after the installed one.
+        /// </summary>
+        public async Task<bool> NewAppStoreVersionAvailable()
+        {
+            var storeVer = await GetStoreCurrentVersion().ConfigureAwait(false);
+            return storeVer != "Unknown" && storeVer != "Error" && String.Compare(Version(), storeVer) < 0;
+        }
+
         public string Version()
         {
             var context = Application.Context;

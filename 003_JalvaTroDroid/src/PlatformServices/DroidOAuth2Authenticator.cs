@@ -21,6 +21,15 @@ namespace JalvaTro.Droid.PlatformServices
             _authorizeUrl = authorizeUrl;
         }
 
+        /// <summary>
+        /// Starts the sign-in (the base runs it) and returns the intent of the sign-in screen.
+        /// </summary>
+        public new Android.Content.Intent GetUI(Android.Content.Context context)
+        {
+            base.GetUI(context);
+            return new Android.Content.Intent();
+        }
+
         public override Task<Uri> GetInitialUrlAsync(Dictionary<string, string> custom_query_parameters = null)
         {
             return Task.FromResult(_authorizeUrl);

@@ -7,6 +7,7 @@ using JalvaTro.Core.ViewModels;
 using JalvaTro.Droid.Fragments;
 using GalroVan.Data.Models;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
+using MvvmCross.Platforms.Android.Binding.BindingContext;
 
 namespace JalvaTro.Droid.Views
 {
@@ -35,7 +36,7 @@ namespace JalvaTro.Droid.Views
             // dropped.
             var view = this.BindingInflate(Resource.Layout.DrawingsListView, null);
 
-            this.SetStyle(DialogFragment.StyleNormal, 0);
+            this.SetStyle(AndroidX.Fragment.App.DialogFragment.StyleNormal, 0);
 
             // Title text comes from the view model's string lookup under the "drawing_List" key.
             Dialog.SetTitle(ViewModel["drawing_List"]);

@@ -7,4 +7,6 @@ namespace Cheesebaron.HorizontalListView
     /// </summary>
     [global::Android.Runtime.PreserveAttribute]
     public delegate void ScreenChangedEventHandler(object sender, ScreenChangedEventArgs e);
+
+    public class ScreenChangedEventArgs : System.EventArgs { }
 }

@@ -286,12 +286,12 @@ namespace JalvaTro.Droid.Fragments.DailyLog
             {
                 case Android.Resource.Id.Home:
                     {
-                        ViewModel.ButtonCancelClick.Execute();
+                        ViewModel.ButtonCancelClick.Execute(null);
                         break;
                     }
                 case Resource.Id.action_save:
                     {
-                        ViewModel.ButtonOKClick.Execute();
+                        ViewModel.ButtonOKClick.Execute(null);
                         break;
                     }
             }
@@ -380,12 +380,12 @@ namespace JalvaTro.Droid.Fragments.DailyLog
             {
             case Android.Resource.Id.Home:
                 {
-                    ViewModel.ButtonCancelClick.Execute();
+                    ViewModel.ButtonCancelClick.Execute(null);
                     break;
                 }
             case Resource.Id.action_save:
                 {
-                    ViewModel.ButtonOKClick.Execute();
+                    ViewModel.ButtonOKClick.Execute(null);
                     break;
                 }
             }

@@ -8,10 +8,7 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
-using AndroidX.RecyclerView.Widget.Helper;
 using AndroidX.ViewPager.Widget;
-using Com.Google.Android.Material.FloatingActionButton;
-using Com.Google.Android.Material.Tabs;
 using JalvaTro.Core;
 using JalvaTro.Core.ViewModels;
 using Java.IO;
@@ -27,8 +24,6 @@ using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Serilog;
 using SQLite;
-using Syncfusion.SfCalendar.Android;
-using Syncfusion.SfCalendar.Android.Internal;
 using System.IO;
 using static Android.Content.Res.Resources;
 using File = System.IO.File;
@@ -59,7 +54,7 @@ namespace JalvaTro.Droid.Fragments.DailyLog
             // anything overlaid at the bottom, e.g. 2400 px high gives 400 px. The 25 top padding
             // is raw pixels, not dp.
             recyclerView.SetPadding(0, 25, 0, Resources.DisplayMetrics.HeightPixels / 6);
-            var itemDecor = new DividerItemDecoration(this.Context, (int)Orientation.Vertical);
+            var itemDecor = new DividerItemDecoration(this.Context, (int)Android.Widget.Orientation.Vertical);
             recyclerView.AddItemDecoration(itemDecor);
 
             return view;
@@ -80,7 +75,7 @@ namespace JalvaTro.Droid.Fragments.DailyLog
             var view = this.BindingInflate(Resource.Layout.fragment_daily_log_material, null);
             var recyclerView = view.FindViewById<MvxRecyclerView>(Resource.Id.MaterialListRecyclerView);
             recyclerView.SetPadding(0, 25, 0, Resources.DisplayMetrics.HeightPixels / 6);
-            var itemDecor = new DividerItemDecoration(this.Context, (int)Orientation.Vertical);
+            var itemDecor = new DividerItemDecoration(this.Context, (int)Android.Widget.Orientation.Vertical);
             recyclerView.AddItemDecoration(itemDecor);
 
             return view;
@@ -104,7 +99,7 @@ namespace JalvaTro.Droid.Fragments.DailyLog
             // through it rather than the default MvxRecyclerView adapter.
             recyclerView.Adapter = new OtherDailyLogAdapter(Activity, (IMvxAndroidBindingContext)BindingContext, ViewModel.Section);
             recyclerView.SetPadding(0, 0, 0, Resources.DisplayMetrics.HeightPixels / 6);
-            var itemDecor = new DividerItemDecoration(this.Context, (int)Orientation.Vertical);
+            var itemDecor = new DividerItemDecoration(this.Context, (int)Android.Widget.Orientation.Vertical);
             recyclerView.AddItemDecoration(itemDecor);
 
             return view;

@@ -267,7 +267,7 @@ namespace JalvaTro.Droid.Fragments.DailyLog
             ViewModel.NeedRefreshPreviewsView = false;
             // HasAttachments is raised by hand because deleted items and rebuilds change it
             // without a collection change the bindings see.
-            ViewModel.RaisePropertyChanged(nameof(OtherDailyLogViewModel.HasAttachments));
+            ViewModel.RaisePropertyChanged(nameof(OtherDetailViewModel.HasAttachments));
         }
 
         protected override void OnResume()

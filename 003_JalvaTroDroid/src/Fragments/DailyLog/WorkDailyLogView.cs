@@ -8,10 +8,7 @@ using Android.Views;
 using Android.Views.InputMethods;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
-using AndroidX.RecyclerView.Widget.Helper;
 using AndroidX.ViewPager.Widget;
-using Com.Google.Android.Material.FloatingActionButton;
-using Com.Google.Android.Material.Tabs;
 using JalvaTro.Core;
 using JalvaTro.Core.ViewModels;
 using Java.IO;
@@ -27,8 +24,6 @@ using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Serilog;
 using SQLite;
-using Syncfusion.SfCalendar.Android;
-using Syncfusion.SfCalendar.Android.Internal;
 using System.IO;
 using static Android.Content.Res.Resources;
 using File = System.IO.File;
@@ -56,7 +51,7 @@ namespace JalvaTro.Droid.Fragments.DailyLog
             // 25 px top gap, and a bottom gap of one sixth of the screen height so the last
             // entries can scroll above bottom overlays, e.g. 1920 px gives 320 px.
             recyclerView.SetPadding(0, 25, 0, Resources.DisplayMetrics.HeightPixels / 6);
-            var itemDecor = new DividerItemDecoration(this.Context, (int)Orientation.Vertical);
+            var itemDecor = new DividerItemDecoration(this.Context, (int)Android.Widget.Orientation.Vertical);
             recyclerView.AddItemDecoration(itemDecor);
 
             return view;
