@@ -24,7 +24,7 @@ namespace JalvaTro.Droid.PlatformServices
         /// <summary>
         /// Starts the sign-in (the base runs it) and returns the intent of the sign-in screen.
         /// </summary>
-        public new Android.Content.Intent GetUI(Android.Content.Context context)
+        public Android.Content.Intent GetUI(Android.Content.Context context)
         {
             base.GetUI(context);
             return new Android.Content.Intent();
