@@ -349,7 +349,9 @@ namespace MvvmCross.Core
         /// <summary>The loaded assemblies and those that the setup's and application's assemblies reference, directly or not.</summary>
         public virtual IEnumerable<Assembly> GetPluginAssemblies()
         {
-            var found = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic).ToDictionary(a => a.GetName().Name, a => a);
+            var found = new Dictionary<string, Assembly>();
+            foreach (var loadedAssembly in AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic))
+                found[loadedAssembly.GetName().Name] = loadedAssembly;
             var pending = new Queue<Assembly>(new[] { GetType().Assembly, typeof(MvxSetup).Assembly });
             var visited = new HashSet<string>();
             while (pending.Count > 0)

@@ -1,0 +1,75 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Android.App;
+using Android.Content;
+using ApiServer;
+using JalvaTro.Core.ViewModels;
+using MvvmCross;
+using MvvmCross.Platforms.Android.Presenters;
+using MvvmCross.Presenters;
+using MvvmCross.ViewModels;
+using Plugin.Settings;
+using Xunit;
+
+namespace JalvaTro.Tests
+{
+    /// <summary>
+    /// Starts the app the way the Android host does: the server stand-in on a free loopback port, the app's settings
+    /// pointing at it, then the launcher activity SplashScreen (Setup, App, MainViewModel with Menu and Home).
+    /// The app's data (settings, accounts, databases) lives in a fresh folder of its own.
+    /// </summary>
+    public sealed class AppFixture : IDisposable
+    {
+        public AppFixture()
+        {
+            var home = Path.Combine(Path.GetTempPath(), "jalvatro-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(home, "Documents"));
+            Environment.SetEnvironmentVariable("HOME", home);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, "data"));
+
+            Server = ApiServerHost.Start(0);
+            CrossSettings.Current.AddOrUpdateValue("pref_api_server_url", Server.BaseAddress);
+            CrossSettings.Current.AddOrUpdateValue("pref_openid_configuration_url", Server.BaseAddress + ".well-known/openid-configuration");
+
+            Application.Context.StartActivity(new Intent(Application.Context, typeof(JalvaTro.Droid.SplashScreen)));
+            Presenter = (MvxAndroidViewPresenter)Mvx.IoCProvider.Resolve<IMvxViewPresenter>();
+        }
+
+        public ApiServerHost Server { get; }
+
+        public MvxAndroidViewPresenter Presenter { get; }
+
+        /// <summary>The view model of the topmost shown screen of that type.</summary>
+        public T Shown<T>() where T : class, IMvxViewModel
+            => Presenter.Shown.Select(s => s.ViewModel).OfType<T>().LastOrDefault();
+
+        /// <summary>Home, signed in through its own LoginCommand if nobody is signed in yet.</summary>
+        public async Task<HomeViewModel> SignedInHome()
+        {
+            var home = Shown<HomeViewModel>();
+            if (!home.IsAuthenticated)
+                await home.LoginCommand.ExecuteAsync();
+            Assert.True(home.IsAuthenticated);
+            return home;
+        }
+
+        public static async Task WaitUntil(Func<bool> condition, int seconds = 20)
+        {
+            for (var waited = 0; !condition(); waited += 50)
+            {
+                if (waited > seconds * 1000)
+                    throw new TimeoutException("The app did not get there in " + seconds + " s.");
+                await Task.Delay(50);
+            }
+        }
+
+        public void Dispose() => Server.Stop();
+    }
+
+    [CollectionDefinition("app")]
+    public class AppCollection : ICollectionFixture<AppFixture>
+    {
+    }
+}
