@@ -45,10 +45,19 @@ namespace JalvaTro.Tests
         public T Shown<T>() where T : class, IMvxViewModel
             => Presenter.Shown.Select(s => s.ViewModel).OfType<T>().LastOrDefault();
 
+        /// <summary>The home screen, reached through the menu's own Home command when another screen is on top.</summary>
+        public async Task<HomeViewModel> Home()
+        {
+            if (Shown<HomeViewModel>() == null)
+                await Shown<MenuViewModel>().ShowHomeCommand.ExecuteAsync();
+            await WaitUntil(() => Shown<HomeViewModel>() != null);
+            return Shown<HomeViewModel>();
+        }
+
         /// <summary>Home, signed in through its own LoginCommand if nobody is signed in yet.</summary>
         public async Task<HomeViewModel> SignedInHome()
         {
-            var home = Shown<HomeViewModel>();
+            var home = await Home();
             if (!home.IsAuthenticated)
                 await home.LoginCommand.ExecuteAsync();
             Assert.True(home.IsAuthenticated);

@@ -24,6 +24,7 @@ namespace JalvaTro.Tests
             await AppFixture.WaitUntil(() => app.Shown<ProjectsListViewModel>()?.FilteredProjects?.Count > 0);
             var names = app.Shown<ProjectsListViewModel>().FilteredProjects.Select(p => p.Name).ToList();
             Assert.Contains("Riverside Apartments", names);
+            Assert.NotNull(await app.Home());
         }
     }
 }
