@@ -196,6 +196,18 @@ namespace ApiServer
 
         public void Touch(int diaryId, DateTime date) => Day(diaryId, date, true).UpdatedAt = DateTime.UtcNow;
 
+        /// <summary>Revokes the user's bearer token and issues a new one, which the next sign-in hands out.</summary>
+        public void RenewToken(int userId)
+        {
+            lock (Sync)
+            {
+                var user = User(userId);
+                IssuedTokens.Remove(user.Token);
+                user.Token = Guid.NewGuid().ToString("N");
+                IssuedTokens[user.Token] = userId;
+            }
+        }
+
         public string NewToken(int userId, string key)
         {
             var token = Guid.NewGuid().ToString("N");
