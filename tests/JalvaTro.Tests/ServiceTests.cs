@@ -41,11 +41,17 @@ namespace JalvaTro.Tests
             return (await Get<ISectionService>().GetSectionsListAsync(diary, RequiredDataSource.Server)).Single(s => s.Id == 101);
         }
 
-        static async Task Offline(Func<Task> action)
+        /// <summary>Runs the action with the device offline, or with the app's own force-offline switch on.</summary>
+        static async Task Offline(Func<Task> action, bool forceOffline = false)
         {
-            CrossConnectivity.SetConnected(false);
+            if (forceOffline) Get<ConnectivityService>().ForceOffline = true;
+            else CrossConnectivity.SetConnected(false);
             try { await action(); }
-            finally { CrossConnectivity.SetConnected(true); }
+            finally
+            {
+                if (forceOffline) Get<ConnectivityService>().ForceOffline = false;
+                else CrossConnectivity.SetConnected(true);
+            }
         }
 
         static int[] Ids(LabourHeader header) => header.LabourEntries.Select(e => e.Id).OrderBy(i => i).ToArray();
@@ -75,17 +81,19 @@ namespace JalvaTro.Tests
             Assert.Equal("Shift A", fromServer.Description);
         }
 
-        [Fact]
-        public async Task ServerFirstReadsTheServerOnlineAndTheLocalStoreOffline()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task ServerFirstReadsTheServerOnlineAndTheLocalStoreOffline(bool forceOffline)
         {
             var section = await Labour();
             var labour = Get<ILabourService>();
             await labour.DeleteLocalDayDataAsync(section, Day(1));
-            await Offline(() => Assert.ThrowsAsync<NotFoundOfflineException>(() => labour.GetHeaderAsync(section, Day(1), RequiredDataSource.ServerFirst)));
+            await Offline(() => Assert.ThrowsAsync<NotFoundOfflineException>(() => labour.GetHeaderAsync(section, Day(1), RequiredDataSource.ServerFirst)), forceOffline);
 
             Assert.Equal(new[] { 1001, 1002 }, Ids(await labour.GetHeaderAsync(section, Day(1), RequiredDataSource.ServerFirst)));
 
-            await Offline(async () => Assert.Equal(new[] { 1001, 1002 }, Ids(await labour.GetHeaderAsync(section, Day(1), RequiredDataSource.ServerFirst))));
+            await Offline(async () => Assert.Equal(new[] { 1001, 1002 }, Ids(await labour.GetHeaderAsync(section, Day(1), RequiredDataSource.ServerFirst))), forceOffline);
         }
 
         [Fact]
@@ -109,6 +117,34 @@ namespace JalvaTro.Tests
             finally
             {
                 if (created != null) await labour.DeleteEntryAsync(section, Day(1), created, RequiredDataSource.Local);
+            }
+        }
+
+        [Fact]
+        public async Task AnOfflineEntryCreatedOnTheServerLaterReplacesItsLocalCopy()
+        {
+            var section = await Labour();
+            var labour = Get<ILabourService>();
+            var header = await labour.GetHeaderAsync(section, Day(1), RequiredDataSource.ServerFirst);
+            LabourEntry local = null, created = null;
+            try
+            {
+                await Offline(async () => local = await labour.CreateEntryAsync(section, Day(1),
+                    new LabourEntry { Name = "Late worker", Header = header, LabourHeaderId = header.Id }));
+                var localId = local.Id;
+
+                created = await labour.CreateEntryAsync(section, Day(1), local, RequiredDataSource.Server);
+
+                Assert.True(created.Id > 0);
+                Assert.Contains(app.Server.Store.Entries, e => e.Id == created.Id && (string)e.Data["name"] == "Late worker");
+                Assert.Equal(EditState.Unchanged, (await labour.GetEntryAsync(created, section, Day(1), RequiredDataSource.Local)).EditState);
+                await Assert.ThrowsAnyAsync<Exception>(() => labour.GetEntryAsync(new LabourEntry { Id = localId }, section, Day(1), RequiredDataSource.Local));
+                Assert.DoesNotContain(localId, await labour.GetLocalChangedEntriesId(section, Day(1)));
+            }
+            finally
+            {
+                if (created != null) await labour.DeleteEntryAsync(section, Day(1), created, RequiredDataSource.Server);
+                else if (local != null) await labour.DeleteEntryAsync(section, Day(1), local, RequiredDataSource.Local);
             }
         }
 
