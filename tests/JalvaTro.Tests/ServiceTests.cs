@@ -44,12 +44,14 @@ namespace JalvaTro.Tests
         /// <summary>Runs the action with the device offline, or with the app's own force-offline switch on.</summary>
         static async Task Offline(Func<Task> action, bool forceOffline = false)
         {
-            if (forceOffline) Get<ConnectivityService>().ForceOffline = true;
+            var connectivity = Get<ConnectivityService>();
+            var forced = connectivity.ForceOffline;
+            if (forceOffline) connectivity.ForceOffline = true;
             else CrossConnectivity.SetConnected(false);
             try { await action(); }
             finally
             {
-                if (forceOffline) Get<ConnectivityService>().ForceOffline = false;
+                if (forceOffline) connectivity.ForceOffline = forced;
                 else CrossConnectivity.SetConnected(true);
             }
         }
