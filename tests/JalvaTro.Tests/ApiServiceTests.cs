@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -105,6 +104,11 @@ namespace JalvaTro.Tests
                 var id = await files.PostAttachmentAsync(new EntryAttachment { Section = section, EntryId = entry.Id, Name = "note.txt", Data = data });
 
                 Assert.Equal(data, await files.GetAttachmentDataAsync(new EntryAttachment { Section = section, EntryId = entry.Id, Id = id }));
+
+                // A file of a type the project forbids comes back through the upload path as the server's refusal.
+                var refused = await Assert.ThrowsAsync<InvalidRequestException>(() =>
+                    files.PostAttachmentAsync(new EntryAttachment { Section = section, EntryId = entry.Id, Name = "setup.exe", Data = data }));
+                Assert.Equal(("FILE-TYPE-FORBIDDEN", "Files of type exe are not allowed in this project."), (refused.Error.Code, refused.Error.Message));
             }
             finally
             {
