@@ -1,0 +1,200 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using Android.App;
+using Android.Content;
+using JalvaTro.Core.Services.SyncServiceImplementations;
+using JalvaTro.Core;
+using JalvaTro.Core.ApiService;
+using JalvaTro.Core.ApiService.Auth;
+using JalvaTro.Core.Classes;
+using JalvaTro.Core.DataProvider;
+using JalvaTro.Core.Properties;
+using JalvaTro.Core.ViewModels;
+using JalvaTro.Core.ViewModels.Settings;
+using MvvmCross;
+using MvvmCross.Plugin.WebBrowser;
+using Plugin.Connectivity;
+using Xunit;
+
+namespace JalvaTro.Tests
+{
+    /// <summary>Jobs of the home screen and the menu: sign in, register, sign out, home, settings, about, help, tickets.</summary>
+    [Collection("app")]
+    public class JobsHomeTests
+    {
+        readonly AppFixture app;
+
+        public JobsHomeTests(AppFixture app) { this.app = app; }
+
+        static bool Alerted(string message) { lock (UserDialogs.Shown) return UserDialogs.Shown.Any(d => d.Message == message); }
+
+        [Fact]
+        public async Task SignInOpensTheUsersDatabaseAndOfflineOnlyAlerts()
+        {
+            var home = await app.Home();
+            await home.LoginCommand.ExecuteAsync();
+            Assert.True(home.IsAuthenticated);
+            var db = Mvx.IoCProvider.Resolve<IDbContextAsync>();
+            await AppFixture.WaitUntil(() => app.Shown<MenuViewModel>().UserName == "jan.novak" && db.UserName == "jan.novak");
+            Assert.Contains("jan.novak_", db.Database.DatabasePath);
+
+            await app.Shown<MenuViewModel>().LogoutCommandAsync.ExecuteAsync();
+            home = await app.Home();
+            CrossConnectivity.SetConnected(false);
+            try
+            {
+                await home.LoginCommand.ExecuteAsync();
+                Assert.True(Alerted(Resources.sync_CanNotInOffline));
+                Assert.False(home.IsAuthenticated);
+                Assert.False(await Mvx.IoCProvider.Resolve<IAuthCredential>().IsAuthenticated());
+            }
+            finally
+            {
+                CrossConnectivity.SetConnected(true);
+                await app.SignedInHome();
+            }
+        }
+
+        [Fact]
+        public async Task RegisterShowsTheRegistrationPageAndOpensItInTheBrowser()
+        {
+            var home = await app.Home();
+            await home.RegisterCommand.ExecuteAsync();
+            await AppFixture.WaitUntil(() => app.Shown<RegistrationViewModel>() != null);
+            Assert.Equal(JalvaTroCompanySettings.RegistrationUrl, app.Shown<RegistrationViewModel>().RegistrationUrl);
+
+            home.WebRegisterCommand.Execute();
+            Assert.Equal(JalvaTroCompanySettings.RegistrationUrl, ((MvxWebBrowserTask)Mvx.IoCProvider.Resolve<IMvxWebBrowserTask>()).LastUrl);
+            app.Shown<RegistrationViewModel>().ButtonCancelClick.Execute();
+        }
+
+        [Fact]
+        public async Task SignOutAfterConfirmationRemovesTheAccount()
+        {
+            await app.SignedInHome();
+            try
+            {
+                await app.Shown<MenuViewModel>().LogoutCommandAsync.ExecuteAsync();
+                Assert.True(Alerted(Resources.sync_LogOutConfirmation));
+                Assert.Null(await Mvx.IoCProvider.Resolve<IAuthCredential>().GetAccount());
+                await AppFixture.WaitUntil(() => app.Shown<HomeViewModel>()?.NotAuthenticated == true);
+                Assert.Null(Mvx.IoCProvider.Resolve<IDbContextAsync>().Database);
+            }
+            finally
+            {
+                await app.SignedInHome();
+            }
+        }
+
+        [Fact]
+        public async Task SignOutIsKeptWhenTheConfirmationIsDeclined()
+        {
+            await app.SignedInHome();
+            UserDialogs.ConfirmAnswer = false;
+            try
+            {
+                await app.Shown<MenuViewModel>().LogoutCommandAsync.ExecuteAsync();
+                Assert.True(await Mvx.IoCProvider.Resolve<IAuthCredential>().IsAuthenticated());
+            }
+            finally
+            {
+                UserDialogs.ConfirmAnswer = true;
+            }
+        }
+
+        [Fact]
+        public async Task HomeListsRecentDiariesCountsLocalChangesAndAsksTheTrialState()
+        {
+            await JobsProjectTests.OpenDiary(app, 1, 10);
+            var state = Mvx.IoCProvider.Resolve<StartAppState>();
+            state.UserExistCalled = false;
+            var home = await app.Home();
+
+            await AppFixture.WaitUntil(() => home.LastDiaryList?.Any(d => d.Id == 10) == true);
+            Assert.Equal("Main building", home.LastDiaryList.First(d => d.Id == 10).Name);
+            await AppFixture.WaitUntil(() => state.UserExistCalled);
+            var counted = false;
+            home.PropertyChanged += (s, e) => counted |= e.PropertyName == "LocalChangesCount";
+            await AppFixture.WaitUntil(() => counted);
+            Assert.Equal(await Mvx.IoCProvider.Resolve<ISyncService>().GetLocalChangesCount(), home.LocalChangesCount);
+        }
+
+        [Fact]
+        public async Task SettingsStoreTheApiAddressAndTheSyncOptionForTheNextRequest()
+        {
+            await app.SignedInHome();
+            var other = ApiServer.ApiServerHost.Start(0);
+            SettingsDatasyncViewModel datasync = null;
+            try
+            {
+                lock (other.Store.Sync) other.Store.Projects.First(p => p.Id == 1).Name = "Riverside Apartments (other server)";
+                app.Shown<MenuViewModel>().ShowSettingsCommand.Execute();
+                await AppFixture.WaitUntil(() => app.Shown<SettingsHeadersViewModel>()?.Headers != null);
+                var headers = app.Shown<SettingsHeadersViewModel>();
+                headers.HeadersClickCommand.Execute(headers.Headers.First(h => h.Id == 1));
+                await AppFixture.WaitUntil(() => app.Shown<SettingsDatasyncViewModel>() != null);
+                datasync = app.Shown<SettingsDatasyncViewModel>();
+                Assert.Equal(app.Server.BaseAddress, datasync.APIServerURL);
+
+                datasync.APIServerURL = other.BaseAddress;
+                datasync.SyncServerPriority = false;
+                Assert.Equal(other.BaseAddress, Mvx.IoCProvider.Resolve<Plugin.Settings.Abstractions.ISettings>().GetValueOrDefault("pref_api_server_url", ""));
+                Assert.False(Mvx.IoCProvider.Resolve<Plugin.Settings.Abstractions.ISettings>().GetValueOrDefault(GalroVan.Core.Classes.GlobalSettings.ServerSyncPriorityPreference, true));
+
+                var home = await app.Home();
+                await home.SelectProjectCommand.ExecuteAsync();
+                await AppFixture.WaitUntil(() => app.Shown<GalroVan.Core.ViewModels.ProjectsListViewModel>()?.FilteredProjects?.Any(p => p.Name == "Riverside Apartments (other server)") == true);
+            }
+            finally
+            {
+                if (datasync != null)
+                {
+                    datasync.APIServerURL = app.Server.BaseAddress;
+                    datasync.SyncServerPriority = true;
+                }
+                other.Stop();
+            }
+        }
+
+        [Fact]
+        public async Task AboutIsShownAndHelpOpensInTheBrowser()
+        {
+            await app.Home();
+            app.Shown<MainViewModel>().ShowAboutView.Execute(null);
+            await AppFixture.WaitUntil(() => app.Shown<AboutViewModel>() != null);
+
+            app.Shown<MenuViewModel>().ShowHelpCommand.Execute();
+            Assert.Equal("https://docs.diary-help.example", ((MvxWebBrowserTask)Mvx.IoCProvider.Resolve<IMvxWebBrowserTask>()).LastUrl);
+        }
+
+        class Receiver : BroadcastReceiver
+        {
+            public Intent Received;
+            public override void OnReceive(Context context, Intent intent) => Received = intent;
+        }
+
+        [Fact]
+        public async Task TicketsHandTheProjectToTheCompanionApp()
+        {
+            await JobsProjectTests.OpenProject(app, 1);
+            var receiver = new Receiver();
+            Application.Context.RegisterReceiver(receiver, new IntentFilter("BUILDARY_TICKETS_SWITCH_PROJECT"));
+            try
+            {
+                var started = Instrumentation.Instance.StartedIntents.Count;
+                app.Shown<MenuViewModel>().OpenTicketsCommand.Execute();
+
+                Assert.Equal(1, receiver.Received.GetIntExtra("ProjectId", 0));
+                var launch = Instrumentation.Instance.StartedIntents.Skip(started).Single();
+                Assert.Equal(Intent.ActionView, launch.Action);
+                Assert.Contains("com.elterel.galrovan", launch.Data.ToString());
+            }
+            finally
+            {
+                Application.Context.UnregisterReceiver(receiver);
+            }
+        }
+    }
+}

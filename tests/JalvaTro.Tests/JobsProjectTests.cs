@@ -1,0 +1,219 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using AndroidX.Fragment.App;
+using AndroidX.ViewPager.Widget;
+using GalroVan.Core.ViewModels;
+using JalvaTro.Core.ApiService;
+using JalvaTro.Core.Classes;
+using JalvaTro.Core.Properties;
+using JalvaTro.Core.ViewModels;
+using JalvaTro.Core.ViewModels.Billing;
+using JalvaTro.Data;
+using JalvaTro.Droid;
+using JalvaTro.Droid.Fragments;
+using MvvmCross;
+using Xunit;
+
+namespace JalvaTro.Tests
+{
+    /// <summary>Jobs from the project list to the daily log: projects, a project, a diary, browsing days, forced offline.</summary>
+    [Collection("app")]
+    public class JobsProjectTests
+    {
+        readonly AppFixture app;
+
+        public JobsProjectTests(AppFixture app) { this.app = app; }
+
+        static bool Alerted(string message) { lock (UserDialogs.Shown) return UserDialogs.Shown.Any(d => d.Message == message); }
+
+        static async Task<T> Next<T>(AppFixture app, T before, Func<T, bool> ready = null) where T : class, MvvmCross.ViewModels.IMvxViewModel
+        {
+            await AppFixture.WaitUntil(() => app.Shown<T>() != null && app.Shown<T>() != before && (ready == null || ready(app.Shown<T>())));
+            return app.Shown<T>();
+        }
+
+        internal static async Task<ProjectsListViewModel> Projects(AppFixture app)
+        {
+            var before = app.Shown<ProjectsListViewModel>();
+            await (await app.SignedInHome()).SelectProjectCommand.ExecuteAsync();
+            return await Next(app, before, p => p.FilteredProjects?.Count > 0);
+        }
+
+        internal static async Task<DiaryListViewModel> OpenProject(AppFixture app, int projectId)
+        {
+            var projects = await Projects(app);
+            var before = app.Shown<DiaryListViewModel>();
+            await projects.ProjectSelectedCommand.ExecuteAsync(projects.FilteredProjects.First(p => p.Id == projectId));
+            return await Next(app, before, d => d.FilteredDiaries?.Count > 0);
+        }
+
+        internal static async Task<DailyLogFragmentViewModel> OpenDiary(AppFixture app, int projectId, int diaryId)
+        {
+            var diaries = await OpenProject(app, projectId);
+            var before = app.Shown<DailyLogFragmentViewModel>();
+            diaries.DiaryClickCommand.Execute(diaries.FilteredDiaries.First(d => d.Id == diaryId));
+            return await Next(app, before);
+        }
+
+        /// <summary>The daily log's section pages, as its view's pager holds them.</summary>
+        static ViewPager Pager(AppFixture app, DailyLogFragmentViewModel log)
+            => ((Fragment)app.Presenter.Shown.Last(s => s.ViewModel == log).View).View.FindViewById<ViewPager>(Resource.Id.viewpager);
+
+        static async Task<T> Page<T>(AppFixture app, DailyLogFragmentViewModel log) where T : DailyLogBaseViewModel
+        {
+            var pager = Pager(app, log);
+            var adapter = (DeltaMvxFragmentPagerAdapter)pager.Adapter;
+            pager.CurrentItem = adapter.Fragments.FindIndex(f => f.ViewModelType == typeof(T));
+            await AppFixture.WaitUntil(() => log.ActiveViewModel is T);
+            return (T)log.ActiveViewModel;
+        }
+
+        [Fact]
+        public async Task ProjectsAreListedAndNarrowedBySearch()
+        {
+            var projects = await Projects(app);
+            Assert.Contains("Riverside Apartments", projects.FilteredProjects.Select(p => p.Name));
+            Assert.Contains("Bridge Repair", projects.FilteredProjects.Select(p => p.Name));
+
+            projects.SearchString = "bridge";
+            Assert.Equal(new[] { "Bridge Repair" }, projects.FilteredProjects.Select(p => p.Name));
+            projects.SearchString = "";
+            Assert.True(projects.FilteredProjects.Count >= 3);
+        }
+
+        [Fact]
+        public async Task AUserWithoutATrialProjectGetsOneCreatedAndListed()
+        {
+            var store = app.Server.Store;
+            var eva = store.Users.First(u => u.Name == "eva.svobodova");
+            var menu = app.Shown<MenuViewModel>();
+            try
+            {
+                await app.SignedInHome();
+                await app.Shown<MenuViewModel>().LogoutCommandAsync.ExecuteAsync();
+                // The sign-in stand-in signs in the first seed user when no login_hint is given.
+                lock (store.Sync) { store.Users.Remove(eva); store.Users.Insert(0, eva); eva.TrialProjectState = false; }
+                int demos() { lock (store.Sync) return store.Projects.Count(p => p.Name == "Demo project" && store.Members[p.Id].Contains(eva.Id)); }
+                var before = demos();
+
+                var projects = await Projects(app);
+                await AppFixture.WaitUntil(() => app.Shown<ProjectsListViewModel>().FilteredProjects.Any(p => p.Name == "Demo project"));
+                Assert.Equal(before + 1, demos());
+                Assert.Equal("eva.svobodova", app.Shown<MenuViewModel>().UserName);
+            }
+            finally
+            {
+                await app.SignedInHome();
+                await app.Shown<MenuViewModel>().LogoutCommandAsync.ExecuteAsync();
+                lock (store.Sync) { store.Users.Remove(eva); store.Users.Add(eva); }
+                await app.SignedInHome();
+            }
+        }
+
+        [Fact]
+        public async Task OpeningAProjectListsItsDiariesAndAnExpiredOneStaysClosed()
+        {
+            var diaries = await OpenProject(app, 1);
+            Assert.Equal(new[] { "Main building", "Underground garage" }, diaries.FilteredDiaries.Select(d => d.Name).OrderBy(n => n));
+            Assert.Equal(1, Mvx.IoCProvider.Resolve<JalvaTroState>().Project.Id);
+
+            var projects = await Projects(app);
+            var expired = projects.FilteredProjects.First(p => p.Id == 3);
+            await projects.ProjectSelectedCommand.ExecuteAsync(expired);
+            Assert.True(Alerted(BillingStatusHelper.ProjectBillingWarningMessgae(expired.ProjectBillingMode, expired.ProjectBillingModeExpiration)));
+            Assert.Same(projects, app.Shown<ProjectsListViewModel>());
+            Assert.Null(app.Shown<DiaryListViewModel>());
+            Assert.NotEqual(3, Mvx.IoCProvider.Resolve<JalvaTroState>().Project?.Id);
+        }
+
+        [Fact]
+        public async Task OpeningADiaryShowsTodayWithItsSectionsAsPagesAndOneWithoutSectionsStaysClosed()
+        {
+            var log = await OpenDiary(app, 1, 10);
+            Assert.Equal(DateTime.UtcNow.Date, log.SelectedDay);
+            Assert.Equal(10, Mvx.IoCProvider.Resolve<JalvaTroState>().Diary.Id);
+            var pages = ((DeltaMvxFragmentPagerAdapter)Pager(app, log).Adapter).Fragments;
+            Assert.Equal(new[] { "WE", "LA", "PL", "MA", "WO", "OT" }.Length, pages.Count);
+            Assert.Equal(log.Sections.Select(s => s.ShortName), pages.Select(p => p.Title));
+
+            var store = app.Server.Store;
+            System.Collections.Generic.List<JalvaTro.Data.Models.Section.SectionResponseModel> removed;
+            lock (store.Sync) { removed = store.Sections.Where(s => s.DiaryId == 11).ToList(); store.Sections.RemoveAll(s => s.DiaryId == 11); }
+            try
+            {
+                var diaries = await OpenProject(app, 1);
+                diaries.DiaryClickCommand.Execute(diaries.FilteredDiaries.First(d => d.Id == 11));
+                await AppFixture.WaitUntil(() => Alerted(Resources.ResourceManager.GetString("diary_NoSections")));
+                await Task.Delay(500);
+                Assert.Null(app.Shown<DailyLogFragmentViewModel>());
+            }
+            finally
+            {
+                lock (store.Sync) store.Sections.AddRange(removed);
+            }
+        }
+
+        [Fact]
+        public async Task BrowsingDaysShowsEachDaysDataAndALockedDayReadOnly()
+        {
+            var log = await OpenDiary(app, 1, 10);
+            var labour = await Page<LabourDailyLogViewModel>(app, log);
+            var today = DateTime.UtcNow.Date;
+            await AppFixture.WaitUntil(() => labour.Loaded);
+            Assert.False(log.DayPlusEnabled);
+
+            log.DayMinusClick.Execute(null);
+            Assert.Equal(today.AddDays(-1), log.SelectedDay);
+            await AppFixture.WaitUntil(() => labour.Loaded && labour.HasEntries);
+            Assert.Equal(new[] { "Karel Vesely", "Petr Dvorak" }, labour.LabourHeader.LabourEntries.Select(e => e.Name).OrderBy(n => n));
+            Assert.False(labour.ReadOnly);
+
+            log.TodayClick.Execute(null);
+            Assert.Equal(today, log.SelectedDay);
+            await AppFixture.WaitUntil(() => labour.Loaded);
+            Assert.False(labour.HasEntries);
+
+            await log.CalendarSelectDay.ExecuteAsync();
+            var picker = await Next<DatePickerViewModel>(app, null);
+            picker.Date = today.AddDays(-10);
+            picker.ButtonOKClick.Execute(null);
+            await AppFixture.WaitUntil(() => log.SelectedDay == today.AddDays(-10) && labour.Loaded && log.Day?.Date == today.AddDays(-10));
+            Assert.True(labour.ReadOnly);
+            Assert.False(log.FabVisibility);
+        }
+
+        [Fact]
+        public async Task ForcedOfflineReadsTheLocalStoreAndKeepsAWriteLocally()
+        {
+            var log = await OpenDiary(app, 1, 10);
+            var labour = await Page<LabourDailyLogViewModel>(app, log);
+            await AppFixture.WaitUntil(() => labour.Loaded);
+            log.DayMinusClick.Execute(null);
+            await AppFixture.WaitUntil(() => labour.Loaded && labour.HasEntries);
+            var menu = app.Shown<MenuViewModel>();
+            var connectivity = Mvx.IoCProvider.Resolve<ConnectivityService>();
+            var store = app.Server.Store;
+            try
+            {
+                menu.SwitchOfflineCommand.Execute();
+                Assert.True(connectivity.ForceOffline);
+                lock (store.Sync) store.Entries.First(e => e.Id == 1001).Data["name"] = "Changed on the server";
+
+                log.DayPlusClick.Execute(null);
+                await AppFixture.WaitUntil(() => labour.Loaded);
+                log.DayMinusClick.Execute(null);
+                await AppFixture.WaitUntil(() => labour.Loaded && labour.HasEntries);
+                Assert.Contains("Petr Dvorak", labour.LabourHeader.LabourEntries.Select(e => e.Name));
+
+                await log.DayNoteCommand.ExecuteAsync();
+            }
+            finally
+            {
+                lock (store.Sync) store.Entries.First(e => e.Id == 1001).Data["name"] = "Petr Dvorak";
+                if (connectivity.ForceOffline) menu.SwitchOfflineCommand.Execute();
+            }
+        }
+    }
+}
