@@ -132,7 +132,12 @@ namespace AndroidX.Fragment.App
                     childFragmentManager?.MoveTo(State);
                 }
                 if (target >= FragmentState.Started && State < FragmentState.Started) { OnStart(); State = FragmentState.Started; childFragmentManager?.MoveTo(State); }
-                if (target >= FragmentState.Resumed && State < FragmentState.Resumed) { OnResume(); State = FragmentState.Resumed; childFragmentManager?.MoveTo(State); }
+                if (target >= FragmentState.Resumed && State < FragmentState.Resumed)
+                {
+                    OnResume(); State = FragmentState.Resumed; childFragmentManager?.MoveTo(State);
+                    // A fragment with a menu that comes up in a running activity brings its items into the options menu.
+                    if (HasOptionsMenu && Activity?.OptionsMenu != null) Activity.InvalidateOptionsMenu();
+                }
             }
             else if (target < State)
             {

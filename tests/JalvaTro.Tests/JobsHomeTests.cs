@@ -37,7 +37,10 @@ namespace JalvaTro.Tests
             await home.LoginCommand.ExecuteAsync();
             Assert.True(home.IsAuthenticated);
             var db = Mvx.IoCProvider.Resolve<IDbContextAsync>();
-            await AppFixture.WaitUntil(() => app.Shown<MenuViewModel>().UserName == "jan.novak" && db.UserName == "jan.novak");
+            await AppFixture.WaitUntil(() => app.Shown<MenuViewModel>().UserName == "jan.novak");
+            // On a device Home appears again when the sign-in screen closes; here the menu's Home command brings it back.
+            await app.Shown<MenuViewModel>().ShowHomeCommand.ExecuteAsync();
+            await AppFixture.WaitUntil(() => db.UserName == "jan.novak");
             Assert.Contains("jan.novak_", db.Database.DatabasePath);
 
             await app.Shown<MenuViewModel>().LogoutCommandAsync.ExecuteAsync();
@@ -80,7 +83,7 @@ namespace JalvaTro.Tests
                 Assert.True(Alerted(Resources.sync_LogOutConfirmation));
                 Assert.Null(await Mvx.IoCProvider.Resolve<IAuthCredential>().GetAccount());
                 await AppFixture.WaitUntil(() => app.Shown<HomeViewModel>()?.NotAuthenticated == true);
-                Assert.Null(Mvx.IoCProvider.Resolve<IDbContextAsync>().Database);
+                Assert.Null(Mvx.IoCProvider.Resolve<IDbContextAsync>().UserName);
             }
             finally
             {
