@@ -5,6 +5,7 @@ using Acr.UserDialogs;
 using AndroidX.Fragment.App;
 using AndroidX.ViewPager.Widget;
 using GalroVan.Core.ViewModels;
+using GalroVan.Data.Classes;
 using JalvaTro.Core.ApiService;
 using JalvaTro.Core.Classes;
 using JalvaTro.Core.Properties;
@@ -189,31 +190,56 @@ namespace JalvaTro.Tests
         {
             var log = await OpenDiary(app, 1, 10);
             var labour = await Page<LabourDailyLogViewModel>(app, log);
-            await AppFixture.WaitUntil(() => labour.Loaded);
-            log.DayMinusClick.Execute(null);
-            await AppFixture.WaitUntil(() => labour.Loaded && labour.HasEntries);
+            var labourService = Mvx.IoCProvider.Resolve<GalroVan.Core.Services.Interfaces.ILabourService>();
+            var diaryService = Mvx.IoCProvider.Resolve<GalroVan.Core.Services.Interfaces.IDiaryService>();
+            var today = DateTime.UtcNow.Date;
+            // The daily log reads a section's day from the local store first; the background day sync stores the last days there.
+            async Task<bool> stored() { try { return (await labourService.GetHeaderAsync(labour.Section, today.AddDays(-1), RequiredDataSource.Local)).LabourEntries.Count > 0; } catch (Exception) { return false; } }
+            for (var waited = 0; !await stored(); waited++)
+            {
+                Assert.True(waited < 120, "The day sync did not store the day.");
+                await Task.Delay(500);
+            }
             var menu = app.Shown<MenuViewModel>();
             var connectivity = Mvx.IoCProvider.Resolve<ConnectivityService>();
             var store = app.Server.Store;
+            string serverNote() { lock (store.Sync) return store.Days.FirstOrDefault(d => d.DiaryId == 10 && d.Date == today)?.PublicNote; }
             try
             {
                 menu.SwitchOfflineCommand.Execute();
                 Assert.True(connectivity.ForceOffline);
                 lock (store.Sync) store.Entries.First(e => e.Id == 1001).Data["name"] = "Changed on the server";
 
-                log.DayPlusClick.Execute(null);
-                await AppFixture.WaitUntil(() => labour.Loaded);
                 log.DayMinusClick.Execute(null);
                 await AppFixture.WaitUntil(() => labour.Loaded && labour.HasEntries);
                 Assert.Contains("Petr Dvorak", labour.LabourHeader.LabourEntries.Select(e => e.Name));
 
-                await log.DayNoteCommand.ExecuteAsync();
+                log.TodayClick.Execute(null);
+                await AppFixture.WaitUntil(() => labour.Loaded);
+                var saving = log.DayNoteCommand.ExecuteAsync();
+                var note = await Next<DailyLogDayNoteViewModel>(app, null);
+                note.PublicNote = "Written offline";
+                await note.ButtonOKClick.ExecuteAsync();
+                await saving;
+                var local = await diaryService.GetDiaryDayAsync(Mvx.IoCProvider.Resolve<JalvaTroState>().Diary, today, RequiredDataSource.Local);
+                Assert.Equal("Written offline", local.PublicNote);
+                Assert.Equal(EditState.MetaDataChanged, local.EditState);
+                Assert.Null(serverNote());
             }
             finally
             {
                 lock (store.Sync) store.Entries.First(e => e.Id == 1001).Data["name"] = "Petr Dvorak";
                 if (connectivity.ForceOffline) menu.SwitchOfflineCommand.Execute();
             }
+            // Back online the kept change goes to the server with the next refresh; the note is then cleared again.
+            log.RefreshData.Execute(null);
+            await AppFixture.WaitUntil(() => serverNote() == "Written offline");
+            var clearing = log.DayNoteCommand.ExecuteAsync();
+            var clear = await Next<DailyLogDayNoteViewModel>(app, null);
+            clear.PublicNote = null;
+            await clear.ButtonOKClick.ExecuteAsync();
+            await clearing;
+            Assert.Null(serverNote());
         }
     }
 }
