@@ -115,7 +115,8 @@ namespace JalvaTro.Tests
             state.UserExistCalled = false;
             var home = await app.Home();
 
-            await AppFixture.WaitUntil(() => home.LastDiaryList?.Any(d => d.Id == 10) == true);
+            try { await AppFixture.WaitUntil(() => home.LastDiaryList?.Any(d => d.Id == 10) == true); }
+            catch (Exception) { throw new Exception(string.Join("\n", app.Presenter.Shown.Select(x => x.ToString())) + "\nLAST " + string.Join(",", home.LastDiaryList?.Select(d => d.Id + d.Name) ?? new string[0]) + " db " + Mvx.IoCProvider.Resolve<IDbContextAsync>().UserName); }
             Assert.Equal("Main building", home.LastDiaryList.First(d => d.Id == 10).Name);
             await AppFixture.WaitUntil(() => state.UserExistCalled);
             var counted = false;
@@ -158,6 +159,9 @@ namespace JalvaTro.Tests
                     datasync.SyncServerPriority = true;
                 }
                 other.Stop();
+                // Back, as the user leaves the settings screen.
+                for (var i = 0; i < 5 && !(Instrumentation.Instance.CurrentActivity is JalvaTro.Droid.Activities.MainActivity); i++)
+                    Instrumentation.Instance.CurrentActivity.OnBackPressed();
             }
         }
 
@@ -167,6 +171,7 @@ namespace JalvaTro.Tests
             await app.Home();
             app.Shown<MainViewModel>().ShowAboutView.Execute(null);
             await AppFixture.WaitUntil(() => app.Shown<AboutViewModel>() != null);
+            await Mvx.IoCProvider.Resolve<MvvmCross.Navigation.IMvxNavigationService>().Close(app.Shown<AboutViewModel>());
 
             app.Shown<MenuViewModel>().ShowHelpCommand.Execute();
             Assert.Equal("https://docs.diary-help.example", ((MvxWebBrowserTask)Mvx.IoCProvider.Resolve<IMvxWebBrowserTask>()).LastUrl);
