@@ -37,7 +37,8 @@ namespace JalvaTro.Tests
             await home.LoginCommand.ExecuteAsync();
             Assert.True(home.IsAuthenticated);
             var db = Mvx.IoCProvider.Resolve<IDbContextAsync>();
-            await AppFixture.WaitUntil(() => app.Shown<MenuViewModel>().UserName == "jan.novak");
+            try { await AppFixture.WaitUntil(() => app.Shown<MenuViewModel>().UserName == "jan.novak"); }
+            catch (Exception) { lock (UserDialogs.Shown) throw new Exception(app.Shown<MenuViewModel>().UserName + "\n" + string.Join("\n", UserDialogs.Shown.Skip(UserDialogs.Shown.Count - 5))); }
             // On a device Home appears again when the sign-in screen closes; here the menu's Home command brings it back.
             await app.Shown<MenuViewModel>().ShowHomeCommand.ExecuteAsync();
             await AppFixture.WaitUntil(() => db.UserName == "jan.novak");
@@ -92,18 +93,27 @@ namespace JalvaTro.Tests
         }
 
         [Fact]
-        public async Task SignOutIsKeptWhenTheConfirmationIsDeclined()
+        public async Task SignOutNeedsAConfirmationAndASignedInUser()
         {
             await app.SignedInHome();
+            var credential = Mvx.IoCProvider.Resolve<IAuthCredential>();
             UserDialogs.ConfirmAnswer = false;
             try
             {
                 await app.Shown<MenuViewModel>().LogoutCommandAsync.ExecuteAsync();
-                Assert.True(await Mvx.IoCProvider.Resolve<IAuthCredential>().IsAuthenticated());
+                Assert.True(await credential.IsAuthenticated());
+
+                UserDialogs.ConfirmAnswer = true;
+                await app.Shown<MenuViewModel>().LogoutCommandAsync.ExecuteAsync();
+                lock (UserDialogs.Shown) UserDialogs.Shown.Clear();
+                await app.Shown<MenuViewModel>().LogoutCommandAsync.ExecuteAsync();
+                Assert.True(Alerted(Resources.common_NotLoggedIn));
+                Assert.False(Alerted(Resources.sync_LogOutConfirmation));
             }
             finally
             {
                 UserDialogs.ConfirmAnswer = true;
+                await app.SignedInHome();
             }
         }
 

@@ -15,6 +15,7 @@ using JalvaTro.Data;
 using JalvaTro.Droid;
 using JalvaTro.Droid.Fragments;
 using MvvmCross;
+using Plugin.Connectivity;
 using Xunit;
 
 namespace JalvaTro.Tests
@@ -84,6 +85,25 @@ namespace JalvaTro.Tests
             Assert.True(projects.FilteredProjects.Count >= 3);
         }
 
+        [Theory]
+        [InlineData("BRÍDGE", "Bridge Repair")]
+        [InlineData("warehouse", "Old Warehouse")]
+        [InlineData("builders ltd", "Riverside Apartments")]
+        public async Task SearchIgnoresCaseAndAccentsAndLooksAtNameShortNameAndDomain(string search, string found)
+        {
+            var projects = await Projects(app);
+            try
+            {
+                projects.SearchString = search;
+                Assert.Contains(found, projects.FilteredProjects.Select(p => p.Name));
+                Assert.DoesNotContain(projects.FilteredProjects, p => (p.Name + p.ShortName + p.DomainDisplayName).IndexOf(search, StringComparison.InvariantCultureIgnoreCase) < 0 && search != "BRÍDGE");
+            }
+            finally
+            {
+                projects.SearchString = "";
+            }
+        }
+
         [Fact]
         public async Task AUserWithoutATrialProjectGetsOneCreatedAndListed()
         {
@@ -106,7 +126,7 @@ namespace JalvaTro.Tests
             }
             finally
             {
-                await app.SignedInHome();
+                try { await app.SignedInHome(); } catch (Exception) { lock (UserDialogs.Shown) throw new Exception(string.Join("\n", UserDialogs.Shown.Skip(UserDialogs.Shown.Count - 5))); }
                 await app.Shown<MenuViewModel>().LogoutCommandAsync.ExecuteAsync();
                 lock (store.Sync) { store.Users.Remove(eva); store.Users.Add(eva); }
                 await app.SignedInHome();
@@ -153,6 +173,62 @@ namespace JalvaTro.Tests
             finally
             {
                 lock (store.Sync) store.Sections.AddRange(removed);
+            }
+        }
+
+        [Fact]
+        public async Task ADiaryStartingLaterOpensAfterAWarningWithNoEarlierDay()
+        {
+            var store = app.Server.Store;
+            var start = DateTime.UtcNow.Date.AddDays(5);
+            DateTime was;
+            lock (store.Sync) { var d = store.Diaries.First(x => x.Id == 11); was = d.DiaryStartDay; d.DiaryStartDay = start; }
+            try
+            {
+                var log = await OpenDiary(app, 1, 11);
+                Assert.True(Alerted(string.Format(Resources.ResourceManager.GetString("diary_FutureSelectError"), start.ToString())));
+                Assert.Equal(11, Mvx.IoCProvider.Resolve<JalvaTroState>().Diary.Id);
+                var labour = await Page<LabourDailyLogViewModel>(app, log);
+                await AppFixture.WaitUntil(() => labour.Loaded);
+                Assert.False(log.DayMinusEnabled);
+                Assert.False(log.DayPlusEnabled);
+            }
+            finally
+            {
+                lock (store.Sync) store.Diaries.First(x => x.Id == 11).DiaryStartDay = was;
+            }
+        }
+
+        [Fact]
+        public async Task WithNoOfflineEditingANoteIsNotSavedOffline()
+        {
+            var log = await OpenDiary(app, 1, 10);
+            var labour = await Page<LabourDailyLogViewModel>(app, log);
+            await AppFixture.WaitUntil(() => labour.Loaded);
+            var settings = Mvx.IoCProvider.Resolve<Plugin.Settings.Abstractions.ISettings>();
+            var menu = app.Shown<MenuViewModel>();
+            settings.AddOrUpdateValue(GalroVan.Core.Classes.GlobalSettings.NoOfflineEditingModeGlobal, true);
+            CrossConnectivity.SetConnected(false);
+            DailyLogDayNoteViewModel note = null;
+            try
+            {
+                Assert.False(menu.ForceOfflineVisibility);
+                var saving = log.DayNoteCommand.ExecuteAsync();
+                note = await Next<DailyLogDayNoteViewModel>(app, null);
+                note.PublicNote = "Not to be kept";
+                await note.ButtonOKClick.ExecuteAsync();
+                Assert.True(Alerted(Resources.ResourceManager.GetString("sync_CanNotSendDataInOffline")));
+                Assert.Same(note, app.Shown<DailyLogDayNoteViewModel>());
+                note.ButtonCancelClick.Execute();
+                await saving;
+                var local = await Mvx.IoCProvider.Resolve<GalroVan.Core.Services.Interfaces.IDiaryService>()
+                    .GetDiaryDayAsync(Mvx.IoCProvider.Resolve<JalvaTroState>().Diary, DateTime.UtcNow.Date, RequiredDataSource.Local);
+                Assert.NotEqual("Not to be kept", local.PublicNote);
+            }
+            finally
+            {
+                CrossConnectivity.SetConnected(true);
+                settings.AddOrUpdateValue(GalroVan.Core.Classes.GlobalSettings.NoOfflineEditingModeGlobal, false);
             }
         }
 
