@@ -37,8 +37,7 @@ namespace JalvaTro.Tests
             await home.LoginCommand.ExecuteAsync();
             Assert.True(home.IsAuthenticated);
             var db = Mvx.IoCProvider.Resolve<IDbContextAsync>();
-            try { await AppFixture.WaitUntil(() => app.Shown<MenuViewModel>().UserName == "jan.novak"); }
-            catch (Exception) { lock (UserDialogs.Shown) throw new Exception(app.Shown<MenuViewModel>().UserName + "\n" + string.Join("\n", UserDialogs.Shown.Skip(UserDialogs.Shown.Count - 5))); }
+            await AppFixture.WaitUntil(() => app.Shown<MenuViewModel>().UserName == "jan.novak");
             // On a device Home appears again when the sign-in screen closes; here the menu's Home command brings it back.
             await app.Shown<MenuViewModel>().ShowHomeCommand.ExecuteAsync();
             await AppFixture.WaitUntil(() => db.UserName == "jan.novak");
@@ -125,8 +124,7 @@ namespace JalvaTro.Tests
             state.UserExistCalled = false;
             var home = await app.Home();
 
-            try { await AppFixture.WaitUntil(() => home.LastDiaryList?.Any(d => d.Id == 10) == true); }
-            catch (Exception) { throw new Exception(string.Join("\n", app.Presenter.Shown.Select(x => x.ToString())) + "\nLAST " + string.Join(",", home.LastDiaryList?.Select(d => d.Id + d.Name) ?? new string[0]) + " db " + Mvx.IoCProvider.Resolve<IDbContextAsync>().UserName); }
+            await AppFixture.WaitUntil(() => home.LastDiaryList?.Any(d => d.Id == 10) == true);
             Assert.Equal("Main building", home.LastDiaryList.First(d => d.Id == 10).Name);
             await AppFixture.WaitUntil(() => state.UserExistCalled);
             var counted = false;

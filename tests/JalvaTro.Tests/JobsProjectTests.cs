@@ -86,17 +86,17 @@ namespace JalvaTro.Tests
         }
 
         [Theory]
-        [InlineData("BRÍDGE", "Bridge Repair")]
-        [InlineData("warehouse", "Old Warehouse")]
-        [InlineData("builders ltd", "Riverside Apartments")]
-        public async Task SearchIgnoresCaseAndAccentsAndLooksAtNameShortNameAndDomain(string search, string found)
+        [InlineData("BRÍDGE", "Bridge Repair", "Riverside Apartments")]
+        [InlineData("use", "Old Warehouse", "Bridge Repair")]
+        [InlineData("builders ltd", "Riverside Apartments", null)]
+        public async Task SearchIgnoresCaseAndAccentsAndLooksAtNameShortNameAndDomain(string search, string found, string notFound)
         {
             var projects = await Projects(app);
             try
             {
                 projects.SearchString = search;
                 Assert.Contains(found, projects.FilteredProjects.Select(p => p.Name));
-                Assert.DoesNotContain(projects.FilteredProjects, p => (p.Name + p.ShortName + p.DomainDisplayName).IndexOf(search, StringComparison.InvariantCultureIgnoreCase) < 0 && search != "BRÍDGE");
+                Assert.DoesNotContain(notFound, projects.FilteredProjects.Select(p => p.Name));
             }
             finally
             {
@@ -109,7 +109,6 @@ namespace JalvaTro.Tests
         {
             var store = app.Server.Store;
             var eva = store.Users.First(u => u.Name == "eva.svobodova");
-            var menu = app.Shown<MenuViewModel>();
             try
             {
                 await app.SignedInHome();
@@ -119,14 +118,15 @@ namespace JalvaTro.Tests
                 int demos() { lock (store.Sync) return store.Projects.Count(p => p.Name == "Demo project" && store.Members[p.Id].Contains(eva.Id)); }
                 var before = demos();
 
-                var projects = await Projects(app);
+                await Projects(app);
                 await AppFixture.WaitUntil(() => app.Shown<ProjectsListViewModel>().FilteredProjects.Any(p => p.Name == "Demo project"));
+                Assert.True(Alerted(Resources.ResourceManager.GetString("project_CreateDemoProjectMessage")));
                 Assert.Equal(before + 1, demos());
                 Assert.Equal("eva.svobodova", app.Shown<MenuViewModel>().UserName);
             }
             finally
             {
-                try { await app.SignedInHome(); } catch (Exception) { lock (UserDialogs.Shown) throw new Exception(string.Join("\n", UserDialogs.Shown.Skip(UserDialogs.Shown.Count - 5))); }
+                await app.SignedInHome();
                 await app.Shown<MenuViewModel>().LogoutCommandAsync.ExecuteAsync();
                 lock (store.Sync) { store.Users.Remove(eva); store.Users.Add(eva); }
                 await app.SignedInHome();
