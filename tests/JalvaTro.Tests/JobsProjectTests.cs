@@ -55,8 +55,12 @@ namespace JalvaTro.Tests
         {
             var diaries = await OpenProject(app, projectId);
             var before = app.Shown<DailyLogFragmentViewModel>();
+            var menuBefore = Android.App.Instrumentation.Instance.CurrentActivity.OptionsMenu;
             diaries.DiaryClickCommand.Execute(diaries.FilteredDiaries.First(d => d.Id == diaryId));
-            return await Next(app, before);
+            var log = await Next(app, before);
+            // Its page switching works on the options menu, which is made again once the daily log is up.
+            await AppFixture.WaitUntil(() => Android.App.Instrumentation.Instance.CurrentActivity.OptionsMenu is var menu && menu != menuBefore && menu.FindItem(Resource.Id.Copy_Details) != null);
+            return log;
         }
 
         /// <summary>The daily log's section pages, as its view's pager holds them.</summary>
