@@ -132,7 +132,14 @@ namespace AndroidX.ViewPager.Widget
                 if (!pages.ContainsKey(i)) pages[i] = adapter.InstantiateItem(this, i);
         }
         public int CurrentItem { get => currentItem; set => SetCurrentItem(value, false); }
-        public void AddOnPageChangeListener(IOnPageChangeListener listener) => listeners.Add(listener);
+        // A pager with pages reports its first position as a scroll with no offset when it is laid out (Android sends
+        // no OnPageSelected for the first page); here a listener added to such a pager is told at once.
+        public void AddOnPageChangeListener(IOnPageChangeListener listener)
+        {
+            listeners.Add(listener);
+            if (adapter != null && adapter.Count > 0)
+                listener.OnPageScrolled(currentItem, 0, 0);
+        }
         public void RemoveOnPageChangeListener(IOnPageChangeListener listener) => listeners.Remove(listener);
         public void SetCurrentItem(int item, bool smoothScroll)
         {

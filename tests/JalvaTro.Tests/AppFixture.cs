@@ -48,6 +48,10 @@ namespace JalvaTro.Tests
         /// <summary>The home screen, reached through the menu's own Home command when another screen is on top.</summary>
         public async Task<HomeViewModel> Home()
         {
+            // Screens closed by earlier tests are let go, as a device's collector lets them go over time: their view
+            // models' messenger subscriptions are weak and end with them.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             if (Shown<HomeViewModel>() == null)
                 await Shown<MenuViewModel>().ShowHomeCommand.ExecuteAsync();
             await WaitUntil(() => Shown<HomeViewModel>() != null);

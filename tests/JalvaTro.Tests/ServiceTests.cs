@@ -8,9 +8,11 @@ using GalroVan.Data.Classes;
 using JalvaTro.Core.ApiService;
 using JalvaTro.Core.Classes;
 using JalvaTro.Core.ViewModels;
+using JalvaTro.Core.Utils;
 using JalvaTro.Data;
 using MvvmCross;
 using MvvmCross.Navigation;
+using MvvmCross.Plugin.Messenger;
 using MvvmCross.ViewModels;
 using Plugin.Connectivity;
 using Xunit;
@@ -196,6 +198,8 @@ namespace JalvaTro.Tests
             }
             finally
             {
+                // As the app does before it opens another daily log: the pages stop listening.
+                Get<IMvxMessenger>().Publish(new DeltaDataUpdatedMessage(this, "DailyLogClose"));
                 state.Date = day;
                 (state.Project, state.Diary) = (project, diary);
                 lock (store.Sync) store.Entries.RemoveAll(e => ids.Contains(e.Id));
