@@ -1,0 +1,105 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using GalroVan.Core.ViewModels;
+using GalroVan.Data.Models;
+using JalvaTro.Core.ViewModels;
+using MvvmCross.ViewModels;
+using Xamarin.Essentials;
+using Xunit;
+
+namespace JalvaTro.Tests
+{
+    [Collection("app")]
+    public class JobsDocumentTests
+    {
+        readonly AppFixture app;
+
+        public JobsDocumentTests(AppFixture app) { this.app = app; }
+
+        /// <summary>Home, the project chosen in the projects list, its diary opened through the list's own commands.</summary>
+        internal static async Task<DailyLogFragmentViewModel> OpenDiary(AppFixture app, string project = "Riverside Apartments", string diary = "Main building")
+        {
+            var home = await app.SignedInHome();
+            await home.SelectProjectCommand.ExecuteAsync();
+            await AppFixture.WaitUntil(() => app.Shown<ProjectsListViewModel>()?.FilteredProjects?.Any(p => p.Name == project) == true);
+            var projects = app.Shown<ProjectsListViewModel>();
+            await projects.ProjectSelectedCommand.ExecuteAsync(projects.FilteredProjects.First(p => p.Name == project));
+            await AppFixture.WaitUntil(() => app.Shown<DiaryListViewModel>()?.FilteredDiaries?.Any(d => d.Name == diary) == true);
+            var diaries = app.Shown<DiaryListViewModel>();
+            var before = app.Shown<DailyLogFragmentViewModel>();
+            diaries.DiaryClickCommand.Execute(diaries.FilteredDiaries.First(d => d.Name == diary));
+            await AppFixture.WaitUntil(() => app.Shown<DailyLogFragmentViewModel>() is var log && log != null && log != before);
+            return app.Shown<DailyLogFragmentViewModel>();
+        }
+
+        /// <summary>Starts a command that opens a screen and waits for that screen (a new one of its type).</summary>
+        internal static async Task<T> Opened<T>(AppFixture app, Func<Task> open) where T : class, IMvxViewModel
+        {
+            var before = app.Shown<T>();
+            _ = open();
+            await AppFixture.WaitUntil(() => app.Shown<T>() is var vm && vm != null && vm != before);
+            return app.Shown<T>();
+        }
+
+        async Task<DiaryDocumentsListViewModel> DocumentsList()
+        {
+            await OpenDiary(app);
+            var list = await Opened<DiaryDocumentsListViewModel>(app, () => app.Shown<MenuViewModel>().DiaryDocumetsCommand.ExecuteAsync());
+            await AppFixture.WaitUntil(() => list.Loaded);
+            return list;
+        }
+
+        [Fact]
+        public async Task ADocumentOfEachKindIsCreatedWithAnAttachmentEditedListedByTypeAndDeleted()
+        {
+            var list = await DocumentsList();
+            Assert.True(list.CanCreate);
+            var file = Path.Combine(Path.GetTempPath(), "jobs3-doc-" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(file, "attached text");
+            FilePicker.PickedFilePath = file;
+            var tag = "jobs3 " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            try
+            {
+                foreach (var type in Enum.GetValues(typeof(DocumentType)).Cast<DocumentType>())
+                {
+                    var doc = await Opened<DiaryDocumentViewModel>(app, () => list.AddDiaryDocumentCommand.ExecuteAsync(type));
+                    doc.Subject = tag + " " + type;
+                    await doc.AddAttachmentCommand.ExecuteAsync();
+                    Assert.Single(doc.Attachments);
+                    await doc.ButtonOKCommand.ExecuteAsync();
+                    await AppFixture.WaitUntil(() => list.Loaded && list.DiaryDocuments.Any(d => d.Subject == tag + " " + type));
+                }
+                var mine = list.DiaryDocuments.Where(d => !d.IsHeaderViewItem && d.Subject.StartsWith(tag)).ToList();
+                Assert.Equal(Enum.GetValues(typeof(DocumentType)).Cast<DocumentType>(), mine.Select(d => d.Type));
+                Assert.All(mine, d => Assert.Equal("attached text", System.Text.Encoding.UTF8.GetString(app.Server.Store.DocumentAttachments.Single(a => a.OwnerId == d.Id).Data)));
+                // a header before each type, the type's documents after it
+                var rows = list.DiaryDocuments.ToList();
+                Assert.All(mine, d => Assert.True(rows.Take(rows.IndexOf(d)).Last(r => r.IsHeaderViewItem).Type == d.Type));
+
+                Task selected = null;
+                var edited = await Opened<DiaryDocumentViewModel>(app, () => selected = list.DocumentSelectedCommand.ExecuteAsync(mine[0]));
+                edited.Subject = tag + " edited";
+                await edited.ButtonOKCommand.ExecuteAsync();
+                await selected;
+                await AppFixture.WaitUntil(() => list.Loaded && list.DiaryDocuments.Any(d => d.Subject == tag + " edited"));
+
+                UserDialogs.ConfirmAnswer = true;
+                foreach (var d in list.DiaryDocuments.Where(d => !d.IsHeaderViewItem && d.Subject.StartsWith(tag)).ToList())
+                {
+                    await list.DeleteDocumentCommand.ExecuteAsync(d);
+                    await AppFixture.WaitUntil(() => list.Loaded && list.DiaryDocuments.All(x => x.Id != d.Id || x.IsHeaderViewItem));
+                }
+                Assert.DoesNotContain(app.Server.Store.Documents, d => d.Subject?.StartsWith(tag) == true);
+            }
+            finally
+            {
+                FilePicker.PickedFilePath = null;
+                File.Delete(file);
+                app.Server.Store.Documents.RemoveAll(d => d.Subject?.StartsWith(tag) == true);
+            }
+        }
+    }
+}
