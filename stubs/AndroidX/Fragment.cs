@@ -235,6 +235,8 @@ namespace AndroidX.Fragment.App
             fragment.Container = null;
             fragments.Add(fragment);
             fragment.MoveTo(state);
+            // As Android: a fragment with a menu added to a resumed activity has the activity's options menu made again.
+            if (state == FragmentState.Resumed && fragment.HasOptionsMenu) fragment.Activity?.InvalidateOptionsMenu();
         }
 
         internal void RemoveFragment(Fragment fragment)

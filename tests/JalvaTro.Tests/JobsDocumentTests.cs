@@ -35,6 +35,18 @@ namespace JalvaTro.Tests
             return app.Shown<DailyLogFragmentViewModel>();
         }
 
+        /// <summary>The daily log's page of that section type, made current in its view pager as a tap on its tab does.</summary>
+        internal static async Task<T> SectionPage<T>(AppFixture app) where T : DailyLogBaseViewModel
+        {
+            JalvaTro.Droid.Fragments.DeltaMvxFragmentPagerAdapter adapter = null;
+            await AppFixture.WaitUntil(() => (adapter = app.Presenter.Shown.LastOrDefault(s => s.ViewModel is DailyLogFragmentViewModel)?.View is AndroidX.Fragment.App.Fragment f
+                ? f.View?.FindViewById<AndroidX.ViewPager.Widget.ViewPager>(JalvaTro.Droid.Resource.Id.viewpager)?.Adapter as JalvaTro.Droid.Fragments.DeltaMvxFragmentPagerAdapter : null)
+                ?.Fragments.Any(i => i.ViewModel is T) == true);
+            var pager = ((AndroidX.Fragment.App.Fragment)app.Presenter.Shown.Last(s => s.ViewModel is DailyLogFragmentViewModel).View).View.FindViewById<AndroidX.ViewPager.Widget.ViewPager>(JalvaTro.Droid.Resource.Id.viewpager);
+            pager.CurrentItem = adapter.Fragments.FindIndex(i => i.ViewModel is T);
+            return (T)adapter.Fragments.First(i => i.ViewModel is T).ViewModel;
+        }
+
         /// <summary>Starts a command that opens a screen and waits for that screen (a new one of its type).</summary>
         internal static async Task<T> Opened<T>(AppFixture app, Func<Task> open) where T : class, IMvxViewModel
         {
