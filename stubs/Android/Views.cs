@@ -167,7 +167,10 @@ namespace Android.Views
         public void Layout(int l, int t, int r, int b)
         {
             bool changed = l != Left || t != Top || r - l != width || b - t != height;
+            int oldWidth = width, oldHeight = height;
             Left = l; Top = t; width = r - l; height = b - t;
+            // As Android's setFrame: a new size is told to the view before it lays out.
+            if (width != oldWidth || height != oldHeight) OnSizeChanged(width, height, oldWidth, oldHeight);
             OnLayout(changed, l, t, r, b);
         }
         protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom) { }

@@ -1,0 +1,109 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using Android.App;
+using Android.Views;
+using GalroVan.Core.Classes;
+using JalvaTro.Core.Classes;
+using JalvaTro.Core.ViewModels;
+using MvvmCross;
+using MvvmCross.Plugin.File;
+using Plugin.Settings.Abstractions;
+using Xamarin.Essentials;
+using Xunit;
+
+namespace JalvaTro.Tests
+{
+    [Collection("app")]
+    public class JobsSigningTests
+    {
+        const string Password = "jobs3-secret";
+        readonly AppFixture app;
+
+        public JobsSigningTests(AppFixture app) { this.app = app; }
+
+        static JalvaTroState State => Mvx.IoCProvider.Resolve<JalvaTroState>();
+
+        static string StoredCertificate
+        {
+            get { var fs = Mvx.IoCProvider.Resolve<IMvxFileStore>(); return fs.PathCombine(fs.NativePath("Signatures"), "DefaultSignature.pfx"); }
+        }
+
+        /// <summary>A self-signed certificate with its key, exported as a password-protected .pfx file.</summary>
+        static string MakePfx()
+        {
+            using var key = RSA.Create(2048);
+            var request = new CertificateRequest("CN=Jobs3 Signer", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            using var cert = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1));
+            var path = Path.Combine(Path.GetTempPath(), "jobs3-" + Guid.NewGuid().ToString("N") + ".pfx");
+            File.WriteAllBytes(path, cert.Export(X509ContentType.Pkcs12, Password));
+            return path;
+        }
+
+        static async Task<T> Opened<T>(AppFixture app, Func<Task> open) where T : class, MvvmCross.ViewModels.IMvxViewModel => await JobsDocumentTests.Opened<T>(app, open);
+
+        /// <summary>The signature manager through the menu; own certificate chosen from a .pfx with its password, a signature drawn on the pad.</summary>
+        async Task<SignatureManagerViewModel> SetUpSignature()
+        {
+            var manager = await Opened<SignatureManagerViewModel>(app, () => app.Shown<MenuViewModel>().SignatureManagerCommand.ExecuteAsync());
+            manager.SetOwnCertificateModeCommand.Execute();
+            var pfx = MakePfx();
+            FilePicker.PickedFilePath = pfx;
+            UserDialogs.PromptText = Password;
+            try
+            {
+                await manager.SelectCertificate.ExecuteAsync();
+            }
+            finally
+            {
+                FilePicker.PickedFilePath = null;
+                UserDialogs.PromptText = null;
+                File.Delete(pfx);
+            }
+
+            Task draw = null;
+            var pad = await Opened<PadSignatureViewModel>(app, () => draw = manager.DrawSignature.ExecuteAsync());
+            var padView = (JalvaTro.Droid.Fragments.DailyLog.PadSignatureView)app.Presenter.Shown.Last(s => s.ViewModel == pad).View;
+            var surface = padView.FindViewById<JalvaTro.Droid.AlbetiaControls.SignaturePadView>(JalvaTro.Droid.Resource.Id.signaturePad);
+            surface.Layout(0, 0, 300, 120);
+            foreach (var (action, x, y) in new[] { (MotionEventActions.Down, 10f, 60f), (MotionEventActions.Move, 150f, 20f), (MotionEventActions.Up, 290f, 100f) })
+                surface.OnTouchEvent(MotionEvent.Obtain(0, 0, action, x, y, 0));
+            padView.OnOptionsItemSelected(padView.OptionsMenu.FindItem(JalvaTro.Droid.Resource.Id.action_ok));
+            await draw;
+            return manager;
+        }
+
+        [Fact]
+        public async Task OwnCertificateAndADrawnSignatureAreStoredAndDefaultCertificateModeCanBeChosen()
+        {
+            var settings = Mvx.IoCProvider.Resolve<ISettings>();
+            var wasDefault = settings.GetValueOrDefault("signature_DefaultCertificate", true);
+            await app.SignedInHome();
+            try
+            {
+                var manager = await SetUpSignature();
+                Assert.True(manager.CertificateLoaded);
+                Assert.Equal("Jobs3 Signer", manager.CertificateName);
+                Assert.True(manager.SignatureImageLoaded);
+                Assert.True(File.Exists(StoredCertificate));
+                Assert.Equal(Password, await SecureStorage.GetAsync("signature_Certpwd"));
+
+                manager.SetDefaultCertificateModeCommand.Execute();
+                Assert.False(manager.SelectCertificateEnabled);
+                Assert.Equal(CoreResourceManager.GetResourceString("signatureManager_UseSytaliaCertificateSign"), manager.CertificateName);
+                manager.SetOwnCertificateModeCommand.Execute();
+                Assert.True(manager.SelectCertificateEnabled);
+                Assert.Equal("Jobs3 Signer", manager.CertificateName);
+                await manager.DoButtonOKClick();
+            }
+            finally
+            {
+                settings.AddOrUpdateValue("signature_DefaultCertificate", wasDefault);
+            }
+        }
+    }
+}
