@@ -77,6 +77,103 @@ namespace JalvaTro.Tests
             return manager;
         }
 
+        /// <summary>The daily log moved back to that day through its day-minus button.</summary>
+        static async Task GoToDay(DailyLogFragmentViewModel log, DateTime day)
+        {
+            while (State.Date > day)
+                log.DayMinusClick.Execute(null);
+            await AppFixture.WaitUntil(() => State.Date == day);
+        }
+
+        /// <summary>Takes away what signing a day leaves on the server (signatures, stored report).</summary>
+        void ForgetSigning(DateTime day)
+        {
+            lock (app.Server.Store.Sync)
+            {
+                app.Server.Store.Day(State.Diary.Id, day, false)?.Signatures.Clear();
+                app.Server.Store.Reports.Remove($"daily-report/{State.Diary.Id}/{day:yyyy-MM-dd}");
+            }
+        }
+
+        static readonly DateTime Day = DateTime.UtcNow.Date.AddDays(-30);
+
+        [Fact]
+        public async Task TheDaysReportIsFetchedAndHandedToTheDocumentViewer()
+        {
+            var log = await JobsDocumentTests.OpenDiary(app);
+            await GoToDay(log, Day);
+            var started = Instrumentation.Instance.StartedIntents.Count;
+            try
+            {
+                await log.DownloadDayClick.ExecuteAsync();
+
+                var fileName = CoreResourceManager.GetResourceString("dailyLog_DownloadDiaryDayPrefix") + State.Diary.Id + "_" + Day.ToString("yyyy-MM-dd") + ".pdf";
+                var view = Assert.Single(Instrumentation.Instance.StartedIntents.Skip(started));
+                Assert.Equal(Android.Content.Intent.ActionView, view.Action);
+                Assert.Equal("application/pdf", view.Type);
+                Assert.EndsWith(Uri.EscapeDataString(fileName), view.Data.ToString());
+                var pdf = File.ReadAllBytes(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), fileName));
+                Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(pdf, 0, 4));
+                Assert.True(app.Server.Store.Reports.ContainsKey($"daily-report/{State.Diary.Id}/{Day:yyyy-MM-dd}"));
+            }
+            finally
+            {
+                ForgetSigning(Day);
+            }
+        }
+
+        [Fact]
+        public async Task TheDaysReportIsSignedWithTheCertificateAndSignatureImageAndUploaded()
+        {
+            await app.SignedInHome();
+            var manager = await SetUpSignature();
+            await manager.DoButtonOKClick();
+            var log = await JobsDocumentTests.OpenDiary(app);
+            await GoToDay(log, Day);
+            try
+            {
+                Task signing = null;
+                var sign = await Opened<SignDayViewModel>(app, () => signing = log.SignDiaryDayCommand.ExecuteAsync());
+                await AppFixture.WaitUntil(() => sign.CanSign);
+                await sign.ButtonOKClick.ExecuteAsync();
+                await signing;
+
+                var uploaded = app.Server.Store.Reports[$"daily-report/{State.Diary.Id}/{Day:yyyy-MM-dd}"];
+                Assert.Contains("/ByteRange", System.Text.Encoding.ASCII.GetString(uploaded));
+                Assert.Single(app.Server.Store.Day(State.Diary.Id, Day, false).Signatures);
+            }
+            finally
+            {
+                ForgetSigning(Day);
+            }
+        }
+
+        [Fact]
+        public async Task WithoutACertificateSigningSendsTheUserToTheSignatureManager()
+        {
+            var log = await JobsDocumentTests.OpenDiary(app);
+            await GoToDay(log, Day);
+            var stored = File.Exists(StoredCertificate) ? File.ReadAllBytes(StoredCertificate) : null;
+            File.Delete(StoredCertificate);
+            try
+            {
+                Task signing = null;
+                var sign = await Opened<SignDayViewModel>(app, () => signing = log.SignDiaryDayCommand.ExecuteAsync());
+                Assert.False(sign.CanSign);
+                var manager = await Opened<SignatureManagerViewModel>(app, () => sign.ButtonOKClick.ExecuteAsync());
+                await signing;
+                lock (UserDialogs.Shown)
+                    Assert.Contains(UserDialogs.Shown, d => d.Message == CoreResourceManager.GetResourceString("signatureManager_CertificateNotSet"));
+                Assert.Empty(app.Server.Store.Day(State.Diary.Id, Day, false)?.Signatures ?? new());
+                await manager.DoButtonCancelClick();
+            }
+            finally
+            {
+                if (stored != null) File.WriteAllBytes(StoredCertificate, stored);
+                ForgetSigning(Day);
+            }
+        }
+
         [Fact]
         public async Task OwnCertificateAndADrawnSignatureAreStoredAndDefaultCertificateModeCanBeChosen()
         {

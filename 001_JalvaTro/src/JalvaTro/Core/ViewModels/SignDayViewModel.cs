@@ -114,9 +114,10 @@ namespace JalvaTro.Core.ViewModels
             {
                 try
                 {
+                    if (_CertificatePassword == "") _CertificatePassword = await SecureStorage.GetAsync("signature_Certpwd") ?? "";
                     Stream fileStream = FileStore.OpenRead(filePath);
-                    // The password comes from settings and defaults to an empty string, so a
-                    // certificate protected by any other password ends up in the catch below.
+                    // The password comes from settings, else from secure storage, else is empty;
+                    // a wrong password ends up in the catch below.
                     Certificate = new PdfCertificate(fileStream, _CertificatePassword);
                     fileStream.Dispose();
                     // The Certificate setter already sets the name through CertificateName; this
