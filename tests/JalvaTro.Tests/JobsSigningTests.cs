@@ -95,7 +95,7 @@ namespace JalvaTro.Tests
             }
         }
 
-        static readonly DateTime Day = DateTime.UtcNow.Date.AddDays(-30);
+        static readonly DateTime Day = JobsOtherEntryTests.Day;
 
         [Fact]
         public async Task TheDaysReportIsFetchedAndHandedToTheDocumentViewer()
