@@ -204,7 +204,7 @@ namespace ApiServer
                 var filter = c.Request.Query["DocumentType"].ToString();
                 int? type = filter == "" ? null : Enum.TryParse<GalroVan.Data.Models.DocumentType>(filter, true, out var t) ? (int)t : -1;
                 var items = s.Documents.Where(x => x.DiaryId == diary.Id && (type == null || x.Type == type)).OrderBy(x => x.Type).ThenBy(x => x.ItemNumber).Select(x => DocumentJson(s, x)).ToList();
-                return Json.Ok(new JObject { ["canCreate"] = true, ["totalCount"] = items.Count, ["items"] = new JArray(items) });
+                return Json.Ok(new JObject { ["canCreate"] = !s.DocumentsReadOnlyDiaries.Contains(diary.Id), ["totalCount"] = items.Count, ["items"] = new JArray(items) });
             }));
             app.MapGet(DOC + "/lookups", (HttpContext c, int p, int d) => WithDiary(c, s, p, d, (u, diary) => Json.Ok(new JObject
             {

@@ -137,6 +137,8 @@ namespace ApiServer
         public Dictionary<string, byte[]> Reports { get; } = new();
         public Dictionary<string, (int UserId, string Key)> DownloadTokens { get; } = new();
         public Dictionary<string, int> IssuedTokens { get; } = new();
+        /// <summary>Diaries whose documents the users may not create or delete (the lists answer canCreate false).</summary>
+        public HashSet<int> DocumentsReadOnlyDiaries { get; } = new();
         int lastId = 100000;
 
         public int NextId() => ++lastId;

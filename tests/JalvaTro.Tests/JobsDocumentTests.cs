@@ -69,6 +69,8 @@ namespace JalvaTro.Tests
         {
             var list = await DocumentsList();
             Assert.True(list.CanCreate);
+            var view = (Android.App.Activity)app.Presenter.Shown.Last(v => v.ViewModel == list).View;
+            Assert.Equal(Android.Views.ViewStates.Visible, view.FindViewById<Android.Views.View>(JalvaTro.Droid.Resource.Id.fab_menu).Visibility);
             var file = Path.Combine(Path.GetTempPath(), "jobs3-doc-" + Guid.NewGuid().ToString("N") + ".txt");
             File.WriteAllText(file, "attached text");
             FilePicker.PickedFilePath = file;
@@ -111,6 +113,31 @@ namespace JalvaTro.Tests
                 FilePicker.PickedFilePath = null;
                 File.Delete(file);
                 app.Server.Store.Documents.RemoveAll(d => d.Subject?.StartsWith(tag) == true);
+            }
+        }
+    
+        [Fact]
+        public async Task WhenTheServerSaysCanCreateFalseAddingIsHiddenAndDeletingRefused()
+        {
+            var s = app.Server.Store;
+            var doc = new GalroVan.Data.DiaryDocumentResponseModel { DiaryId = 10, Id = s.NextId(), Type = 1, ItemNumber = 900, Subject = "jobs3 read-only", AuthorId = 1 };
+            lock (s.Sync) { s.Documents.Add(doc); s.DocumentsReadOnlyDiaries.Add(10); }
+            try
+            {
+                var list = await DocumentsList();
+                await AppFixture.WaitUntil(() => list.DiaryDocuments.Any(d => d.Id == doc.Id));
+                Assert.False(list.CanCreate);
+                var view = (Android.App.Activity)app.Presenter.Shown.Last(v => v.ViewModel == list).View;
+                Assert.Equal(Android.Views.ViewStates.Gone, view.FindViewById<Android.Views.View>(JalvaTro.Droid.Resource.Id.fab_menu).Visibility);
+
+                var dialogs = UserDialogs.Shown.Count;
+                await list.DeleteDocumentCommand.ExecuteAsync(list.DiaryDocuments.First(d => d.Id == doc.Id));
+                Assert.Contains(doc, s.Documents);
+                Assert.Equal(dialogs, UserDialogs.Shown.Count);
+            }
+            finally
+            {
+                lock (s.Sync) { s.Documents.Remove(doc); s.DocumentsReadOnlyDiaries.Remove(10); }
             }
         }
     }
