@@ -471,11 +471,27 @@ namespace Android.Views
         public void Recycle() { }
     }
 
-    // Gestures are not recognised here: the detectors only take the events.
+    // Of the gestures only down, a tap and a long press (held 500 ms without an up) are recognised.
     public class GestureDetector : Java.Lang.Object
     {
-        public GestureDetector(Context context, IOnGestureListener listener) { }
-        public bool OnTouchEvent(MotionEvent ev) => false;
+        readonly SimpleOnGestureListener listener;
+        MotionEvent down;
+        bool longPressed;
+        public GestureDetector(Context context, IOnGestureListener listener) { this.listener = listener as SimpleOnGestureListener; }
+        public bool OnTouchEvent(MotionEvent ev)
+        {
+            if (listener == null) return false;
+            if (ev.ActionMasked == MotionEventActions.Down)
+            {
+                down = ev; longPressed = false;
+                System.Threading.Tasks.Task.Delay(500).ContinueWith(_ => { if (down == ev) { longPressed = true; listener.OnLongPress(ev); } });
+                return listener.OnDown(ev);
+            }
+            if (ev.ActionMasked != MotionEventActions.Up) return false;
+            var tap = down != null && !longPressed;
+            down = null;
+            return tap && listener.OnSingleTapUp(ev);
+        }
 
         public interface IOnGestureListener : IJavaObject { }
 
