@@ -140,5 +140,31 @@ namespace JalvaTro.Tests
                 lock (s.Sync) { s.Documents.Remove(doc); s.DocumentsReadOnlyDiaries.Remove(10); }
             }
         }
+    
+        [Fact]
+        public async Task ADocumentTheServerRefusesShowsItsMessageStaysOpenUntilTheChangesAreDropped()
+        {
+            var list = await DocumentsList();
+            var count = app.Server.Store.Documents.Count;
+            var doc = await Opened<DiaryDocumentViewModel>(app, () => list.AddDiaryDocumentCommand.ExecuteAsync(DocumentType.Other));
+            var dialogs = UserDialogs.Shown.Count;
+            try
+            {
+                UserDialogs.ConfirmAnswer = false;
+                await doc.ButtonOKCommand.ExecuteAsync();
+                lock (UserDialogs.Shown)
+                    Assert.Contains(UserDialogs.Shown.Skip(dialogs), d => d.Message.Contains("The Subject field is required."));
+                Assert.Same(doc, app.Shown<DiaryDocumentViewModel>());
+
+                UserDialogs.ConfirmAnswer = true;
+                await doc.ButtonOKCommand.ExecuteAsync();
+                await AppFixture.WaitUntil(() => app.Shown<DiaryDocumentViewModel>() != doc);
+                Assert.Equal(count, app.Server.Store.Documents.Count);
+            }
+            finally
+            {
+                UserDialogs.ConfirmAnswer = true;
+            }
+        }
     }
 }

@@ -153,5 +153,30 @@ namespace JalvaTro.Tests
                 Forget(thread);
             }
         }
+    
+        [Fact]
+        public async Task ANotificationToNobodyIsRefusedWithTheServersMessageAndNothingIsSent()
+        {
+            var thread = ArrangeThread();
+            try
+            {
+                var other = await OtherEntriesPage(thread);
+                var recipients = await JobsDocumentTests.Opened<OtherMailRecepientViewModel>(app,
+                    () => other.ItemOtherEntryMailRecepientCommandAsync.ExecuteAsync(other.MappedEntryList.First(e => e.Id == thread.First.Id)));
+                var send = await JobsDocumentTests.Opened<OtherMailRecepientsSendViewModel>(app, () => recipients.SendMailNotificationsCommand.ExecuteAsync());
+                await AppFixture.WaitUntil(() => send.AuthorizedPeople?.Count > 0);
+                var dialogs = Acr.UserDialogs.UserDialogs.Shown.Count;
+                await send.SendMailNotificationsCommand.ExecuteAsync();
+
+                lock (Acr.UserDialogs.UserDialogs.Shown)
+                    Assert.Contains(Acr.UserDialogs.UserDialogs.Shown.Skip(dialogs), d => d.Message == "No recipients.");
+                Assert.DoesNotContain(app.Server.Store.Notifications, n => n.OtherEntryId == thread.First.Id);
+                await recipients.BackCommand.ExecuteAsync();
+            }
+            finally
+            {
+                Forget(thread);
+            }
+        }
     }
 }

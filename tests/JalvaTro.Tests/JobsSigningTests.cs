@@ -202,5 +202,26 @@ namespace JalvaTro.Tests
                 settings.AddOrUpdateValue("signature_DefaultCertificate", wasDefault);
             }
         }
+    
+        [Fact]
+        public async Task OfflineTheDaysReportIsNotFetchedAndTheUserIsTold()
+        {
+            var log = await JobsDocumentTests.OpenDiary(app);
+            await GoToDay(log, Day);
+            var started = Instrumentation.Instance.StartedIntents.Count;
+            var dialogs = UserDialogs.Shown.Count;
+            Plugin.Connectivity.CrossConnectivity.SetConnected(false);
+            try
+            {
+                await log.DownloadDayClick.ExecuteAsync();
+            }
+            finally
+            {
+                Plugin.Connectivity.CrossConnectivity.SetConnected(true);
+            }
+            lock (UserDialogs.Shown)
+                Assert.Contains(UserDialogs.Shown.Skip(dialogs), d => d.Message == JalvaTro.Core.Properties.Resources.sync_CanNotInOffline);
+            Assert.Equal(started, Instrumentation.Instance.StartedIntents.Count);
+        }
     }
 }
