@@ -23,9 +23,10 @@ namespace JalvaTro.Tests
         public JobsOtherEntryTests(AppFixture app) { this.app = app; }
 
         /// <summary>Two other entries of our own on our day, the second answering the first.</summary>
-        (EntryRec First, EntryRec Answer) ArrangeThread()
+        (EntryRec First, EntryRec Answer) ArrangeThread() => ArrangeThread(app.Server.Store);
+
+        internal static (EntryRec First, EntryRec Answer) ArrangeThread(Store s)
         {
-            var s = app.Server.Store;
             lock (s.Sync)
             {
                 EntryRec Entry(string description, int? answers) => new EntryRec
@@ -46,9 +47,10 @@ namespace JalvaTro.Tests
             }
         }
 
-        void Forget((EntryRec First, EntryRec Answer) thread)
+        void Forget((EntryRec First, EntryRec Answer) thread) => Forget(app.Server.Store, thread);
+
+        internal static void Forget(Store s, (EntryRec First, EntryRec Answer) thread)
         {
-            var s = app.Server.Store;
             lock (s.Sync)
             {
                 s.Entries.Remove(thread.First);

@@ -223,5 +223,37 @@ namespace JalvaTro.Tests
                 Assert.Contains(UserDialogs.Shown.Skip(dialogs), d => d.Message == JalvaTro.Core.Properties.Resources.sync_CanNotInOffline);
             Assert.Equal(started, Instrumentation.Instance.StartedIntents.Count);
         }
+    
+        [Fact]
+        public async Task SigningIsOfferedOnAWorkingDayWithDataAndNotOnceTheProjectIsFinished()
+        {
+            var log = await JobsDocumentTests.OpenDiary(app);
+            await GoToDay(log, Day);
+            var other = await JobsDocumentTests.SectionPage<OtherDailyLogViewModel>(app);
+            await AppFixture.WaitUntil(() => log.Day?.Date == Day);
+            Assert.False(log.Day.HasAnyData);
+            Assert.False(log.SignDayVisibility);
+
+            var thread = JobsOtherEntryTests.ArrangeThread(app.Server.Store);
+            var project = app.Server.Store.Projects.Single(p => p.Name == "Riverside Apartments");
+            try
+            {
+                await other.ForceRefreshCommand.ExecuteAsync();
+                await AppFixture.WaitUntil(() => log.Day?.Date == Day && log.Day.HasAnyData);
+                Assert.True(log.SignDayVisibility);
+
+                project.SytaliaActivityFinishMode = 1;
+                log = await JobsDocumentTests.OpenDiary(app);
+                await GoToDay(log, Day);
+                await JobsDocumentTests.SectionPage<OtherDailyLogViewModel>(app);
+                await AppFixture.WaitUntil(() => log.Day?.Date == Day && log.Day.HasAnyData);
+                Assert.False(log.SignDayVisibility);
+            }
+            finally
+            {
+                project.SytaliaActivityFinishMode = null;
+                JobsOtherEntryTests.Forget(app.Server.Store, thread);
+            }
+        }
     }
 }
