@@ -471,7 +471,7 @@ namespace Android.Views
         public void Recycle() { }
     }
 
-    // Of the gestures only down, a tap and a long press (held 500 ms without an up) are recognised.
+    // Of the gestures only down, a tap and a long press (held 500 ms without an up or a move) are recognised.
     public class GestureDetector : Java.Lang.Object
     {
         readonly SimpleOnGestureListener listener;
@@ -487,6 +487,8 @@ namespace Android.Views
                 System.Threading.Tasks.Task.Delay(500).ContinueWith(_ => { if (down == ev) { longPressed = true; listener.OnLongPress(ev); } });
                 return listener.OnDown(ev);
             }
+            // A move beyond the touch slop (8 px) is no longer a press.
+            if (ev.ActionMasked == MotionEventActions.Move && down != null && Math.Abs(ev.GetX() - down.GetX()) + Math.Abs(ev.GetY() - down.GetY()) > 8) down = null;
             if (ev.ActionMasked != MotionEventActions.Up) return false;
             var tap = down != null && !longPressed;
             down = null;
