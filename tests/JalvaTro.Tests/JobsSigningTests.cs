@@ -33,6 +33,27 @@ namespace JalvaTro.Tests
             get { var fs = Mvx.IoCProvider.Resolve<IMvxFileStore>(); return fs.PathCombine(fs.NativePath("Signatures"), "DefaultSignature.pfx"); }
         }
 
+        static string StoredSignatureImage
+        {
+            get { var fs = Mvx.IoCProvider.Resolve<IMvxFileStore>(); return fs.PathCombine(fs.NativePath("Signatures"), "DefaultSignature.jpg"); }
+        }
+
+        /// <summary>Keeps what setting up a signature changes (certificate and image files, password, certificate mode); the returned call puts it back.</summary>
+        static Func<Task> KeepSignatureState()
+        {
+            var settings = Mvx.IoCProvider.Resolve<ISettings>();
+            var mode = settings.GetValueOrDefault("signature_DefaultCertificate", true);
+            var password = SecureStorage.GetAsync("signature_Certpwd").Result ?? "";
+            var files = new[] { StoredCertificate, StoredSignatureImage }.ToDictionary(f => f, f => File.Exists(f) ? File.ReadAllBytes(f) : null);
+            return async () =>
+            {
+                settings.AddOrUpdateValue("signature_DefaultCertificate", mode);
+                await SecureStorage.SetAsync("signature_Certpwd", password);
+                foreach (var f in files)
+                    if (f.Value == null) File.Delete(f.Key); else File.WriteAllBytes(f.Key, f.Value);
+            };
+        }
+
         /// <summary>A self-signed certificate with its key, exported as a password-protected .pfx file.</summary>
         static string MakePfx()
         {
@@ -125,13 +146,14 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task TheDaysReportIsSignedWithTheCertificateAndSignatureImageAndUploaded()
         {
-            await app.SignedInHome();
-            var manager = await SetUpSignature();
-            await manager.DoButtonOKClick();
-            var log = await JobsDocumentTests.OpenDiary(app);
-            await GoToDay(log, Day);
+            var restore = KeepSignatureState();
             try
             {
+                await app.SignedInHome();
+                var manager = await SetUpSignature();
+                await manager.DoButtonOKClick();
+                var log = await JobsDocumentTests.OpenDiary(app);
+                await GoToDay(log, Day);
                 Task signing = null;
                 var sign = await Opened<SignDayViewModel>(app, () => signing = log.SignDiaryDayCommand.ExecuteAsync());
                 await AppFixture.WaitUntil(() => sign.CanSign);
@@ -145,6 +167,7 @@ namespace JalvaTro.Tests
             finally
             {
                 ForgetSigning(Day);
+                await restore();
             }
         }
 
@@ -153,8 +176,9 @@ namespace JalvaTro.Tests
         {
             var log = await JobsDocumentTests.OpenDiary(app);
             await GoToDay(log, Day);
-            var stored = File.Exists(StoredCertificate) ? File.ReadAllBytes(StoredCertificate) : null;
+            var restore = KeepSignatureState();
             File.Delete(StoredCertificate);
+            var dialogs = UserDialogs.Shown.Count;
             try
             {
                 Task signing = null;
@@ -163,22 +187,21 @@ namespace JalvaTro.Tests
                 var manager = await Opened<SignatureManagerViewModel>(app, () => sign.ButtonOKClick.ExecuteAsync());
                 await signing;
                 lock (UserDialogs.Shown)
-                    Assert.Contains(UserDialogs.Shown, d => d.Message == CoreResourceManager.GetResourceString("signatureManager_CertificateNotSet"));
+                    Assert.Contains(UserDialogs.Shown.Skip(dialogs), d => d.Message == CoreResourceManager.GetResourceString("signatureManager_CertificateNotSet"));
                 Assert.Empty(app.Server.Store.Day(State.Diary.Id, Day, false)?.Signatures ?? new());
                 await manager.DoButtonCancelClick();
             }
             finally
             {
-                if (stored != null) File.WriteAllBytes(StoredCertificate, stored);
                 ForgetSigning(Day);
+                await restore();
             }
         }
 
         [Fact]
         public async Task OwnCertificateAndADrawnSignatureAreStoredAndDefaultCertificateModeCanBeChosen()
         {
-            var settings = Mvx.IoCProvider.Resolve<ISettings>();
-            var wasDefault = settings.GetValueOrDefault("signature_DefaultCertificate", true);
+            var restore = KeepSignatureState();
             await app.SignedInHome();
             try
             {
@@ -199,10 +222,10 @@ namespace JalvaTro.Tests
             }
             finally
             {
-                settings.AddOrUpdateValue("signature_DefaultCertificate", wasDefault);
+                await restore();
             }
         }
-    
+
         [Fact]
         public async Task OfflineTheDaysReportIsNotFetchedAndTheUserIsTold()
         {
@@ -223,7 +246,7 @@ namespace JalvaTro.Tests
                 Assert.Contains(UserDialogs.Shown.Skip(dialogs), d => d.Message == JalvaTro.Core.Properties.Resources.sync_CanNotInOffline);
             Assert.Equal(started, Instrumentation.Instance.StartedIntents.Count);
         }
-    
+
         [Fact]
         public async Task SigningIsOfferedOnAWorkingDayWithDataAndNotOnceTheProjectIsFinished()
         {
