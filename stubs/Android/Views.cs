@@ -167,7 +167,10 @@ namespace Android.Views
         public void Layout(int l, int t, int r, int b)
         {
             bool changed = l != Left || t != Top || r - l != width || b - t != height;
+            int oldWidth = width, oldHeight = height;
             Left = l; Top = t; width = r - l; height = b - t;
+            // As Android's setFrame: a new size is told to the view before it lays out.
+            if (width != oldWidth || height != oldHeight) OnSizeChanged(width, height, oldWidth, oldHeight);
             OnLayout(changed, l, t, r, b);
         }
         protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom) { }
@@ -468,11 +471,29 @@ namespace Android.Views
         public void Recycle() { }
     }
 
-    // Gestures are not recognised here: the detectors only take the events.
+    // Of the gestures only down, a tap and a long press (held 500 ms without an up or a move) are recognised.
     public class GestureDetector : Java.Lang.Object
     {
-        public GestureDetector(Context context, IOnGestureListener listener) { }
-        public bool OnTouchEvent(MotionEvent ev) => false;
+        readonly SimpleOnGestureListener listener;
+        MotionEvent down;
+        bool longPressed;
+        public GestureDetector(Context context, IOnGestureListener listener) { this.listener = listener as SimpleOnGestureListener; }
+        public bool OnTouchEvent(MotionEvent ev)
+        {
+            if (listener == null) return false;
+            if (ev.ActionMasked == MotionEventActions.Down)
+            {
+                down = ev; longPressed = false;
+                System.Threading.Tasks.Task.Delay(500).ContinueWith(_ => { if (down == ev) { longPressed = true; listener.OnLongPress(ev); } });
+                return listener.OnDown(ev);
+            }
+            // A move beyond the touch slop (8 px) is no longer a press.
+            if (ev.ActionMasked == MotionEventActions.Move && down != null && Math.Abs(ev.GetX() - down.GetX()) + Math.Abs(ev.GetY() - down.GetY()) > 8) down = null;
+            if (ev.ActionMasked != MotionEventActions.Up) return false;
+            var tap = down != null && !longPressed;
+            down = null;
+            return tap && listener.OnSingleTapUp(ev);
+        }
 
         public interface IOnGestureListener : IJavaObject { }
 
