@@ -133,6 +133,8 @@ namespace AndroidX.Fragment.App
                 }
                 if (target >= FragmentState.Started && State < FragmentState.Started) { OnStart(); State = FragmentState.Started; childFragmentManager?.MoveTo(State); }
                 if (target >= FragmentState.Resumed && State < FragmentState.Resumed) { OnResume(); State = FragmentState.Resumed; childFragmentManager?.MoveTo(State); }
+                // As Android's fragment manager does, a fragment with a menu that comes after the host made its menu has it made again.
+                if (State == FragmentState.Resumed && HasOptionsMenu && Activity?.OptionsMenu != null) Activity.InvalidateOptionsMenu();
             }
             else if (target < State)
             {
