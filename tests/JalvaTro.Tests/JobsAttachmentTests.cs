@@ -1,7 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading.Tasks;
+using Android.Content;
+using ApiServer;
+using MvvmCross.Commands;
 using Android.App;
 using AndroidX.ViewPager.Widget;
 using GalroVan.Core.ViewModels;
@@ -38,11 +42,32 @@ namespace JalvaTro.Tests
                 detail.WorkDetailDescription = "Formwork with attachment";
                 await detail.PickFileAttachmentCommand.ExecuteAsync();
                 Assert.Single(detail.AttachmentsPreview);
-                await ((MvvmCross.Commands.IMvxAsyncCommand)detail.ButtonOKClick).ExecuteAsync();
+                await ((IMvxAsyncCommand)detail.ButtonOKClick).ExecuteAsync();
                 await AppFixture.WaitUntil(() => app.Shown<WorkDetailViewModel>() == null);
-                foreach (var s in app.Presenter.Shown) output.WriteLine(s.ToString());
-                lock (app.Server.Store.Sync)
-                    output.WriteLine(string.Join(",", app.Server.Store.EntryAttachments.Select(a => a.Name)));
+                FileRec onServer;
+                lock (app.Server.Store.Sync) onServer = app.Server.Store.EntryAttachments.Single(a => a.Name == Path.GetFileName(path));
+                Assert.Equal("site photo notes", Encoding.UTF8.GetString(onServer.Data));
+
+                // Shown: read again from the server, fetched with a download token and handed to the viewer.
+                await work.ForceRefreshCommand.ExecuteAsync();
+                var item = work.MappedEntryList.Single(x => x.Id == onServer.OwnerId);
+                var attachment = item.Attachments.Single();
+                Assert.True(attachment.Data == null || attachment.Data.Length == 0);
+                var started = Instrumentation.Instance.StartedIntents.Count;
+                Assert.True(await work.ShowAttachment(attachment));
+                var intent = Instrumentation.Instance.StartedIntents.Skip(started).Single();
+                Assert.Equal(Intent.ActionView, intent.Action);
+                Assert.EndsWith(Path.GetFileName(path), intent.Data.ToString());
+                Assert.Equal("site photo notes", File.ReadAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), attachment.Name)));
+
+                // Deleted: marked in the entry's detail screen, removed on the server when the entry is saved.
+                _ = work.ItemClickedCommand.ExecuteAsync(item);
+                await AppFixture.WaitUntil(() => app.Shown<WorkDetailViewModel>() != null);
+                detail = app.Shown<WorkDetailViewModel>();
+                await detail.AttachmentsPreviewsViewModel.DeleteAttachmentCommand.ExecuteAsync(detail.AttachmentsPreview.Single());
+                await ((IMvxAsyncCommand)detail.ButtonOKClick).ExecuteAsync();
+                await AppFixture.WaitUntil(() => app.Shown<WorkDetailViewModel>() == null);
+                lock (app.Server.Store.Sync) Assert.DoesNotContain(app.Server.Store.EntryAttachments, a => a.OwnerId == onServer.OwnerId);
             }
             finally { FilePicker.PickedFilePath = null; }
         }
@@ -63,6 +88,7 @@ namespace JalvaTro.Tests
             var log = app.Shown<DailyLogFragmentViewModel>();
             log.SelectedDay = day;
             var view = (DailyLogFragmentView)app.Presenter.Shown.Last(s => s.ViewModel == log).View;
+            await AppFixture.WaitUntil(() => view.IsResumed);
             var pager = view.View.FindViewById<ViewPager>(JalvaTro.Droid.Resource.Id.viewpager);
             pager.CurrentItem = log.Sections.FindIndex(s => (int)s.Type == sectionType);
             await AppFixture.WaitUntil(() => log.ActiveViewModel is T t && log.Day?.Date == day);
