@@ -30,7 +30,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task AFileIsAttachedToAWorkEntryShownAndDeleted()
         {
-            var work = await Section<WorkDailyLogViewModel>(11, Day, 4);
+            var work = await JobSteps.Section<WorkDailyLogViewModel>(app, 11, Day, 4);
             var path = Path.Combine(Path.GetTempPath(), "j2b-" + Guid.NewGuid().ToString("N") + ".txt");
             File.WriteAllText(path, "site photo notes");
             FilePicker.PickedFilePath = path;
@@ -70,29 +70,6 @@ namespace JalvaTro.Tests
                 lock (app.Server.Store.Sync) Assert.DoesNotContain(app.Server.Store.EntryAttachments, a => a.OwnerId == onServer.OwnerId);
             }
             finally { FilePicker.PickedFilePath = null; }
-        }
-
-        async Task<T> Section<T>(int diaryId, DateTime day, int sectionType) where T : DailyLogBaseViewModel
-        {
-            var home = await app.SignedInHome();
-            await home.SelectProjectCommand.ExecuteAsync();
-            await AppFixture.WaitUntil(() => app.Shown<ProjectsListViewModel>()?.FilteredProjects?.Count > 0);
-            var projects = app.Shown<ProjectsListViewModel>();
-            var diaries0 = app.Shown<DiaryListViewModel>();
-            await projects.ProjectSelectedCommand.ExecuteAsync(projects.FilteredProjects.First(p => p.Id == 1));
-            await AppFixture.WaitUntil(() => app.Shown<DiaryListViewModel>() != diaries0 && app.Shown<DiaryListViewModel>()?.FilteredDiaries?.Count > 0);
-            var diaries = app.Shown<DiaryListViewModel>();
-            var log0 = app.Shown<DailyLogFragmentViewModel>();
-            diaries.DiaryClickCommand.Execute(diaries.FilteredDiaries.First(d => d.Id == diaryId));
-            await AppFixture.WaitUntil(() => app.Shown<DailyLogFragmentViewModel>() is DailyLogFragmentViewModel l && l != log0);
-            var log = app.Shown<DailyLogFragmentViewModel>();
-            log.SelectedDay = day;
-            var view = (DailyLogFragmentView)app.Presenter.Shown.Last(s => s.ViewModel == log).View;
-            await AppFixture.WaitUntil(() => view.IsResumed);
-            var pager = view.View.FindViewById<ViewPager>(JalvaTro.Droid.Resource.Id.viewpager);
-            pager.CurrentItem = log.Sections.FindIndex(s => (int)s.Type == sectionType);
-            await AppFixture.WaitUntil(() => log.ActiveViewModel is T t && log.Day?.Date == day);
-            return (T)log.ActiveViewModel;
         }
     }
 }

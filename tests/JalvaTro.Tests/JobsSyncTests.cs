@@ -1,10 +1,14 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using AndroidX.ViewPager.Widget;
 using GalroVan.Core.ViewModels;
+using JalvaTro.Core.ApiService;
 using JalvaTro.Core.ViewModels;
+using JalvaTro.Droid.Fragments;
+using MvvmCross;
+using MvvmCross.Commands;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace JalvaTro.Tests
 {
@@ -12,24 +16,93 @@ namespace JalvaTro.Tests
     public class JobsSyncTests
     {
         readonly AppFixture app;
-        readonly ITestOutputHelper output;
 
-        public JobsSyncTests(AppFixture app, ITestOutputHelper output) { this.app = app; this.output = output; }
+        public JobsSyncTests(AppFixture app) { this.app = app; }
 
         [Fact]
-        public async Task Explore()
+        public async Task EntriesAddedAndEditedOfflineArePushedBySyncFromHome()
+        {
+            var day = DateTime.UtcNow.Date.AddDays(-21);
+            var labour = await JobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
+            await SaveLabour(labour, null, "Mason");
+            var mason = ServerEntry(day, "Mason");
+            var menu = app.Shown<MenuViewModel>();
+            var connectivity = Mvx.IoCProvider.Resolve<ConnectivityService>();
+            menu.SwitchOfflineCommand.Execute();
+            try
+            {
+                Assert.False(connectivity.IsConnected());
+                await SaveLabour(labour, null, "Carpenter");
+                await SaveLabour(labour, labour.MappedEntryList.Single(x => x.Id == mason.Id), "Mason foreman");
+                Assert.Null(ServerEntry(day, "Carpenter"));
+                Assert.Equal("Mason", (string)ServerEntry(day, "Mason")?.Data["name"]);
+
+                var home = await app.Home();
+                await AppFixture.WaitUntil(() => home.LocalChangesCount > 0);
+                menu.SwitchOfflineCommand.Execute();
+                Assert.True(connectivity.IsConnected());
+                var shown = new System.Collections.Concurrent.ConcurrentQueue<object>();
+                EventHandler<MvvmCross.Platforms.Android.Presenters.MvxShownView> onShown = (_, v) => shown.Enqueue(v.ViewModel);
+                app.Presenter.ViewShown += onShown;
+                _ = home.SyncCommand.ExecuteAsync();
+                await AppFixture.WaitUntil(() => ServerEntry(day, "Carpenter") != null && ServerEntry(day, "Mason foreman") != null);
+                await AppFixture.WaitUntil(() => !home.SyncCommand.IsRunning && home.LocalChangesCount == 0);
+                app.Presenter.ViewShown -= onShown;
+                Assert.Contains(shown, v => v is SyncProjectsViewModel);
+                Assert.Equal(mason.Id, ServerEntry(day, "Mason foreman").Id);
+                lock (app.Server.Store.Sync) Assert.Equal(2, app.Server.Store.Entries.Count(e => e.DiaryId == 11 && e.Date == day && e.SectionId == 111));
+            }
+            finally
+            {
+                connectivity.ForceOffline = false;
+                Plugin.Connectivity.CrossConnectivity.SetConnected(true);
+            }
+        }
+
+        ApiServer.EntryRec ServerEntry(DateTime day, string name)
+        {
+            lock (app.Server.Store.Sync)
+                return app.Server.Store.Entries.SingleOrDefault(e => e.DiaryId == 11 && e.Date == day && (string)e.Data["name"] == name);
+        }
+
+        /// <summary>A new labour entry (item null) or an edit of the item, saved through the detail screen's OK.</summary>
+        async Task SaveLabour(LabourDailyLogViewModel labour, LabourEntryViewItem item, string name)
+        {
+            var before = app.Shown<LabourDetailViewModel>();
+            _ = item == null ? labour.BaseActionCommand.ExecuteAsync() : labour.ItemClickedCommand.ExecuteAsync(item);
+            await AppFixture.WaitUntil(() => app.Shown<LabourDetailViewModel>() is LabourDetailViewModel d && d != before);
+            var detail = app.Shown<LabourDetailViewModel>();
+            detail.LabourDetailName = name;
+            await ((IMvxAsyncCommand)detail.ButtonOKClick).ExecuteAsync();
+            await AppFixture.WaitUntil(() => app.Shown<LabourDetailViewModel>() != detail);
+        }
+    }
+
+    /// <summary>Steps from the app's start shared by the job tests of this file pair.</summary>
+    static class JobSteps
+    {
+        /// <summary>Signs in, opens project 1 and the diary, goes to the day and selects the section's tab.</summary>
+        public static async Task<T> Section<T>(AppFixture app, int diaryId, DateTime day, int sectionType) where T : DailyLogBaseViewModel
         {
             var home = await app.SignedInHome();
             await home.SelectProjectCommand.ExecuteAsync();
             await AppFixture.WaitUntil(() => app.Shown<ProjectsListViewModel>()?.FilteredProjects?.Count > 0);
             var projects = app.Shown<ProjectsListViewModel>();
+            var diaries0 = app.Shown<DiaryListViewModel>();
             await projects.ProjectSelectedCommand.ExecuteAsync(projects.FilteredProjects.First(p => p.Id == 1));
-            await AppFixture.WaitUntil(() => app.Shown<DiaryListViewModel>()?.FilteredDiaries?.Count > 0);
+            await AppFixture.WaitUntil(() => app.Shown<DiaryListViewModel>() != diaries0 && app.Shown<DiaryListViewModel>()?.FilteredDiaries?.Count > 0);
             var diaries = app.Shown<DiaryListViewModel>();
-            diaries.DiaryClickCommand.Execute(diaries.FilteredDiaries.First(d => d.Id == 11));
-            await AppFixture.WaitUntil(() => app.Shown<DailyLogFragmentViewModel>() != null);
-            await Task.Delay(3000);
-            foreach (var s in app.Presenter.Shown) output.WriteLine(s.ToString());
+            var log0 = app.Shown<DailyLogFragmentViewModel>();
+            diaries.DiaryClickCommand.Execute(diaries.FilteredDiaries.First(d => d.Id == diaryId));
+            await AppFixture.WaitUntil(() => app.Shown<DailyLogFragmentViewModel>() is DailyLogFragmentViewModel l && l != log0);
+            var log = app.Shown<DailyLogFragmentViewModel>();
+            log.SelectedDay = day;
+            var view = (DailyLogFragmentView)app.Presenter.Shown.Last(s => s.ViewModel == log).View;
+            await AppFixture.WaitUntil(() => view.IsResumed);
+            var pager = view.View.FindViewById<ViewPager>(JalvaTro.Droid.Resource.Id.viewpager);
+            pager.CurrentItem = log.Sections.FindIndex(s => (int)s.Type == sectionType);
+            await AppFixture.WaitUntil(() => log.ActiveViewModel is T t && log.Day?.Date == day);
+            return (T)log.ActiveViewModel;
         }
     }
 }
