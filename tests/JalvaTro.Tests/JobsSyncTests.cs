@@ -8,6 +8,10 @@ using JalvaTro.Core.ViewModels;
 using JalvaTro.Droid.Fragments;
 using MvvmCross;
 using MvvmCross.Commands;
+using GalroVan.Core.Classes;
+using GalroVan.Core.Services.Interfaces;
+using JalvaTro.Data;
+using Plugin.Settings.Abstractions;
 using Xunit;
 
 namespace JalvaTro.Tests
@@ -56,6 +60,63 @@ namespace JalvaTro.Tests
             {
                 connectivity.ForceOffline = false;
                 Plugin.Connectivity.CrossConnectivity.SetConnected(true);
+            }
+        }
+
+        [Fact]
+        public async Task AConflictShowsBothVersionsKeepingLocalSendsItDroppingTakesTheServers()
+        {
+            var day = DateTime.UtcNow.Date.AddDays(-22);
+            var labour = await JobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
+            await SaveLabour(labour, null, "Welder");
+            await SaveLabour(labour, null, "Painter");
+            var welder = ServerEntry(day, "Welder");
+            var painter = ServerEntry(day, "Painter");
+            var menu = app.Shown<MenuViewModel>();
+            var connectivity = Mvx.IoCProvider.Resolve<ConnectivityService>();
+            var settings = Mvx.IoCProvider.Resolve<ISettings>();
+            var priority = settings.GetValueOrDefault(GlobalSettings.ServerSyncPriorityPreference, true);
+            settings.AddOrUpdateValue(GlobalSettings.ServerSyncPriorityPreference, false);
+            menu.SwitchOfflineCommand.Execute();
+            try
+            {
+                await SaveLabour(labour, labour.MappedEntryList.Single(x => x.Id == welder.Id), "Welder local");
+                await SaveLabour(labour, labour.MappedEntryList.Single(x => x.Id == painter.Id), "Painter local");
+                // Meanwhile another author changes both entries on the server.
+                lock (app.Server.Store.Sync)
+                    foreach (var (e, name) in new[] { (welder, "Welder server"), (painter, "Painter server") })
+                    {
+                        e.Data["name"] = name;
+                        e.UpdatedAt = e.UpdatedAt.AddMinutes(1);
+                    }
+
+                var home = await app.Home();
+                await AppFixture.WaitUntil(() => home.LocalChangesCount > 0);
+                menu.SwitchOfflineCommand.Execute();
+                _ = home.SyncCommand.ExecuteAsync();
+                for (var shownConflicts = 0; shownConflicts < 2; shownConflicts++)
+                {
+                    await AppFixture.WaitUntil(() => app.Shown<LabourSyncCompareEntryViewModel>()?.MappedEntryList?.Count == 2);
+                    var compare = app.Shown<LabourSyncCompareEntryViewModel>();
+                    var (server, local) = (compare.MappedEntryList[0], compare.MappedEntryList[1]);
+                    Assert.Equal(local.TextField1.Replace("local", "server"), server.TextField1);
+                    Assert.EndsWith("local", local.TextField1);
+                    // The welder's local version is kept, the painter's dropped.
+                    await compare.ItemClickedCommand.ExecuteAsync(local.TextField1.StartsWith("Welder") ? local : server);
+                    await AppFixture.WaitUntil(() => app.Shown<LabourSyncCompareEntryViewModel>() != compare);
+                }
+                await AppFixture.WaitUntil(() => !home.SyncCommand.IsRunning && home.LocalChangesCount == 0);
+                Assert.Equal("Welder local", (string)welder.Data["name"]);
+                Assert.Equal("Painter server", (string)painter.Data["name"]);
+                var labourService = Mvx.IoCProvider.Resolve<ILabourService>();
+                var section = labour.Section;
+                Assert.Equal("Painter server", (await labourService.GetEntryAsync(new LabourEntry(painter.Id), section, day, RequiredDataSource.Local)).Name);
+            }
+            finally
+            {
+                connectivity.ForceOffline = false;
+                Plugin.Connectivity.CrossConnectivity.SetConnected(true);
+                settings.AddOrUpdateValue(GlobalSettings.ServerSyncPriorityPreference, priority);
             }
         }
 

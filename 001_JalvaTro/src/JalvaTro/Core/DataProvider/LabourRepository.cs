@@ -140,7 +140,7 @@ namespace JalvaTro.Core.DataProvider
             var res = new List<SectionOfflineModel>();
             if (ids != null)
                 foreach (var id in ids)
-                    res.Add(await Database.GetAsync<SectionOfflineModel>(id));
+                    res.Add(await Database.FindWithChildrenAsync<SectionOfflineModel>(id));
             return res;
         }
         public async Task<List<LabourHeaderOfflineModel>> GetChangedHeaders(Section section)

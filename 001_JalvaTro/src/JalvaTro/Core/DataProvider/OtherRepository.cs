@@ -254,9 +254,9 @@ namespace JalvaTro.Core.DataProvider
             {
                 foreach (var sectionId in sectionIds)
                 {
-                    // GetAsync throws when a listed section row is not stored locally, failing the
-                    // whole call.
-                    res.Add(await Database.GetAsync<SectionOfflineModel>(sectionId));
+                    // The section is read with its fields and settings; a listed section row that is
+                    // not stored locally gives null, failing the whole call when it is mapped.
+                    res.Add(await Database.FindWithChildrenAsync<SectionOfflineModel>(sectionId));
                 }
             }
 

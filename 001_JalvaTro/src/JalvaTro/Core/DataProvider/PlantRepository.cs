@@ -179,7 +179,7 @@ namespace JalvaTro.Core.DataProvider
             {
                 foreach (var sectionId in sectionIds)
                 {
-                    res.Add(await Database.GetAsync<SectionOfflineModel>(sectionId));
+                    res.Add(await Database.FindWithChildrenAsync<SectionOfflineModel>(sectionId));
                 }
             }
 

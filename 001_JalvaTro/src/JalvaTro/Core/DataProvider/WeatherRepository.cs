@@ -92,9 +92,9 @@ namespace JalvaTro.Core.DataProvider
             {
                 foreach (int lstItem in lst)
                 {
-                    // GetAsync throws when the id has no row, so a header pointing at a deleted
-                    // section makes this call fail.
-                    res.Add(await Database.GetAsync<SectionOfflineModel>(lstItem));
+                    // The section is read with its fields and settings; an id with no row gives null,
+                    // so a header pointing at a deleted section makes the call fail when it is mapped.
+                    res.Add(await Database.FindWithChildrenAsync<SectionOfflineModel>(lstItem));
                 }
             }
 

@@ -259,7 +259,7 @@ namespace JalvaTro.Core.DataProvider
             {
                 foreach (var id in ids)
                 {
-                    res.Add(await Database.GetAsync<SectionOfflineModel>(id));
+                    res.Add(await Database.FindWithChildrenAsync<SectionOfflineModel>(id));
                 }
 
             }
