@@ -5,6 +5,11 @@ using System.Text;
 using System.Threading.Tasks;
 using Android.Content;
 using ApiServer;
+using System.Collections.Generic;
+using Acr.UserDialogs;
+using GalroVan.Core.Classes;
+using JalvaTro.Core.ApiService;
+using MvvmCross;
 using MvvmCross.Commands;
 using Android.App;
 using AndroidX.ViewPager.Widget;
@@ -14,7 +19,6 @@ using JalvaTro.Data;
 using JalvaTro.Droid.Fragments;
 using Xamarin.Essentials;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace JalvaTro.Tests
 {
@@ -23,9 +27,8 @@ namespace JalvaTro.Tests
     {
         static readonly DateTime Day = DateTime.UtcNow.Date.AddDays(-20);
         readonly AppFixture app;
-        readonly ITestOutputHelper output;
 
-        public JobsAttachmentTests(AppFixture app, ITestOutputHelper output) { this.app = app; this.output = output; }
+        public JobsAttachmentTests(AppFixture app) { this.app = app; }
 
         [Fact]
         public async Task AFileIsAttachedToAWorkEntryShownAndDeleted()
@@ -48,11 +51,10 @@ namespace JalvaTro.Tests
                 lock (app.Server.Store.Sync) onServer = app.Server.Store.EntryAttachments.Single(a => a.Name == Path.GetFileName(path));
                 Assert.Equal("site photo notes", Encoding.UTF8.GetString(onServer.Data));
 
-                // Shown: read again from the server, fetched with a download token and handed to the viewer.
+                // Shown: the entry read again, its attachment handed to the document viewer.
                 await work.ForceRefreshCommand.ExecuteAsync();
                 var item = work.MappedEntryList.Single(x => x.Id == onServer.OwnerId);
                 var attachment = item.Attachments.Single();
-                Assert.True(attachment.Data == null || attachment.Data.Length == 0);
                 var started = Instrumentation.Instance.StartedIntents.Count;
                 Assert.True(await work.ShowAttachment(attachment));
                 var intent = Instrumentation.Instance.StartedIntents.Skip(started).Single();
@@ -70,6 +72,81 @@ namespace JalvaTro.Tests
                 lock (app.Server.Store.Sync) Assert.DoesNotContain(app.Server.Store.EntryAttachments, a => a.OwnerId == onServer.OwnerId);
             }
             finally { FilePicker.PickedFilePath = null; }
+        }
+
+        [Theory]
+        [InlineData("setup.exe", 16, true, "attachment_BlackListFile")]
+        [InlineData("survey.bin", 31 * 1024 * 1024, false, "attachment_OutOfLimitConfirmation")]
+        [InlineData("survey.bin", 31 * 1024 * 1024, true, null)]
+        public async Task APickedFileOfABlackListedTypeOrOverTheLimitIsAttachedOnlyIfConfirmed(string name, int size, bool confirm, string refusal)
+        {
+            var work = await JobSteps.Section<WorkDailyLogViewModel>(app, 11, Day, 4);
+            var path = Path.Combine(Path.GetTempPath(), "j2b-" + Guid.NewGuid().ToString("N"), name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllBytes(path, new byte[size]);
+            FilePicker.PickedFilePath = path;
+            UserDialogs.ConfirmAnswer = confirm;
+            var shown = UserDialogs.Shown.Count;
+            _ = work.BaseActionCommand.ExecuteAsync();
+            await AppFixture.WaitUntil(() => app.Shown<WorkDetailViewModel>() != null);
+            var detail = app.Shown<WorkDetailViewModel>();
+            try
+            {
+                await detail.PickFileAttachmentCommand.ExecuteAsync();
+                List<ShownDialog> dialogs;
+                lock (UserDialogs.Shown) dialogs = UserDialogs.Shown.Skip(shown).ToList();
+                if (refusal == null)
+                    Assert.Equal(size, detail.AttachmentsPreview.Single().Size);
+                else
+                {
+                    Assert.Empty(detail.AttachmentsPreview);
+                    var text = CoreResourceManager.GetResourceString(refusal);
+                    Assert.Contains(dialogs, d => d.Kind == "Confirm" && d.Message == string.Format(text, refusal == "attachment_BlackListFile" ? name : "30"));
+                }
+            }
+            finally
+            {
+                UserDialogs.ConfirmAnswer = true;
+                FilePicker.PickedFilePath = null;
+                await ((IMvxAsyncCommand)detail.ButtonCancelClick).ExecuteAsync();
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public async Task AnAttachmentNotDownloadedIsNotShownOfflineAndIsFetchedOnceOnline()
+        {
+            var work = await JobSteps.Section<WorkDailyLogViewModel>(app, 11, Day, 4);
+            _ = work.BaseActionCommand.ExecuteAsync();
+            await AppFixture.WaitUntil(() => app.Shown<WorkDetailViewModel>() != null);
+            var detail = app.Shown<WorkDetailViewModel>();
+            detail.WorkDetailDescription = "Entry with a photo from another device";
+            await ((IMvxAsyncCommand)detail.ButtonOKClick).ExecuteAsync();
+            await AppFixture.WaitUntil(() => app.Shown<WorkDetailViewModel>() == null);
+            var entryId = work.MappedEntryList.Single(x => x.TextField1 == "Entry with a photo from another device").Id;
+            // The photo was uploaded from another device.
+            lock (app.Server.Store.Sync)
+                app.Server.Store.EntryAttachments.Add(new FileRec { Id = app.Server.Store.NextId(), OwnerId = entryId, SectionId = work.Section.Id, Name = "j2b-other-device.png", ContentType = "image/png", Data = ApiServerHost.Png });
+            await work.ForceRefreshCommand.ExecuteAsync();
+            var attachment = work.MappedEntryList.Single(x => x.Id == entryId).Attachments.Single();
+            var connectivity = Mvx.IoCProvider.Resolve<ConnectivityService>();
+            var shown = UserDialogs.Shown.Count;
+            var started = Instrumentation.Instance.StartedIntents.Count;
+            connectivity.ForceOffline = true;
+            try
+            {
+                Assert.False(await work.ShowAttachment(attachment));
+                lock (UserDialogs.Shown)
+                    Assert.Contains(UserDialogs.Shown.Skip(shown), d => d.Kind == "Alert" && d.Message == CoreResourceManager.GetResourceString("attachment_IsUnaviableInOffline"));
+                Assert.Equal(started, Instrumentation.Instance.StartedIntents.Count);
+
+                // Back online it is fetched from the server with a download token and shown.
+                connectivity.ForceOffline = false;
+                Assert.True(await work.ShowAttachment(attachment));
+                Assert.EndsWith("j2b-other-device.png", Instrumentation.Instance.StartedIntents.Last().Data.ToString());
+                Assert.Equal(ApiServerHost.Png, File.ReadAllBytes(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "j2b-other-device.png")));
+            }
+            finally { connectivity.ForceOffline = false; }
         }
     }
 }

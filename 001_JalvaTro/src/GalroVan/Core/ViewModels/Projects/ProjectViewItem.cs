@@ -81,6 +81,7 @@ namespace GalroVan.Core.ViewModels.Projects
             MyNotSolvedTicketsCount = source.MyNotSolvedTicketsCount;
             MySolvedTicketsCount = source.MySolvedTicketsCount;
             CanCreateTicket = source.CanCreateTicket;
+            FileTypesBlackList = source.FileTypesBlackList;
             return this;
         }
 
