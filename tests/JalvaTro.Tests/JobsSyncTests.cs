@@ -8,6 +8,9 @@ using JalvaTro.Core.ViewModels;
 using JalvaTro.Droid.Fragments;
 using MvvmCross;
 using MvvmCross.Commands;
+using Acr.UserDialogs;
+using JalvaTro.Core.Services.SyncServiceImplementations;
+using Plugin.Connectivity;
 using GalroVan.Core.Classes;
 using GalroVan.Core.Services.Interfaces;
 using JalvaTro.Data;
@@ -59,7 +62,7 @@ namespace JalvaTro.Tests
             finally
             {
                 connectivity.ForceOffline = false;
-                Plugin.Connectivity.CrossConnectivity.SetConnected(true);
+                CrossConnectivity.SetConnected(true);
             }
         }
 
@@ -115,7 +118,127 @@ namespace JalvaTro.Tests
             finally
             {
                 connectivity.ForceOffline = false;
-                Plugin.Connectivity.CrossConnectivity.SetConnected(true);
+                CrossConnectivity.SetConnected(true);
+                settings.AddOrUpdateValue(GlobalSettings.ServerSyncPriorityPreference, priority);
+            }
+        }
+
+        [Theory]
+        [InlineData(true, false, false, true)]
+        [InlineData(true, true, false, false)]
+        [InlineData(true, true, true, true)]
+        [InlineData(false, false, true, false)]
+        public void TheAppIsOnlineWhenTheDeviceIsConnectedAndNotForcedOffline(bool device, bool forceOffline, bool exceptForceOffline, bool online)
+        {
+            var connectivity = Mvx.IoCProvider.Resolve<ConnectivityService>();
+            try
+            {
+                CrossConnectivity.SetConnected(device);
+                connectivity.ForceOffline = forceOffline;
+                Assert.Equal(online, connectivity.IsConnected(exceptForceOffline));
+            }
+            finally
+            {
+                connectivity.ForceOffline = false;
+                CrossConnectivity.SetConnected(true);
+            }
+        }
+
+        [Fact]
+        public async Task WithNoOfflineEditingAnEntryIsNotSavedOffline()
+        {
+            var day = DateTime.UtcNow.Date.AddDays(-23);
+            var labour = await JobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
+            var settings = Mvx.IoCProvider.Resolve<ISettings>();
+            var changes = await Mvx.IoCProvider.Resolve<ISyncService>().GetLocalChangesCount();
+            var shown = UserDialogs.Shown.Count;
+            settings.AddOrUpdateValue(GlobalSettings.NoOfflineEditingModeGlobal, true);
+            CrossConnectivity.SetConnected(false);
+            LabourDetailViewModel detail = null;
+            try
+            {
+                _ = labour.BaseActionCommand.ExecuteAsync();
+                await AppFixture.WaitUntil(() => (detail = app.Shown<LabourDetailViewModel>()) != null);
+                detail.LabourDetailName = "Roofer";
+                await ((IMvxAsyncCommand)detail.ButtonOKClick).ExecuteAsync();
+                Assert.Same(detail, app.Shown<LabourDetailViewModel>());
+                lock (UserDialogs.Shown)
+                    Assert.Contains(UserDialogs.Shown.Skip(shown), d => d.Kind == "Alert" && d.Message == CoreResourceManager.GetResourceString("sync_CanNotSendDataInOffline"));
+                Assert.Equal(changes, await Mvx.IoCProvider.Resolve<ISyncService>().GetLocalChangesCount());
+                Assert.Null(ServerEntry(day, "Roofer"));
+            }
+            finally
+            {
+                settings.AddOrUpdateValue(GlobalSettings.NoOfflineEditingModeGlobal, false);
+                CrossConnectivity.SetConnected(true);
+                if (detail != null) await ((IMvxAsyncCommand)detail.ButtonCancelClick).ExecuteAsync();
+            }
+        }
+
+        [Fact]
+        public async Task SyncFromHomeWhileTheDeviceIsOfflineIsRefusedAndKeepsTheChanges()
+        {
+            var day = DateTime.UtcNow.Date.AddDays(-24);
+            var labour = await JobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
+            CrossConnectivity.SetConnected(false);
+            try
+            {
+                await SaveLabour(labour, null, "Glazier");
+                var home = await app.Home();
+                await AppFixture.WaitUntil(() => home.LocalChangesCount > 0);
+                var shown = UserDialogs.Shown.Count;
+                await home.SyncCommand.ExecuteAsync();
+                lock (UserDialogs.Shown)
+                    Assert.Contains(UserDialogs.Shown.Skip(shown), d => d.Kind == "Alert" && d.Message == CoreResourceManager.GetResourceString("sync_CanNotInOffline"));
+                Assert.True(home.LocalChangesCount > 0);
+                Assert.Null(ServerEntry(day, "Glazier"));
+
+                CrossConnectivity.SetConnected(true);
+                _ = home.SyncCommand.ExecuteAsync();
+                await AppFixture.WaitUntil(() => ServerEntry(day, "Glazier") != null && !home.SyncCommand.IsRunning && home.LocalChangesCount == 0);
+            }
+            finally { CrossConnectivity.SetConnected(true); }
+        }
+
+        [Fact]
+        public async Task WithServerPriorityAConflictingLocalChangeIsDroppedWithoutAsking()
+        {
+            var day = DateTime.UtcNow.Date.AddDays(-25);
+            var labour = await JobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
+            await SaveLabour(labour, null, "Plumber");
+            var plumber = ServerEntry(day, "Plumber");
+            var connectivity = Mvx.IoCProvider.Resolve<ConnectivityService>();
+            var settings = Mvx.IoCProvider.Resolve<ISettings>();
+            var priority = settings.GetValueOrDefault(GlobalSettings.ServerSyncPriorityPreference, true);
+            settings.AddOrUpdateValue(GlobalSettings.ServerSyncPriorityPreference, true);
+            connectivity.ForceOffline = true;
+            try
+            {
+                await SaveLabour(labour, labour.MappedEntryList.Single(x => x.Id == plumber.Id), "Plumber local");
+                lock (app.Server.Store.Sync)
+                {
+                    plumber.Data["name"] = "Plumber server";
+                    plumber.UpdatedAt = plumber.UpdatedAt.AddMinutes(1);
+                }
+                var home = await app.Home();
+                await AppFixture.WaitUntil(() => home.LocalChangesCount > 0);
+                connectivity.ForceOffline = false;
+                var compares = 0;
+                EventHandler<MvvmCross.Platforms.Android.Presenters.MvxShownView> onShown = (_, v) => { if (v.ViewModel is LabourSyncCompareEntryViewModel) compares++; };
+                app.Presenter.ViewShown += onShown;
+                var shown = UserDialogs.Shown.Count;
+                _ = home.SyncCommand.ExecuteAsync();
+                await AppFixture.WaitUntil(() => !home.SyncCommand.IsRunning && home.LocalChangesCount == 0);
+                app.Presenter.ViewShown -= onShown;
+                Assert.Equal(0, compares);
+                lock (UserDialogs.Shown)
+                    Assert.Contains(UserDialogs.Shown.Skip(shown), d => d.Kind == "Toast" && d.Message == CoreResourceManager.GetResourceString("sync_ServerRewriteLocalChanges"));
+                Assert.Equal("Plumber server", (string)plumber.Data["name"]);
+                Assert.Equal("Plumber server", (await Mvx.IoCProvider.Resolve<ILabourService>().GetEntryAsync(new LabourEntry(plumber.Id), labour.Section, day, RequiredDataSource.Local)).Name);
+            }
+            finally
+            {
+                connectivity.ForceOffline = false;
                 settings.AddOrUpdateValue(GlobalSettings.ServerSyncPriorityPreference, priority);
             }
         }
