@@ -243,6 +243,38 @@ namespace JalvaTro.Tests
             }
         }
 
+        [Theory]
+        [InlineData(-26, null, "Concrete poured, cured")]
+        [InlineData(-27, "Rain stopped work", "Rain stopped work\nConcrete poured, cured")]
+        public async Task ADayNoteWrittenOfflineReplacesTheServersItExtendsElseIsJoinedToIt(int daysBack, string serverMeanwhile, string merged)
+        {
+            var day = DateTime.UtcNow.Date.AddDays(daysBack);
+            lock (app.Server.Store.Sync) app.Server.Store.Day(11, day, true).PublicNote = "Concrete poured";
+            var labour = await JobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
+            var log = labour.DailyLogFragmentViewModel;
+            Assert.Equal("Concrete poured", log.Day.PublicNote);
+            var connectivity = Mvx.IoCProvider.Resolve<ConnectivityService>();
+            connectivity.ForceOffline = true;
+            try
+            {
+                var note = log.DayNoteCommand.ExecuteAsync();
+                await AppFixture.WaitUntil(() => app.Shown<DailyLogDayNoteViewModel>() != null);
+                var editor = app.Shown<DailyLogDayNoteViewModel>();
+                editor.PublicNote = "Concrete poured, cured";
+                await editor.ButtonOKClick.ExecuteAsync();
+                await note;
+                if (serverMeanwhile != null)
+                    lock (app.Server.Store.Sync) app.Server.Store.Day(11, day, false).PublicNote = serverMeanwhile;
+                lock (app.Server.Store.Sync) Assert.Equal(serverMeanwhile ?? "Concrete poured", app.Server.Store.Day(11, day, false).PublicNote);
+
+                connectivity.ForceOffline = false;
+                await labour.ForceRefreshCommand.ExecuteAsync();
+                lock (app.Server.Store.Sync) Assert.Equal(merged, app.Server.Store.Day(11, day, false).PublicNote);
+                Assert.Equal(merged, log.Day.PublicNote);
+            }
+            finally { connectivity.ForceOffline = false; }
+        }
+
         ApiServer.EntryRec ServerEntry(DateTime day, string name)
         {
             lock (app.Server.Store.Sync)
