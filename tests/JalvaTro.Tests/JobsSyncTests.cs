@@ -243,6 +243,31 @@ namespace JalvaTro.Tests
             }
         }
 
+        [Fact]
+        public async Task AnEntryDeletedOfflineIsDeletedOnTheServerBySync()
+        {
+            var day = DateTime.UtcNow.Date.AddDays(-28);
+            var labour = await JobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
+            await SaveLabour(labour, null, "Scaffolder");
+            var scaffolder = ServerEntry(day, "Scaffolder");
+            var connectivity = Mvx.IoCProvider.Resolve<ConnectivityService>();
+            connectivity.ForceOffline = true;
+            try
+            {
+                labour.ItemLongClickedCommand.Execute(labour.MappedEntryList.Single(x => x.Id == scaffolder.Id));
+                Assert.Equal(1, await labour.DeleteSelected(labour.GetSelectedIdList().ToList()));
+                Assert.DoesNotContain(labour.MappedEntryList, x => x.Id == scaffolder.Id);
+                Assert.NotNull(ServerEntry(day, "Scaffolder"));
+
+                var home = await app.Home();
+                await AppFixture.WaitUntil(() => home.LocalChangesCount > 0);
+                connectivity.ForceOffline = false;
+                _ = home.SyncCommand.ExecuteAsync();
+                await AppFixture.WaitUntil(() => ServerEntry(day, "Scaffolder") == null && !home.SyncCommand.IsRunning && home.LocalChangesCount == 0);
+            }
+            finally { connectivity.ForceOffline = false; }
+        }
+
         [Theory]
         [InlineData(-26, null, "Concrete poured, cured")]
         [InlineData(-27, "Rain stopped work", "Rain stopped work\nConcrete poured, cured")]
