@@ -243,6 +243,44 @@ namespace JalvaTro.Tests
             }
         }
 
+        [Theory]
+        [InlineData(-29, true)]
+        [InlineData(-30, false)]
+        public async Task AnEntryChangedLocallyAndDeletedOnTheServerIsSentAgainOrDropped(int daysBack, bool keepLocal)
+        {
+            var day = DateTime.UtcNow.Date.AddDays(daysBack);
+            var labour = await JobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
+            await SaveLabour(labour, null, "Electrician");
+            var electrician = ServerEntry(day, "Electrician");
+            var connectivity = Mvx.IoCProvider.Resolve<ConnectivityService>();
+            var settings = Mvx.IoCProvider.Resolve<ISettings>();
+            var priority = settings.GetValueOrDefault(GlobalSettings.ServerSyncPriorityPreference, true);
+            settings.AddOrUpdateValue(GlobalSettings.ServerSyncPriorityPreference, false);
+            connectivity.ForceOffline = true;
+            try
+            {
+                await SaveLabour(labour, labour.MappedEntryList.Single(x => x.Id == electrician.Id), "Electrician local");
+                lock (app.Server.Store.Sync) app.Server.Store.Entries.Remove(electrician);
+                var home = await app.Home();
+                await AppFixture.WaitUntil(() => home.LocalChangesCount > 0);
+                connectivity.ForceOffline = false;
+                _ = home.SyncCommand.ExecuteAsync();
+                await AppFixture.WaitUntil(() => app.Shown<LabourSyncCompareEntryViewModel>()?.MappedEntryList?.Count == 2);
+                var compare = app.Shown<LabourSyncCompareEntryViewModel>();
+                var (server, local) = (compare.MappedEntryList[0], compare.MappedEntryList[1]);
+                Assert.Equal(CoreResourceManager.GetResourceString("sync_EntryIsDeletedOnServer"), server.TextField1);
+                Assert.Equal("Electrician local", local.TextField1);
+                await compare.ItemClickedCommand.ExecuteAsync(keepLocal ? local : server);
+                await AppFixture.WaitUntil(() => !home.SyncCommand.IsRunning && home.LocalChangesCount == 0);
+                Assert.Equal(keepLocal, ServerEntry(day, "Electrician local") != null);
+            }
+            finally
+            {
+                connectivity.ForceOffline = false;
+                settings.AddOrUpdateValue(GlobalSettings.ServerSyncPriorityPreference, priority);
+            }
+        }
+
         [Fact]
         public async Task AnEntryDeletedOfflineIsDeletedOnTheServerBySync()
         {
