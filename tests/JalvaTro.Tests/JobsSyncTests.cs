@@ -1,19 +1,19 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Acr.UserDialogs;
 using AndroidX.ViewPager.Widget;
+using GalroVan.Core.Classes;
+using GalroVan.Core.Services.Interfaces;
 using GalroVan.Core.ViewModels;
 using JalvaTro.Core.ApiService;
+using JalvaTro.Core.Services.SyncServiceImplementations;
 using JalvaTro.Core.ViewModels;
+using JalvaTro.Data;
 using JalvaTro.Droid.Fragments;
 using MvvmCross;
 using MvvmCross.Commands;
-using Acr.UserDialogs;
-using JalvaTro.Core.Services.SyncServiceImplementations;
 using Plugin.Connectivity;
-using GalroVan.Core.Classes;
-using GalroVan.Core.Services.Interfaces;
-using JalvaTro.Data;
 using Plugin.Settings.Abstractions;
 using Xunit;
 
