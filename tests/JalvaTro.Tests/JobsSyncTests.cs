@@ -1,0 +1,387 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using AndroidX.ViewPager.Widget;
+using GalroVan.Core.Classes;
+using GalroVan.Core.Services.Interfaces;
+using GalroVan.Core.ViewModels;
+using JalvaTro.Core.ApiService;
+using JalvaTro.Core.Services.SyncServiceImplementations;
+using JalvaTro.Core.ViewModels;
+using JalvaTro.Data;
+using JalvaTro.Droid.Fragments;
+using MvvmCross;
+using MvvmCross.Commands;
+using Plugin.Connectivity;
+using Plugin.Settings.Abstractions;
+using Xunit;
+
+namespace JalvaTro.Tests
+{
+    [Collection("app")]
+    public class JobsSyncTests
+    {
+        readonly AppFixture app;
+
+        public JobsSyncTests(AppFixture app) { this.app = app; }
+
+        [Fact]
+        public async Task EntriesAddedAndEditedOfflineArePushedBySyncFromHome()
+        {
+            var day = DateTime.UtcNow.Date.AddDays(-21);
+            var labour = await JobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
+            await SaveLabour(labour, null, "Mason");
+            var mason = ServerEntry(day, "Mason");
+            var menu = app.Shown<MenuViewModel>();
+            var connectivity = Mvx.IoCProvider.Resolve<ConnectivityService>();
+            menu.SwitchOfflineCommand.Execute();
+            try
+            {
+                Assert.False(connectivity.IsConnected());
+                await SaveLabour(labour, null, "Carpenter");
+                await SaveLabour(labour, labour.MappedEntryList.Single(x => x.Id == mason.Id), "Mason foreman");
+                Assert.Null(ServerEntry(day, "Carpenter"));
+                Assert.Equal("Mason", (string)ServerEntry(day, "Mason")?.Data["name"]);
+
+                var home = await app.Home();
+                await AppFixture.WaitUntil(() => home.LocalChangesCount > 0);
+                menu.SwitchOfflineCommand.Execute();
+                Assert.True(connectivity.IsConnected());
+                var shown = new System.Collections.Concurrent.ConcurrentQueue<object>();
+                EventHandler<MvvmCross.Platforms.Android.Presenters.MvxShownView> onShown = (_, v) => shown.Enqueue(v.ViewModel);
+                app.Presenter.ViewShown += onShown;
+                _ = home.SyncCommand.ExecuteAsync();
+                await AppFixture.WaitUntil(() => ServerEntry(day, "Carpenter") != null && ServerEntry(day, "Mason foreman") != null);
+                await AppFixture.WaitUntil(() => !home.SyncCommand.IsRunning && home.LocalChangesCount == 0);
+                app.Presenter.ViewShown -= onShown;
+                Assert.Contains(shown, v => v is SyncProjectsViewModel);
+                Assert.Equal(mason.Id, ServerEntry(day, "Mason foreman").Id);
+                lock (app.Server.Store.Sync) Assert.Equal(2, app.Server.Store.Entries.Count(e => e.DiaryId == 11 && e.Date == day && e.SectionId == 111));
+            }
+            finally
+            {
+                connectivity.ForceOffline = false;
+                CrossConnectivity.SetConnected(true);
+            }
+        }
+
+        [Fact]
+        public async Task AConflictShowsBothVersionsKeepingLocalSendsItDroppingTakesTheServers()
+        {
+            var day = DateTime.UtcNow.Date.AddDays(-22);
+            var labour = await JobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
+            await SaveLabour(labour, null, "Welder");
+            await SaveLabour(labour, null, "Painter");
+            var welder = ServerEntry(day, "Welder");
+            var painter = ServerEntry(day, "Painter");
+            var menu = app.Shown<MenuViewModel>();
+            var connectivity = Mvx.IoCProvider.Resolve<ConnectivityService>();
+            var settings = Mvx.IoCProvider.Resolve<ISettings>();
+            var priority = settings.GetValueOrDefault(GlobalSettings.ServerSyncPriorityPreference, true);
+            settings.AddOrUpdateValue(GlobalSettings.ServerSyncPriorityPreference, false);
+            menu.SwitchOfflineCommand.Execute();
+            try
+            {
+                await SaveLabour(labour, labour.MappedEntryList.Single(x => x.Id == welder.Id), "Welder local");
+                await SaveLabour(labour, labour.MappedEntryList.Single(x => x.Id == painter.Id), "Painter local");
+                // Meanwhile another author changes both entries on the server.
+                lock (app.Server.Store.Sync)
+                    foreach (var (e, name) in new[] { (welder, "Welder server"), (painter, "Painter server") })
+                    {
+                        e.Data["name"] = name;
+                        e.UpdatedAt = e.UpdatedAt.AddMinutes(1);
+                    }
+
+                var home = await app.Home();
+                await AppFixture.WaitUntil(() => home.LocalChangesCount > 0);
+                menu.SwitchOfflineCommand.Execute();
+                _ = home.SyncCommand.ExecuteAsync();
+                for (var shownConflicts = 0; shownConflicts < 2; shownConflicts++)
+                {
+                    await AppFixture.WaitUntil(() => app.Shown<LabourSyncCompareEntryViewModel>()?.MappedEntryList?.Count == 2);
+                    var compare = app.Shown<LabourSyncCompareEntryViewModel>();
+                    var (server, local) = (compare.MappedEntryList[0], compare.MappedEntryList[1]);
+                    Assert.Equal(local.TextField1.Replace("local", "server"), server.TextField1);
+                    Assert.EndsWith("local", local.TextField1);
+                    // The welder's local version is kept, the painter's dropped.
+                    await compare.ItemClickedCommand.ExecuteAsync(local.TextField1.StartsWith("Welder") ? local : server);
+                    await AppFixture.WaitUntil(() => app.Shown<LabourSyncCompareEntryViewModel>() != compare);
+                }
+                await AppFixture.WaitUntil(() => !home.SyncCommand.IsRunning && home.LocalChangesCount == 0);
+                Assert.Equal("Welder local", (string)welder.Data["name"]);
+                Assert.Equal("Painter server", (string)painter.Data["name"]);
+                var labourService = Mvx.IoCProvider.Resolve<ILabourService>();
+                var section = labour.Section;
+                Assert.Equal("Painter server", (await labourService.GetEntryAsync(new LabourEntry(painter.Id), section, day, RequiredDataSource.Local)).Name);
+            }
+            finally
+            {
+                connectivity.ForceOffline = false;
+                CrossConnectivity.SetConnected(true);
+                settings.AddOrUpdateValue(GlobalSettings.ServerSyncPriorityPreference, priority);
+            }
+        }
+
+        [Theory]
+        [InlineData(true, false, false, true)]
+        [InlineData(true, true, false, false)]
+        [InlineData(true, true, true, true)]
+        [InlineData(false, false, true, false)]
+        public void TheAppIsOnlineWhenTheDeviceIsConnectedAndNotForcedOffline(bool device, bool forceOffline, bool exceptForceOffline, bool online)
+        {
+            var connectivity = Mvx.IoCProvider.Resolve<ConnectivityService>();
+            try
+            {
+                CrossConnectivity.SetConnected(device);
+                connectivity.ForceOffline = forceOffline;
+                Assert.Equal(online, connectivity.IsConnected(exceptForceOffline));
+            }
+            finally
+            {
+                connectivity.ForceOffline = false;
+                CrossConnectivity.SetConnected(true);
+            }
+        }
+
+        [Fact]
+        public async Task WithNoOfflineEditingAnEntryIsNotSavedOffline()
+        {
+            var day = DateTime.UtcNow.Date.AddDays(-23);
+            var labour = await JobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
+            var settings = Mvx.IoCProvider.Resolve<ISettings>();
+            var changes = await Mvx.IoCProvider.Resolve<ISyncService>().GetLocalChangesCount();
+            var shown = UserDialogs.Shown.Count;
+            settings.AddOrUpdateValue(GlobalSettings.NoOfflineEditingModeGlobal, true);
+            CrossConnectivity.SetConnected(false);
+            LabourDetailViewModel detail = null;
+            try
+            {
+                _ = labour.BaseActionCommand.ExecuteAsync();
+                await AppFixture.WaitUntil(() => (detail = app.Shown<LabourDetailViewModel>()) != null);
+                detail.LabourDetailName = "Roofer";
+                await ((IMvxAsyncCommand)detail.ButtonOKClick).ExecuteAsync();
+                Assert.Same(detail, app.Shown<LabourDetailViewModel>());
+                lock (UserDialogs.Shown)
+                    Assert.Contains(UserDialogs.Shown.Skip(shown), d => d.Kind == "Alert" && d.Message == CoreResourceManager.GetResourceString("sync_CanNotSendDataInOffline"));
+                Assert.Equal(changes, await Mvx.IoCProvider.Resolve<ISyncService>().GetLocalChangesCount());
+                Assert.Null(ServerEntry(day, "Roofer"));
+            }
+            finally
+            {
+                settings.AddOrUpdateValue(GlobalSettings.NoOfflineEditingModeGlobal, false);
+                CrossConnectivity.SetConnected(true);
+                if (detail != null) await ((IMvxAsyncCommand)detail.ButtonCancelClick).ExecuteAsync();
+            }
+        }
+
+        [Fact]
+        public async Task SyncFromHomeWhileTheDeviceIsOfflineIsRefusedAndKeepsTheChanges()
+        {
+            var day = DateTime.UtcNow.Date.AddDays(-24);
+            var labour = await JobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
+            CrossConnectivity.SetConnected(false);
+            try
+            {
+                await SaveLabour(labour, null, "Glazier");
+                var home = await app.Home();
+                await AppFixture.WaitUntil(() => home.LocalChangesCount > 0);
+                var shown = UserDialogs.Shown.Count;
+                await home.SyncCommand.ExecuteAsync();
+                lock (UserDialogs.Shown)
+                    Assert.Contains(UserDialogs.Shown.Skip(shown), d => d.Kind == "Alert" && d.Message == CoreResourceManager.GetResourceString("sync_CanNotInOffline"));
+                Assert.True(home.LocalChangesCount > 0);
+                Assert.Null(ServerEntry(day, "Glazier"));
+
+                CrossConnectivity.SetConnected(true);
+                _ = home.SyncCommand.ExecuteAsync();
+                await AppFixture.WaitUntil(() => ServerEntry(day, "Glazier") != null && !home.SyncCommand.IsRunning && home.LocalChangesCount == 0);
+            }
+            finally { CrossConnectivity.SetConnected(true); }
+        }
+
+        [Fact]
+        public async Task WithServerPriorityAConflictingLocalChangeIsDroppedWithoutAsking()
+        {
+            var day = DateTime.UtcNow.Date.AddDays(-25);
+            var labour = await JobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
+            await SaveLabour(labour, null, "Plumber");
+            var plumber = ServerEntry(day, "Plumber");
+            var connectivity = Mvx.IoCProvider.Resolve<ConnectivityService>();
+            var settings = Mvx.IoCProvider.Resolve<ISettings>();
+            var priority = settings.GetValueOrDefault(GlobalSettings.ServerSyncPriorityPreference, true);
+            settings.AddOrUpdateValue(GlobalSettings.ServerSyncPriorityPreference, true);
+            connectivity.ForceOffline = true;
+            try
+            {
+                await SaveLabour(labour, labour.MappedEntryList.Single(x => x.Id == plumber.Id), "Plumber local");
+                lock (app.Server.Store.Sync)
+                {
+                    plumber.Data["name"] = "Plumber server";
+                    plumber.UpdatedAt = plumber.UpdatedAt.AddMinutes(1);
+                }
+                var home = await app.Home();
+                await AppFixture.WaitUntil(() => home.LocalChangesCount > 0);
+                connectivity.ForceOffline = false;
+                var compares = 0;
+                EventHandler<MvvmCross.Platforms.Android.Presenters.MvxShownView> onShown = (_, v) => { if (v.ViewModel is LabourSyncCompareEntryViewModel) compares++; };
+                app.Presenter.ViewShown += onShown;
+                var shown = UserDialogs.Shown.Count;
+                _ = home.SyncCommand.ExecuteAsync();
+                await AppFixture.WaitUntil(() => !home.SyncCommand.IsRunning && home.LocalChangesCount == 0);
+                app.Presenter.ViewShown -= onShown;
+                Assert.Equal(0, compares);
+                lock (UserDialogs.Shown)
+                    Assert.Contains(UserDialogs.Shown.Skip(shown), d => d.Kind == "Toast" && d.Message == CoreResourceManager.GetResourceString("sync_ServerRewriteLocalChanges"));
+                Assert.Equal("Plumber server", (string)plumber.Data["name"]);
+                Assert.Equal("Plumber server", (await Mvx.IoCProvider.Resolve<ILabourService>().GetEntryAsync(new LabourEntry(plumber.Id), labour.Section, day, RequiredDataSource.Local)).Name);
+            }
+            finally
+            {
+                connectivity.ForceOffline = false;
+                settings.AddOrUpdateValue(GlobalSettings.ServerSyncPriorityPreference, priority);
+            }
+        }
+
+        [Theory]
+        [InlineData(-29, true)]
+        [InlineData(-30, false)]
+        public async Task AnEntryChangedLocallyAndDeletedOnTheServerIsSentAgainOrDropped(int daysBack, bool keepLocal)
+        {
+            var day = DateTime.UtcNow.Date.AddDays(daysBack);
+            var labour = await JobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
+            await SaveLabour(labour, null, "Electrician");
+            var electrician = ServerEntry(day, "Electrician");
+            var connectivity = Mvx.IoCProvider.Resolve<ConnectivityService>();
+            var settings = Mvx.IoCProvider.Resolve<ISettings>();
+            var priority = settings.GetValueOrDefault(GlobalSettings.ServerSyncPriorityPreference, true);
+            settings.AddOrUpdateValue(GlobalSettings.ServerSyncPriorityPreference, false);
+            connectivity.ForceOffline = true;
+            try
+            {
+                await SaveLabour(labour, labour.MappedEntryList.Single(x => x.Id == electrician.Id), "Electrician local");
+                lock (app.Server.Store.Sync) app.Server.Store.Entries.Remove(electrician);
+                var home = await app.Home();
+                await AppFixture.WaitUntil(() => home.LocalChangesCount > 0);
+                connectivity.ForceOffline = false;
+                _ = home.SyncCommand.ExecuteAsync();
+                await AppFixture.WaitUntil(() => app.Shown<LabourSyncCompareEntryViewModel>()?.MappedEntryList?.Count == 2);
+                var compare = app.Shown<LabourSyncCompareEntryViewModel>();
+                var (server, local) = (compare.MappedEntryList[0], compare.MappedEntryList[1]);
+                Assert.Equal(CoreResourceManager.GetResourceString("sync_EntryIsDeletedOnServer"), server.TextField1);
+                Assert.Equal("Electrician local", local.TextField1);
+                await compare.ItemClickedCommand.ExecuteAsync(keepLocal ? local : server);
+                await AppFixture.WaitUntil(() => !home.SyncCommand.IsRunning && home.LocalChangesCount == 0);
+                Assert.Equal(keepLocal, ServerEntry(day, "Electrician local") != null);
+            }
+            finally
+            {
+                connectivity.ForceOffline = false;
+                settings.AddOrUpdateValue(GlobalSettings.ServerSyncPriorityPreference, priority);
+            }
+        }
+
+        [Fact]
+        public async Task AnEntryDeletedOfflineIsDeletedOnTheServerBySync()
+        {
+            var day = DateTime.UtcNow.Date.AddDays(-28);
+            var labour = await JobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
+            await SaveLabour(labour, null, "Scaffolder");
+            var scaffolder = ServerEntry(day, "Scaffolder");
+            var connectivity = Mvx.IoCProvider.Resolve<ConnectivityService>();
+            connectivity.ForceOffline = true;
+            try
+            {
+                labour.ItemLongClickedCommand.Execute(labour.MappedEntryList.Single(x => x.Id == scaffolder.Id));
+                Assert.Equal(1, await labour.DeleteSelected(labour.GetSelectedIdList().ToList()));
+                Assert.DoesNotContain(labour.MappedEntryList, x => x.Id == scaffolder.Id);
+                Assert.NotNull(ServerEntry(day, "Scaffolder"));
+
+                var home = await app.Home();
+                await AppFixture.WaitUntil(() => home.LocalChangesCount > 0);
+                connectivity.ForceOffline = false;
+                _ = home.SyncCommand.ExecuteAsync();
+                await AppFixture.WaitUntil(() => ServerEntry(day, "Scaffolder") == null && !home.SyncCommand.IsRunning && home.LocalChangesCount == 0);
+            }
+            finally { connectivity.ForceOffline = false; }
+        }
+
+        [Theory]
+        [InlineData(-26, null, "Concrete poured, cured")]
+        [InlineData(-27, "Rain stopped work", "Rain stopped work\nConcrete poured, cured")]
+        public async Task ADayNoteWrittenOfflineReplacesTheServersItExtendsElseIsJoinedToIt(int daysBack, string serverMeanwhile, string merged)
+        {
+            var day = DateTime.UtcNow.Date.AddDays(daysBack);
+            lock (app.Server.Store.Sync) app.Server.Store.Day(11, day, true).PublicNote = "Concrete poured";
+            var labour = await JobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
+            var log = labour.DailyLogFragmentViewModel;
+            Assert.Equal("Concrete poured", log.Day.PublicNote);
+            var connectivity = Mvx.IoCProvider.Resolve<ConnectivityService>();
+            connectivity.ForceOffline = true;
+            try
+            {
+                var note = log.DayNoteCommand.ExecuteAsync();
+                await AppFixture.WaitUntil(() => app.Shown<DailyLogDayNoteViewModel>() != null);
+                var editor = app.Shown<DailyLogDayNoteViewModel>();
+                editor.PublicNote = "Concrete poured, cured";
+                await editor.ButtonOKClick.ExecuteAsync();
+                await note;
+                if (serverMeanwhile != null)
+                    lock (app.Server.Store.Sync) app.Server.Store.Day(11, day, false).PublicNote = serverMeanwhile;
+                lock (app.Server.Store.Sync) Assert.Equal(serverMeanwhile ?? "Concrete poured", app.Server.Store.Day(11, day, false).PublicNote);
+
+                connectivity.ForceOffline = false;
+                await labour.ForceRefreshCommand.ExecuteAsync();
+                lock (app.Server.Store.Sync) Assert.Equal(merged, app.Server.Store.Day(11, day, false).PublicNote);
+                Assert.Equal(merged, log.Day.PublicNote);
+            }
+            finally { connectivity.ForceOffline = false; }
+        }
+
+        ApiServer.EntryRec ServerEntry(DateTime day, string name)
+        {
+            lock (app.Server.Store.Sync)
+                return app.Server.Store.Entries.SingleOrDefault(e => e.DiaryId == 11 && e.Date == day && (string)e.Data["name"] == name);
+        }
+
+        /// <summary>A new labour entry (item null) or an edit of the item, saved through the detail screen's OK.</summary>
+        async Task SaveLabour(LabourDailyLogViewModel labour, LabourEntryViewItem item, string name)
+        {
+            var before = app.Shown<LabourDetailViewModel>();
+            _ = item == null ? labour.BaseActionCommand.ExecuteAsync() : labour.ItemClickedCommand.ExecuteAsync(item);
+            await AppFixture.WaitUntil(() => app.Shown<LabourDetailViewModel>() is LabourDetailViewModel d && d != before);
+            var detail = app.Shown<LabourDetailViewModel>();
+            detail.LabourDetailName = name;
+            await ((IMvxAsyncCommand)detail.ButtonOKClick).ExecuteAsync();
+            await AppFixture.WaitUntil(() => app.Shown<LabourDetailViewModel>() != detail);
+        }
+    }
+
+    /// <summary>Steps from the app's start shared by the job tests of this file pair.</summary>
+    static class JobSteps
+    {
+        /// <summary>Signs in, opens project 1 and the diary, goes to the day and selects the section's tab.</summary>
+        public static async Task<T> Section<T>(AppFixture app, int diaryId, DateTime day, int sectionType) where T : DailyLogBaseViewModel
+        {
+            var home = await app.SignedInHome();
+            await home.SelectProjectCommand.ExecuteAsync();
+            await AppFixture.WaitUntil(() => app.Shown<ProjectsListViewModel>()?.FilteredProjects?.Count > 0);
+            var projects = app.Shown<ProjectsListViewModel>();
+            var diaries0 = app.Shown<DiaryListViewModel>();
+            await projects.ProjectSelectedCommand.ExecuteAsync(projects.FilteredProjects.First(p => p.Id == 1));
+            await AppFixture.WaitUntil(() => app.Shown<DiaryListViewModel>() != diaries0 && app.Shown<DiaryListViewModel>()?.FilteredDiaries?.Count > 0);
+            var diaries = app.Shown<DiaryListViewModel>();
+            var log0 = app.Shown<DailyLogFragmentViewModel>();
+            diaries.DiaryClickCommand.Execute(diaries.FilteredDiaries.First(d => d.Id == diaryId));
+            await AppFixture.WaitUntil(() => app.Shown<DailyLogFragmentViewModel>() is DailyLogFragmentViewModel l && l != log0);
+            var log = app.Shown<DailyLogFragmentViewModel>();
+            log.SelectedDay = day;
+            var view = (DailyLogFragmentView)app.Presenter.Shown.Last(s => s.ViewModel == log).View;
+            await AppFixture.WaitUntil(() => view.IsResumed);
+            var pager = view.View.FindViewById<ViewPager>(JalvaTro.Droid.Resource.Id.viewpager);
+            pager.CurrentItem = log.Sections.FindIndex(s => (int)s.Type == sectionType);
+            await AppFixture.WaitUntil(() => log.ActiveViewModel is T t && log.Day?.Date == day);
+            return (T)log.ActiveViewModel;
+        }
+    }
+}
