@@ -130,9 +130,10 @@ namespace JalvaTro.Tests
             }
             finally
             {
+                // The first user back first: a request still under way when signing out signs in again on its 401.
+                lock (store.Sync) { store.Users.Remove(eva); store.Users.Add(eva); }
                 await app.SignedInHome();
                 await app.Shown<MenuViewModel>().LogoutCommandAsync.ExecuteAsync();
-                lock (store.Sync) { store.Users.Remove(eva); store.Users.Add(eva); }
                 await app.SignedInHome();
             }
         }
