@@ -28,6 +28,19 @@ namespace JalvaTro.Tests
 
         public JobsHomeTests(AppFixture app) { this.app = app; }
 
+        /// <summary>
+        /// Signed in, with Home brought back by the menu and settled (its appearing opens the user's database and asks the
+        /// trial state), so a sign-out that follows does not cut across it.
+        /// </summary>
+        internal static async Task<MenuViewModel> SettledHome(AppFixture app)
+        {
+            var before = await app.SignedInHome();
+            await app.Shown<MenuViewModel>().ShowHomeCommand.ExecuteAsync();
+            await AppFixture.WaitUntil(() => app.Shown<HomeViewModel>() is var home && home != before && home.LastDiaryList != null
+                && Mvx.IoCProvider.Resolve<StartAppState>().UserExistCalled);
+            return app.Shown<MenuViewModel>();
+        }
+
         static bool Alerted(string message) { lock (UserDialogs.Shown) return UserDialogs.Shown.Any(d => d.Message == message); }
 
         [Fact]
@@ -39,11 +52,11 @@ namespace JalvaTro.Tests
             var db = Mvx.IoCProvider.Resolve<IDbContextAsync>();
             await AppFixture.WaitUntil(() => app.Shown<MenuViewModel>().UserName == "jan.novak");
             // On a device Home appears again when the sign-in screen closes; here the menu's Home command brings it back.
-            await app.Shown<MenuViewModel>().ShowHomeCommand.ExecuteAsync();
-            await AppFixture.WaitUntil(() => db.UserName == "jan.novak");
+            var menu = await SettledHome(app);
+            Assert.Equal("jan.novak", db.UserName);
             Assert.Contains("jan.novak_", db.Database.DatabasePath);
 
-            await app.Shown<MenuViewModel>().LogoutCommandAsync.ExecuteAsync();
+            await menu.LogoutCommandAsync.ExecuteAsync();
             home = await app.Home();
             CrossConnectivity.SetConnected(false);
             try
@@ -76,10 +89,10 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task SignOutAfterConfirmationRemovesTheAccount()
         {
-            await app.SignedInHome();
+            var menu = await SettledHome(app);
             try
             {
-                await app.Shown<MenuViewModel>().LogoutCommandAsync.ExecuteAsync();
+                await menu.LogoutCommandAsync.ExecuteAsync();
                 Assert.True(Alerted(Resources.sync_LogOutConfirmation));
                 Assert.Null(await Mvx.IoCProvider.Resolve<IAuthCredential>().GetAccount());
                 await AppFixture.WaitUntil(() => app.Shown<HomeViewModel>()?.NotAuthenticated == true);
@@ -94,7 +107,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task SignOutNeedsAConfirmationAndASignedInUser()
         {
-            await app.SignedInHome();
+            await SettledHome(app);
             var credential = Mvx.IoCProvider.Resolve<IAuthCredential>();
             UserDialogs.ConfirmAnswer = false;
             try

@@ -115,8 +115,7 @@ namespace JalvaTro.Tests
             var eva = store.Users.First(u => u.Name == "eva.svobodova");
             try
             {
-                await app.SignedInHome();
-                await app.Shown<MenuViewModel>().LogoutCommandAsync.ExecuteAsync();
+                await (await JobsHomeTests.SettledHome(app)).LogoutCommandAsync.ExecuteAsync();
                 // The sign-in stand-in signs in the first seed user when no login_hint is given.
                 lock (store.Sync) { store.Users.Remove(eva); store.Users.Insert(0, eva); eva.TrialProjectState = false; }
                 int demos() { lock (store.Sync) return store.Projects.Count(p => p.Name == "Demo project" && store.Members[p.Id].Contains(eva.Id)); }
@@ -132,8 +131,7 @@ namespace JalvaTro.Tests
             {
                 // The first user back first: a request still under way when signing out signs in again on its 401.
                 lock (store.Sync) { store.Users.Remove(eva); store.Users.Add(eva); }
-                await app.SignedInHome();
-                await app.Shown<MenuViewModel>().LogoutCommandAsync.ExecuteAsync();
+                await (await JobsHomeTests.SettledHome(app)).LogoutCommandAsync.ExecuteAsync();
                 await app.SignedInHome();
             }
         }
