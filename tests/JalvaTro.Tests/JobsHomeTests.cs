@@ -41,7 +41,7 @@ namespace JalvaTro.Tests
             return app.Shown<MenuViewModel>();
         }
 
-        static bool Alerted(string message) { lock (UserDialogs.Shown) return UserDialogs.Shown.Any(d => d.Message == message); }
+        static bool Alerted(string message, int since = 0) { lock (UserDialogs.Shown) return UserDialogs.Shown.Skip(since).Any(d => d.Message == message); }
 
         [Fact]
         public async Task SignInOpensTheUsersDatabaseAndOfflineOnlyAlerts()
@@ -117,10 +117,11 @@ namespace JalvaTro.Tests
 
                 UserDialogs.ConfirmAnswer = true;
                 await app.Shown<MenuViewModel>().LogoutCommandAsync.ExecuteAsync();
-                lock (UserDialogs.Shown) UserDialogs.Shown.Clear();
+                int since;
+                lock (UserDialogs.Shown) since = UserDialogs.Shown.Count;
                 await app.Shown<MenuViewModel>().LogoutCommandAsync.ExecuteAsync();
-                Assert.True(Alerted(Resources.common_NotLoggedIn));
-                Assert.False(Alerted(Resources.sync_LogOutConfirmation));
+                Assert.True(Alerted(Resources.common_NotLoggedIn, since));
+                Assert.False(Alerted(Resources.sync_LogOutConfirmation, since));
             }
             finally
             {
