@@ -159,7 +159,8 @@ namespace JalvaTro.Tests
             Assert.Equal(DateTime.UtcNow.Date, log.SelectedDay);
             Assert.Equal(10, Mvx.IoCProvider.Resolve<JalvaTroState>().Diary.Id);
             var pages = ((DeltaMvxFragmentPagerAdapter)Pager(app, log).Adapter).Fragments;
-            Assert.Equal(new[] { "WE", "LA", "PL", "MA", "WO", "OT" }.Length, pages.Count);
+            Assert.Equal(new[] { typeof(WeatherDailyLogViewModel), typeof(LabourDailyLogViewModel), typeof(PlantDailyLogViewModel),
+                typeof(MaterialDailyLogViewModel), typeof(WorkDailyLogViewModel), typeof(OtherDailyLogViewModel) }, pages.Select(p => p.ViewModelType));
             Assert.Equal(log.Sections.Select(s => s.ShortName), pages.Select(p => p.Title));
 
             var store = app.Server.Store;
@@ -250,7 +251,7 @@ namespace JalvaTro.Tests
             Assert.Equal(new[] { "Karel Vesely", "Petr Dvorak" }, labour.LabourHeader.LabourEntries.Select(e => e.Name).OrderBy(n => n));
             Assert.False(labour.ReadOnly);
 
-            log.TodayClick.Execute(null);
+            log.DayPlusClick.Execute(null);
             Assert.Equal(today, log.SelectedDay);
             await AppFixture.WaitUntil(() => labour.Loaded);
             Assert.False(labour.HasEntries);
@@ -262,6 +263,11 @@ namespace JalvaTro.Tests
             await AppFixture.WaitUntil(() => log.SelectedDay == today.AddDays(-10) && labour.Loaded && log.Day?.Date == today.AddDays(-10));
             Assert.True(labour.ReadOnly);
             Assert.False(log.FabVisibility);
+
+            log.TodayClick.Execute(null);
+            Assert.Equal(today, log.SelectedDay);
+            await AppFixture.WaitUntil(() => labour.Loaded && log.Day?.Date == today);
+            Assert.False(labour.ReadOnly);
         }
 
         [Fact]
