@@ -115,8 +115,7 @@ namespace JalvaTro.Tests
             var eva = store.Users.First(u => u.Name == "eva.svobodova");
             try
             {
-                await app.SignedInHome();
-                await app.Shown<MenuViewModel>().LogoutCommandAsync.ExecuteAsync();
+                await (await JobsHomeTests.SettledHome(app)).LogoutCommandAsync.ExecuteAsync();
                 // The sign-in stand-in signs in the first seed user when no login_hint is given.
                 lock (store.Sync) { store.Users.Remove(eva); store.Users.Insert(0, eva); eva.TrialProjectState = false; }
                 int demos() { lock (store.Sync) return store.Projects.Count(p => p.Name == "Demo project" && store.Members[p.Id].Contains(eva.Id)); }
@@ -130,9 +129,9 @@ namespace JalvaTro.Tests
             }
             finally
             {
-                await app.SignedInHome();
-                await app.Shown<MenuViewModel>().LogoutCommandAsync.ExecuteAsync();
+                // The first user back first: a request still under way when signing out signs in again on its 401.
                 lock (store.Sync) { store.Users.Remove(eva); store.Users.Add(eva); }
+                await (await JobsHomeTests.SettledHome(app)).LogoutCommandAsync.ExecuteAsync();
                 await app.SignedInHome();
             }
         }
@@ -160,7 +159,8 @@ namespace JalvaTro.Tests
             Assert.Equal(DateTime.UtcNow.Date, log.SelectedDay);
             Assert.Equal(10, Mvx.IoCProvider.Resolve<JalvaTroState>().Diary.Id);
             var pages = ((DeltaMvxFragmentPagerAdapter)Pager(app, log).Adapter).Fragments;
-            Assert.Equal(new[] { "WE", "LA", "PL", "MA", "WO", "OT" }.Length, pages.Count);
+            Assert.Equal(new[] { typeof(WeatherDailyLogViewModel), typeof(LabourDailyLogViewModel), typeof(PlantDailyLogViewModel),
+                typeof(MaterialDailyLogViewModel), typeof(WorkDailyLogViewModel), typeof(OtherDailyLogViewModel) }, pages.Select(p => p.ViewModelType));
             Assert.Equal(log.Sections.Select(s => s.ShortName), pages.Select(p => p.Title));
 
             var store = app.Server.Store;
@@ -251,7 +251,7 @@ namespace JalvaTro.Tests
             Assert.Equal(new[] { "Karel Vesely", "Petr Dvorak" }, labour.LabourHeader.LabourEntries.Select(e => e.Name).OrderBy(n => n));
             Assert.False(labour.ReadOnly);
 
-            log.TodayClick.Execute(null);
+            log.DayPlusClick.Execute(null);
             Assert.Equal(today, log.SelectedDay);
             await AppFixture.WaitUntil(() => labour.Loaded);
             Assert.False(labour.HasEntries);
@@ -263,6 +263,11 @@ namespace JalvaTro.Tests
             await AppFixture.WaitUntil(() => log.SelectedDay == today.AddDays(-10) && labour.Loaded && log.Day?.Date == today.AddDays(-10));
             Assert.True(labour.ReadOnly);
             Assert.False(log.FabVisibility);
+
+            log.TodayClick.Execute(null);
+            Assert.Equal(today, log.SelectedDay);
+            await AppFixture.WaitUntil(() => labour.Loaded && log.Day?.Date == today);
+            Assert.False(labour.ReadOnly);
         }
 
         [Fact]
