@@ -132,14 +132,7 @@ namespace AndroidX.ViewPager.Widget
                 if (!pages.ContainsKey(i)) pages[i] = adapter.InstantiateItem(this, i);
         }
         public int CurrentItem { get => currentItem; set => SetCurrentItem(value, false); }
-        // A pager with pages reports its first position as a scroll with no offset when it is laid out (Android sends
-        // no OnPageSelected for the first page); here a listener added to such a pager is told at once.
-        public void AddOnPageChangeListener(IOnPageChangeListener listener)
-        {
-            listeners.Add(listener);
-            if (adapter != null && adapter.Count > 0)
-                listener.OnPageScrolled(currentItem, 0, 0);
-        }
+        public void AddOnPageChangeListener(IOnPageChangeListener listener) => listeners.Add(listener);
         public void RemoveOnPageChangeListener(IOnPageChangeListener listener) => listeners.Remove(listener);
         public void SetCurrentItem(int item, bool smoothScroll)
         {
