@@ -133,6 +133,8 @@ namespace AndroidX.Fragment.App
                 }
                 if (target >= FragmentState.Started && State < FragmentState.Started) { OnStart(); State = FragmentState.Started; childFragmentManager?.MoveTo(State); }
                 if (target >= FragmentState.Resumed && State < FragmentState.Resumed) { OnResume(); State = FragmentState.Resumed; childFragmentManager?.MoveTo(State); }
+                // A fragment with a menu joins the options menu once it is resumed, as the fragment manager invalidates it.
+                if (target >= FragmentState.Resumed && HasOptionsMenu && Activity?.OptionsMenu != null) Activity.InvalidateOptionsMenu();
             }
             else if (target < State)
             {

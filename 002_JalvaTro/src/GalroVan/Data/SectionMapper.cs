@@ -58,7 +58,7 @@ namespace GalroVan.Data
                 targetField.Id = field.Id;
                 // The same byte cast applies to MaxLength and field Order, so a MaxLength of 300
                 // is stored as 44.
-                targetField.MaxLength = (byte) field.MaxLength;
+                targetField.MaxLength = (byte?) field.MaxLength;
                 targetField.Mode = (SectionFieldMode) field.Mode;
                 targetField.Name = field.Name;
                 targetField.Order = (byte) field.Order;
