@@ -1,13 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using AndroidX.ViewPager.Widget;
+using ApiServer;
 using GalroVan.Core.ViewModels;
 using JalvaTro.Core.Classes;
 using JalvaTro.Core.ViewModels;
 using JalvaTro.Data;
 using MvvmCross;
+using MvvmCross.Commands;
+using MvvmCross.ViewModels;
 using Xunit;
 using Xunit.Abstractions;
 
@@ -26,13 +30,46 @@ namespace JalvaTro.Tests
         public JobsSectionTests(AppFixture app, ITestOutputHelper output) { this.app = app; this.output = output; }
 
         [Fact]
-        public async Task Explore()
+        public async Task LabourEntriesAreAddedEditedAndDeletedWithLookupsAndHistory()
         {
-            UserDialogs.DialogShown += d => output.WriteLine(d + "\n" + Environment.StackTrace);
             var log = await OpenDay(-4);
             var labour = await Page<LabourDailyLogViewModel>(log);
-            output.WriteLine("day " + log.Day?.Date + " lock " + log.Day?.LockInfo?.Lock + " header " + labour.LabourHeader?.Id + " n " + labour.MappedEntryList?.Count);
-            foreach (var d in UserDialogs.Shown) output.WriteLine(d.ToString());
+            var date = log.SelectedDay;
+
+            var (detail, closed) = await Detail<LabourDetailViewModel>(() => labour.BaseActionCommand.ExecuteAsync());
+            await AppFixture.WaitUntil(() => { detail.CurrentTextHint2 = "Car"; return detail.AutoCompleteSuggestions2.Any(t => t.Text == "Carpenter"); });
+            detail.CurrentTextHintLabourEntry = "Petr";
+            await AppFixture.WaitUntil(() => detail.AutoCompleteSuggestionsLabourEntry.Any(h => h.Name == "Petr Dvorak"));
+            detail.LabourDetailName = "";
+            await Ok(detail);
+            Assert.False(closed.IsCompleted);
+            Assert.Empty(ServerEntries(labour.Section.Id, date));
+            detail.LabourDetailName = "Jana Kralova";
+            detail.LabourDetailProfession = "Carpenter";
+            await Ok(detail);
+            await closed;
+
+            (detail, closed) = await Detail<LabourDetailViewModel>(() => labour.BaseActionCommand.ExecuteAsync());
+            detail.LabourDetailName = "Josef Novy";
+            detail.LabourDetailHours = 4;
+            await Ok(detail);
+            await closed;
+
+            (detail, closed) = await Detail<LabourDetailViewModel>(() => labour.ItemClickedCommand.ExecuteAsync(labour.MappedEntryList.First(i => i.TextField1 == "Josef Novy")));
+            Assert.Equal(4, detail.LabourDetailHours);
+            detail.LabourDetailQuantity = 3;
+            await Ok(detail);
+            await closed;
+
+            labour.ItemLongClickedCommand.Execute(labour.MappedEntryList.First(i => i.TextField1 == "Jana Kralova"));
+            Assert.Equal(1, await labour.DeleteSelected(labour.GetSelectedIdList().ToList()));
+
+            // The list deletes locally first; the section's next refresh sends the delete to the server.
+            await labour.ForceRefreshCommand.ExecuteAsync();
+            Assert.Equal(new[] { "Josef Novy" }, labour.MappedEntryList.Select(i => i.TextField1));
+            var left = Assert.Single(ServerEntries(labour.Section.Id, date));
+            Assert.Equal("Josef Novy", (string)left.Data["name"]);
+            Assert.Equal(3, (double)left.Data["quantity"]);
         }
 
         /// <summary>Signs in, opens Riverside Apartments and its Main building diary, then steps back to today+offset.</summary>
@@ -67,6 +104,25 @@ namespace JalvaTro.Tests
             var page = (T)log.ActiveViewModel;
             await page.RefreshDataRequestAsync(true);
             return page;
+        }
+
+        /// <summary>Runs the detail editor's OK button, as its view does.</summary>
+        static Task Ok(IMvxViewModel detail) => ((IMvxAsyncCommand)detail.GetType().GetProperty("ButtonOKClick").GetValue(detail)).ExecuteAsync();
+
+        /// <summary>Opens a detail editor through the app's own command; gives the editor the presenter shows and the
+        /// command's task, which ends when the editor closes.</summary>
+        async Task<(T, Task)> Detail<T>(Func<Task> open) where T : class, IMvxViewModel
+        {
+            var before = app.Shown<T>();
+            var closed = open();
+            await AppFixture.WaitUntil(() => app.Shown<T>() != null && app.Shown<T>() != before);
+            return (app.Shown<T>(), closed);
+        }
+
+        List<EntryRec> ServerEntries(int sectionId, DateTime date)
+        {
+            lock (app.Server.Store.Sync)
+                return app.Server.Store.Entries.Where(e => e.SectionId == sectionId && e.Date.Date == date.Date).ToList();
         }
 
         static SectionType TypeOf<T>() =>

@@ -262,7 +262,7 @@ namespace GalroVan.Data
 
 
         /// <summary>
-        /// Link a field with its FieldType (PrimaryText, Number, or Other)
+        /// Link a field with its FieldType (Text, Number, or Other; the entry lists fill their text columns from the Text fields)
         /// </summary>
         private static SectionFieldType GetFieldType(SectionField field)
         {
@@ -294,7 +294,7 @@ namespace GalroVan.Data
 
             if (typePrimaryText.Contains(field.Name))
             {
-                fieldType = SectionFieldType.PrimaryText;
+                fieldType = SectionFieldType.Text;
             }
             else if (typeNumber.Contains(field.Name))
             {
