@@ -61,6 +61,7 @@ namespace JalvaTro.Tests
             await Ok(detail);
             await closed;
 
+            await Task.Delay(100); // a long press comes after the page is back (its view listens 10 ms after resuming)
             labour.ItemLongClickedCommand.Execute(labour.MappedEntryList.First(i => i.TextField1 == "Jana Kralova"));
             Assert.Equal(1, await labour.DeleteSelected(labour.GetSelectedIdList().ToList()));
 
@@ -70,6 +71,91 @@ namespace JalvaTro.Tests
             var left = Assert.Single(ServerEntries(labour.Section.Id, date));
             Assert.Equal("Josef Novy", (string)left.Data["name"]);
             Assert.Equal(3, (double)left.Data["quantity"]);
+        }
+
+        [Fact]
+        public async Task PlantEntriesAreAddedEditedAndDeletedWithCrewsAndHistory()
+        {
+            var log = await OpenDay(-4);
+            var plant = await Page<PlantDailyLogViewModel>(log);
+            var date = log.SelectedDay;
+
+            var (detail, closed) = await Detail<PlantDetailViewModel>(() => plant.BaseActionCommand.ExecuteAsync());
+            await AppFixture.WaitUntil(() => { detail.CurrentTextHint2 = "Crew"; return detail.AutoCompleteSuggestions2.Any(t => t.Text == "Crew B"); });
+            detail.CurrentTextHintPlantEntry = "Exc";
+            await AppFixture.WaitUntil(() => detail.AutoCompleteSuggestionsPlantEntry.Any(h => h.Name == "Excavator CAT 320"));
+            detail.PlantDetailName = "";
+            await Ok(detail);
+            Assert.False(closed.IsCompleted);
+            Assert.Empty(ServerEntries(plant.Section.Id, date));
+            detail.PlantDetailName = "Crane Liebherr";
+            detail.PlantDetailCrew = "Crew B";
+            await Ok(detail);
+            await closed;
+
+            (detail, closed) = await Detail<PlantDetailViewModel>(() => plant.BaseActionCommand.ExecuteAsync());
+            detail.PlantDetailName = "Dumper";
+            await Ok(detail);
+            await closed;
+
+            (detail, closed) = await Detail<PlantDetailViewModel>(() => plant.ItemClickedCommand.ExecuteAsync(plant.MappedEntryList.First(i => i.TextField1 == "Crane Liebherr")));
+            Assert.Equal("Crew B", detail.PlantDetailCrew);
+            detail.PlantDetailHours = 5;
+            await Ok(detail);
+            await closed;
+
+            await Task.Delay(100); // a long press comes after the page is back (its view listens 10 ms after resuming)
+            plant.ItemLongClickedCommand.Execute(plant.MappedEntryList.First(i => i.TextField1 == "Dumper"));
+            Assert.Equal(1, await plant.DeleteSelected(plant.GetSelectedIdList().ToList()));
+            await plant.ForceRefreshCommand.ExecuteAsync();
+
+            Assert.Equal(new[] { "Crane Liebherr" }, plant.MappedEntryList.Select(i => i.TextField1));
+            var left = Assert.Single(ServerEntries(plant.Section.Id, date));
+            Assert.Equal("Crew B", (string)left.Data["crew"]);
+            Assert.Equal(5, (double)left.Data["hours"]);
+        }
+
+        [Fact]
+        public async Task MaterialEntriesAreAddedEditedAndDeletedWithUnitsAndHistory()
+        {
+            var log = await OpenDay(-4);
+            var material = await Page<MaterialDailyLogViewModel>(log);
+            var date = log.SelectedDay;
+
+            var (detail, closed) = await Detail<MaterialDetailViewModel>(() => material.BaseActionCommand.ExecuteAsync());
+            await AppFixture.WaitUntil(() => { detail.CurrentTextHint3 = "m"; return detail.AutoCompleteSuggestions3.Any(t => t.Text == "m3"); });
+            detail.CurrentTextHintMaterialEntry = "Conc";
+            await AppFixture.WaitUntil(() => detail.AutoCompleteSuggestionsMaterialEntry.Any(h => h.Name == "Concrete C25/30"));
+            detail.MaterialDetailName = "";
+            await Ok(detail);
+            Assert.False(closed.IsCompleted);
+            Assert.Empty(ServerEntries(material.Section.Id, date));
+            detail.MaterialDetailName = "Sand";
+            detail.MaterialDetailUnit = "t";
+            detail.MaterialDetailQuantity = 2;
+            await Ok(detail);
+            await closed;
+
+            (detail, closed) = await Detail<MaterialDetailViewModel>(() => material.BaseActionCommand.ExecuteAsync());
+            detail.MaterialDetailName = "Gravel";
+            await Ok(detail);
+            await closed;
+
+            (detail, closed) = await Detail<MaterialDetailViewModel>(() => material.ItemClickedCommand.ExecuteAsync(material.MappedEntryList.First(i => i.TextField1 == "Sand")));
+            Assert.Equal("t", detail.MaterialDetailUnit);
+            detail.MaterialDetailUnit = "m3";
+            await Ok(detail);
+            await closed;
+
+            await Task.Delay(100); // a long press comes after the page is back (its view listens 10 ms after resuming)
+            material.ItemLongClickedCommand.Execute(material.MappedEntryList.First(i => i.TextField1 == "Gravel"));
+            Assert.Equal(1, await material.DeleteSelected(material.GetSelectedIdList().ToList()));
+            await material.ForceRefreshCommand.ExecuteAsync();
+
+            Assert.Equal(new[] { "Sand" }, material.MappedEntryList.Select(i => i.TextField1));
+            var left = Assert.Single(ServerEntries(material.Section.Id, date));
+            Assert.Equal("m3", (string)left.Data["unit"]);
+            Assert.Equal(2, (double)left.Data["quantity"]);
         }
 
         /// <summary>Signs in, opens Riverside Apartments and its Main building diary, then steps back to today+offset.</summary>

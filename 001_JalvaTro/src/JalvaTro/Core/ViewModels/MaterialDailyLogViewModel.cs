@@ -332,9 +332,9 @@ namespace JalvaTro.Core.ViewModels
             }
 
 
-            // The entry is deleted through the service first; the in-memory lists are only updated
-            // after that succeeds.
-            await materialService.DeleteEntryAsync(Section, entry.Header.Date, entry);
+            // The entry is deleted through the service first, locally like the entries are written
+            // (the next refresh syncs it); the in-memory lists are only updated after that succeeds.
+            await materialService.DeleteEntryAsync(Section, entry.Header.Date, entry, RequiredDataSource.LocalFirst);
 
             // The entry is removed from both the displayed list and the header so the two stay in
             // step.
