@@ -30,6 +30,38 @@ namespace JalvaTro.Tests
         public JobsSectionTests(AppFixture app, ITestOutputHelper output) { this.app = app; this.output = output; }
 
         [Fact]
+        public async Task AWeatherHeaderIsCreatedAndEditedAndImportFillsADay()
+        {
+            var log = await OpenDay(-4);
+            var weather = await Page<WeatherDailyLogViewModel>(log);
+            var section = weather.Section.Id;
+            Assert.Equal(new[] { 7, 12, 17 }, weather.EntryList.Select(e => e.Time));
+
+            var (detail, closed) = await Detail<WeatherDetailViewModel>(() => weather.ItemClickedCommand.ExecuteAsync(weather.EntryList[1]));
+            detail.WeatherDetailTemperature = 11.5;
+            detail.SelectedType = detail.WeatherTypeList[2];
+            await Ok(detail);
+            await closed;
+            var header = ServerHeader(section, log.SelectedDay);
+            Assert.Equal(11.5, (double)header.WeatherEntries.Single(e => (int)e["time"] == 12)["temperature"]);
+
+            (detail, closed) = await Detail<WeatherDetailViewModel>(() => weather.ItemClickedCommand.ExecuteAsync(weather.EntryList.Single(e => e.Time == 17)));
+            detail.WeatherDetailTemperature = -2;
+            await Ok(detail);
+            await closed;
+            Assert.Equal(header.Id, ServerHeader(section, log.SelectedDay).Id);
+            Assert.Equal(-2, (double)header.WeatherEntries.Single(e => (int)e["time"] == 17)["temperature"]);
+            Assert.Equal(11.5, weather.EntryList.Single(e => e.Time == 12).Temperature);
+
+            log.DayPlusClick.Execute(null);
+            await weather.RefreshDataRequestAsync();
+            Assert.Null(ServerHeader(section, log.SelectedDay));
+            await weather.BaseActionCommand.ExecuteAsync();
+            Assert.NotEmpty(ServerHeader(section, log.SelectedDay).WeatherEntries);
+            Assert.All(weather.EntryList, e => Assert.NotNull(e.Temperature));
+        }
+
+        [Fact]
         public async Task LabourEntriesAreAddedEditedAndDeletedWithLookupsAndHistory()
         {
             var log = await OpenDay(-4);
@@ -185,10 +217,14 @@ namespace JalvaTro.Tests
             var view = app.Presenter.Shown.Last(s => s.ViewModel == log).View as AndroidX.Fragment.App.Fragment;
             var pager = view.View.FindViewById<ViewPager>(JalvaTro.Droid.Resource.Id.viewpager);
             var index = log.Sections.FindIndex(s => s.Type == TypeOf<T>());
+            // The pager's first page is selected by the first scroll report of a laid-out pager, which the stand-in
+            // does not send: the test taps another tab first, as a user coming back to the page would.
+            if (pager.CurrentItem == index)
+                pager.SetCurrentItem(index + 1, true);
             pager.SetCurrentItem(index, true);
             await AppFixture.WaitUntil(() => log.ActiveViewModel is T);
             var page = (T)log.ActiveViewModel;
-            await page.RefreshDataRequestAsync(true);
+            await AppFixture.WaitUntil(() => page.Loaded && !UserDialogs.IsLoading);
             return page;
         }
 
@@ -209,6 +245,12 @@ namespace JalvaTro.Tests
         {
             lock (app.Server.Store.Sync)
                 return app.Server.Store.Entries.Where(e => e.SectionId == sectionId && e.Date.Date == date.Date).ToList();
+        }
+
+        HeaderRec ServerHeader(int sectionId, DateTime date)
+        {
+            lock (app.Server.Store.Sync)
+                return app.Server.Store.Headers.FirstOrDefault(h => h.SectionId == sectionId && h.Date.Date == date.Date);
         }
 
         static SectionType TypeOf<T>() =>

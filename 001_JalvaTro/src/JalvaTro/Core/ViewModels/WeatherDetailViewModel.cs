@@ -196,8 +196,9 @@ namespace JalvaTro.Core.ViewModels
         protected override async Task<bool> SaveData()
         {
             // The entry is found in the header's own list and edited in place, so the header sent
-            // to the service below carries the change.
-            var entry = this.ParentDailyLogViewModel.WeatherHeader.WeatherEntries.Find(r => r.Id == this.ParentDailyLogViewModel.SelectedItem.Id);
+            // to the service below carries the change. The hour tells apart the entries of a header
+            // not yet saved, which all have Id 0.
+            var entry = this.ParentDailyLogViewModel.WeatherHeader.WeatherEntries.Find(r => r.Id == this.ParentDailyLogViewModel.SelectedItem.Id && r.Time == this._Entry.Time);
             entry = FieldsToEntry(entry);
 
             // An Id of 0 means the header has not been stored yet; the create call returns the new
