@@ -190,6 +190,41 @@ namespace JalvaTro.Tests
             Assert.Equal(2, (double)left.Data["quantity"]);
         }
 
+        [Fact]
+        public async Task AWorkEntryWithUnitCostEstimateItemAndStructureNodeIsAddedAndEdited()
+        {
+            var log = await OpenDay(-4);
+            var work = await Page<WorkDailyLogViewModel>(log);
+
+            var (detail, closed) = await Detail<WorkDetailViewModel>(() => work.BaseActionCommand.ExecuteAsync());
+            detail.WorkDetailDescription = "Walls plastered";
+            await AppFixture.WaitUntil(() => { detail.CurrentTextHint2 = "m"; return detail.AutoCompleteSuggestions2.Any(t => t.Text == "m2"); });
+            detail.WorkDetailUnit = "m2";
+            detail.WorkDetailQuantity = 40;
+            await AppFixture.WaitUntil(() => { detail.CurrentTextHintCostEstimateItem = "Conc"; return detail.AutoCompleteSuggestionsCostEstimateItem.Any(c => c.Name == "Concrete slab"); });
+            // The view's autocomplete binding sets the chosen item.
+            typeof(WorkDetailViewModel).GetProperty(nameof(WorkDetailViewModel.SelectedObjectCostEstimateItem))
+                .SetValue(detail, detail.AutoCompleteSuggestionsCostEstimateItem.First(c => c.Name == "Concrete slab"));
+            var (tree, picked) = await Detail<StructureNodesTreeViewModel>(() => detail.SelectStructureNodeCommand.ExecuteAsync());
+            await AppFixture.WaitUntil(() => tree.StructureNodes?.Any(n => n.Id == 2) == true);
+            await tree.StructureNodeSelectedCommand.ExecuteAsync(tree.StructureNodes.First(n => n.Id == 2));
+            await picked;
+            Assert.Equal("Building A / Ground floor", detail.StructureNodeName);
+            await Ok(detail);
+            await closed;
+
+            var entry = Assert.Single(ServerEntries(work.Section.Id, log.SelectedDay));
+            Assert.Equal(("Walls plastered", "m2", 3, 2), ((string)entry.Data["description"], (string)entry.Data["unit"], (int)entry.Data["costEstimateItemId"], (int)entry.Data["structureNodeId"]));
+
+            (detail, closed) = await Detail<WorkDetailViewModel>(() => work.ItemClickedCommand.ExecuteAsync(work.MappedEntryList.Single(i => i.TextField1 == "Walls plastered")));
+            Assert.Equal("m2", detail.WorkDetailUnit);
+            detail.WorkDetailQuantity = 45;
+            await Ok(detail);
+            await closed;
+            entry = Assert.Single(ServerEntries(work.Section.Id, log.SelectedDay));
+            Assert.Equal((45.0, 3, 2), ((double)entry.Data["quantity"], (int)entry.Data["costEstimateItemId"], (int)entry.Data["structureNodeId"]));
+        }
+
         /// <summary>Signs in, opens Riverside Apartments and its Main building diary, then steps back to today+offset.</summary>
         async Task<DailyLogFragmentViewModel> OpenDay(int offset)
         {
