@@ -225,6 +225,43 @@ namespace JalvaTro.Tests
             Assert.Equal((45.0, 3, 2), ((double)entry.Data["quantity"], (int)entry.Data["costEstimateItemId"], (int)entry.Data["structureNodeId"]));
         }
 
+        [Fact]
+        public async Task AnOtherEntryWithCategoryIsCreatedRepliedToAndDeleted()
+        {
+            var log = await OpenDay(-4);
+            var other = await Page<OtherDailyLogViewModel>(log);
+            var section = other.Section.Id;
+
+            var (detail, closed) = await Detail<OtherDetailViewModel>(() => other.BaseActionCommand.ExecuteAsync());
+            await AppFixture.WaitUntil(() => detail.OtherEntryCategoryList?.Any(c => c.Name == "Quality") == true);
+            detail.SelectedCategory = detail.OtherEntryCategoryList.First(c => c.Name == "Quality");
+            detail.OtherDetailDescription = "Scaffold checked";
+            await Ok(detail);
+            await closed;
+            var entry = Assert.Single(ServerEntries(section, log.SelectedDay));
+            Assert.Equal(2, (int)entry.Data["categoryId"]);
+
+            // A reply goes to the first unlocked day from today (stored locally, sent by that day's refresh).
+            var (reply, replied) = await Detail<OtherDetailReactViewModel>(() => other.ItemOtherEntryReactCommand.ExecuteAsync(other.MappedEntryList.Single(i => i.Id == entry.Id)));
+            Assert.Equal(DateTime.Now.Date, reply.DateToSave.Date);
+            reply.OtherDetailDescription = "Scaffold fixed";
+            await Ok(reply);
+            await replied;
+            log.TodayClick.Execute(null);
+            await AppFixture.WaitUntil(() => other.Loaded && !UserDialogs.IsLoading);
+            await other.ForceRefreshCommand.ExecuteAsync();
+            var answer = Assert.Single(ServerEntries(section, DateTime.Now.Date), e => (int?)e.Data["referencedOtherEntryId"] == entry.Id);
+            Assert.Equal(("Scaffold fixed", 2), ((string)answer.Data["description"], (int)answer.Data["categoryId"]));
+
+            await other.ItemOtherEntryDeleteCommand.ExecuteAsync(other.MappedEntryList.Single(i => i.Id == answer.Id));
+            for (var i = 0; i < 4; i++)
+                log.DayMinusClick.Execute(null);
+            await AppFixture.WaitUntil(() => other.Loaded && !UserDialogs.IsLoading);
+            await other.ItemOtherEntryDeleteCommand.ExecuteAsync(other.MappedEntryList.Single(i => i.Id == entry.Id));
+            Assert.Empty(ServerEntries(section, log.SelectedDay));
+            Assert.DoesNotContain(ServerEntries(section, DateTime.Now.Date), e => e.Id == answer.Id);
+        }
+
         /// <summary>Signs in, opens Riverside Apartments and its Main building diary, then steps back to today+offset.</summary>
         async Task<DailyLogFragmentViewModel> OpenDay(int offset)
         {
@@ -250,6 +287,7 @@ namespace JalvaTro.Tests
         async Task<T> Page<T>(DailyLogFragmentViewModel log) where T : DailyLogBaseViewModel
         {
             var view = app.Presenter.Shown.Last(s => s.ViewModel == log).View as AndroidX.Fragment.App.Fragment;
+            if (view.View == null) { foreach (var x in app.Presenter.Shown) output.WriteLine(x.ToString()); lock (UserDialogs.Shown) foreach (var d in UserDialogs.Shown) output.WriteLine(d.ToString()); }
             var pager = view.View.FindViewById<ViewPager>(JalvaTro.Droid.Resource.Id.viewpager);
             var index = log.Sections.FindIndex(s => s.Type == TypeOf<T>());
             // The pager's first page is selected by the first scroll report of a laid-out pager, which the stand-in

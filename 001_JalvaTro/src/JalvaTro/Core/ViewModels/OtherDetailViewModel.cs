@@ -771,7 +771,8 @@ namespace JalvaTro.Core.ViewModels
                 }
                 else
                 {
-					await ParentDailyLogViewModel.RefreshDataRequestAsync();
+					// Forced, as the day is loaded already: a first entry of the day reloads the section.
+					await ParentDailyLogViewModel.RefreshDataRequestAsync(true);
                 }
                 AddPartnerToHistory(_Entry.Contractor);
 
