@@ -13,7 +13,6 @@ using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace JalvaTro.Tests
 {
@@ -25,72 +24,70 @@ namespace JalvaTro.Tests
     public class JobsSectionTests
     {
         readonly AppFixture app;
-        readonly ITestOutputHelper output;
-
-        public JobsSectionTests(AppFixture app, ITestOutputHelper output) { this.app = app; this.output = output; }
+        public JobsSectionTests(AppFixture app) { this.app = app; }
 
         [Fact]
         public async Task AWeatherHeaderIsCreatedAndEditedAndImportFillsADay()
         {
-            var log = await OpenDay(-4);
-            var weather = await Page<WeatherDailyLogViewModel>(log);
+            var log = await app.OpenDay(-4);
+            var weather = await app.Page<WeatherDailyLogViewModel>(log);
             var section = weather.Section.Id;
             Assert.Equal(new[] { 7, 12, 17 }, weather.EntryList.Select(e => e.Time));
 
-            var (detail, closed) = await Detail<WeatherDetailViewModel>(() => weather.ItemClickedCommand.ExecuteAsync(weather.EntryList[1]));
+            var (detail, closed) = await app.Detail<WeatherDetailViewModel>(() => weather.ItemClickedCommand.ExecuteAsync(weather.EntryList[1]));
             detail.WeatherDetailTemperature = 11.5;
             detail.SelectedType = detail.WeatherTypeList[2];
-            await Ok(detail);
+            await JobSteps.Ok(detail);
             await closed;
-            var header = ServerHeader(section, log.SelectedDay);
+            var header = app.ServerHeader(section, log.SelectedDay);
             Assert.Equal(11.5, (double)header.WeatherEntries.Single(e => (int)e["time"] == 12)["temperature"]);
 
-            (detail, closed) = await Detail<WeatherDetailViewModel>(() => weather.ItemClickedCommand.ExecuteAsync(weather.EntryList.Single(e => e.Time == 17)));
+            (detail, closed) = await app.Detail<WeatherDetailViewModel>(() => weather.ItemClickedCommand.ExecuteAsync(weather.EntryList.Single(e => e.Time == 17)));
             detail.WeatherDetailTemperature = -2;
-            await Ok(detail);
+            await JobSteps.Ok(detail);
             await closed;
-            Assert.Equal(header.Id, ServerHeader(section, log.SelectedDay).Id);
+            Assert.Equal(header.Id, app.ServerHeader(section, log.SelectedDay).Id);
             Assert.Equal(-2, (double)header.WeatherEntries.Single(e => (int)e["time"] == 17)["temperature"]);
             Assert.Equal(11.5, weather.EntryList.Single(e => e.Time == 12).Temperature);
 
             log.DayPlusClick.Execute(null);
             await weather.RefreshDataRequestAsync();
-            Assert.Null(ServerHeader(section, log.SelectedDay));
+            Assert.Null(app.ServerHeader(section, log.SelectedDay));
             await weather.BaseActionCommand.ExecuteAsync();
-            Assert.NotEmpty(ServerHeader(section, log.SelectedDay).WeatherEntries);
+            Assert.NotEmpty(app.ServerHeader(section, log.SelectedDay).WeatherEntries);
             Assert.All(weather.EntryList, e => Assert.NotNull(e.Temperature));
         }
 
         [Fact]
         public async Task LabourEntriesAreAddedEditedAndDeletedWithLookupsAndHistory()
         {
-            var log = await OpenDay(-4);
-            var labour = await Page<LabourDailyLogViewModel>(log);
+            var log = await app.OpenDay(-4);
+            var labour = await app.Page<LabourDailyLogViewModel>(log);
             var date = log.SelectedDay;
 
-            var (detail, closed) = await Detail<LabourDetailViewModel>(() => labour.BaseActionCommand.ExecuteAsync());
+            var (detail, closed) = await app.Detail<LabourDetailViewModel>(() => labour.BaseActionCommand.ExecuteAsync());
             await AppFixture.WaitUntil(() => { detail.CurrentTextHint2 = "Car"; return detail.AutoCompleteSuggestions2.Any(t => t.Text == "Carpenter"); });
             detail.CurrentTextHintLabourEntry = "Petr";
             await AppFixture.WaitUntil(() => detail.AutoCompleteSuggestionsLabourEntry.Any(h => h.Name == "Petr Dvorak"));
             detail.LabourDetailName = "";
-            await Ok(detail);
+            await JobSteps.Ok(detail);
             Assert.False(closed.IsCompleted);
-            Assert.Empty(ServerEntries(labour.Section.Id, date));
+            Assert.Empty(app.ServerEntries(labour.Section.Id, date));
             detail.LabourDetailName = "Jana Kralova";
             detail.LabourDetailProfession = "Carpenter";
-            await Ok(detail);
+            await JobSteps.Ok(detail);
             await closed;
 
-            (detail, closed) = await Detail<LabourDetailViewModel>(() => labour.BaseActionCommand.ExecuteAsync());
+            (detail, closed) = await app.Detail<LabourDetailViewModel>(() => labour.BaseActionCommand.ExecuteAsync());
             detail.LabourDetailName = "Josef Novy";
             detail.LabourDetailHours = 4;
-            await Ok(detail);
+            await JobSteps.Ok(detail);
             await closed;
 
-            (detail, closed) = await Detail<LabourDetailViewModel>(() => labour.ItemClickedCommand.ExecuteAsync(labour.MappedEntryList.First(i => i.TextField1 == "Josef Novy")));
+            (detail, closed) = await app.Detail<LabourDetailViewModel>(() => labour.ItemClickedCommand.ExecuteAsync(labour.MappedEntryList.First(i => i.TextField1 == "Josef Novy")));
             Assert.Equal(4, detail.LabourDetailHours);
             detail.LabourDetailQuantity = 3;
-            await Ok(detail);
+            await JobSteps.Ok(detail);
             await closed;
 
             await Task.Delay(100); // a long press comes after the page is back (its view listens 10 ms after resuming)
@@ -100,7 +97,7 @@ namespace JalvaTro.Tests
             // The list deletes locally first; the section's next refresh sends the delete to the server.
             await labour.ForceRefreshCommand.ExecuteAsync();
             Assert.Equal(new[] { "Josef Novy" }, labour.MappedEntryList.Select(i => i.TextField1));
-            var left = Assert.Single(ServerEntries(labour.Section.Id, date));
+            var left = Assert.Single(app.ServerEntries(labour.Section.Id, date));
             Assert.Equal("Josef Novy", (string)left.Data["name"]);
             Assert.Equal(3, (double)left.Data["quantity"]);
         }
@@ -108,32 +105,32 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task PlantEntriesAreAddedEditedAndDeletedWithCrewsAndHistory()
         {
-            var log = await OpenDay(-4);
-            var plant = await Page<PlantDailyLogViewModel>(log);
+            var log = await app.OpenDay(-4);
+            var plant = await app.Page<PlantDailyLogViewModel>(log);
             var date = log.SelectedDay;
 
-            var (detail, closed) = await Detail<PlantDetailViewModel>(() => plant.BaseActionCommand.ExecuteAsync());
+            var (detail, closed) = await app.Detail<PlantDetailViewModel>(() => plant.BaseActionCommand.ExecuteAsync());
             await AppFixture.WaitUntil(() => { detail.CurrentTextHint2 = "Crew"; return detail.AutoCompleteSuggestions2.Any(t => t.Text == "Crew B"); });
             detail.CurrentTextHintPlantEntry = "Exc";
             await AppFixture.WaitUntil(() => detail.AutoCompleteSuggestionsPlantEntry.Any(h => h.Name == "Excavator CAT 320"));
             detail.PlantDetailName = "";
-            await Ok(detail);
+            await JobSteps.Ok(detail);
             Assert.False(closed.IsCompleted);
-            Assert.Empty(ServerEntries(plant.Section.Id, date));
+            Assert.Empty(app.ServerEntries(plant.Section.Id, date));
             detail.PlantDetailName = "Crane Liebherr";
             detail.PlantDetailCrew = "Crew B";
-            await Ok(detail);
+            await JobSteps.Ok(detail);
             await closed;
 
-            (detail, closed) = await Detail<PlantDetailViewModel>(() => plant.BaseActionCommand.ExecuteAsync());
+            (detail, closed) = await app.Detail<PlantDetailViewModel>(() => plant.BaseActionCommand.ExecuteAsync());
             detail.PlantDetailName = "Dumper";
-            await Ok(detail);
+            await JobSteps.Ok(detail);
             await closed;
 
-            (detail, closed) = await Detail<PlantDetailViewModel>(() => plant.ItemClickedCommand.ExecuteAsync(plant.MappedEntryList.First(i => i.TextField1 == "Crane Liebherr")));
+            (detail, closed) = await app.Detail<PlantDetailViewModel>(() => plant.ItemClickedCommand.ExecuteAsync(plant.MappedEntryList.First(i => i.TextField1 == "Crane Liebherr")));
             Assert.Equal("Crew B", detail.PlantDetailCrew);
             detail.PlantDetailHours = 5;
-            await Ok(detail);
+            await JobSteps.Ok(detail);
             await closed;
 
             await Task.Delay(100); // a long press comes after the page is back (its view listens 10 ms after resuming)
@@ -142,7 +139,7 @@ namespace JalvaTro.Tests
             await plant.ForceRefreshCommand.ExecuteAsync();
 
             Assert.Equal(new[] { "Crane Liebherr" }, plant.MappedEntryList.Select(i => i.TextField1));
-            var left = Assert.Single(ServerEntries(plant.Section.Id, date));
+            var left = Assert.Single(app.ServerEntries(plant.Section.Id, date));
             Assert.Equal("Crew B", (string)left.Data["crew"]);
             Assert.Equal(5, (double)left.Data["hours"]);
         }
@@ -150,33 +147,33 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task MaterialEntriesAreAddedEditedAndDeletedWithUnitsAndHistory()
         {
-            var log = await OpenDay(-4);
-            var material = await Page<MaterialDailyLogViewModel>(log);
+            var log = await app.OpenDay(-4);
+            var material = await app.Page<MaterialDailyLogViewModel>(log);
             var date = log.SelectedDay;
 
-            var (detail, closed) = await Detail<MaterialDetailViewModel>(() => material.BaseActionCommand.ExecuteAsync());
+            var (detail, closed) = await app.Detail<MaterialDetailViewModel>(() => material.BaseActionCommand.ExecuteAsync());
             await AppFixture.WaitUntil(() => { detail.CurrentTextHint3 = "m"; return detail.AutoCompleteSuggestions3.Any(t => t.Text == "m3"); });
             detail.CurrentTextHintMaterialEntry = "Conc";
             await AppFixture.WaitUntil(() => detail.AutoCompleteSuggestionsMaterialEntry.Any(h => h.Name == "Concrete C25/30"));
             detail.MaterialDetailName = "";
-            await Ok(detail);
+            await JobSteps.Ok(detail);
             Assert.False(closed.IsCompleted);
-            Assert.Empty(ServerEntries(material.Section.Id, date));
+            Assert.Empty(app.ServerEntries(material.Section.Id, date));
             detail.MaterialDetailName = "Sand";
             detail.MaterialDetailUnit = "t";
             detail.MaterialDetailQuantity = 2;
-            await Ok(detail);
+            await JobSteps.Ok(detail);
             await closed;
 
-            (detail, closed) = await Detail<MaterialDetailViewModel>(() => material.BaseActionCommand.ExecuteAsync());
+            (detail, closed) = await app.Detail<MaterialDetailViewModel>(() => material.BaseActionCommand.ExecuteAsync());
             detail.MaterialDetailName = "Gravel";
-            await Ok(detail);
+            await JobSteps.Ok(detail);
             await closed;
 
-            (detail, closed) = await Detail<MaterialDetailViewModel>(() => material.ItemClickedCommand.ExecuteAsync(material.MappedEntryList.First(i => i.TextField1 == "Sand")));
+            (detail, closed) = await app.Detail<MaterialDetailViewModel>(() => material.ItemClickedCommand.ExecuteAsync(material.MappedEntryList.First(i => i.TextField1 == "Sand")));
             Assert.Equal("t", detail.MaterialDetailUnit);
             detail.MaterialDetailUnit = "m3";
-            await Ok(detail);
+            await JobSteps.Ok(detail);
             await closed;
 
             await Task.Delay(100); // a long press comes after the page is back (its view listens 10 ms after resuming)
@@ -185,7 +182,7 @@ namespace JalvaTro.Tests
             await material.ForceRefreshCommand.ExecuteAsync();
 
             Assert.Equal(new[] { "Sand" }, material.MappedEntryList.Select(i => i.TextField1));
-            var left = Assert.Single(ServerEntries(material.Section.Id, date));
+            var left = Assert.Single(app.ServerEntries(material.Section.Id, date));
             Assert.Equal("m3", (string)left.Data["unit"]);
             Assert.Equal(2, (double)left.Data["quantity"]);
         }
@@ -193,10 +190,10 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task AWorkEntryWithUnitCostEstimateItemAndStructureNodeIsAddedAndEdited()
         {
-            var log = await OpenDay(-4);
-            var work = await Page<WorkDailyLogViewModel>(log);
+            var log = await app.OpenDay(-4);
+            var work = await app.Page<WorkDailyLogViewModel>(log);
 
-            var (detail, closed) = await Detail<WorkDetailViewModel>(() => work.BaseActionCommand.ExecuteAsync());
+            var (detail, closed) = await app.Detail<WorkDetailViewModel>(() => work.BaseActionCommand.ExecuteAsync());
             detail.WorkDetailDescription = "Walls plastered";
             await AppFixture.WaitUntil(() => { detail.CurrentTextHint2 = "m"; return detail.AutoCompleteSuggestions2.Any(t => t.Text == "m2"); });
             detail.WorkDetailUnit = "m2";
@@ -205,52 +202,52 @@ namespace JalvaTro.Tests
             // The view's autocomplete binding sets the chosen item.
             typeof(WorkDetailViewModel).GetProperty(nameof(WorkDetailViewModel.SelectedObjectCostEstimateItem))
                 .SetValue(detail, detail.AutoCompleteSuggestionsCostEstimateItem.First(c => c.Name == "Concrete slab"));
-            var (tree, picked) = await Detail<StructureNodesTreeViewModel>(() => detail.SelectStructureNodeCommand.ExecuteAsync());
+            var (tree, picked) = await app.Detail<StructureNodesTreeViewModel>(() => detail.SelectStructureNodeCommand.ExecuteAsync());
             await AppFixture.WaitUntil(() => tree.StructureNodes?.Any(n => n.Id == 2) == true);
             await tree.StructureNodeSelectedCommand.ExecuteAsync(tree.StructureNodes.First(n => n.Id == 2));
             await picked;
             Assert.Equal("Building A / Ground floor", detail.StructureNodeName);
-            await Ok(detail);
+            await JobSteps.Ok(detail);
             await closed;
 
-            var entry = Assert.Single(ServerEntries(work.Section.Id, log.SelectedDay));
+            var entry = Assert.Single(app.ServerEntries(work.Section.Id, log.SelectedDay));
             Assert.Equal(("Walls plastered", "m2", 3, 2), ((string)entry.Data["description"], (string)entry.Data["unit"], (int)entry.Data["costEstimateItemId"], (int)entry.Data["structureNodeId"]));
 
-            (detail, closed) = await Detail<WorkDetailViewModel>(() => work.ItemClickedCommand.ExecuteAsync(work.MappedEntryList.Single(i => i.TextField1 == "Walls plastered")));
+            (detail, closed) = await app.Detail<WorkDetailViewModel>(() => work.ItemClickedCommand.ExecuteAsync(work.MappedEntryList.Single(i => i.TextField1 == "Walls plastered")));
             Assert.Equal("m2", detail.WorkDetailUnit);
             detail.WorkDetailQuantity = 45;
-            await Ok(detail);
+            await JobSteps.Ok(detail);
             await closed;
-            entry = Assert.Single(ServerEntries(work.Section.Id, log.SelectedDay));
+            entry = Assert.Single(app.ServerEntries(work.Section.Id, log.SelectedDay));
             Assert.Equal((45.0, 3, 2), ((double)entry.Data["quantity"], (int)entry.Data["costEstimateItemId"], (int)entry.Data["structureNodeId"]));
         }
 
         [Fact]
         public async Task AnOtherEntryWithCategoryIsCreatedRepliedToAndDeleted()
         {
-            var log = await OpenDay(-4);
-            var other = await Page<OtherDailyLogViewModel>(log);
+            var log = await app.OpenDay(-4);
+            var other = await app.Page<OtherDailyLogViewModel>(log);
             var section = other.Section.Id;
 
-            var (detail, closed) = await Detail<OtherDetailViewModel>(() => other.BaseActionCommand.ExecuteAsync());
+            var (detail, closed) = await app.Detail<OtherDetailViewModel>(() => other.BaseActionCommand.ExecuteAsync());
             await AppFixture.WaitUntil(() => detail.OtherEntryCategoryList?.Any(c => c.Name == "Quality") == true);
             detail.SelectedCategory = detail.OtherEntryCategoryList.First(c => c.Name == "Quality");
             detail.OtherDetailDescription = "Scaffold checked";
-            await Ok(detail);
+            await JobSteps.Ok(detail);
             await closed;
-            var entry = Assert.Single(ServerEntries(section, log.SelectedDay));
+            var entry = Assert.Single(app.ServerEntries(section, log.SelectedDay));
             Assert.Equal(2, (int)entry.Data["categoryId"]);
 
             // A reply goes to the first unlocked day from today (stored locally, sent by that day's refresh).
-            var (reply, replied) = await Detail<OtherDetailReactViewModel>(() => other.ItemOtherEntryReactCommand.ExecuteAsync(other.MappedEntryList.Single(i => i.Id == entry.Id)));
+            var (reply, replied) = await app.Detail<OtherDetailReactViewModel>(() => other.ItemOtherEntryReactCommand.ExecuteAsync(other.MappedEntryList.Single(i => i.Id == entry.Id)));
             Assert.Equal(DateTime.Now.Date, reply.DateToSave.Date);
             reply.OtherDetailDescription = "Scaffold fixed";
-            await Ok(reply);
+            await JobSteps.Ok(reply);
             await replied;
             log.TodayClick.Execute(null);
             await AppFixture.WaitUntil(() => other.Loaded && !UserDialogs.IsLoading);
             await other.ForceRefreshCommand.ExecuteAsync();
-            var answer = Assert.Single(ServerEntries(section, DateTime.Now.Date), e => (int?)e.Data["referencedOtherEntryId"] == entry.Id);
+            var answer = Assert.Single(app.ServerEntries(section, DateTime.Now.Date), e => (int?)e.Data["referencedOtherEntryId"] == entry.Id);
             Assert.Equal(("Scaffold fixed", 2), ((string)answer.Data["description"], (int)answer.Data["categoryId"]));
 
             await other.ItemOtherEntryDeleteCommand.ExecuteAsync(other.MappedEntryList.Single(i => i.Id == answer.Id));
@@ -258,12 +255,16 @@ namespace JalvaTro.Tests
                 log.DayMinusClick.Execute(null);
             await AppFixture.WaitUntil(() => other.Loaded && !UserDialogs.IsLoading);
             await other.ItemOtherEntryDeleteCommand.ExecuteAsync(other.MappedEntryList.Single(i => i.Id == entry.Id));
-            Assert.Empty(ServerEntries(section, log.SelectedDay));
-            Assert.DoesNotContain(ServerEntries(section, DateTime.Now.Date), e => e.Id == answer.Id);
+            Assert.Empty(app.ServerEntries(section, log.SelectedDay));
+            Assert.DoesNotContain(app.ServerEntries(section, DateTime.Now.Date), e => e.Id == answer.Id);
         }
+    }
 
+    /// <summary>Steps of the job tests: the start to a day of the daily log, its pages and detail editors.</summary>
+    static class JobSteps
+    {
         /// <summary>Signs in, opens Riverside Apartments and its Main building diary, then steps back to today+offset.</summary>
-        async Task<DailyLogFragmentViewModel> OpenDay(int offset)
+        internal static async Task<DailyLogFragmentViewModel> OpenDay(this AppFixture app, int offset)
         {
             await app.SignedInHome();
             var home = app.Shown<HomeViewModel>();
@@ -284,10 +285,9 @@ namespace JalvaTro.Tests
         }
 
         /// <summary>Selects the section page of that type in the daily log's pager, as a tab tap does, and waits for its data.</summary>
-        async Task<T> Page<T>(DailyLogFragmentViewModel log) where T : DailyLogBaseViewModel
+        internal static async Task<T> Page<T>(this AppFixture app, DailyLogFragmentViewModel log) where T : DailyLogBaseViewModel
         {
             var view = app.Presenter.Shown.Last(s => s.ViewModel == log).View as AndroidX.Fragment.App.Fragment;
-            if (view.View == null) { foreach (var x in app.Presenter.Shown) output.WriteLine(x.ToString()); lock (UserDialogs.Shown) foreach (var d in UserDialogs.Shown) output.WriteLine(d.ToString()); }
             var pager = view.View.FindViewById<ViewPager>(JalvaTro.Droid.Resource.Id.viewpager);
             var index = log.Sections.FindIndex(s => s.Type == TypeOf<T>());
             // The pager's first page is selected by the first scroll report of a laid-out pager, which the stand-in
@@ -302,11 +302,11 @@ namespace JalvaTro.Tests
         }
 
         /// <summary>Runs the detail editor's OK button, as its view does.</summary>
-        static Task Ok(IMvxViewModel detail) => ((IMvxAsyncCommand)detail.GetType().GetProperty("ButtonOKClick").GetValue(detail)).ExecuteAsync();
+        internal static Task Ok(IMvxViewModel detail) => ((IMvxAsyncCommand)detail.GetType().GetProperty("ButtonOKClick").GetValue(detail)).ExecuteAsync();
 
         /// <summary>Opens a detail editor through the app's own command; gives the editor the presenter shows and the
         /// command's task, which ends when the editor closes.</summary>
-        async Task<(T, Task)> Detail<T>(Func<Task> open) where T : class, IMvxViewModel
+        internal static async Task<(T, Task)> Detail<T>(this AppFixture app, Func<Task> open) where T : class, IMvxViewModel
         {
             var before = app.Shown<T>();
             var closed = open();
@@ -314,13 +314,13 @@ namespace JalvaTro.Tests
             return (app.Shown<T>(), closed);
         }
 
-        List<EntryRec> ServerEntries(int sectionId, DateTime date)
+        internal static List<EntryRec> ServerEntries(this AppFixture app, int sectionId, DateTime date)
         {
             lock (app.Server.Store.Sync)
                 return app.Server.Store.Entries.Where(e => e.SectionId == sectionId && e.Date.Date == date.Date).ToList();
         }
 
-        HeaderRec ServerHeader(int sectionId, DateTime date)
+        internal static HeaderRec ServerHeader(this AppFixture app, int sectionId, DateTime date)
         {
             lock (app.Server.Store.Sync)
                 return app.Server.Store.Headers.FirstOrDefault(h => h.SectionId == sectionId && h.Date.Date == date.Date);

@@ -1,0 +1,155 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using ApiServer;
+using JalvaTro.Core.ViewModels;
+using JalvaTro.Data;
+using Plugin.Connectivity;
+using Xunit;
+
+namespace JalvaTro.Tests
+{
+    /// <summary>
+    /// The day jobs of the daily log (issue 11, 2 of 3): section description, day notes, non-working day, user lock and
+    /// copying sections, from the app's start against the server stand-in, on days of diary 10 the seed leaves empty.
+    /// </summary>
+    [Collection("app")]
+    public class JobsDayTests
+    {
+        readonly AppFixture app;
+
+        public JobsDayTests(AppFixture app) { this.app = app; }
+
+        [Fact]
+        public async Task TheSectionDescriptionIsSavedOnTheServer()
+        {
+            var log = await app.OpenDay(-5);
+            var labour = await app.Page<LabourDailyLogViewModel>(log);
+            var (editor, saved) = await app.Detail<DailyLogDescriptionViewModel>(() => labour.ShowDescriptionViewModelAsync.ExecuteAsync());
+            editor.Description = "Shift B on the roof";
+            await editor.ButtonOKClick.ExecuteAsync();
+            await saved;
+            Assert.Equal("Shift B on the roof", app.ServerHeader(labour.Section.Id, log.SelectedDay).Description);
+            Assert.Equal("Shift B on the roof", labour.Description);
+        }
+
+        [Fact]
+        public async Task DayNotesAreSavedAndOfflineNotesMergedOnTheNextRefresh()
+        {
+            var log = await app.OpenDay(-5);
+            var labour = await app.Page<LabourDailyLogViewModel>(log);
+            await Notes(log, "Crane delivered", "Ask about invoice");
+            var day = ServerDay(log.SelectedDay);
+            Assert.Equal(("Crane delivered", "Ask about invoice"), (day.PublicNote, day.PrivateNote));
+
+            try
+            {
+                CrossConnectivity.SetConnected(false);
+                await Notes(log, "Crane delivered, assembled by noon", "Ask about invoice");
+                Assert.Equal("Crane delivered", ServerDay(log.SelectedDay).PublicNote);
+            }
+            finally
+            {
+                CrossConnectivity.SetConnected(true);
+            }
+            await labour.ForceRefreshCommand.ExecuteAsync();
+            Assert.Equal("Crane delivered, assembled by noon", ServerDay(log.SelectedDay).PublicNote);
+            Assert.Equal("Crane delivered, assembled by noon", log.Day.PublicNote);
+        }
+
+        [Fact]
+        public async Task TheDayIsSetNonWorkingAndBack()
+        {
+            var log = await app.OpenDay(-5);
+            await app.Page<LabourDailyLogViewModel>(log);
+            Assert.True(log.NonWorkingDayVisibility);
+            try
+            {
+                await log.NonWorkingDayCommand.ExecuteAsync();
+                Assert.True(ServerDay(log.SelectedDay).NonWorkingDay);
+                Assert.True(log.Day.NonWorkingDay);
+            }
+            finally
+            {
+                if (log.Day.NonWorkingDay)
+                    await log.NonWorkingDayCommand.ExecuteAsync();
+            }
+            Assert.False(ServerDay(log.SelectedDay).NonWorkingDay);
+            Assert.False(log.Day.NonWorkingDay);
+        }
+
+        [Fact]
+        public async Task TheUserLocksTheDaySoTheSectionsAreReadOnlyAndUnlocksIt()
+        {
+            var log = await app.OpenDay(-5);
+            var labour = await app.Page<LabourDailyLogViewModel>(log);
+            Assert.True(log.UserLockVisibility);
+            Assert.False(labour.ReadOnly);
+            try
+            {
+                await log.UserLockCommand.ExecuteAsync();
+                Assert.Equal((int)Lock.UserLock, ServerDay(log.SelectedDay).Lock);
+                Assert.True(log.UserLock);
+                Assert.True(labour.ReadOnly);
+            }
+            finally
+            {
+                if (log.UserLock)
+                    await log.UserLockCommand.ExecuteAsync();
+            }
+            Assert.Equal(0, ServerDay(log.SelectedDay).Lock);
+            Assert.False(labour.ReadOnly);
+        }
+
+        [Fact]
+        public async Task EntriesOfAnotherDayAreCopiedToThisDayAndTheSameDayIsRefused()
+        {
+            var log = await app.OpenDay(-6);
+            var labour = await app.Page<LabourDailyLogViewModel>(log);
+            var source = log.SelectedDay.AddDays(5);
+            Assert.Empty(app.ServerEntries(labour.Section.Id, log.SelectedDay));
+
+            await Pick(log, log.SelectedDay);
+            Assert.Contains(UserDialogs.Shown.ToList(), d => d.Message == JalvaTro.Core.Properties.Resources.ResourceManager.GetString("dailyLog_CanNotCopyFromTheSameDay"));
+            Assert.Null(app.Shown<CopyDaySectionsViewModel>());
+
+            var copied = await Pick(log, source);
+            await AppFixture.WaitUntil(() => app.Shown<CopyDaySectionsViewModel>() != null);
+            var copy = app.Shown<CopyDaySectionsViewModel>();
+            await AppFixture.WaitUntil(() => copy.SelectableSections?.Count > 0);
+            Assert.DoesNotContain(copy.SelectableSections, s => s.IsSelected && s.Section.Type == SectionType.Weather);
+            await JobSteps.Ok(copy);
+            await copied;
+
+            var names = app.ServerEntries(labour.Section.Id, source).Select(e => (string)e.Data["name"]).OrderBy(n => n);
+            Assert.NotEmpty(names);
+            Assert.Equal(names, app.ServerEntries(labour.Section.Id, log.SelectedDay).Select(e => (string)e.Data["name"]).OrderBy(n => n));
+            await AppFixture.WaitUntil(() => labour.MappedEntryList?.Count == names.Count());
+        }
+
+        /// <summary>Opens the day-notes editor through the daily log's menu command and saves the notes with its OK button.</summary>
+        async Task Notes(DailyLogFragmentViewModel log, string publicNote, string privateNote)
+        {
+            var (notes, saved) = await app.Detail<DailyLogDayNoteViewModel>(() => log.DayNoteCommand.ExecuteAsync());
+            notes.PublicNote = publicNote;
+            notes.PrivateNote = privateNote;
+            await notes.ButtonOKClick.ExecuteAsync();
+            await saved;
+        }
+
+        /// <summary>The copy-all menu item's date picker, with a day chosen and its OK button pressed; gives the OK's task.</summary>
+        async Task<Task> Pick(DailyLogFragmentViewModel log, DateTime date)
+        {
+            var (picker, _) = await app.Detail<DatePickerViewModel>(() => log.CopyAllClick.ExecuteAsync());
+            picker.Date = date;
+            return ((MvvmCross.Commands.IMvxAsyncCommand)picker.ButtonOKClick).ExecuteAsync();
+        }
+
+        DayRec ServerDay(DateTime date)
+        {
+            lock (app.Server.Store.Sync)
+                return app.Server.Store.Days.FirstOrDefault(d => d.DiaryId == 10 && d.Date.Date == date.Date);
+        }
+    }
+}
