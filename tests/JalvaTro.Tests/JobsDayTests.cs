@@ -128,6 +128,92 @@ namespace JalvaTro.Tests
             await AppFixture.WaitUntil(() => labour.MappedEntryList?.Count == names.Count());
         }
 
+        [Theory]
+        [InlineData("non-working day")]
+        [InlineData("user lock")]
+        public async Task ServerOnlyDayChangesAreRefusedOffline(string change)
+        {
+            var log = await app.OpenDay(-5);
+            await app.Page<LabourDailyLogViewModel>(log);
+            var before = ServerDay(log.SelectedDay);
+            var (nonWorking, locked) = (before?.NonWorkingDay ?? false, before?.Lock ?? 0);
+            var shown = UserDialogs.Shown.Count;
+            try
+            {
+                CrossConnectivity.SetConnected(false);
+                await (change == "user lock" ? log.UserLockCommand : log.NonWorkingDayCommand).ExecuteAsync();
+            }
+            finally
+            {
+                CrossConnectivity.SetConnected(true);
+            }
+            Assert.Contains(UserDialogs.Shown.Skip(shown).ToList(), d => d.Message == JalvaTro.Core.Properties.Resources.sync_CanNotInOffline);
+            Assert.Equal((nonWorking, locked), (ServerDay(log.SelectedDay)?.NonWorkingDay ?? false, ServerDay(log.SelectedDay)?.Lock ?? 0));
+            Assert.Equal((nonWorking, locked == 0 ? Lock.None : Lock.UserLock), (log.Day.NonWorkingDay, log.Day.LockInfo.Lock));
+        }
+
+        [Fact]
+        public async Task AnOfflineNoteIsJoinedToAServerNoteChangedMeanwhile()
+        {
+            var log = await app.OpenDay(-5);
+            var labour = await app.Page<LabourDailyLogViewModel>(log);
+            await Notes(log, "Crane delivered", null);
+            try
+            {
+                CrossConnectivity.SetConnected(false);
+                await Notes(log, "Crane delivered, assembled", null);
+            }
+            finally
+            {
+                CrossConnectivity.SetConnected(true);
+            }
+            // Another user changes the note on the server in the meantime.
+            lock (app.Server.Store.Sync)
+                ServerDay(log.SelectedDay).PublicNote = "Gate closed";
+            await labour.ForceRefreshCommand.ExecuteAsync();
+            Assert.Equal("Gate closed\nCrane delivered, assembled", ServerDay(log.SelectedDay).PublicNote);
+            Assert.Equal("Gate closed\nCrane delivered, assembled", log.Day.PublicNote);
+        }
+
+        [Fact]
+        public async Task WithNoOfflineEditingNeitherAnEntryNorNotesAreSavedOffline()
+        {
+            var log = await app.OpenDay(-5);
+            var labour = await app.Page<LabourDailyLogViewModel>(log);
+            var entries = app.ServerEntries(labour.Section.Id, log.SelectedDay).Count;
+            var note = ServerDay(log.SelectedDay)?.PublicNote;
+            var settings = Plugin.Settings.CrossSettings.Current;
+            var shown = UserDialogs.Shown.Count;
+            try
+            {
+                settings.AddOrUpdateValue(GalroVan.Core.Classes.GlobalSettings.NoOfflineEditingModeGlobal, true);
+                CrossConnectivity.SetConnected(false);
+                var (detail, closed) = await app.Detail<LabourDetailViewModel>(() => labour.BaseActionCommand.ExecuteAsync());
+                detail.LabourDetailName = "Offline worker";
+                await JobSteps.Ok(detail);
+                Assert.False(closed.IsCompleted);
+                await ((MvvmCross.Commands.IMvxAsyncCommand)detail.ButtonCancelClick).ExecuteAsync();
+                await closed;
+
+                var (notes, saved) = await app.Detail<DailyLogDayNoteViewModel>(() => log.DayNoteCommand.ExecuteAsync());
+                notes.PublicNote = "Offline note";
+                await notes.ButtonOKClick.ExecuteAsync();
+                Assert.False(saved.IsCompleted);
+                notes.ButtonCancelClick.Execute();
+                await saved;
+            }
+            finally
+            {
+                CrossConnectivity.SetConnected(true);
+                settings.AddOrUpdateValue(GalroVan.Core.Classes.GlobalSettings.NoOfflineEditingModeGlobal, false);
+            }
+            Assert.Equal(2, UserDialogs.Shown.Skip(shown).Count(d => d.Message == JalvaTro.Core.Properties.Resources.sync_CanNotSendDataInOffline));
+            await labour.ForceRefreshCommand.ExecuteAsync();
+            Assert.Equal(entries, app.ServerEntries(labour.Section.Id, log.SelectedDay).Count);
+            Assert.Equal(note, ServerDay(log.SelectedDay)?.PublicNote);
+            Assert.DoesNotContain(labour.MappedEntryList ?? new LabourMappedEntryList(), i => i.TextField1 == "Offline worker");
+        }
+
         /// <summary>Opens the day-notes editor through the daily log's menu command and saves the notes with its OK button.</summary>
         async Task Notes(DailyLogFragmentViewModel log, string publicNote, string privateNote)
         {
