@@ -12,6 +12,7 @@ using JalvaTro.Data;
 using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.ViewModels;
+using Plugin.Connectivity;
 using Xunit;
 
 namespace JalvaTro.Tests
@@ -257,6 +258,53 @@ namespace JalvaTro.Tests
             await other.ItemOtherEntryDeleteCommand.ExecuteAsync(other.MappedEntryList.Single(i => i.Id == entry.Id));
             Assert.Empty(app.ServerEntries(section, log.SelectedDay));
             Assert.DoesNotContain(app.ServerEntries(section, DateTime.Now.Date), e => e.Id == answer.Id);
+        }
+
+        [Fact]
+        public async Task AnEntryAddedOfflineIsKeptLocallyAndSentByTheRefreshBackOnline()
+        {
+            var log = await app.OpenDay(-3);
+            var labour = await app.Page<LabourDailyLogViewModel>(log);
+            var before = app.ServerEntries(labour.Section.Id, log.SelectedDay).Count;
+            try
+            {
+                CrossConnectivity.SetConnected(false);
+                var (detail, closed) = await app.Detail<LabourDetailViewModel>(() => labour.BaseActionCommand.ExecuteAsync());
+                detail.LabourDetailName = "Karel Offline";
+                await JobSteps.Ok(detail);
+                await closed;
+                var local = labour.MappedEntryList.Single(i => i.TextField1 == "Karel Offline");
+                Assert.True(local.Id < 0 && local.LocalChanges);
+                Assert.Equal(before, app.ServerEntries(labour.Section.Id, log.SelectedDay).Count);
+            }
+            finally
+            {
+                CrossConnectivity.SetConnected(true);
+            }
+            await labour.ForceRefreshCommand.ExecuteAsync();
+            var sent = Assert.Single(app.ServerEntries(labour.Section.Id, log.SelectedDay), e => (string)e.Data["name"] == "Karel Offline");
+            var shown = labour.MappedEntryList.Single(i => i.TextField1 == "Karel Offline");
+            Assert.Equal((sent.Id, false), (shown.Id, shown.LocalChanges));
+        }
+
+        [Fact]
+        public async Task EntriesOfAnotherAuthorAreNotDeleted()
+        {
+            var log = await app.OpenDay(-1);
+            var labour = await app.Page<LabourDailyLogViewModel>(log);
+            var foreign = labour.LabourHeader.LabourEntries.First(e => !e.IsAuthor).Id;
+            await Task.Delay(100); // a long press comes after the page is back (its view listens 10 ms after resuming)
+            labour.ItemLongClickedCommand.Execute(labour.MappedEntryList.Single(i => i.Id == foreign));
+            Assert.Equal(0, await labour.DeleteSelected(labour.GetSelectedIdList().ToList()));
+
+            var other = await app.Page<OtherDailyLogViewModel>(log);
+            var foreignOther = other.OtherHeader.OtherEntries.First(e => !e.IsAuthor).Id;
+            await other.ItemOtherEntryDeleteCommand.ExecuteAsync(other.MappedEntryList.Single(i => i.Id == foreignOther));
+
+            await labour.ForceRefreshCommand.ExecuteAsync();
+            Assert.Contains(app.ServerEntries(labour.Section.Id, log.SelectedDay), e => e.Id == foreign);
+            Assert.Contains(app.ServerEntries(other.Section.Id, log.SelectedDay), e => e.Id == foreignOther);
+            Assert.Contains(other.MappedEntryList, i => i.Id == foreignOther);
         }
     }
 
