@@ -241,7 +241,7 @@ namespace JalvaTro.Tests
 
             // A reply goes to the first unlocked day from today (stored locally, sent by that day's refresh).
             var (reply, replied) = await app.Detail<OtherDetailReactViewModel>(() => other.ItemOtherEntryReactCommand.ExecuteAsync(other.MappedEntryList.Single(i => i.Id == entry.Id)));
-            Assert.Equal(DateTime.Now.Date, reply.DateToSave.Date);
+            await AppFixture.WaitUntil(() => reply.DateToSave.Date == DateTime.Now.Date);
             reply.OtherDetailDescription = "Scaffold fixed";
             await JobSteps.Ok(reply);
             await replied;
