@@ -336,6 +336,7 @@ namespace JalvaTro.Tests
         internal static async Task<T> Page<T>(this AppFixture app, DailyLogFragmentViewModel log) where T : DailyLogBaseViewModel
         {
             var view = app.Presenter.Shown.Last(s => s.ViewModel == log).View as AndroidX.Fragment.App.Fragment;
+            await AppFixture.WaitUntil(() => view.View != null);
             var pager = view.View.FindViewById<ViewPager>(JalvaTro.Droid.Resource.Id.viewpager);
             var index = log.Sections.FindIndex(s => s.Type == TypeOf<T>());
             // The pager's first page is selected by the first scroll report of a laid-out pager, which the stand-in
