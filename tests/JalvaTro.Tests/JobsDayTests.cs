@@ -131,17 +131,27 @@ namespace JalvaTro.Tests
         [Theory]
         [InlineData("non-working day")]
         [InlineData("user lock")]
+        [InlineData("copy sections")]
         public async Task ServerOnlyDayChangesAreRefusedOffline(string change)
         {
             var log = await app.OpenDay(-5);
-            await app.Page<LabourDailyLogViewModel>(log);
+            var labour = await app.Page<LabourDailyLogViewModel>(log);
+            var entries = app.ServerEntries(labour.Section.Id, log.SelectedDay).Count;
             var before = ServerDay(log.SelectedDay);
             var (nonWorking, locked) = (before?.NonWorkingDay ?? false, before?.Lock ?? 0);
             var shown = UserDialogs.Shown.Count;
             try
             {
                 CrossConnectivity.SetConnected(false);
-                await (change == "user lock" ? log.UserLockCommand : log.NonWorkingDayCommand).ExecuteAsync();
+                if (change == "copy sections")
+                {
+                    var copied = await Pick(log, log.SelectedDay.AddDays(4));
+                    await AppFixture.WaitUntil(() => app.Shown<CopyDaySectionsViewModel>()?.SelectableSections?.Count > 0);
+                    await JobSteps.Ok(app.Shown<CopyDaySectionsViewModel>());
+                    await copied;
+                }
+                else
+                    await (change == "user lock" ? log.UserLockCommand : log.NonWorkingDayCommand).ExecuteAsync();
             }
             finally
             {
@@ -150,6 +160,7 @@ namespace JalvaTro.Tests
             Assert.Contains(UserDialogs.Shown.Skip(shown).ToList(), d => d.Message == JalvaTro.Core.Properties.Resources.sync_CanNotInOffline);
             Assert.Equal((nonWorking, locked), (ServerDay(log.SelectedDay)?.NonWorkingDay ?? false, ServerDay(log.SelectedDay)?.Lock ?? 0));
             Assert.Equal((nonWorking, locked == 0 ? Lock.None : Lock.UserLock), (log.Day.NonWorkingDay, log.Day.LockInfo.Lock));
+            Assert.Equal(entries, app.ServerEntries(labour.Section.Id, log.SelectedDay).Count);
         }
 
         [Fact]

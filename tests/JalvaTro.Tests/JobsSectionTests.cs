@@ -306,24 +306,36 @@ namespace JalvaTro.Tests
             Assert.Contains(app.ServerEntries(other.Section.Id, log.SelectedDay), e => e.Id == foreignOther);
             Assert.Contains(other.MappedEntryList, i => i.Id == foreignOther);
         }
+
+        [Fact]
+        public async Task WeatherIsNotImportedForAProjectWithoutCoordinates()
+        {
+            var log = await app.OpenDay(-4, "Bridge Repair", 20);
+            var weather = await app.Page<WeatherDailyLogViewModel>(log);
+            var shown = UserDialogs.Shown.Count;
+            await weather.BaseActionCommand.ExecuteAsync();
+            Assert.Contains(UserDialogs.Shown.Skip(shown).ToList(), d => d.Message == JalvaTro.Core.Properties.Resources.ResourceManager.GetString("weather_NoGpsCoordinates"));
+            Assert.Null(app.ServerHeader(weather.Section.Id, log.SelectedDay));
+            Assert.All(weather.EntryList, e => Assert.Null(e.Temperature));
+        }
     }
 
     /// <summary>Steps of the job tests: the start to a day of the daily log, its pages and detail editors.</summary>
     static class JobSteps
     {
-        /// <summary>Signs in, opens Riverside Apartments and its Main building diary, then steps back to today+offset.</summary>
-        internal static async Task<DailyLogFragmentViewModel> OpenDay(this AppFixture app, int offset)
+        /// <summary>Signs in, opens the project (Riverside Apartments) and its diary (10, Main building), then steps back to today+offset.</summary>
+        internal static async Task<DailyLogFragmentViewModel> OpenDay(this AppFixture app, int offset, string project = "Riverside Apartments", int diary = 10)
         {
             await app.SignedInHome();
             var home = app.Shown<HomeViewModel>();
             await home.SelectProjectCommand.ExecuteAsync();
-            await AppFixture.WaitUntil(() => app.Shown<ProjectsListViewModel>()?.FilteredProjects?.Any(p => p.Name == "Riverside Apartments") == true);
+            await AppFixture.WaitUntil(() => app.Shown<ProjectsListViewModel>()?.FilteredProjects?.Any(p => p.Name == project) == true);
             var projects = app.Shown<ProjectsListViewModel>();
-            await projects.ProjectSelectedCommand.ExecuteAsync(projects.FilteredProjects.First(p => p.Name == "Riverside Apartments"));
-            await AppFixture.WaitUntil(() => app.Shown<DiaryListViewModel>()?.Diaries?.Any(d => d.Id == 10) == true);
+            await projects.ProjectSelectedCommand.ExecuteAsync(projects.FilteredProjects.First(p => p.Name == project));
+            await AppFixture.WaitUntil(() => app.Shown<DiaryListViewModel>()?.Diaries?.Any(d => d.Id == diary) == true);
             var diaries = app.Shown<DiaryListViewModel>();
             var before = app.Shown<DailyLogFragmentViewModel>();
-            diaries.DiaryClickCommand.Execute(diaries.Diaries.First(d => d.Id == 10));
+            diaries.DiaryClickCommand.Execute(diaries.Diaries.First(d => d.Id == diary));
             await AppFixture.WaitUntil(() => app.Shown<DailyLogFragmentViewModel>() != null && app.Shown<DailyLogFragmentViewModel>() != before);
             var log = app.Shown<DailyLogFragmentViewModel>();
             for (var i = 0; i > offset; i--)
