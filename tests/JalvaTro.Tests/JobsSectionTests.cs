@@ -52,7 +52,7 @@ namespace JalvaTro.Tests
             Assert.Equal(11.5, weather.EntryList.Single(e => e.Time == 12).Temperature);
 
             log.DayPlusClick.Execute(null);
-            await weather.RefreshDataRequestAsync();
+            await AppFixture.WaitUntil(() => weather.Loaded && !UserDialogs.IsLoading);
             Assert.Null(app.ServerHeader(section, log.SelectedDay));
             await weather.BaseActionCommand.ExecuteAsync();
             Assert.NotEmpty(app.ServerHeader(section, log.SelectedDay).WeatherEntries);
