@@ -348,7 +348,8 @@ namespace JalvaTro.Tests
         internal static async Task<T> Page<T>(this AppFixture app, DailyLogFragmentViewModel log) where T : DailyLogBaseViewModel
         {
             var view = app.Presenter.Shown.Last(s => s.ViewModel == log).View as AndroidX.Fragment.App.Fragment;
-            await AppFixture.WaitUntil(() => view.View != null);
+            // The screen is up: the fragment resumed, its items in the activity's options menu.
+            await AppFixture.WaitUntil(() => view.IsResumed && view.Activity?.OptionsMenu?.FindItem(JalvaTro.Droid.Resource.Id.Copy_Details) != null);
             var pager = view.View.FindViewById<ViewPager>(JalvaTro.Droid.Resource.Id.viewpager);
             var index = log.Sections.FindIndex(s => s.Type == TypeOf<T>());
             // The pager's first page is selected by the first scroll report of a laid-out pager, which the stand-in
