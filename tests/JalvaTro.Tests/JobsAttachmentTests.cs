@@ -33,7 +33,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task AFileIsAttachedToAWorkEntryShownAndDeleted()
         {
-            var work = await JobSteps.Section<WorkDailyLogViewModel>(app, 11, Day, 4);
+            var work = await SyncJobSteps.Section<WorkDailyLogViewModel>(app, 11, Day, 4);
             var path = Path.Combine(Path.GetTempPath(), "j2b-" + Guid.NewGuid().ToString("N") + ".txt");
             File.WriteAllText(path, "site photo notes");
             FilePicker.PickedFilePath = path;
@@ -80,7 +80,7 @@ namespace JalvaTro.Tests
         [InlineData("survey.bin", 31 * 1024 * 1024, true, null)]
         public async Task APickedFileOfABlackListedTypeOrOverTheLimitIsAttachedOnlyIfConfirmed(string name, int size, bool confirm, string refusal)
         {
-            var work = await JobSteps.Section<WorkDailyLogViewModel>(app, 11, Day, 4);
+            var work = await SyncJobSteps.Section<WorkDailyLogViewModel>(app, 11, Day, 4);
             var path = Path.Combine(Path.GetTempPath(), "j2b-" + Guid.NewGuid().ToString("N"), name);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllBytes(path, new byte[size]);
@@ -116,7 +116,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task AnAttachmentNotDownloadedIsNotShownOfflineAndIsFetchedOnceOnline()
         {
-            var work = await JobSteps.Section<WorkDailyLogViewModel>(app, 11, Day, 4);
+            var work = await SyncJobSteps.Section<WorkDailyLogViewModel>(app, 11, Day, 4);
             _ = work.BaseActionCommand.ExecuteAsync();
             await AppFixture.WaitUntil(() => app.Shown<WorkDetailViewModel>() != null);
             var detail = app.Shown<WorkDetailViewModel>();

@@ -30,7 +30,7 @@ namespace JalvaTro.Tests
         public async Task EntriesAddedAndEditedOfflineArePushedBySyncFromHome()
         {
             var day = DateTime.UtcNow.Date.AddDays(-21);
-            var labour = await JobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
+            var labour = await SyncJobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
             await SaveLabour(labour, null, "Mason");
             var mason = ServerEntry(day, "Mason");
             var menu = app.Shown<MenuViewModel>();
@@ -70,7 +70,7 @@ namespace JalvaTro.Tests
         public async Task AConflictShowsBothVersionsKeepingLocalSendsItDroppingTakesTheServers()
         {
             var day = DateTime.UtcNow.Date.AddDays(-22);
-            var labour = await JobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
+            var labour = await SyncJobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
             await SaveLabour(labour, null, "Welder");
             await SaveLabour(labour, null, "Painter");
             var welder = ServerEntry(day, "Welder");
@@ -148,7 +148,7 @@ namespace JalvaTro.Tests
         public async Task WithNoOfflineEditingAnEntryIsNotSavedOffline()
         {
             var day = DateTime.UtcNow.Date.AddDays(-23);
-            var labour = await JobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
+            var labour = await SyncJobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
             var settings = Mvx.IoCProvider.Resolve<ISettings>();
             var changes = await Mvx.IoCProvider.Resolve<ISyncService>().GetLocalChangesCount();
             var shown = UserDialogs.Shown.Count;
@@ -179,7 +179,7 @@ namespace JalvaTro.Tests
         public async Task SyncFromHomeWhileTheDeviceIsOfflineIsRefusedAndKeepsTheChanges()
         {
             var day = DateTime.UtcNow.Date.AddDays(-24);
-            var labour = await JobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
+            var labour = await SyncJobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
             CrossConnectivity.SetConnected(false);
             try
             {
@@ -204,7 +204,7 @@ namespace JalvaTro.Tests
         public async Task WithServerPriorityAConflictingLocalChangeIsDroppedWithoutAsking()
         {
             var day = DateTime.UtcNow.Date.AddDays(-25);
-            var labour = await JobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
+            var labour = await SyncJobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
             await SaveLabour(labour, null, "Plumber");
             var plumber = ServerEntry(day, "Plumber");
             var connectivity = Mvx.IoCProvider.Resolve<ConnectivityService>();
@@ -249,7 +249,7 @@ namespace JalvaTro.Tests
         public async Task AnEntryChangedLocallyAndDeletedOnTheServerIsSentAgainOrDropped(int daysBack, bool keepLocal)
         {
             var day = DateTime.UtcNow.Date.AddDays(daysBack);
-            var labour = await JobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
+            var labour = await SyncJobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
             await SaveLabour(labour, null, "Electrician");
             var electrician = ServerEntry(day, "Electrician");
             var connectivity = Mvx.IoCProvider.Resolve<ConnectivityService>();
@@ -285,7 +285,7 @@ namespace JalvaTro.Tests
         public async Task AnEntryDeletedOfflineIsDeletedOnTheServerBySync()
         {
             var day = DateTime.UtcNow.Date.AddDays(-28);
-            var labour = await JobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
+            var labour = await SyncJobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
             await SaveLabour(labour, null, "Scaffolder");
             var scaffolder = ServerEntry(day, "Scaffolder");
             var connectivity = Mvx.IoCProvider.Resolve<ConnectivityService>();
@@ -313,7 +313,7 @@ namespace JalvaTro.Tests
         {
             var day = DateTime.UtcNow.Date.AddDays(daysBack);
             lock (app.Server.Store.Sync) app.Server.Store.Day(11, day, true).PublicNote = "Concrete poured";
-            var labour = await JobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
+            var labour = await SyncJobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
             var log = labour.DailyLogFragmentViewModel;
             Assert.Equal("Concrete poured", log.Day.PublicNote);
             var connectivity = Mvx.IoCProvider.Resolve<ConnectivityService>();
@@ -358,7 +358,7 @@ namespace JalvaTro.Tests
     }
 
     /// <summary>Steps from the app's start shared by the job tests of this file pair.</summary>
-    static class JobSteps
+    static class SyncJobSteps
     {
         /// <summary>Signs in, opens project 1 and the diary, goes to the day and selects the section's tab.</summary>
         public static async Task<T> Section<T>(AppFixture app, int diaryId, DateTime day, int sectionType) where T : DailyLogBaseViewModel
