@@ -111,9 +111,7 @@ namespace ApiServer
             {
                 ["issuer"] = Base(r).TrimEnd('/'),
                 ["authorization_endpoint"] = Base(r) + "connect/authorize",
-                ["token_endpoint"] = Base(r) + "connect/token",
                 ["userinfo_endpoint"] = Base(r) + "connect/userinfo",
-                ["end_session_endpoint"] = Base(r) + "connect/endsession",
                 ["response_types_supported"] = new JArray("id_token token", "token"),
                 ["scopes_supported"] = new JArray("openid", "profile", "elterel_buildary_api"),
                 ["subject_types_supported"] = new JArray("public"),
@@ -133,16 +131,6 @@ namespace ApiServer
                 return Results.Redirect(redirect + "#" + fragment);
             });
 
-            // Resource-owner password grant, for tests that want a token without the redirect.
-            app.MapPost("/connect/token", async (HttpRequest r) =>
-            {
-                var form = r.HasFormContentType ? await r.ReadFormAsync() : null;
-                SeedUser user;
-                lock (s.Sync) user = s.Users.FirstOrDefault(u => form != null && (u.Name == form["username"] || u.Email == form["username"]));
-                if (user == null) return Json.Bad("invalid_grant", "Unknown user.");
-                return Json.Ok(new JObject { ["access_token"] = user.Token, ["id_token"] = IdToken(r, user, null), ["token_type"] = "Bearer", ["expires_in"] = 3600 });
-            });
-
             app.MapGet("/connect/userinfo", (HttpContext c) =>
             {
                 SeedUser u;
@@ -155,7 +143,6 @@ namespace ApiServer
                 });
             });
 
-            app.MapGet("/connect/endsession", (HttpRequest r) => Results.Ok());
             app.MapGet("/pictures/{kind}/{id:int}", (string kind, int id) => Results.File(Png, "image/png"));
 
             Api.Map(app, s);
