@@ -1,5 +1,6 @@
 // Stand-in for Mono.Android's Android.App (activities, the application, dialogs, the manifest attributes): activities
-// run on the stand-in host (Instrumentation) with their lifecycle called in Android's order; nothing is drawn.
+// run on the stand-in host (Instrumentation) on the UI thread (the main Looper) with their lifecycle called in Android's
+// order; nothing is drawn.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -86,8 +87,8 @@ namespace Android.App
         public virtual void StartActivityForResult(Intent intent, int requestCode) => Instrumentation.Instance.ExecStartActivity(this, intent, requestCode);
         public virtual void Finish() { if (!IsFinishing) { IsFinishing = true; Instrumentation.Instance.ExecFinish(this); } }
         public virtual void FinishAffinity() => Instrumentation.Instance.ExecFinishAffinity();
-        public void RunOnUiThread(Action action) => action();
-        public void RunOnUiThread(Java.Lang.IRunnable action) => action.Run();
+        public void RunOnUiThread(Action action) { if (Looper.MainLooper.IsCurrentThread) action(); else new Handler().Post(action); }
+        public void RunOnUiThread(Java.Lang.IRunnable action) => RunOnUiThread(action.Run);
         public void RequestPermissions(string[] permissions, int requestCode) =>
             OnRequestPermissionsResult(requestCode, permissions, Array.ConvertAll(permissions, _ => Permission.Granted));
 
@@ -107,6 +108,8 @@ namespace Android.App
         public Application(IntPtr javaReference, Runtime.JniHandleOwnership transfer) : this() { }
 
         public static Context Context => Current;
+        // The UI thread's context (the main looper's).
+        public static System.Threading.SynchronizationContext SynchronizationContext => Looper.MainLooper.SynchronizationContext;
         internal static Application Current => current ??= new Application();
         public override Context ApplicationContext => this;
 
@@ -160,6 +163,12 @@ namespace Android.App
 
         internal void ExecStartActivity(Context who, Intent intent, int requestCode)
         {
+            // Activities are created and run on the UI thread; a start from another thread is carried out there.
+            if (!Looper.MainLooper.IsCurrentThread)
+            {
+                Application.SynchronizationContext.Send(_ => ExecStartActivity(who, intent, requestCode), null);
+                return;
+            }
             lock (StartedIntents) StartedIntents.Add(intent);
             if (intent?.Component == null || !typeof(Activity).IsAssignableFrom(intent.Component)) return;
             var top = CurrentActivity;

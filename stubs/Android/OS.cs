@@ -1,7 +1,11 @@
-// Stand-in for Mono.Android's Android.OS: Bundle is a real dictionary, Handler.Post runs the action at once on the
-// caller's thread (the stand-in host has one UI thread: the caller), Environment answers plainly.
+// Stand-in for Mono.Android's Android.OS: Bundle is a real dictionary; the main Looper is the app's one UI thread, which
+// runs what is posted to it in order under its SynchronizationContext (an exception there ends the process, as on a
+// device); Handler posts to it; Environment answers plainly.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Runtime.ExceptionServices;
+using System.Threading;
 
 namespace Android.OS
 {
@@ -45,18 +49,66 @@ namespace Android.OS
     public sealed class Looper : Java.Lang.Object
     {
         static readonly Looper main = new Looper();
+        readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+        readonly System.Threading.Thread thread;
+
+        Looper()
+        {
+            SynchronizationContext = new LooperSynchronizationContext(this);
+            thread = new System.Threading.Thread(() =>
+            {
+                System.Threading.SynchronizationContext.SetSynchronizationContext(SynchronizationContext);
+                foreach (var action in queue.GetConsumingEnumerable())
+                    action();
+            }) { Name = "main", IsBackground = true };
+            thread.Start();
+        }
+
         public static Looper MainLooper => main;
-        public static Looper MyLooper() => main;
+        public static Looper MyLooper() => main.IsCurrentThread ? main : null;
         public static void Prepare() { }
+        public bool IsCurrentThread => System.Threading.Thread.CurrentThread == thread;
+        internal System.Threading.SynchronizationContext SynchronizationContext { get; }
+        internal void Post(Action action) => queue.Add(action);
+    }
+
+    // The UI thread's context: Post queues on the main looper; Send runs there and waits (inline on the UI thread itself).
+    sealed class LooperSynchronizationContext : System.Threading.SynchronizationContext
+    {
+        readonly Looper looper;
+        public LooperSynchronizationContext(Looper looper) { this.looper = looper; }
+        public override System.Threading.SynchronizationContext CreateCopy() => this;
+        public override void Post(SendOrPostCallback d, object state) => looper.Post(() => d(state));
+
+        public override void Send(SendOrPostCallback d, object state)
+        {
+            if (looper.IsCurrentThread)
+            {
+                d(state);
+                return;
+            }
+            ExceptionDispatchInfo error = null;
+            using (var done = new ManualResetEventSlim())
+            {
+                looper.Post(() =>
+                {
+                    try { d(state); }
+                    catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); }
+                    finally { done.Set(); }
+                });
+                done.Wait();
+            }
+            error?.Throw();
+        }
     }
 
     public class Handler : Java.Lang.Object
     {
         public Handler() { }
         public Handler(Looper looper) { }
-        public bool Post(Action action) { action(); return true; }
-        public bool Post(Java.Lang.IRunnable r) { r.Run(); return true; }
-        public bool PostDelayed(Action action, long delayMillis) { System.Threading.Tasks.Task.Delay((int)delayMillis).ContinueWith(_ => action()); return true; }
+        public bool Post(Action action) { Looper.MainLooper.Post(action); return true; }
+        public bool Post(Java.Lang.IRunnable r) => Post(r.Run);
+        public bool PostDelayed(Action action, long delayMillis) { System.Threading.Tasks.Task.Delay((int)delayMillis).ContinueWith(_ => Post(action)); return true; }
         public bool PostDelayed(Java.Lang.IRunnable r, long delayMillis) => PostDelayed(r.Run, delayMillis);
     }
 

@@ -42,15 +42,15 @@ namespace Android.Views
 
         internal static T Create<T>(Context context) where T : View => Create(typeof(T), context) as T;
 
-        // With the first constructor of these that the type has: (Context), (Context, IAttributeSet), (), one taking a
-        // Context first (the rest left default), (IntPtr, JniHandleOwnership).
+        // With the first constructor of these that the type has: (Context, IAttributeSet) as a layout inflates it, (Context),
+        // (), one taking a Context first (the rest left default), (IntPtr, JniHandleOwnership).
         internal static View Create(Type type, Context context)
         {
             if (type.IsAbstract || type.IsInterface) type = typeof(ViewGroup).IsAssignableFrom(type) ? typeof(FrameLayoutView) : typeof(View);
             var ctors = type.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
             Type[] Params(ConstructorInfo c) => Array.ConvertAll(c.GetParameters(), p => p.ParameterType);
             bool Is(ConstructorInfo c, params Type[] types) => System.Linq.Enumerable.SequenceEqual(Params(c), types);
-            var ctor = Array.Find(ctors, c => Is(c, typeof(Context))) ?? Array.Find(ctors, c => Is(c, typeof(Context), typeof(IAttributeSet)))
+            var ctor = Array.Find(ctors, c => Is(c, typeof(Context), typeof(IAttributeSet))) ?? Array.Find(ctors, c => Is(c, typeof(Context)))
                 ?? Array.Find(ctors, c => Is(c)) ?? Array.Find(ctors, c => Params(c).Length > 0 && Params(c)[0] == typeof(Context))
                 ?? Array.Find(ctors, c => Is(c, typeof(IntPtr), typeof(JniHandleOwnership)));
             if (ctor == null) return null;
@@ -155,8 +155,8 @@ namespace Android.Views
 
         // Nothing is drawn: invalidating draws once onto a canvas that keeps nothing, so OnDraw's code runs.
         public virtual void Invalidate() { if (width > 0 && height > 0) OnDraw(new Canvas(width, height)); }
-        public void PostInvalidate() => Invalidate();
-        public bool Post(Action action) { action(); return true; }
+        public void PostInvalidate() => Post(Invalidate);
+        public bool Post(Action action) => new Handler().Post(action);
         public bool PostDelayed(Action action, long delayMillis) => new Handler().PostDelayed(action, delayMillis);
         public void RequestLayout() { }
 
@@ -484,7 +484,7 @@ namespace Android.Views
             if (ev.ActionMasked == MotionEventActions.Down)
             {
                 down = ev; longPressed = false;
-                System.Threading.Tasks.Task.Delay(500).ContinueWith(_ => { if (down == ev) { longPressed = true; listener.OnLongPress(ev); } });
+                new Android.OS.Handler().PostDelayed(() => { if (down == ev) { longPressed = true; listener.OnLongPress(ev); } }, 500);
                 return listener.OnDown(ev);
             }
             // A move beyond the touch slop (8 px) is no longer a press.

@@ -188,7 +188,8 @@ namespace MvvmCross.Platforms.Android.Binding.BindingContext
             var type = ViewType(elementName);
             if (type != null)
             {
-                foreach (var args in new[] { new object[] { context }, new object[] { context, null } })
+                // (Context, IAttributeSet) as Android's layout inflater makes it, else (Context).
+                foreach (var args in new[] { new object[] { context, null }, new object[] { context } })
                 {
                     var ctor = type.GetConstructor(args.Length == 1 ? new[] { typeof(Context) } : new[] { typeof(Context), typeof(IAttributeSet) });
                     if (ctor == null) continue;

@@ -1,7 +1,8 @@
 // Stand-in for MvvmCross 7 Android setup (MvvmCross.Platforms.Android.Core, .Platforms.Android, .Services; not served):
 // MvxAndroidSetup on the core MvxSetup start sequence (platform services IMvxAndroidGlobals and
-// IMvxAndroidCurrentTopActivity, the Android view presenter, the binding registry filled by FillTargetFactories in
-// InitializeLastChance), MvxAndroidSetupSingleton that runs it once, and MvxBroadcastReceiver.
+// IMvxAndroidCurrentTopActivity, the Android view presenter and the view dispatcher on the UI thread, the binding
+// registry filled by FillTargetFactories in InitializeLastChance), MvxAndroidSetupSingleton that runs it once, and
+// MvxBroadcastReceiver.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -64,6 +65,8 @@ namespace MvvmCross.Platforms.Android.Core
 
         protected override IMvxViewPresenter CreateViewPresenter() => new MvxAndroidViewPresenter(GetViewAssemblies());
 
+        protected override MvvmCross.Views.IMvxViewDispatcher CreateViewDispatcher() => new Views.MvxAndroidViewDispatcher(Presenter);
+
         protected override void InitializeLastChance()
         {
             InitializeBindingBuilder();
@@ -98,6 +101,19 @@ namespace MvvmCross.Platforms.Android.Core
             setup.PlatformInitialize(_applicationContext ?? Application.Context);
             return setup;
         }
+    }
+}
+
+namespace MvvmCross.Platforms.Android.Views
+{
+    /// <summary>The view dispatcher on Android's UI thread (the main looper): actions from other threads are posted to it.</summary>
+    public class MvxAndroidViewDispatcher : MvvmCross.Views.MvxViewDispatcher
+    {
+        public MvxAndroidViewDispatcher(IMvxViewPresenter presenter) : base(presenter) { }
+
+        public override bool IsOnMainThread => global::Android.OS.Looper.MainLooper.IsCurrentThread;
+
+        protected override void PostToMainThread(Action action) => Application.SynchronizationContext.Post(_ => action(), null);
     }
 }
 

@@ -418,7 +418,8 @@ namespace MvvmCross.Core
 
     /// <summary>
     /// Runs a platform's setup once: EnsureInitialized() runs InitializePrimary and InitializeSecondary (inline, on the
-    /// calling thread); InitializeAndMonitor() then tells the monitor (e.g. a splash screen, which starts the app start).
+    /// calling thread); InitializeAndMonitor() then tells the monitor (e.g. a splash screen, which starts the app start)
+    /// and returns without waiting for it.
     /// A platform subclass offers a static EnsureSingletonAvailable(...) built on the protected generic one and sets Setup.
     /// </summary>
     public abstract class MvxSetupSingleton : MvxSingleton<MvxSetupSingleton>
@@ -454,10 +455,11 @@ namespace MvvmCross.Core
             }
         }
 
-        public virtual void InitializeAndMonitor(IMvxSetupMonitor setupMonitor)
+        public virtual async void InitializeAndMonitor(IMvxSetupMonitor setupMonitor)
         {
             EnsureInitialized();
-            setupMonitor?.InitializationComplete().GetAwaiter().GetResult();
+            if (setupMonitor != null)
+                await setupMonitor.InitializationComplete().ConfigureAwait(true);
         }
 
         public virtual void CancelMonitor(IMvxSetupMonitor setupMonitor) { }

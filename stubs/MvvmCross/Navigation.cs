@@ -1,6 +1,7 @@
 // Stand-in for MvvmCross 7 navigation (not served): IMvxNavigationService and MvxNavigationService (view models built through
 // IoC by the IMvxViewModelLoader, Prepare()/Prepare(param)/Initialize run, results handed back on Close), the view-model
-// loader, the main-thread dispatchers (inline), the view dispatcher and the presenter hook IMvxViewPresenter.
+// loader, the main-thread dispatchers (inline here, on the UI thread on a platform), the view dispatcher and the
+// presenter hook IMvxViewPresenter.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -70,41 +71,66 @@ namespace MvvmCross.Base
         Task ExecuteOnMainThreadAsync(Func<Task> action, bool maskExceptions = true);
     }
 
-    /// <summary>There is no separate UI thread here: actions run inline on the calling thread.</summary>
+    /// <summary>
+    /// Runs actions on the platform's main thread: inline when the caller is on it, else posted there (PostToMainThread).
+    /// This base has no main thread of its own and takes every thread for it; a platform's dispatcher overrides both.
+    /// </summary>
     public class MvxMainThreadAsyncDispatcher : IMvxMainThreadDispatcher, IMvxMainThreadAsyncDispatcher
     {
         public virtual bool IsOnMainThread => true;
 
+        protected virtual void PostToMainThread(Action action) => action();
+
         public virtual bool RequestMainThreadAction(Action action, bool maskExceptions = true)
         {
-            try
+            void Masked()
             {
-                action();
+                try
+                {
+                    action();
+                }
+                catch (Exception ex) when (maskExceptions)
+                {
+                    Logging.MvxLog.Instance?.Log(Logging.MvxLogLevel.Error, () => "Exception masked in main-thread action", ex);
+                }
             }
-            catch (Exception ex) when (maskExceptions)
-            {
-                Logging.MvxLog.Instance?.Log(Logging.MvxLogLevel.Error, () => "Exception masked in main-thread action", ex);
-            }
+            if (IsOnMainThread)
+                Masked();
+            else
+                PostToMainThread(Masked);
             return true;
         }
 
-        public Task ExecuteOnMainThreadAsync(Action action, bool maskExceptions = true)
+        /// <summary>Runs the action on the main thread and hands back its result when it has finished there.</summary>
+        protected Task<T> OnMainThread<T>(Func<Task<T>> action)
         {
-            RequestMainThreadAction(action, maskExceptions);
-            return Task.CompletedTask;
+            if (IsOnMainThread)
+                return action();
+            var result = new TaskCompletionSource<T>();
+            PostToMainThread(async () =>
+            {
+                try { result.SetResult(await action().ConfigureAwait(true)); }
+                catch (Exception ex) { result.SetException(ex); }
+            });
+            return result.Task;
         }
 
-        public async Task ExecuteOnMainThreadAsync(Func<Task> action, bool maskExceptions = true)
-        {
-            try
+        public Task ExecuteOnMainThreadAsync(Action action, bool maskExceptions = true)
+            => ExecuteOnMainThreadAsync(() => { action(); return Task.CompletedTask; }, maskExceptions);
+
+        public Task ExecuteOnMainThreadAsync(Func<Task> action, bool maskExceptions = true)
+            => OnMainThread(async () =>
             {
-                await action().ConfigureAwait(true);
-            }
-            catch (Exception ex) when (maskExceptions)
-            {
-                Logging.MvxLog.Instance?.Log(Logging.MvxLogLevel.Error, () => "Exception masked in main-thread action", ex);
-            }
-        }
+                try
+                {
+                    await action().ConfigureAwait(true);
+                }
+                catch (Exception ex) when (maskExceptions)
+                {
+                    Logging.MvxLog.Instance?.Log(Logging.MvxLogLevel.Error, () => "Exception masked in main-thread action", ex);
+                }
+                return true;
+            });
     }
 
     public static class MvxMainThread
@@ -137,8 +163,9 @@ namespace MvvmCross.Views
     }
 
     /// <summary>
-    /// Hands shows and closes to the presenter (the one given, else an IMvxViewPresenter registered in IoC); with no presenter
-    /// it runs the view-model lifecycle itself, as a view would, and keeps the shown view models in Shown.
+    /// Hands shows and closes to the presenter (the one given, else an IMvxViewPresenter registered in IoC) on the main
+    /// thread; with no presenter it runs the view-model lifecycle itself, as a view would, and keeps the shown view models
+    /// in Shown.
     /// </summary>
     public class MvxViewDispatcher : MvxMainThreadAsyncDispatcher, IMvxViewDispatcher
     {
@@ -158,7 +185,7 @@ namespace MvvmCross.Views
             get { lock (_shown) return _shown.ToArray(); }
         }
 
-        public virtual async Task<bool> ShowViewModel(MvxViewModelRequest request)
+        public virtual Task<bool> ShowViewModel(MvxViewModelRequest request) => OnMainThread(async () =>
         {
             var presenter = Presenter;
             if (presenter != null)
@@ -170,9 +197,9 @@ namespace MvvmCross.Views
             viewModel.ViewAppearing();
             viewModel.ViewAppeared();
             return true;
-        }
+        });
 
-        public virtual async Task<bool> ChangePresentation(MvxPresentationHint hint)
+        public virtual Task<bool> ChangePresentation(MvxPresentationHint hint) => OnMainThread(async () =>
         {
             var presenter = Presenter;
             if (hint is MvxClosePresentationHint close)
@@ -189,7 +216,7 @@ namespace MvvmCross.Views
             if (presenter != null)
                 return await presenter.ChangePresentation(hint).ConfigureAwait(true);
             return false;
-        }
+        });
     }
 }
 

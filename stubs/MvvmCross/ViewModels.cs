@@ -41,7 +41,7 @@ namespace MvvmCross.ViewModels
         Task RaisePropertyChanged(PropertyChangedEventArgs changedArgs);
     }
 
-    /// <summary>Raises PropertyChanged inline on the calling thread (there is no separate UI thread here).</summary>
+    /// <summary>Raises PropertyChanged on the main thread: inline there, else posted to it (unless told not to).</summary>
     public abstract class MvxNotifyPropertyChanged : IMvxNotifyPropertyChanged
     {
         bool _shouldAlwaysRaiseInpcOnUserInterfaceThread = true;
@@ -82,7 +82,11 @@ namespace MvvmCross.ViewModels
 
         public virtual Task RaisePropertyChanged(PropertyChangedEventArgs changedArgs)
         {
-            PropertyChanged?.Invoke(this, changedArgs);
+            var dispatcher = Base.MvxMainThread.Dispatcher;
+            if (_shouldAlwaysRaiseInpcOnUserInterfaceThread && PropertyChanged != null && !dispatcher.IsOnMainThread)
+                dispatcher.RequestMainThreadAction(() => PropertyChanged?.Invoke(this, changedArgs));
+            else
+                PropertyChanged?.Invoke(this, changedArgs);
             return Task.CompletedTask;
         }
 

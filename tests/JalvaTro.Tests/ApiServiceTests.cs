@@ -48,6 +48,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task ALabourEntryIsCreatedReadUpdatedAndDeletedAndThenNotFound()
         {
+            await app.OnUiThread();
             var section = await Labour();
             var api = Get<ILabourApiService>();
             var date = Day(3);
@@ -68,6 +69,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task AnInvalidEntryIsRefusedWithTheServersCodeAndMessage()
         {
+            await app.OnUiThread();
             var section = await Labour();
             var e = await Assert.ThrowsAsync<InvalidRequestException>(() =>
                 Get<ILabourApiService>().PostCreateEntryAsync(section, Day(3), new LabourEntry { Name = "Tomas Cerny", Hours = 30 }));
@@ -78,6 +80,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task ATokenTheServerNoLongerAcceptsIsRenewedByOneSignInAndTheCallRetried()
         {
+            await app.OnUiThread();
             var section = await Labour();
             var old = await Get<IAuthenticationService>().GetToken();
             var user = app.Server.Store.Users.Single(u => u.Token == old);
@@ -93,6 +96,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task AnAttachmentUploadedToAnEntryIsReadBack()
         {
+            await app.OnUiThread();
             var section = await Labour();
             var labour = Get<ILabourApiService>();
             var date = Day(3);
@@ -119,6 +123,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task ADiaryDocumentIsCreatedWithAnAttachmentAndListed()
         {
+            await app.OnUiThread();
             var diary = await MainBuilding();
             var api = Get<IDiaryDocumentApiService>();
             var document = new DiaryDocument { Diary = diary, Type = DocumentType.BasicDocument, DocumentForm = DocumentForm.Undefined, Subject = "Crane inspection " + Guid.NewGuid() };
@@ -143,6 +148,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task TheDailyReportIsGeneratedFetchedByTokenAndReadAsPdf()
         {
+            await app.OnUiThread();
             var diary = await MainBuilding();
             using var report = await Get<IDiaryService>().DownloadDiaryDayAsync(diary, Day(1));
             var head = new byte[4];

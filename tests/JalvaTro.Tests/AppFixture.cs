@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
@@ -17,7 +18,8 @@ namespace JalvaTro.Tests
 {
     /// <summary>
     /// Starts the app the way the Android host does: the server stand-in on a free loopback port, the app's settings
-    /// pointing at it, then the launcher activity SplashScreen (Setup, App, MainViewModel with Menu and Home).
+    /// pointing at it, then the launcher activity SplashScreen on the UI thread (Setup, App, MainViewModel with Menu and
+    /// Home). Each test moves onto the UI thread first (OnUiThread).
     /// The app's data (settings, accounts, databases) lives in a fresh folder of its own.
     /// </summary>
     public sealed class AppFixture : IDisposable
@@ -33,13 +35,28 @@ namespace JalvaTro.Tests
             CrossSettings.Current.AddOrUpdateValue("pref_api_server_url", Server.BaseAddress);
             CrossSettings.Current.AddOrUpdateValue("pref_openid_configuration_url", Server.BaseAddress + ".well-known/openid-configuration");
 
-            Application.Context.StartActivity(new Intent(Application.Context, typeof(JalvaTro.Droid.SplashScreen)));
-            Presenter = (MvxAndroidViewPresenter)Mvx.IoCProvider.Resolve<IMvxViewPresenter>();
+            Application.SynchronizationContext.Send(_ =>
+            {
+                Application.Context.StartActivity(new Intent(Application.Context, typeof(JalvaTro.Droid.SplashScreen)));
+                Presenter = (MvxAndroidViewPresenter)Mvx.IoCProvider.Resolve<IMvxViewPresenter>();
+            }, null);
+            WaitUntil(() => Shown<HomeViewModel>() != null).GetAwaiter().GetResult();
         }
 
         public ApiServerHost Server { get; }
 
-        public MvxAndroidViewPresenter Presenter { get; }
+        public MvxAndroidViewPresenter Presenter { get; private set; }
+
+        /// <summary>`await app.OnUiThread();` moves the rest of a test onto the app's UI thread, where a user's taps run.</summary>
+        public UiThreadAwaitable OnUiThread() => default;
+
+        public struct UiThreadAwaitable : INotifyCompletion
+        {
+            public UiThreadAwaitable GetAwaiter() => this;
+            public bool IsCompleted => Android.OS.Looper.MainLooper.IsCurrentThread;
+            public void OnCompleted(Action continuation) => Application.SynchronizationContext.Post(_ => continuation(), null);
+            public void GetResult() { }
+        }
 
         /// <summary>The view model of the topmost shown screen of that type.</summary>
         public T Shown<T>() where T : class, IMvxViewModel

@@ -33,6 +33,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task AFileIsAttachedToAWorkEntryShownAndDeleted()
         {
+            await app.OnUiThread();
             var work = await SyncJobSteps.Section<WorkDailyLogViewModel>(app, 11, Day, 4);
             var path = Path.Combine(Path.GetTempPath(), "j2b-" + Guid.NewGuid().ToString("N") + ".txt");
             File.WriteAllText(path, "site photo notes");
@@ -80,6 +81,7 @@ namespace JalvaTro.Tests
         [InlineData("survey.bin", 31 * 1024 * 1024, true, null)]
         public async Task APickedFileOfABlackListedTypeOrOverTheLimitIsAttachedOnlyIfConfirmed(string name, int size, bool confirm, string refusal)
         {
+            await app.OnUiThread();
             var work = await SyncJobSteps.Section<WorkDailyLogViewModel>(app, 11, Day, 4);
             var path = Path.Combine(Path.GetTempPath(), "j2b-" + Guid.NewGuid().ToString("N"), name);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
@@ -116,6 +118,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task AnAttachmentNotDownloadedIsNotShownOfflineAndIsFetchedOnceOnline()
         {
+            await app.OnUiThread();
             var work = await SyncJobSteps.Section<WorkDailyLogViewModel>(app, 11, Day, 4);
             _ = work.BaseActionCommand.ExecuteAsync();
             await AppFixture.WaitUntil(() => app.Shown<WorkDetailViewModel>() != null);

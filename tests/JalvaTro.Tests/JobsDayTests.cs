@@ -24,6 +24,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task TheSectionDescriptionIsSavedOnTheServer()
         {
+            await app.OnUiThread();
             var log = await app.OpenDay(-5);
             var labour = await app.Page<LabourDailyLogViewModel>(log);
             var (editor, saved) = await app.Detail<DailyLogDescriptionViewModel>(() => labour.ShowDescriptionViewModelAsync.ExecuteAsync());
@@ -37,6 +38,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task DayNotesAreSavedAndOfflineNotesMergedOnTheNextRefresh()
         {
+            await app.OnUiThread();
             var log = await app.OpenDay(-5);
             var labour = await app.Page<LabourDailyLogViewModel>(log);
             await Notes(log, "Crane delivered", "Ask about invoice");
@@ -61,6 +63,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task TheDayIsSetNonWorkingAndBack()
         {
+            await app.OnUiThread();
             var log = await app.OpenDay(-5);
             await app.Page<LabourDailyLogViewModel>(log);
             Assert.True(log.NonWorkingDayVisibility);
@@ -82,6 +85,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task TheUserLocksTheDaySoTheSectionsAreReadOnlyAndUnlocksIt()
         {
+            await app.OnUiThread();
             var log = await app.OpenDay(-5);
             var labour = await app.Page<LabourDailyLogViewModel>(log);
             Assert.True(log.UserLockVisibility);
@@ -105,6 +109,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task EntriesOfAnotherDayAreCopiedToThisDayAndTheSameDayIsRefused()
         {
+            await app.OnUiThread();
             var log = await app.OpenDay(-6);
             var labour = await app.Page<LabourDailyLogViewModel>(log);
             var source = log.SelectedDay.AddDays(5);
@@ -134,6 +139,7 @@ namespace JalvaTro.Tests
         [InlineData("copy sections")]
         public async Task ServerOnlyDayChangesAreRefusedOffline(string change)
         {
+            await app.OnUiThread();
             var log = await app.OpenDay(-5);
             var labour = await app.Page<LabourDailyLogViewModel>(log);
             var entries = app.ServerEntries(labour.Section.Id, log.SelectedDay).Count;
@@ -166,6 +172,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task AnOfflineNoteIsJoinedToAServerNoteChangedMeanwhile()
         {
+            await app.OnUiThread();
             var log = await app.OpenDay(-5);
             var labour = await app.Page<LabourDailyLogViewModel>(log);
             await Notes(log, "Crane delivered", null);
@@ -189,6 +196,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task WithNoOfflineEditingNeitherAnEntryNorNotesAreSavedOffline()
         {
+            await app.OnUiThread();
             var log = await app.OpenDay(-5);
             var labour = await app.Page<LabourDailyLogViewModel>(log);
             var entries = app.ServerEntries(labour.Section.Id, log.SelectedDay).Count;

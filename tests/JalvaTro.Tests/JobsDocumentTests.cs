@@ -67,6 +67,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task ADocumentOfEachKindIsCreatedWithAnAttachmentEditedListedByTypeAndDeleted()
         {
+            await app.OnUiThread();
             var list = await DocumentsList();
             Assert.True(list.CanCreate);
             var view = (Android.App.Activity)app.Presenter.Shown.Last(v => v.ViewModel == list).View;
@@ -119,6 +120,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task WhenTheServerSaysCanCreateFalseAddingIsHiddenAndDeletingRefused()
         {
+            await app.OnUiThread();
             var s = app.Server.Store;
             var doc = new GalroVan.Data.DiaryDocumentResponseModel { DiaryId = 10, Id = s.NextId(), Type = 1, ItemNumber = 900, Subject = "jobs3 read-only", AuthorId = 1 };
             lock (s.Sync) { s.Documents.Add(doc); s.DocumentsReadOnlyDiaries.Add(10); }
@@ -144,6 +146,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task ADocumentTheServerRefusesShowsItsMessageStaysOpenUntilTheChangesAreDropped()
         {
+            await app.OnUiThread();
             var list = await DocumentsList();
             var count = app.Server.Store.Documents.Count;
             var doc = await Opened<DiaryDocumentViewModel>(app, () => list.AddDiaryDocumentCommand.ExecuteAsync(DocumentType.Other));

@@ -46,6 +46,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task SignInOpensTheUsersDatabaseAndOfflineOnlyAlerts()
         {
+            await app.OnUiThread();
             var home = await app.Home();
             await home.LoginCommand.ExecuteAsync();
             Assert.True(home.IsAuthenticated);
@@ -76,6 +77,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task RegisterShowsTheRegistrationPageAndOpensItInTheBrowser()
         {
+            await app.OnUiThread();
             var home = await app.Home();
             await home.RegisterCommand.ExecuteAsync();
             await AppFixture.WaitUntil(() => app.Shown<RegistrationViewModel>() != null);
@@ -89,6 +91,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task SignOutAfterConfirmationRemovesTheAccount()
         {
+            await app.OnUiThread();
             var menu = await SettledHome(app);
             try
             {
@@ -107,6 +110,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task SignOutNeedsAConfirmationAndASignedInUser()
         {
+            await app.OnUiThread();
             await SettledHome(app);
             var credential = Mvx.IoCProvider.Resolve<IAuthCredential>();
             UserDialogs.ConfirmAnswer = false;
@@ -133,6 +137,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task HomeListsRecentDiariesCountsLocalChangesAndAsksTheTrialState()
         {
+            await app.OnUiThread();
             await JobsProjectTests.OpenDiary(app, 1, 10);
             var state = Mvx.IoCProvider.Resolve<StartAppState>();
             state.UserExistCalled = false;
@@ -150,6 +155,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task SettingsStoreTheApiAddressAndTheSyncOptionForTheNextRequest()
         {
+            await app.OnUiThread();
             await app.SignedInHome();
             var other = ApiServer.ApiServerHost.Start(0);
             SettingsDatasyncViewModel datasync = null;
@@ -180,7 +186,7 @@ namespace JalvaTro.Tests
                     datasync.APIServerURL = app.Server.BaseAddress;
                     datasync.SyncServerPriority = true;
                 }
-                other.Stop();
+                await other.StopAsync();
                 // Back, as the user leaves the settings screen.
                 for (var i = 0; i < 5 && !(Instrumentation.Instance.CurrentActivity is JalvaTro.Droid.Activities.MainActivity); i++)
                     Instrumentation.Instance.CurrentActivity.OnBackPressed();
@@ -190,6 +196,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task AboutIsShownAndHelpOpensInTheBrowser()
         {
+            await app.OnUiThread();
             await app.Home();
             app.Shown<MainViewModel>().ShowAboutView.Execute(null);
             await AppFixture.WaitUntil(() => app.Shown<AboutViewModel>() != null);
@@ -208,6 +215,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task TicketsHandTheProjectToTheCompanionApp()
         {
+            await app.OnUiThread();
             await JobsProjectTests.OpenProject(app, 1);
             var receiver = new Receiver();
             Application.Context.RegisterReceiver(receiver, new IntentFilter("BUILDARY_TICKETS_SWITCH_PROJECT"));

@@ -74,6 +74,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task TheThreadOfAnOtherEntryListsTheEntriesRelatedToIt()
         {
+            await app.OnUiThread();
             var thread = ArrangeThread();
             try
             {
@@ -95,6 +96,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task RecipientsAreListedSomeChosenAndTheNotificationSent()
         {
+            await app.OnUiThread();
             var thread = ArrangeThread();
             try
             {
@@ -124,6 +126,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task TheEntrysReportIsGeneratedReadAndAnAuthorizedReportUploaded()
         {
+            await app.OnUiThread();
             var thread = ArrangeThread();
             try
             {
@@ -159,6 +162,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task ANotificationToNobodyIsRefusedWithTheServersMessageAndNothingIsSent()
         {
+            await app.OnUiThread();
             var thread = ArrangeThread();
             try
             {

@@ -30,6 +30,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task AProjectWhoseBillingExpiredIsNotOpenedAndTheAlertNamesTheReason()
         {
+            await app.OnUiThread();
             var home = await app.SignedInHome();
             await home.SelectProjectCommand.ExecuteAsync();
             await AppFixture.WaitUntil(() => app.Shown<ProjectsListViewModel>()?.FilteredProjects?.Any(p => p.Name == "Old Warehouse") == true);
@@ -49,9 +50,12 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task TheProjectsNodeTreeIsShownAndANodeIsChosenForAWorkEntry()
         {
+            await app.OnUiThread();
             await JobsDocumentTests.OpenDiary(app);
             var work = await JobsDocumentTests.SectionPage<WorkDailyLogViewModel>(app);
             var detail = await JobsDocumentTests.Opened<WorkDetailViewModel>(app, () => work.BaseActionCommand.ExecuteAsync());
+            // The work entry's screen fetches the project's nodes and stores them as it opens; the tree reads the stored ones.
+            await AppFixture.WaitUntil(() => detail.InitializeTask.IsCompleted);
             try
             {
                 var tree = await JobsDocumentTests.Opened<StructureNodesTreeViewModel>(app, () => detail.SelectStructureNodeCommand.ExecuteAsync());
@@ -73,6 +77,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task TheProjectsDrawingsAreListedOneOpensFromItsStoredTilesAndAMarkIsSetOnAWorkEntry()
         {
+            await app.OnUiThread();
             await JobsDocumentTests.OpenDiary(app);
             var work = await JobsDocumentTests.SectionPage<WorkDailyLogViewModel>(app);
             var detail = await JobsDocumentTests.Opened<WorkDetailViewModel>(app, () => work.BaseActionCommand.ExecuteAsync());

@@ -79,6 +79,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task ProjectsAreListedAndNarrowedBySearch()
         {
+            await app.OnUiThread();
             var projects = await Projects(app);
             Assert.Contains("Riverside Apartments", projects.FilteredProjects.Select(p => p.Name));
             Assert.Contains("Bridge Repair", projects.FilteredProjects.Select(p => p.Name));
@@ -95,6 +96,7 @@ namespace JalvaTro.Tests
         [InlineData("builders ltd", "Riverside Apartments", null)]
         public async Task SearchIgnoresCaseAndAccentsAndLooksAtNameShortNameAndDomain(string search, string found, string notFound)
         {
+            await app.OnUiThread();
             var projects = await Projects(app);
             try
             {
@@ -111,6 +113,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task AUserWithoutATrialProjectGetsOneCreatedAndListed()
         {
+            await app.OnUiThread();
             var store = app.Server.Store;
             var eva = store.Users.First(u => u.Name == "eva.svobodova");
             try
@@ -139,6 +142,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task OpeningAProjectListsItsDiariesAndAnExpiredOneStaysClosed()
         {
+            await app.OnUiThread();
             var diaries = await OpenProject(app, 1);
             Assert.Equal(new[] { "Main building", "Underground garage" }, diaries.FilteredDiaries.Select(d => d.Name).OrderBy(n => n));
             Assert.Equal(1, Mvx.IoCProvider.Resolve<JalvaTroState>().Project.Id);
@@ -155,6 +159,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task OpeningADiaryShowsTodayWithItsSectionsAsPagesAndOneWithoutSectionsStaysClosed()
         {
+            await app.OnUiThread();
             var log = await OpenDiary(app, 1, 10);
             Assert.Equal(DateTime.UtcNow.Date, log.SelectedDay);
             Assert.Equal(10, Mvx.IoCProvider.Resolve<JalvaTroState>().Diary.Id);
@@ -183,6 +188,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task ADiaryStartingLaterOpensAfterAWarningWithNoEarlierDay()
         {
+            await app.OnUiThread();
             var store = app.Server.Store;
             var start = DateTime.UtcNow.Date.AddDays(5);
             DateTime was;
@@ -206,6 +212,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task WithNoOfflineEditingANoteIsNotSavedOffline()
         {
+            await app.OnUiThread();
             var log = await OpenDiary(app, 1, 10);
             var labour = await Page<LabourDailyLogViewModel>(app, log);
             await AppFixture.WaitUntil(() => labour.Loaded);
@@ -239,6 +246,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task BrowsingDaysShowsEachDaysDataAndALockedDayReadOnly()
         {
+            await app.OnUiThread();
             var log = await OpenDiary(app, 1, 10);
             var labour = await Page<LabourDailyLogViewModel>(app, log);
             var today = DateTime.UtcNow.Date;
@@ -273,6 +281,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task ForcedOfflineReadsTheLocalStoreAndKeepsAWriteLocally()
         {
+            await app.OnUiThread();
             var log = await OpenDiary(app, 1, 10);
             var labour = await Page<LabourDailyLogViewModel>(app, log);
             var labourService = Mvx.IoCProvider.Resolve<GalroVan.Core.Services.Interfaces.ILabourService>();

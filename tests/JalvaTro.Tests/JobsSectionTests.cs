@@ -30,6 +30,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task AWeatherHeaderIsCreatedAndEditedAndImportFillsADay()
         {
+            await app.OnUiThread();
             var log = await app.OpenDay(-4);
             var weather = await app.Page<WeatherDailyLogViewModel>(log);
             var section = weather.Section.Id;
@@ -62,6 +63,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task LabourEntriesAreAddedEditedAndDeletedWithLookupsAndHistory()
         {
+            await app.OnUiThread();
             var log = await app.OpenDay(-4);
             var labour = await app.Page<LabourDailyLogViewModel>(log);
             var date = log.SelectedDay;
@@ -106,6 +108,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task PlantEntriesAreAddedEditedAndDeletedWithCrewsAndHistory()
         {
+            await app.OnUiThread();
             var log = await app.OpenDay(-4);
             var plant = await app.Page<PlantDailyLogViewModel>(log);
             var date = log.SelectedDay;
@@ -148,6 +151,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task MaterialEntriesAreAddedEditedAndDeletedWithUnitsAndHistory()
         {
+            await app.OnUiThread();
             var log = await app.OpenDay(-4);
             var material = await app.Page<MaterialDailyLogViewModel>(log);
             var date = log.SelectedDay;
@@ -191,6 +195,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task AWorkEntryWithUnitCostEstimateItemAndStructureNodeIsAddedAndEdited()
         {
+            await app.OnUiThread();
             var log = await app.OpenDay(-4);
             var work = await app.Page<WorkDailyLogViewModel>(log);
 
@@ -226,6 +231,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task AnOtherEntryWithCategoryIsCreatedRepliedToAndDeleted()
         {
+            await app.OnUiThread();
             var log = await app.OpenDay(-4);
             var other = await app.Page<OtherDailyLogViewModel>(log);
             var section = other.Section.Id;
@@ -263,6 +269,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task AnEntryAddedOfflineIsKeptLocallyAndSentByTheRefreshBackOnline()
         {
+            await app.OnUiThread();
             var log = await app.OpenDay(-3);
             var labour = await app.Page<LabourDailyLogViewModel>(log);
             var before = app.ServerEntries(labour.Section.Id, log.SelectedDay).Count;
@@ -290,6 +297,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task EntriesOfAnotherAuthorAreNotDeleted()
         {
+            await app.OnUiThread();
             var log = await app.OpenDay(-1);
             var labour = await app.Page<LabourDailyLogViewModel>(log);
             var foreign = labour.LabourHeader.LabourEntries.First(e => !e.IsAuthor).Id;
@@ -310,6 +318,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task WeatherIsNotImportedForAProjectWithoutCoordinates()
         {
+            await app.OnUiThread();
             var log = await app.OpenDay(-4, "Bridge Repair", 20);
             var weather = await app.Page<WeatherDailyLogViewModel>(log);
             var shown = UserDialogs.Shown.Count;

@@ -121,6 +121,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task TheDaysReportIsFetchedAndHandedToTheDocumentViewer()
         {
+            await app.OnUiThread();
             var log = await JobsDocumentTests.OpenDiary(app);
             await GoToDay(log, Day);
             var started = Instrumentation.Instance.StartedIntents.Count;
@@ -146,6 +147,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task TheDaysReportIsSignedWithTheCertificateAndSignatureImageAndUploaded()
         {
+            await app.OnUiThread();
             var restore = KeepSignatureState();
             try
             {
@@ -174,6 +176,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task WithoutACertificateSigningSendsTheUserToTheSignatureManager()
         {
+            await app.OnUiThread();
             var log = await JobsDocumentTests.OpenDiary(app);
             await GoToDay(log, Day);
             var restore = KeepSignatureState();
@@ -201,6 +204,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task OwnCertificateAndADrawnSignatureAreStoredAndDefaultCertificateModeCanBeChosen()
         {
+            await app.OnUiThread();
             var restore = KeepSignatureState();
             await app.SignedInHome();
             try
@@ -229,6 +233,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task OfflineTheDaysReportIsNotFetchedAndTheUserIsTold()
         {
+            await app.OnUiThread();
             var log = await JobsDocumentTests.OpenDiary(app);
             await GoToDay(log, Day);
             var started = Instrumentation.Instance.StartedIntents.Count;
@@ -250,6 +255,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task SigningIsOfferedOnAWorkingDayWithDataAndNotOnceTheProjectIsFinished()
         {
+            await app.OnUiThread();
             var log = await JobsDocumentTests.OpenDiary(app);
             await GoToDay(log, Day);
             var other = await JobsDocumentTests.SectionPage<OtherDailyLogViewModel>(app);

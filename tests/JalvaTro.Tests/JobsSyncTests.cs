@@ -29,6 +29,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task EntriesAddedAndEditedOfflineArePushedBySyncFromHome()
         {
+            await app.OnUiThread();
             var day = DateTime.UtcNow.Date.AddDays(-21);
             var labour = await SyncJobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
             await SaveLabour(labour, null, "Mason");
@@ -69,6 +70,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task AConflictShowsBothVersionsKeepingLocalSendsItDroppingTakesTheServers()
         {
+            await app.OnUiThread();
             var day = DateTime.UtcNow.Date.AddDays(-22);
             var labour = await SyncJobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
             await SaveLabour(labour, null, "Welder");
@@ -147,6 +149,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task WithNoOfflineEditingAnEntryIsNotSavedOffline()
         {
+            await app.OnUiThread();
             var day = DateTime.UtcNow.Date.AddDays(-23);
             var labour = await SyncJobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
             var settings = Mvx.IoCProvider.Resolve<ISettings>();
@@ -178,6 +181,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task SyncFromHomeWhileTheDeviceIsOfflineIsRefusedAndKeepsTheChanges()
         {
+            await app.OnUiThread();
             var day = DateTime.UtcNow.Date.AddDays(-24);
             var labour = await SyncJobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
             CrossConnectivity.SetConnected(false);
@@ -203,6 +207,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task WithServerPriorityAConflictingLocalChangeIsDroppedWithoutAsking()
         {
+            await app.OnUiThread();
             var day = DateTime.UtcNow.Date.AddDays(-25);
             var labour = await SyncJobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
             await SaveLabour(labour, null, "Plumber");
@@ -248,6 +253,7 @@ namespace JalvaTro.Tests
         [InlineData(-30, false)]
         public async Task AnEntryChangedLocallyAndDeletedOnTheServerIsSentAgainOrDropped(int daysBack, bool keepLocal)
         {
+            await app.OnUiThread();
             var day = DateTime.UtcNow.Date.AddDays(daysBack);
             var labour = await SyncJobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
             await SaveLabour(labour, null, "Electrician");
@@ -284,6 +290,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task AnEntryDeletedOfflineIsDeletedOnTheServerBySync()
         {
+            await app.OnUiThread();
             var day = DateTime.UtcNow.Date.AddDays(-28);
             var labour = await SyncJobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
             await SaveLabour(labour, null, "Scaffolder");
@@ -311,6 +318,7 @@ namespace JalvaTro.Tests
         [InlineData(-27, "Rain stopped work", "Rain stopped work\nConcrete poured, cured")]
         public async Task ADayNoteWrittenOfflineReplacesTheServersItExtendsElseIsJoinedToIt(int daysBack, string serverMeanwhile, string merged)
         {
+            await app.OnUiThread();
             var day = DateTime.UtcNow.Date.AddDays(daysBack);
             lock (app.Server.Store.Sync) app.Server.Store.Day(11, day, true).PublicNote = "Concrete poured";
             var labour = await SyncJobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);

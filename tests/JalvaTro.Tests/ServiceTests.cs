@@ -63,6 +63,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task ServerDataIsRefusedOffline()
         {
+            await app.OnUiThread();
             var section = await Labour();
             var labour = Get<ILabourService>();
             await Offline(async () =>
@@ -75,6 +76,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task LocalReadsOnlyTheLocalStoreAndLocalFirstFallsBackToTheServer()
         {
+            await app.OnUiThread();
             var section = await Labour();
             var labour = Get<ILabourService>();
             await labour.DeleteLocalDayDataAsync(section, Day(1));
@@ -90,6 +92,7 @@ namespace JalvaTro.Tests
         [InlineData(true)]
         public async Task ServerFirstReadsTheServerOnlineAndTheLocalStoreOffline(bool forceOffline)
         {
+            await app.OnUiThread();
             var section = await Labour();
             var labour = Get<ILabourService>();
             await labour.DeleteLocalDayDataAsync(section, Day(1));
@@ -103,6 +106,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task AnEntryCreatedOfflineIsStoredAsNewUnderANegativeLocalId()
         {
+            await app.OnUiThread();
             var section = await Labour();
             var labour = Get<ILabourService>();
             var header = await labour.GetHeaderAsync(section, Day(1), RequiredDataSource.ServerFirst);
@@ -127,6 +131,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task AnOfflineEntryCreatedOnTheServerLaterReplacesItsLocalCopy()
         {
+            await app.OnUiThread();
             var section = await Labour();
             var labour = Get<ILabourService>();
             var header = await labour.GetHeaderAsync(section, Day(1), RequiredDataSource.ServerFirst);
@@ -155,6 +160,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task TheSelectedEntriesOfTheLabourDailyLogAreDeleted()
         {
+            await app.OnUiThread();
             var section = await Labour();
             var api = Get<ILabourApiService>();
             var state = Get<JalvaTroState>();

@@ -16,6 +16,7 @@ namespace JalvaTro.Tests
         [Fact]
         public async Task TheAppStartsOnHomeAndANewUserSignsInAndSeesTheProjects()
         {
+            await app.OnUiThread();
             Assert.NotNull(app.Shown<MainViewModel>());
             Assert.NotNull(app.Shown<MenuViewModel>());
             var home = await app.SignedInHome();
