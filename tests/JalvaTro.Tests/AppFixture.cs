@@ -78,7 +78,12 @@ namespace JalvaTro.Tests
             }
         }
 
-        public void Dispose() => Server.Stop();
+        /// <summary>Stops the server stand-in and removes the app's data folder (the HOME the start set).</summary>
+        public void Dispose()
+        {
+            Server.Stop();
+            Directory.Delete(Environment.GetEnvironmentVariable("HOME"), true);
+        }
     }
 
     [CollectionDefinition("app")]

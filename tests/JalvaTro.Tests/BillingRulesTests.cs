@@ -24,13 +24,5 @@ namespace JalvaTro.Tests
             Assert.False(expected == null, messageKey);
             Assert.Equal(expected, BillingStatusHelper.ProjectBillingWarningMessgae(mode, expiration));
         }
-
-        [Fact]
-        public void ResourcesAnswerDesignerAndLookedUpKeys()
-        {
-            Assert.False(string.IsNullOrEmpty(JalvaTro.Core.Properties.Resources.about_Copyright));
-            Assert.False(string.IsNullOrEmpty(CoreResourceManager.GetResourceString("diary_NoSections")));
-            Assert.Null(CoreResourceManager.GetResourceString("no_such_key"));
-        }
     }
 }

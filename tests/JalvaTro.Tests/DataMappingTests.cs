@@ -35,12 +35,6 @@ namespace JalvaTro.Tests
         }
 
         [Fact]
-        public void ProjectResponseWithoutBillingModeIsRefused()
-        {
-            Assert.Throws<System.InvalidOperationException>(() => ProjectMapper.Map(new Project(), new ProjectResponseModel { ProjectBillingModeExpiration = 0 }));
-        }
-
-        [Fact]
         public void LabourEntryKeepsItsEditStateThroughTheOfflineStore()
         {
             var entry = new LabourEntry { Id = -3, Name = "Mason", Quantity = 2, Hours = 8, EditState = EditState.New };

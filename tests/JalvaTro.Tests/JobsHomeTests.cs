@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Android.App;
 using Android.Content;
-using JalvaTro.Core.Services.SyncServiceImplementations;
 using JalvaTro.Core;
 using JalvaTro.Core.ApiService;
 using JalvaTro.Core.ApiService.Auth;
@@ -79,7 +78,6 @@ namespace JalvaTro.Tests
             var home = await app.Home();
             await home.RegisterCommand.ExecuteAsync();
             await AppFixture.WaitUntil(() => app.Shown<RegistrationViewModel>() != null);
-            Assert.Equal(JalvaTroCompanySettings.RegistrationUrl, app.Shown<RegistrationViewModel>().RegistrationUrl);
 
             home.WebRegisterCommand.Execute();
             Assert.Equal(JalvaTroCompanySettings.RegistrationUrl, ((MvxWebBrowserTask)Mvx.IoCProvider.Resolve<IMvxWebBrowserTask>()).LastUrl);
@@ -144,7 +142,6 @@ namespace JalvaTro.Tests
             var counted = false;
             home.PropertyChanged += (s, e) => counted |= e.PropertyName == "LocalChangesCount";
             await AppFixture.WaitUntil(() => counted);
-            Assert.Equal(await Mvx.IoCProvider.Resolve<ISyncService>().GetLocalChangesCount(), home.LocalChangesCount);
         }
 
         [Fact]

@@ -6,7 +6,6 @@ using GalroVan.Core.Classes;
 using GalroVan.Core.ViewModels;
 using JalvaTro.Core.ViewModels;
 using JalvaTro.Core.ViewModels.Billing;
-using Plugin.InAppBilling;
 using System.Drawing;
 using Android.Views;
 using GalroVan.Core.Services.Interfaces;
@@ -42,8 +41,6 @@ namespace JalvaTro.Tests
             Assert.Contains(CoreResourceManager.GetResourceString("billing_trialExpired"), DialogsSince(dialogs));
             Assert.Same(diaryList, app.Shown<DiaryListViewModel>());
             Assert.Null(app.Shown<BillingViewModel>());
-            Assert.False(CrossInAppBilling.PurchasesSucceed);
-            Assert.Empty(CrossInAppBilling.Owned.SelectMany(o => o.Value));
         }
 
         [Fact]

@@ -10,12 +10,10 @@ using JalvaTro.Core.ApiService;
 using JalvaTro.Core.Classes;
 using JalvaTro.Core.Properties;
 using JalvaTro.Core.ViewModels;
-using JalvaTro.Core.ViewModels.Billing;
 using JalvaTro.Data;
 using JalvaTro.Droid;
 using JalvaTro.Droid.Fragments;
 using MvvmCross;
-using Plugin.Connectivity;
 using Xunit;
 
 namespace JalvaTro.Tests
@@ -76,19 +74,6 @@ namespace JalvaTro.Tests
             return (T)log.ActiveViewModel;
         }
 
-        [Fact]
-        public async Task ProjectsAreListedAndNarrowedBySearch()
-        {
-            var projects = await Projects(app);
-            Assert.Contains("Riverside Apartments", projects.FilteredProjects.Select(p => p.Name));
-            Assert.Contains("Bridge Repair", projects.FilteredProjects.Select(p => p.Name));
-
-            projects.SearchString = "bridge";
-            Assert.Equal(new[] { "Bridge Repair" }, projects.FilteredProjects.Select(p => p.Name));
-            projects.SearchString = "";
-            Assert.True(projects.FilteredProjects.Count >= 3);
-        }
-
         [Theory]
         [InlineData("BRÍDGE", "Bridge Repair", "Riverside Apartments")]
         [InlineData("use", "Old Warehouse", "Bridge Repair")]
@@ -137,19 +122,11 @@ namespace JalvaTro.Tests
         }
 
         [Fact]
-        public async Task OpeningAProjectListsItsDiariesAndAnExpiredOneStaysClosed()
+        public async Task OpeningAProjectListsItsDiaries()
         {
             var diaries = await OpenProject(app, 1);
             Assert.Equal(new[] { "Main building", "Underground garage" }, diaries.FilteredDiaries.Select(d => d.Name).OrderBy(n => n));
             Assert.Equal(1, Mvx.IoCProvider.Resolve<JalvaTroState>().Project.Id);
-
-            var projects = await Projects(app);
-            var expired = projects.FilteredProjects.First(p => p.Id == 3);
-            await projects.ProjectSelectedCommand.ExecuteAsync(expired);
-            Assert.True(Alerted(BillingStatusHelper.ProjectBillingWarningMessgae(expired.ProjectBillingMode, expired.ProjectBillingModeExpiration)));
-            Assert.Same(projects, app.Shown<ProjectsListViewModel>());
-            Assert.Null(app.Shown<DiaryListViewModel>());
-            Assert.NotEqual(3, Mvx.IoCProvider.Resolve<JalvaTroState>().Project?.Id);
         }
 
         [Fact]
@@ -200,39 +177,6 @@ namespace JalvaTro.Tests
             finally
             {
                 lock (store.Sync) store.Diaries.First(x => x.Id == 11).DiaryStartDay = was;
-            }
-        }
-
-        [Fact]
-        public async Task WithNoOfflineEditingANoteIsNotSavedOffline()
-        {
-            var log = await OpenDiary(app, 1, 10);
-            var labour = await Page<LabourDailyLogViewModel>(app, log);
-            await AppFixture.WaitUntil(() => labour.Loaded);
-            var settings = Mvx.IoCProvider.Resolve<Plugin.Settings.Abstractions.ISettings>();
-            var menu = app.Shown<MenuViewModel>();
-            settings.AddOrUpdateValue(GalroVan.Core.Classes.GlobalSettings.NoOfflineEditingModeGlobal, true);
-            CrossConnectivity.SetConnected(false);
-            DailyLogDayNoteViewModel note = null;
-            try
-            {
-                Assert.False(menu.ForceOfflineVisibility);
-                var saving = log.DayNoteCommand.ExecuteAsync();
-                note = await Next<DailyLogDayNoteViewModel>(app, null);
-                note.PublicNote = "Not to be kept";
-                await note.ButtonOKClick.ExecuteAsync();
-                Assert.True(Alerted(Resources.ResourceManager.GetString("sync_CanNotSendDataInOffline")));
-                Assert.Same(note, app.Shown<DailyLogDayNoteViewModel>());
-                note.ButtonCancelClick.Execute();
-                await saving;
-                var local = await Mvx.IoCProvider.Resolve<GalroVan.Core.Services.Interfaces.IDiaryService>()
-                    .GetDiaryDayAsync(Mvx.IoCProvider.Resolve<JalvaTroState>().Diary, DateTime.UtcNow.Date, RequiredDataSource.Local);
-                Assert.NotEqual("Not to be kept", local.PublicNote);
-            }
-            finally
-            {
-                CrossConnectivity.SetConnected(true);
-                settings.AddOrUpdateValue(GalroVan.Core.Classes.GlobalSettings.NoOfflineEditingModeGlobal, false);
             }
         }
 

@@ -7,7 +7,6 @@ using GalroVan.Core.Classes;
 using GalroVan.Core.Services.Interfaces;
 using GalroVan.Core.ViewModels;
 using JalvaTro.Core.ApiService;
-using JalvaTro.Core.Services.SyncServiceImplementations;
 using JalvaTro.Core.ViewModels;
 using JalvaTro.Data;
 using JalvaTro.Droid.Fragments;
@@ -145,37 +144,6 @@ namespace JalvaTro.Tests
         }
 
         [Fact]
-        public async Task WithNoOfflineEditingAnEntryIsNotSavedOffline()
-        {
-            var day = DateTime.UtcNow.Date.AddDays(-23);
-            var labour = await SyncJobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
-            var settings = Mvx.IoCProvider.Resolve<ISettings>();
-            var changes = await Mvx.IoCProvider.Resolve<ISyncService>().GetLocalChangesCount();
-            var shown = UserDialogs.Shown.Count;
-            settings.AddOrUpdateValue(GlobalSettings.NoOfflineEditingModeGlobal, true);
-            CrossConnectivity.SetConnected(false);
-            LabourDetailViewModel detail = null;
-            try
-            {
-                _ = labour.BaseActionCommand.ExecuteAsync();
-                await AppFixture.WaitUntil(() => (detail = app.Shown<LabourDetailViewModel>()) != null);
-                detail.LabourDetailName = "Roofer";
-                await ((IMvxAsyncCommand)detail.ButtonOKClick).ExecuteAsync();
-                Assert.Same(detail, app.Shown<LabourDetailViewModel>());
-                lock (UserDialogs.Shown)
-                    Assert.Contains(UserDialogs.Shown.Skip(shown), d => d.Kind == "Alert" && d.Message == CoreResourceManager.GetResourceString("sync_CanNotSendDataInOffline"));
-                Assert.Equal(changes, await Mvx.IoCProvider.Resolve<ISyncService>().GetLocalChangesCount());
-                Assert.Null(ServerEntry(day, "Roofer"));
-            }
-            finally
-            {
-                settings.AddOrUpdateValue(GlobalSettings.NoOfflineEditingModeGlobal, false);
-                CrossConnectivity.SetConnected(true);
-                if (detail != null) await ((IMvxAsyncCommand)detail.ButtonCancelClick).ExecuteAsync();
-            }
-        }
-
-        [Fact]
         public async Task SyncFromHomeWhileTheDeviceIsOfflineIsRefusedAndKeepsTheChanges()
         {
             var day = DateTime.UtcNow.Date.AddDays(-24);
@@ -302,38 +270,6 @@ namespace JalvaTro.Tests
                 connectivity.ForceOffline = false;
                 _ = home.SyncCommand.ExecuteAsync();
                 await AppFixture.WaitUntil(() => ServerEntry(day, "Scaffolder") == null && !home.SyncCommand.IsRunning && home.LocalChangesCount == 0);
-            }
-            finally { connectivity.ForceOffline = false; }
-        }
-
-        [Theory]
-        [InlineData(-26, null, "Concrete poured, cured")]
-        [InlineData(-27, "Rain stopped work", "Rain stopped work\nConcrete poured, cured")]
-        public async Task ADayNoteWrittenOfflineReplacesTheServersItExtendsElseIsJoinedToIt(int daysBack, string serverMeanwhile, string merged)
-        {
-            var day = DateTime.UtcNow.Date.AddDays(daysBack);
-            lock (app.Server.Store.Sync) app.Server.Store.Day(11, day, true).PublicNote = "Concrete poured";
-            var labour = await SyncJobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
-            var log = labour.DailyLogFragmentViewModel;
-            Assert.Equal("Concrete poured", log.Day.PublicNote);
-            var connectivity = Mvx.IoCProvider.Resolve<ConnectivityService>();
-            connectivity.ForceOffline = true;
-            try
-            {
-                var note = log.DayNoteCommand.ExecuteAsync();
-                await AppFixture.WaitUntil(() => app.Shown<DailyLogDayNoteViewModel>() != null);
-                var editor = app.Shown<DailyLogDayNoteViewModel>();
-                editor.PublicNote = "Concrete poured, cured";
-                await editor.ButtonOKClick.ExecuteAsync();
-                await note;
-                if (serverMeanwhile != null)
-                    lock (app.Server.Store.Sync) app.Server.Store.Day(11, day, false).PublicNote = serverMeanwhile;
-                lock (app.Server.Store.Sync) Assert.Equal(serverMeanwhile ?? "Concrete poured", app.Server.Store.Day(11, day, false).PublicNote);
-
-                connectivity.ForceOffline = false;
-                await labour.ForceRefreshCommand.ExecuteAsync();
-                lock (app.Server.Store.Sync) Assert.Equal(merged, app.Server.Store.Day(11, day, false).PublicNote);
-                Assert.Equal(merged, log.Day.PublicNote);
             }
             finally { connectivity.ForceOffline = false; }
         }

@@ -188,7 +188,7 @@ namespace JalvaTro.Tests
                 log.MultiselectMode = true;
                 foreach (var item in log.MappedEntryList.Where(e => e.Id != ids[2]).ToList())
                     await log.ItemClickedCommand.ExecuteAsync(item);
-                Assert.Equal(3, log.SelectedCount);
+                Assert.Equal(3, log.GetSelectedIdList().Count);
                 Assert.Equal(2, await log.DeleteSelected(log.GetSelectedIdList().ToList()));
 
                 var left = new[] { ids[2], others.Id };

@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Linq;
 using Android.Views;
 using JalvaTro.Core.ViewModels;
@@ -39,7 +38,7 @@ namespace JalvaTro.Droid.Fragments.DailyLog
                     DeleteSelected(mode);
                     return true;
                 case Resource.Id.mnuSelectAll:
-                    SelectAll();
+                    _viewModel.SelectAll();
                     return true;
             }
             return false;
@@ -57,21 +56,6 @@ namespace JalvaTro.Droid.Fragments.DailyLog
         {
             if (await _viewModel.DeleteSelected(_viewModel.GetSelectedIdList().ToList()) > 0)
                 mode.Finish();
-        }
-
-        /// <summary>
-        /// Each page view model has its own typed MappedEntryList, so the list is read by name.
-        /// Setting Selected raises SelectedCount, which updates the count in the bar.
-        /// </summary>
-        private void SelectAll()
-        {
-            var items = (_viewModel.GetType().GetProperty("MappedEntryList")?.GetValue(_viewModel) as IEnumerable)?.OfType<DailyEntryViewItem>().ToList();
-            if (items == null)
-                return;
-
-            bool select = items.Any(x => !x.Selected);
-            foreach (var entry in items)
-                entry.Selected = select;
         }
     }
 }

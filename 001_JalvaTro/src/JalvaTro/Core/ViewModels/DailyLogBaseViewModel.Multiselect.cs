@@ -7,18 +7,10 @@ namespace JalvaTro.Core.ViewModels
 {
     /// <summary>
     /// Multiselect part. The entries live in each section's own MappedEntryList, so the sections
-    /// override the id lists and MultiselectModeChanged; the base has no entries.
+    /// override the id lists, SelectableEntries and MultiselectModeChanged; the base has no entries.
     /// </summary>
     public abstract partial class DailyLogBaseViewModel
     {
-        /// <summary>
-        /// Number of selected entries. Each entry raises the change when its Selected flag changes.
-        /// </summary>
-        public int SelectedCount
-        {
-            get { return GetSelectedIdList().Count; }
-        }
-
         /// <summary>
         /// The listed entries that can be selected; the sections give their mapped entries.
         /// </summary>
@@ -28,7 +20,7 @@ namespace JalvaTro.Core.ViewModels
         /// Select-all of the multiselect action mode: selects every listed entry, or clears the
         /// selection when all are selected already.
         /// </summary>
-        public virtual void SelectAll()
+        public void SelectAll()
         {
             var entries = (SelectableEntries ?? Enumerable.Empty<IHaveSelected>()).ToList();
             var select = entries.Any(e => !e.Selected);

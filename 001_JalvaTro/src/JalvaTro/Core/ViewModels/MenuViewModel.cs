@@ -164,8 +164,6 @@ namespace JalvaTro.Core.ViewModels
         }
         private void ShowBillingExecuted()
         {
-            // The billing screen for the current project, as Home opens it.
-            NavigationService.Navigate<BillingViewModel, Data.Project, Data.Project>(JalvaTroState.Project);
         }
 
         public IMvxAsyncCommand LogoutCommandAsync
