@@ -94,6 +94,7 @@ namespace ApiServer
             var diary = Json.From(diaryTemplate).ToObject<DiaryResponseModel>(Json.Serializer);
             diary.Id = s.NextId(); diary.ProjectId = p.Id; diary.Name = "Demo diary"; diary.DiaryStartDay = DateTime.UtcNow.Date.AddDays(-30); diary.DiaryEndDay = null;
             s.Diaries.Add(diary);
+            s.SectionRights[diary.Id] = new() { [u.Id] = new GetSectionsResponse { CanMakeRegularEntry = true, CanMakeOtherEntry = true } };
             foreach (var sec in s.Sections.Where(x => x.DiaryId == diaryTemplate.Id).ToList())
             {
                 var copy = Json.From(sec).ToObject<SectionResponseModel>(Json.Serializer);
@@ -228,7 +229,8 @@ namespace ApiServer
                 {
                     var x = Drawing(c, p, id);
                     var tiles = x == null || x.TileWidth <= 0 || x.TileHeight <= 0 ? 0 : (int)Math.Ceiling((double)x.Width / x.TileWidth) * (int)Math.Ceiling((double)x.Height / x.TileHeight);
-                    return index < 0 || index >= tiles ? Json.NotFound() : Results.File(Png, "image/png");
+                    // The blank PNG, then its drawing and index after the end chunk (image readers stop there), so each tile differs.
+                    return index < 0 || index >= tiles ? Json.NotFound() : Results.File(Png.Concat(System.Text.Encoding.ASCII.GetBytes($"drawing {id} tile {index}")).ToArray(), "image/png");
                 }
             });
             app.MapGet("/api/projects/{p:int}/drawings/{id:int}/preview", (HttpContext c, int p, int id) => { lock (s.Sync) return Drawing(c, p, id) == null ? Json.NotFound() : Results.File(Png, "image/png"); });
@@ -261,8 +263,11 @@ namespace ApiServer
             }));
             app.MapGet(D + "/sections", (HttpContext c, int p, int d) => WithDiary(c, s, p, d, (u, diary) =>
             {
-                var items = s.Sections.Where(x => x.DiaryId == diary.Id).OrderBy(x => x.Order).ToList();
-                return Json.Ok(new GetSectionsResponse { Items = items, TotalCount = items.Count, CanMakeRegularEntry = true, CanMakeOtherEntry = true, CanAdministrate = false });
+                var r = s.SectionRights.GetValueOrDefault(diary.Id)?.GetValueOrDefault(u.Id) ?? new GetSectionsResponse();
+                // A section takes data from a user with the right for its kind: other entries (type 5) or regular ones.
+                var items = s.Sections.Where(x => x.DiaryId == diary.Id).OrderBy(x => x.Order).Select(x => Json.From(x).ToObject<SectionResponseModel>(Json.Serializer)).ToList();
+                foreach (var x in items) x.CanMakeData &= x.Type == 5 ? r.CanMakeOtherEntry : r.CanMakeRegularEntry;
+                return Json.Ok(new GetSectionsResponse { Items = items, TotalCount = items.Count, CanMakeRegularEntry = r.CanMakeRegularEntry, CanMakeOtherEntry = r.CanMakeOtherEntry, CanAdministrate = r.CanAdministrate });
             }));
             app.MapGet(D + "/cost-estimate-items/find", (HttpContext c, int p, int d) => WithDiary(c, s, p, d, (u, diary) =>
             {

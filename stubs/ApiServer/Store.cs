@@ -115,6 +115,8 @@ namespace ApiServer
         public List<AuthorizedPersonResponseModel> Persons { get; set; } = new();
         public Dictionary<int, List<string>> Partners { get; set; } = new();
         public List<SectionResponseModel> Sections { get; set; } = new();
+        /// <summary>Each user's rights on a diary's sections (diary id, then user id); no entry is no rights.</summary>
+        public Dictionary<int, Dictionary<int, GetSectionsResponse>> SectionRights { get; set; } = new();
         public Dictionary<int, Lookups> Lookups { get; set; } = new();
         public List<DayRec> Days { get; set; } = new();
         public List<HeaderRec> Headers { get; set; } = new();
