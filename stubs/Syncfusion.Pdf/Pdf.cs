@@ -4,7 +4,7 @@
 // (PKCS#7, SHA-256) with the certificate, its appearance holding what was drawn on Appearance.Normal.Graphics.
 // Where PDFsharp can't: it always writes the whole file (IncrementalUpdate is kept but not honoured, so a signature that
 // was already in the file no longer covers it); it writes no certification (DocumentPermissions, Certificated) and no
-// signer name or contact (SignedName, ContactInfo): those are kept on the PdfSignature but not written.
+// signer name (SignedName): those are kept on the PdfSignature but not written.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 // Stand-in for Syncfusion.Xamarin.Pdf (paid, not served): certificate, signature and the signature appearance's graphics,
 // handed on to PDFsharp 6.2.4's DigitalSignatureHandler and PdfSharpDefaultSigner (PKCS#7 detached, SHA-256);
-// Reason and LocationInfo are written, SignedName, ContactInfo, DocumentPermissions and Certificated are kept only.
+// Reason, LocationInfo and ContactInfo are written, SignedName, DocumentPermissions and Certificated are kept only.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
