@@ -55,7 +55,6 @@ namespace Android.App
         public virtual bool OnCreateOptionsMenu(IMenu menu) => true;
         public virtual bool OnPrepareOptionsMenu(IMenu menu) => true;
         public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
-        public virtual bool OnMenuItemSelected(int featureId, IMenuItem item) => OnOptionsItemSelected(item);
         public virtual bool DispatchTouchEvent(MotionEvent ev) => false;
 
         // The options menu as the last OnCreateOptionsMenu filled it (null before the activity is resumed).
@@ -76,20 +75,15 @@ namespace Android.App
         public virtual View FindViewById(int id) => Views.Find<View>(id, this);
 
         public virtual void SetTheme(int resid) { }
-        public void SetResult(Result resultCode) => SetResult(resultCode, null);
-        public void SetResult(Result resultCode, Intent data) { ResultCode = resultCode; ResultData = data; }
         internal Result ResultCode { get; private set; } = Result.Canceled;
         internal Intent ResultData { get; private set; }
         internal int RequestCode { get; set; } = -1;
         internal Activity Caller { get; set; }
 
-        public virtual void StartActivityForResult(Intent intent, int requestCode) => Instrumentation.Instance.ExecStartActivity(this, intent, requestCode);
         public virtual void Finish() { if (!IsFinishing) { IsFinishing = true; Instrumentation.Instance.ExecFinish(this); } }
         public virtual void FinishAffinity() => Instrumentation.Instance.ExecFinishAffinity();
         public void RunOnUiThread(Action action) => action();
         public void RunOnUiThread(Java.Lang.IRunnable action) => action.Run();
-        public void RequestPermissions(string[] permissions, int requestCode) =>
-            OnRequestPermissionsResult(requestCode, permissions, Array.ConvertAll(permissions, _ => Permission.Granted));
 
         public ActionMode StartActionMode(ActionMode.ICallback callback) => ActionMode.Start(this, callback);
         public ActionMode StartActionMode(ActionMode.ICallback callback, ActionModeType type) => ActionMode.Start(this, callback);
@@ -111,9 +105,6 @@ namespace Android.App
         public override Context ApplicationContext => this;
 
         public virtual void OnCreate() { }
-        public virtual void OnTerminate() { }
-        public void RegisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback) { lock (callbacks) callbacks.Add(callback); }
-        public void UnregisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback) { lock (callbacks) callbacks.Remove(callback); }
         internal void Each(Action<IActivityLifecycleCallbacks> action) { IActivityLifecycleCallbacks[] all; lock (callbacks) all = callbacks.ToArray(); foreach (var c in all) action(c); }
 
         public interface IActivityLifecycleCallbacks : Runtime.IJavaObject
@@ -123,7 +114,6 @@ namespace Android.App
             void OnActivityResumed(Activity activity);
             void OnActivityPaused(Activity activity);
             void OnActivityStopped(Activity activity);
-            void OnActivitySaveInstanceState(Activity activity, Bundle outState);
             void OnActivityDestroyed(Activity activity);
         }
     }
@@ -223,40 +213,12 @@ namespace Android.App
         public void SetTitle(int titleId) => Title = Context?.GetString(titleId);
         public virtual void Show() => IsShowing = true;
         public virtual void Dismiss() => IsShowing = false;
-        public void SetCancelable(bool flag) { }
         public Window Window => null;
-    }
-
-    public class AlertDialog : Dialog
-    {
-        public AlertDialog(Context context) : base(context) { }
-        public string Message { get; internal set; }
-
-        public class Builder : Java.Lang.Object
-        {
-            readonly AlertDialog dialog;
-            public Builder(Context context) { dialog = new AlertDialog(context); }
-            public Builder SetTitle(string title) { dialog.SetTitle(title); return this; }
-            public Builder SetMessage(string message) { dialog.Message = message; return this; }
-            public Builder SetView(View view) => this;
-            public Builder SetCancelable(bool cancelable) => this;
-            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) => this;
-            public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) => this;
-            public AlertDialog Create() => dialog;
-            public AlertDialog Show() { dialog.Show(); return dialog; }
-        }
-    }
-
-    public class DialogClickEventArgs : EventArgs
-    {
-        public DialogClickEventArgs(int which) { Which = which; }
-        public int Which { get; }
     }
 
     public class KeyguardManager : Java.Lang.Object
     {
         public bool IsDeviceSecure => false;
-        public bool IsKeyguardSecure => false;
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -268,31 +230,10 @@ namespace Android.App
         public string Theme { get; set; }
         public bool MainLauncher { get; set; }
         public bool NoHistory { get; set; }
-        public bool Exported { get; set; }
         public LaunchMode LaunchMode { get; set; }
         public ScreenOrientation ScreenOrientation { get; set; }
         public ConfigChanges ConfigurationChanges { get; set; }
         public string ParentActivity { get; set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Assembly)]
-    public sealed class ApplicationAttribute : Attribute
-    {
-        public string Name { get; set; }
-        public string Label { get; set; }
-        public string Icon { get; set; }
-        public string Theme { get; set; }
-        public bool AllowBackup { get; set; }
-        public bool Debuggable { get; set; }
-    }
-
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Assembly, AllowMultiple = true)]
-    public sealed class MetaDataAttribute : Attribute
-    {
-        public MetaDataAttribute(string name) { Name = name; }
-        public string Name { get; }
-        public string Value { get; set; }
-        public string Resource { get; set; }
     }
 }
 

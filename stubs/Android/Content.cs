@@ -124,12 +124,7 @@ namespace Android.Content
         public Intent PutExtra(string name, bool value) => Put(name, value);
         public Intent PutExtra(string name, double value) => Put(name, value);
         public Intent PutExtra(string name, Bundle value) => Put(name, value);
-        public Intent PutExtras(Bundle extras) { foreach (var key in extras.KeySet()) Put(key, extras.Get(key)); return this; }
         public int GetIntExtra(string name, int defaultValue) => Extras?.GetInt(name, defaultValue) ?? defaultValue;
-        public string GetStringExtra(string name) => Extras?.GetString(name);
-        public bool GetBooleanExtra(string name, bool defaultValue) => Extras?.GetBoolean(name, defaultValue) ?? defaultValue;
-        public Bundle GetBundleExtra(string name) => Extras?.GetBundle(name);
-        public bool HasExtra(string name) => Extras?.ContainsKey(name) ?? false;
         public override string ToString() => $"Intent {{ act={Action} cmp={Component?.FullName} dat={Data} typ={Type} }}";
     }
 
@@ -137,7 +132,6 @@ namespace Android.Content
     {
         public IntentFilter(string action) { Actions.Add(action); }
         internal List<string> Actions { get; } = new List<string>();
-        public void AddAction(string action) => Actions.Add(action);
     }
 
     public abstract class BroadcastReceiver : Java.Lang.Object
@@ -159,7 +153,6 @@ namespace Android.Content
     {
         ISharedPreferencesEditor PutString(string key, string value);
         ISharedPreferencesEditor PutBoolean(string key, bool value);
-        ISharedPreferencesEditor PutInt(string key, int value);
         bool Commit();
         void Apply();
     }
@@ -189,7 +182,6 @@ namespace Android.Content
         public void UnregisterOnSharedPreferenceChangeListener(ISharedPreferencesOnSharedPreferenceChangeListener listener) => listeners.Remove(listener);
         public ISharedPreferencesEditor PutString(string key, string value) => Put(key, value);
         public ISharedPreferencesEditor PutBoolean(string key, bool value) => Put(key, value);
-        public ISharedPreferencesEditor PutInt(string key, int value) => Put(key, value);
         public bool Commit() => true;
         public void Apply() { }
     }
@@ -202,16 +194,13 @@ namespace Android.Content
         public string[] Categories { get; set; }
         public string DataScheme { get; set; }
         public string DataHost { get; set; }
-        public string DataMimeType { get; set; }
         public string Label { get; set; }
-        public int Priority { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class BroadcastReceiverAttribute : Attribute
     {
         public bool Enabled { get; set; }
-        public bool Exported { get; set; }
         public string Name { get; set; }
         public string Label { get; set; }
     }
@@ -231,7 +220,6 @@ namespace Android.Content.PM
         public string PackageName { get; set; }
         public string VersionName { get; set; }
         public int VersionCode { get; set; }
-        public long LongVersionCode => VersionCode;
     }
 
     // Knows only this app: its version is the entry assembly's version; other apps are not installed.
@@ -255,8 +243,6 @@ namespace Android.Content.Res
     public class Configuration : Java.Lang.Object
     {
         public Orientation Orientation { get; set; } = Orientation.Portrait;
-        public int ScreenWidthDp { get; set; } = 411;
-        public int ScreenHeightDp { get; set; } = 731;
     }
 
 }

@@ -18,23 +18,11 @@ namespace Android.Graphics
         public byte R => (byte)(ToArgb >> 16);
         public byte G => (byte)(ToArgb >> 8);
         public byte B => (byte)ToArgb;
-        public int ToArgbValue() => ToArgb;
         public static implicit operator int(Color color) => color.ToArgb;
-        public static Color Argb(int alpha, int red, int green, int blue) => new Color((byte)red, (byte)green, (byte)blue, (byte)alpha);
-        public static Color Rgb(int red, int green, int blue) => new Color(red, green, blue);
-        public static Color ParseColor(string colorString)
-        {
-            var hex = colorString.TrimStart('#');
-            var value = Convert.ToUInt32(hex, 16);
-            return new Color(unchecked((int)(hex.Length <= 6 ? value | 0xFF000000 : value)));
-        }
         public static Color Transparent => new Color(0);
         public static Color Black => new Color(unchecked((int)0xFF000000));
         public static Color White => new Color(unchecked((int)0xFFFFFFFF));
         public static Color Gray => new Color(unchecked((int)0xFF888888));
-        public static Color Red => new Color(unchecked((int)0xFFFF0000));
-        public static Color Green => new Color(unchecked((int)0xFF00FF00));
-        public static Color Blue => new Color(unchecked((int)0xFF0000FF));
         public override string ToString() => $"#{ToArgb:X8}";
     }
 
@@ -145,7 +133,6 @@ namespace Android.Graphics
         public void Translate(float dx, float dy) { }
         public void Scale(float sx, float sy) { }
         public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint) { }
-        public void DrawColor(Color color) { }
         public void DrawLine(float startX, float startY, float stopX, float stopY, Paint paint) { }
     }
 
@@ -153,7 +140,6 @@ namespace Android.Graphics
     {
         public Color Color { get; set; }
         public float StrokeWidth { get; set; }
-        public bool AntiAlias { get; set; }
     }
 
     public class Rect : Java.Lang.Object
@@ -180,9 +166,6 @@ namespace Android.Graphics.Drawables
     {
         // The drawable resource this stands for (0 for one made in code).
         public int ResourceId { get; internal set; }
-        public virtual int IntrinsicWidth => 48;
-        public virtual int IntrinsicHeight => 48;
-        public void SetTint(int tintColor) { }
     }
 
     public class BitmapDrawable : Drawable
@@ -190,8 +173,6 @@ namespace Android.Graphics.Drawables
         public BitmapDrawable(Bitmap bitmap) { Bitmap = bitmap; }
         public BitmapDrawable(Resources res, Bitmap bitmap) : this(bitmap) { }
         public Bitmap Bitmap { get; }
-        public override int IntrinsicWidth => Bitmap?.Width ?? 0;
-        public override int IntrinsicHeight => Bitmap?.Height ?? 0;
     }
 
 }

@@ -60,7 +60,6 @@ namespace Java.Lang
         public Reflect.Method GetMethod(string name, params Class[] parameterTypes) => throw new NoSuchMethodException(name);
         public Reflect.Method GetDeclaredMethod(string name, params Class[] parameterTypes) => throw new NoSuchMethodException(name);
         public Reflect.Field GetDeclaredField(string name) => throw new NoSuchFieldException(name);
-        public static Class FromType(System.Type type) => new Class(type);
     }
 
     public class Throwable : System.Exception
@@ -82,20 +81,12 @@ namespace Java.Lang
 
     public interface IRunnable { void Run(); }
 
-    public class Runnable : Object, IRunnable
-    {
-        readonly Action action;
-        public Runnable(Action action) { this.action = action; }
-        public void Run() => action?.Invoke();
-    }
-
     public class Thread : Object
     {
         readonly Action action;
         public Thread(Action action) { this.action = action; }
         public Thread(IRunnable runnable) { action = runnable.Run; }
         public void Start() => new System.Threading.Thread(() => action()) { IsBackground = true }.Start();
-        public static void Sleep(long millis) => System.Threading.Thread.Sleep((int)millis);
     }
 }
 
@@ -126,7 +117,6 @@ namespace Java.IO
         public string Path => AbsolutePath;
         public string Name => System.IO.Path.GetFileName(AbsolutePath);
         public bool Exists() => System.IO.File.Exists(AbsolutePath) || System.IO.Directory.Exists(AbsolutePath);
-        public bool Mkdirs() { System.IO.Directory.CreateDirectory(AbsolutePath); return true; }
         public override string ToString() => AbsolutePath;
     }
 }
@@ -138,7 +128,6 @@ namespace Java.Util
     // A Gregorian calendar over DateTime (months counted from 0, as Java does).
     public class Calendar : Java.Lang.Object
     {
-        public const int Sunday = 1, Monday = 2;
         DateTime value = DateTime.Now;
         public static Calendar Instance => new Calendar();
         public long TimeInMillis

@@ -12,32 +12,23 @@ namespace Android.OS
         T Get<T>(string key, T defaultValue) => values.TryGetValue(key, out var v) && v is T t ? t : defaultValue;
         public object Get(string key) => values.TryGetValue(key, out var v) ? v : null;
         public bool ContainsKey(string key) => values.ContainsKey(key);
-        public ICollection<string> KeySet() => values.Keys;
         public int Size() => values.Count;
         public bool IsEmpty => values.Count == 0;
         public void Remove(string key) => values.Remove(key);
         public void Clear() => values.Clear();
         public void PutString(string key, string value) => Put(key, value);
-        public void PutInt(string key, int value) => Put(key, value);
-        public void PutLong(string key, long value) => Put(key, value);
         public void PutBoolean(string key, bool value) => Put(key, value);
-        public void PutDouble(string key, double value) => Put(key, value);
         public string GetString(string key) => Get<string>(key, null);
         public string GetString(string key, string defaultValue) => Get(key, defaultValue);
         public int GetInt(string key) => Get(key, 0);
         public int GetInt(string key, int defaultValue) => Get(key, defaultValue);
-        public long GetLong(string key) => Get(key, 0L);
-        public long GetLong(string key, long defaultValue) => Get(key, defaultValue);
         public bool GetBoolean(string key) => Get(key, false);
         public bool GetBoolean(string key, bool defaultValue) => Get(key, defaultValue);
-        public double GetDouble(string key) => Get(key, 0d);
     }
 
     public sealed class Bundle : BaseBundle
     {
         public Bundle() { }
-        public void PutBundle(string key, Bundle value) => Put(key, value);
-        public Bundle GetBundle(string key) => Get(key) as Bundle;
     }
 
     public sealed class PersistableBundle : BaseBundle { }
@@ -66,6 +57,5 @@ namespace Android.OS
         public const string DirectoryDownloads = "Download", DirectoryPictures = "Pictures", DirectoryDocuments = "Documents";
         public static Java.IO.File ExternalStorageDirectory =>
             new Java.IO.File(System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "sdcard"));
-        public static Java.IO.File GetExternalStoragePublicDirectory(string type) => new Java.IO.File(ExternalStorageDirectory, type);
     }
 }

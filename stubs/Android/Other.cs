@@ -22,32 +22,18 @@ namespace Android.Util
 {
     public interface IAttributeSet : Runtime.IJavaObject { }
 
-    public enum ComplexUnitType { Px = 0, Dip = 1, Sp = 2, Pt = 3, In = 4, Mm = 5 }
-
     public class DisplayMetrics : Java.Lang.Object
     {
         public float Density { get; set; } = 2.625f;
-        public float ScaledDensity { get; set; } = 2.625f;
-        public DisplayMetricsDensity DensityDpi { get; set; } = DisplayMetricsDensity.Xxhigh;
         public int WidthPixels { get; set; } = 1080;
         public int HeightPixels { get; set; } = 1920;
-        public float Xdpi { get; set; } = 420;
-        public float Ydpi { get; set; } = 420;
     }
-
-    public enum DisplayMetricsDensity { Low = 120, Medium = 160, High = 240, Xhigh = 320, Xxhigh = 480 }
 
     public class TypedValue : Java.Lang.Object
     {
         public int Data;
         public int ResourceId;
         public int Type;
-        public static float ApplyDimension(ComplexUnitType unit, float value, DisplayMetrics metrics) => unit switch
-        {
-            ComplexUnitType.Dip => value * metrics.Density,
-            ComplexUnitType.Sp => value * metrics.ScaledDensity,
-            _ => value,
-        };
     }
 
     // Android's log goes to the standard error stream.
@@ -133,7 +119,6 @@ namespace Android.Net
     public abstract class Uri : Java.Lang.Object
     {
         public static Uri Parse(string uriString) => new StringUri(uriString);
-        public static Uri FromFile(Java.IO.File file) => new StringUri("file://" + file.AbsolutePath);
         public abstract string Scheme { get; }
         public abstract string Path { get; }
 
@@ -147,17 +132,8 @@ namespace Android.Net
         }
     }
 
-    public enum ConnectivityType { Mobile = 0, Wifi = 1, Ethernet = 9 }
-
-    public class NetworkInfo : Java.Lang.Object
-    {
-        public bool IsConnected => true;
-        public ConnectivityType Type => ConnectivityType.Wifi;
-    }
-
     public class ConnectivityManager : Java.Lang.Object
     {
-        public NetworkInfo ActiveNetworkInfo { get; } = new NetworkInfo();
     }
 }
 
@@ -231,8 +207,6 @@ namespace Android.Telephony
 {
     public class TelephonyManager : Java.Lang.Object
     {
-        public string DeviceId => null;
-        public string NetworkOperatorName => "";
     }
 }
 

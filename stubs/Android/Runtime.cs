@@ -21,14 +21,12 @@ namespace Android.Runtime
         public string Name { get; }
         public string Signature { get; set; }
         public string Connector { get; set; }
-        public bool DoNotGenerateAcw { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.All)]
     public sealed class PreserveAttribute : Attribute
     {
         public bool AllMembers;
-        public bool Conditional;
     }
 
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
@@ -45,6 +43,5 @@ namespace Android.Runtime
     {
         // Android raises this for an exception thrown from Java; nothing here does.
         public static event EventHandler<RaiseThrowableEventArgs> UnhandledExceptionRaiser;
-        internal static void Raise(Exception e) => UnhandledExceptionRaiser?.Invoke(null, new RaiseThrowableEventArgs(e));
     }
 }

@@ -94,15 +94,12 @@ namespace Android.Views
         public virtual bool Enabled { get; set; } = true;
         public bool Clickable { get; set; }
         public bool LongClickable { get; set; }
-        public bool Focusable { get; set; } = true;
         public bool ClipToOutline { get; set; }
-        public float Alpha { get; set; } = 1;
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
         public int Width => width;
         public int Height => height;
         public int Left { get; private set; }
         public int Top { get; private set; }
-        public int MeasuredWidth => measuredWidth;
         public int MeasuredHeight => measuredHeight;
         public int PaddingLeft { get; private set; }
         public int PaddingTop { get; private set; }
@@ -112,11 +109,9 @@ namespace Android.Views
         public int MinimumWidth { get; private set; }
         public Color BackgroundColor { get; private set; }
         public int BackgroundResource { get; private set; }
-        public Drawable Background { get; set; }
         public ViewGroup Parent { get; internal set; }
         public IBinder WindowToken { get; } = new Binder();
         public bool IsFocused { get; private set; }
-        public View RootView => Parent?.RootView ?? this;
         // The layout this view was inflated from (0 for a view made in code).
         public int LayoutId { get; internal set; }
 
@@ -132,9 +127,6 @@ namespace Android.Views
         internal virtual View FindInTree(int id) => Id == id ? this : null;
 
         public void SetOnClickListener(IOnClickListener l) { if (l != null) Click += (s, e) => l.OnClick(this); }
-        // Runs the view's click handlers as a tap would.
-        public virtual bool PerformClick() { Click?.Invoke(this, EventArgs.Empty); return Click != null; }
-        public virtual bool PerformLongClick() { var e = new LongClickEventArgs(true); LongClick?.Invoke(this, e); return e.Handled; }
         public virtual bool DispatchTouchEvent(MotionEvent e)
         {
             if (Touch != null) { var args = new TouchEventArgs(true, e); Touch(this, args); if (args.Handled) return true; }
@@ -142,7 +134,6 @@ namespace Android.Views
         }
         public virtual bool OnTouchEvent(MotionEvent e) => false;
 
-        public bool RequestFocus() { IsFocused = true; FocusChange?.Invoke(this, new FocusChangeEventArgs(true)); return true; }
         public virtual void ClearFocus() { if (IsFocused) { IsFocused = false; FocusChange?.Invoke(this, new FocusChangeEventArgs(false)); } }
 
         public virtual void SetBackgroundColor(Color color) => BackgroundColor = color;
@@ -151,14 +142,11 @@ namespace Android.Views
         public virtual void SetMinimumHeight(int minHeight) => MinimumHeight = minHeight;
         public virtual void SetMinimumWidth(int minWidth) => MinimumWidth = minWidth;
         public void GetWindowVisibleDisplayFrame(Rect outRect) { var m = Resources.DisplayMetrics; outRect.Set(0, 0, m.WidthPixels, m.HeightPixels); }
-        public void GetLocationOnScreen(int[] location) { location[0] = Left; location[1] = Top; }
 
         // Nothing is drawn: invalidating draws once onto a canvas that keeps nothing, so OnDraw's code runs.
         public virtual void Invalidate() { if (width > 0 && height > 0) OnDraw(new Canvas(width, height)); }
         public void PostInvalidate() => Invalidate();
         public bool Post(Action action) { action(); return true; }
-        public bool PostDelayed(Action action, long delayMillis) => new Handler().PostDelayed(action, delayMillis);
-        public void RequestLayout() { }
 
         public void Measure(int widthMeasureSpec, int heightMeasureSpec) => OnMeasure(widthMeasureSpec, heightMeasureSpec);
         protected virtual void OnMeasure(int widthMeasureSpec, int heightMeasureSpec) =>
@@ -175,20 +163,15 @@ namespace Android.Views
         }
         protected virtual void OnLayout(bool changed, int left, int top, int right, int bottom) { }
         protected virtual void OnDraw(Canvas canvas) { }
-        public virtual void Draw(Canvas canvas) => OnDraw(canvas);
         protected virtual void OnSizeChanged(int w, int h, int oldw, int oldh) { }
-        protected virtual void OnAttachedToWindow() { }
-        protected virtual void OnDetachedFromWindow() { }
 
         public interface IOnClickListener : IJavaObject { void OnClick(View v); }
-        public interface IOnTouchListener : IJavaObject { bool OnTouch(View v, MotionEvent e); }
 
         public static class MeasureSpec
         {
             const int ModeMask = 0x3 << 30;
             public static int MakeMeasureSpec(int size, MeasureSpecMode mode) => (size & ~ModeMask) | ((int)mode & ModeMask);
             public static int GetSize(int measureSpec) => measureSpec & ~ModeMask;
-            public static MeasureSpecMode GetMode(int measureSpec) => (MeasureSpecMode)(measureSpec & ModeMask);
         }
 
         public class LongClickEventArgs : EventArgs { public LongClickEventArgs(bool handled) { Handled = handled; } public bool Handled { get; set; } }
@@ -265,14 +248,10 @@ namespace Android.Views
         View decorView;
         internal Window(Context context) { this.context = context; }
         public View DecorView => decorView ??= new ViewGroup(context);
-        public void SetStatusBarColor(Color color) { }
         public void AddFlags(WindowManagerFlags flags) { }
-        public void ClearFlags(WindowManagerFlags flags) { }
-        public void SetSoftInputMode(SoftInput mode) { }
     }
 
     [Flags] public enum WindowManagerFlags { KeepScreenOn = 0x80, Secure = 0x2000, DrawsSystemBarBackgrounds = int.MinValue }
-    [Flags] public enum SoftInput { AdjustResize = 0x10, AdjustPan = 0x20, StateHidden = 0x2, StateAlwaysHidden = 0x3 }
 
     public class LayoutInflater : Java.Lang.Object
     {
@@ -300,9 +279,7 @@ namespace Android.Views
         IMenuItem FindItem(int id);
         IMenuItem Add(string title);
         IMenuItem Add(int groupId, int itemId, int order, string title);
-        void RemoveItem(int id);
         void Clear();
-        bool HasVisibleItems { get; }
     }
 
     public interface IMenuItem : IJavaObject
@@ -324,10 +301,8 @@ namespace Android.Views
         IMenuItem SetCheckable(bool checkable);
         IMenuItem SetIcon(int iconRes);
         IMenuItem SetIcon(Drawable icon);
-        IMenuItem SetActionView(View view);
         void SetShowAsAction(ShowAsAction actionEnum);
         bool CollapseActionView();
-        bool ExpandActionView();
     }
 
     // A menu whose items are made on first ask by id (the menu files are not read here); inflating records the menu.
@@ -348,9 +323,7 @@ namespace Android.Views
             items.Add(item);
             return item;
         }
-        public void RemoveItem(int id) => items.RemoveAll(i => i.ItemId == id);
         public void Clear() => items.Clear();
-        public bool HasVisibleItems => items.Exists(i => i.IsVisible);
     }
 
     public class MenuItem : Java.Lang.Object, IMenuItem
@@ -378,10 +351,8 @@ namespace Android.Views
         public IMenuItem SetCheckable(bool checkable) { IsCheckable = checkable; return this; }
         public IMenuItem SetIcon(int iconRes) { IconResource = iconRes; return this; }
         public IMenuItem SetIcon(Drawable icon) { IconResource = icon?.ResourceId ?? 0; return this; }
-        public IMenuItem SetActionView(View view) { actionView = view; return this; }
         public void SetShowAsAction(ShowAsAction actionEnum) => ShowAsAction = actionEnum;
         public bool CollapseActionView() => true;
-        public bool ExpandActionView() => true;
         public override string ToString() => TitleFormatted;
     }
 
@@ -458,9 +429,6 @@ namespace Android.Views
             new MotionEvent(action, new[] { x }, new[] { y });
         public MotionEventActions Action { get; }
         public MotionEventActions ActionMasked => Action & MotionEventActions.Mask;
-        public int ActionIndex => ((int)Action & (int)MotionEventActions.PointerIndexMask) >> (int)MotionEventActions.PointerIndexShift;
-        public int PointerCount => xs.Length;
-        public float RawX => xs[0];
         public float RawY => ys[0];
         public float GetX() => xs[0];
         public float GetY() => ys[0];
@@ -502,9 +470,6 @@ namespace Android.Views
             public virtual bool OnDown(MotionEvent e) => false;
             public virtual void OnLongPress(MotionEvent e) { }
             public virtual bool OnSingleTapUp(MotionEvent e) => false;
-            public virtual bool OnDoubleTap(MotionEvent e) => false;
-            public virtual bool OnScroll(MotionEvent e1, MotionEvent e2, float distanceX, float distanceY) => false;
-            public virtual bool OnFling(MotionEvent e1, MotionEvent e2, float velocityX, float velocityY) => false;
         }
     }
 
@@ -514,16 +479,12 @@ namespace Android.Views
         public bool OnTouchEvent(MotionEvent ev) => false;
         public bool IsInProgress => false;
         public float ScaleFactor => 1;
-        public float FocusX => 0;
-        public float FocusY => 0;
 
         public interface IOnScaleGestureListener : IJavaObject { }
 
         public class SimpleOnScaleGestureListener : Java.Lang.Object, IOnScaleGestureListener
         {
             public virtual bool OnScale(ScaleGestureDetector detector) => false;
-            public virtual bool OnScaleBegin(ScaleGestureDetector detector) => true;
-            public virtual void OnScaleEnd(ScaleGestureDetector detector) { }
         }
     }
 }
@@ -531,14 +492,11 @@ namespace Android.Views
 namespace Android.Views.InputMethods
 {
     [Flags] public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1, NotAlways = 2 }
-    [Flags] public enum ShowFlags { Implicit = 1, Forced = 2 }
 
     // There is no soft keyboard: hiding or showing it succeeds.
     public class InputMethodManager : Java.Lang.Object
     {
         public bool HideSoftInputFromWindow(IBinder windowToken, HideSoftInputFlags flags) => true;
         public bool HideSoftInputFromWindow(IBinder windowToken, int flags) => true;
-        public bool ShowSoftInput(View view, ShowFlags flags) => true;
-        public void ToggleSoftInput(ShowFlags showFlags, HideSoftInputFlags hideFlags) { }
     }
 }

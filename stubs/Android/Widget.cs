@@ -1,5 +1,5 @@
 // Stand-in for Mono.Android's Android.Widget: the widgets hold their text, checked state, images, adapters and layout
-// rules, and raise their events (TextChanged, CheckedChange, MenuItemClick ...) when code changes them; nothing draws.
+// rules, and raise their events (TextChanged, CheckedChange ...) when code changes them; nothing draws.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -35,7 +35,6 @@ namespace Android.Widget
             public LayoutParams(int width, int height, float weight) : base(width, height) { Weight = weight; }
             public LayoutParams(ViewGroup.LayoutParams source) : base(source) { }
             public float Weight { get; set; }
-            public GravityFlags Gravity { get; set; }
         }
     }
 
@@ -63,11 +62,8 @@ namespace Android.Widget
             public Dictionary<LayoutRules, int> Rules { get; } = new Dictionary<LayoutRules, int>();
             public void AddRule(LayoutRules verb) => Rules[verb] = -1;
             public void AddRule(LayoutRules verb, int subject) => Rules[verb] = subject;
-            public void RemoveRule(LayoutRules verb) => Rules.Remove(verb);
         }
     }
-
-    [Flags] public enum GravityFlags { NoGravity = 0, Top = 48, Bottom = 80, Left = 3, Right = 5, CenterVertical = 16, CenterHorizontal = 1, Center = 17, Start = 8388611, End = 8388613 }
 
     public class TextView : View
     {
@@ -91,24 +87,15 @@ namespace Android.Widget
                 AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs(text));
             }
         }
-        public ISpanned TextFormatted { get => new SpannedString(Text); set => Text = value?.ToString(); }
         public string Hint { get; set; }
         public InputTypes InputType { get; set; }
         public TextUtils.TruncateAt Ellipsize { get; set; }
-        public GravityFlags Gravity { get; set; }
-        public float TextSize { get; set; } = 14;
         public Color CurrentTextColor { get; private set; } = Color.Black;
         public int Lines { get; private set; }
         public IInputFilter[] Filters { get; private set; } = new IInputFilter[0];
-        public void SetText(string value, BufferType type) => Text = value;
         public void SetTextColor(Color color) => CurrentTextColor = color;
         public void SetLines(int lines) => Lines = lines;
-        public void SetMaxLines(int maxLines) { }
-        public void SetSingleLine(bool singleLine) { }
-        public void SetTextSize(ComplexUnitType unit, float size) => TextSize = size;
         public void SetFilters(IInputFilter[] filters) => Filters = filters;
-
-        public enum BufferType { Normal = 0, Spannable = 1, Editable = 2 }
     }
 
     public class EditText : TextView
@@ -116,7 +103,6 @@ namespace Android.Widget
         public EditText(Context context) : base(context) { }
         public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
         protected EditText(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-        public void SetSelection(int index) { }
         public void SelectAll() { }
     }
 
@@ -124,7 +110,6 @@ namespace Android.Widget
     {
         public AutoCompleteTextView(Context context) : base(context) { }
         public AutoCompleteTextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public int Threshold { get; set; }
     }
 
     public class Button : TextView
@@ -147,8 +132,6 @@ namespace Android.Widget
             get => isChecked;
             set { if (isChecked == value) return; isChecked = value; CheckedChange?.Invoke(this, new CheckedChangeEventArgs(this, value)); }
         }
-        public virtual void Toggle() => Checked = !Checked;
-        public override bool PerformClick() { Toggle(); return base.PerformClick(); }
 
         public class CheckedChangeEventArgs : EventArgs
         {
@@ -158,23 +141,10 @@ namespace Android.Widget
         }
     }
 
-    public class CheckBox : CompoundButton
-    {
-        public CheckBox(Context context) : base(context) { }
-        public CheckBox(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
-    public class Switch : CompoundButton
-    {
-        public Switch(Context context) : base(context) { }
-        public Switch(Context context, IAttributeSet attrs) : base(context, attrs) { }
-    }
-
     public class RadioButton : CompoundButton
     {
         public RadioButton(Context context) : base(context) { }
         public RadioButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public override void Toggle() { if (!Checked) Checked = true; }
     }
 
     public class ImageView : View
@@ -187,14 +157,10 @@ namespace Android.Widget
         ScaleType scaleType = ScaleType.FitCenter;
         // What the view shows: a bitmap, a resource or a drawable (the last one set).
         public Drawable Drawable { get; private set; }
-        public Bitmap ImageBitmap => (Drawable as BitmapDrawable)?.Bitmap;
         public int ImageResource => Drawable?.ResourceId ?? 0;
-        public bool AdjustViewBounds { get; set; }
         public virtual void SetImageBitmap(Bitmap bm) { Drawable = bm == null ? null : new BitmapDrawable(bm); Invalidate(); }
         public virtual void SetImageResource(int resId) { Drawable = new Drawable { ResourceId = resId }; Invalidate(); }
-        public virtual void SetImageDrawable(Drawable drawable) { Drawable = drawable; Invalidate(); }
         public virtual void SetScaleType(ScaleType scaleType) => this.scaleType = scaleType;
-        public virtual ScaleType GetScaleType() => scaleType;
 
         public sealed class ScaleType : Java.Lang.Object
         {
@@ -232,12 +198,9 @@ namespace Android.Widget
         public abstract Java.Lang.Object GetItem(int position);
         public abstract long GetItemId(int position);
         public abstract View GetView(int position, View convertView, ViewGroup parent);
-        public virtual bool HasStableIds => false;
-        public virtual int ViewTypeCount => 1;
         public virtual int GetItemViewType(int position) => 0;
         public event EventHandler DataSetChanged;
         public virtual void NotifyDataSetChanged() => DataSetChanged?.Invoke(this, EventArgs.Empty);
-        public virtual void NotifyDataSetInvalidated() => NotifyDataSetChanged();
     }
 
     public abstract class AdapterView : ViewGroup
@@ -247,8 +210,6 @@ namespace Android.Widget
         protected AdapterView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public event EventHandler<ItemClickEventArgs> ItemClick;
         public event EventHandler<ItemLongClickEventArgs> ItemLongClick;
-        public virtual bool PerformItemClick(View view, int position, long id) { ItemClick?.Invoke(this, new ItemClickEventArgs(this, view, position, id)); return ItemClick != null; }
-        public bool PerformItemLongClick(View view, int position, long id) { var e = new ItemLongClickEventArgs(true, this, view, position, id); ItemLongClick?.Invoke(this, e); return e.Handled; }
 
         public class ItemClickEventArgs : EventArgs
         {
@@ -280,7 +241,6 @@ namespace Android.Widget
         public ListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         protected ListView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public virtual IListAdapter Adapter { get; set; }
-        public int DividerHeight { get; set; }
     }
 
     public enum ToastLength { Short = 0, Long = 1 }
@@ -310,14 +270,6 @@ namespace Android.Widget
         public void Show() => IsShowing = true;
         public void Dismiss() => IsShowing = false;
         public void Inflate(int menuRes) => MenuInflater.Inflate(menuRes, Menu);
-        // Chooses an item as a tap would.
-        public bool PerformItemClick(IMenuItem item)
-        {
-            var e = new MenuItemClickEventArgs(true, item);
-            MenuItemClick?.Invoke(this, e);
-            Dismiss();
-            return e.Handled;
-        }
 
         public class MenuItemClickEventArgs : EventArgs
         {

@@ -24,7 +24,6 @@ namespace AndroidX.AppCompat.App
 
         public ActionBar SupportActionBar => supportActionBar ??= new ActionBar(null);
         public virtual void SetSupportActionBar(AndroidX.AppCompat.Widget.Toolbar toolbar) => supportActionBar = new ActionBar(toolbar);
-        public virtual bool OnSupportNavigateUp() { OnBackPressed(); return true; }
         protected override IMenu NewOptionsMenu() => new AndroidX.AppCompat.View.Menu.MenuBuilder(this);
     }
 
@@ -35,14 +34,12 @@ namespace AndroidX.AppCompat.App
         string title;
         internal ActionBar(AndroidX.AppCompat.Widget.Toolbar toolbar) { this.toolbar = toolbar; }
         public string Title { get => toolbar?.Title ?? title; set { if (toolbar != null) toolbar.Title = value; else title = value; } }
-        public string Subtitle { get; set; }
         public bool IsShowing { get; private set; } = true;
         public bool DisplayHomeAsUpEnabled { get; private set; }
         public bool HomeButtonEnabled { get; private set; }
         public int HomeAsUpIndicator { get; private set; }
         public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => DisplayHomeAsUpEnabled = showHomeAsUp;
         public void SetHomeButtonEnabled(bool enabled) => HomeButtonEnabled = enabled;
-        public void SetDisplayShowTitleEnabled(bool showTitle) { }
         public void SetHomeAsUpIndicator(int resId) => HomeAsUpIndicator = resId;
         public void SetHomeAsUpIndicator(Drawable indicator) => HomeAsUpIndicator = indicator?.ResourceId ?? 0;
         public void Show() => IsShowing = true;
@@ -51,9 +48,7 @@ namespace AndroidX.AppCompat.App
 
     public static class AppCompatDelegate
     {
-        public const int ModeNightNo = 1, ModeNightYes = 2, ModeNightFollowSystem = -1;
         public static bool CompatVectorFromResourcesEnabled { get; set; }
-        public static int DefaultNightMode { get; set; } = ModeNightFollowSystem;
     }
 
     // The drawer's hamburger icon: follows the drawer's state (it is the drawer's listener).
@@ -77,8 +72,6 @@ namespace AndroidX.AppCompat.App
         }
         public virtual void OnDrawerOpened(Android.Views.View drawerView) => IsOpen = true;
         public virtual void OnDrawerClosed(Android.Views.View drawerView) => IsOpen = false;
-        public virtual void OnDrawerSlide(Android.Views.View drawerView, float slideOffset) { }
-        public virtual void OnDrawerStateChanged(int newState) { }
     }
 }
 
@@ -90,16 +83,8 @@ namespace AndroidX.AppCompat.Widget
         public Toolbar(Context context, IAttributeSet attrs) : base(context, attrs) { }
         protected Toolbar(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public string Title { get; set; }
-        public string Subtitle { get; set; }
         public IMenu Menu => menu ??= new AndroidX.AppCompat.View.Menu.MenuBuilder(Context);
         IMenu menu;
-        public int NavigationIcon { get; private set; }
-        public event EventHandler<NavigationClickEventArgs> NavigationClick;
-        public void SetNavigationIcon(int resId) => NavigationIcon = resId;
-        public void InflateMenu(int resId) => new MenuInflater(Context).Inflate(resId, Menu);
-        public void PerformNavigationClick() => NavigationClick?.Invoke(this, new NavigationClickEventArgs());
-
-        public class NavigationClickEventArgs : EventArgs { }
     }
 
     // No keyboard: the query changes when code (or a test) sets it, raising QueryTextChange, and QueryTextSubmit
@@ -115,14 +100,12 @@ namespace AndroidX.AppCompat.Widget
         public event EventHandler<QueryTextSubmitEventArgs> QueryTextSubmit;
         public string Query => query;
         public bool Iconified { get; set; } = true;
-        public string QueryHint { get; set; }
         public void SetQuery(string query, bool submit)
         {
             var text = query ?? "";
             if (text != this.query) { this.query = text; QueryTextChange?.Invoke(this, new QueryTextChangeEventArgs(true, text)); }
             if (submit) QueryTextSubmit?.Invoke(this, new QueryTextSubmitEventArgs(true, text));
         }
-        public void SetIconifiedByDefault(bool iconified) => Iconified = iconified;
 
         public class QueryTextChangeEventArgs : EventArgs
         {

@@ -41,14 +41,6 @@ namespace AndroidX.Fragment.App
         }
         protected virtual IMenu NewOptionsMenu() => new Menu(this);
 
-        public override bool OnMenuItemSelected(int featureId, IMenuItem item)
-        {
-            if (OnOptionsItemSelected(item)) return true;
-            bool handled = false;
-            SupportFragmentManager.ForEachMenuFragment(f => handled = handled || f.OnOptionsItemSelected(item));
-            return handled;
-        }
-
         public override void OnConfigurationChanged(Configuration newConfig)
         {
             base.OnConfigurationChanged(newConfig);
@@ -69,7 +61,6 @@ namespace AndroidX.Fragment.App
         public Context Context => Activity;
         public Resources Resources => (Context ?? Application.Context).Resources;
         public virtual View View { get; internal set; }
-        public Bundle Arguments { get; set; }
         public string Tag { get; internal set; }
         public int Id { get; internal set; }
         public bool HasOptionsMenu { get; set; }
@@ -80,12 +71,9 @@ namespace AndroidX.Fragment.App
         public bool IsRemoving { get; internal set; }
         public Fragment ParentFragment { get; internal set; }
         public FragmentManager FragmentManager { get; internal set; }
-        public FragmentManager ParentFragmentManager => FragmentManager;
         public FragmentManager ChildFragmentManager => childFragmentManager ??= new FragmentManager(Activity, this);
 
         public FragmentActivity RequireActivity() => Activity ?? throw new InvalidOperationException($"Fragment {this} not attached to an activity.");
-        public Context RequireContext() => RequireActivity();
-        public void SetHasOptionsMenu(bool hasMenu) => HasOptionsMenu = hasMenu;
         public string GetString(int resId) => Resources.GetString(resId);
         public virtual void StartActivity(Intent intent) => RequireActivity().StartActivity(intent);
 
@@ -174,7 +162,6 @@ namespace AndroidX.Fragment.App
         public virtual void Show(FragmentManager manager, string tag) => manager.BeginTransaction().Add(this, tag).Commit();
         public virtual int Show(FragmentTransaction transaction, string tag) => transaction.Add(this, tag).Commit();
         public virtual void Dismiss() { Dialog?.Dismiss(); FragmentManager?.BeginTransaction().Remove(this).Commit(); }
-        public virtual void DismissAllowingStateLoss() => Dismiss();
 
         internal override void MoveTo(int target)
         {
@@ -193,25 +180,14 @@ namespace AndroidX.Fragment.App
         readonly FragmentActivity activity;
         readonly Fragment parent;
         readonly List<Fragment> fragments = new List<Fragment>();
-        readonly Stack<FragmentTransaction> backStack = new Stack<FragmentTransaction>();
         int state;
 
         internal FragmentManager(FragmentActivity activity, Fragment parent) { this.activity = activity; this.parent = parent; state = parent?.State ?? FragmentState.None; }
 
         // The fragments added, in order.
         public IList<Fragment> Fragments => fragments.AsReadOnly();
-        public int BackStackEntryCount => backStack.Count;
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
         public Fragment FindFragmentById(int id) => fragments.FindLast(f => f.Id == id);
-        public Fragment FindFragmentByTag(string tag) => fragments.FindLast(f => f.Tag == tag);
-        public bool ExecutePendingTransactions() => false;
-        public void PopBackStack() => PopBackStackImmediate();
-        public bool PopBackStackImmediate()
-        {
-            if (backStack.Count == 0) return false;
-            backStack.Pop().Reverse();
-            return true;
-        }
 
         internal void ForEach(Action<Fragment> action) { foreach (var f in fragments.ToArray()) action(f); }
         internal void ForEachMenuFragment(Action<Fragment> action)
@@ -252,7 +228,6 @@ namespace AndroidX.Fragment.App
         }
 
         internal List<Fragment> InContainer(int containerId) => fragments.FindAll(f => f.Id == containerId && containerId != 0);
-        internal void PushBackStack(FragmentTransaction transaction) => backStack.Push(transaction);
     }
 
     // Carried out when committed (at once, as CommitNow would).
@@ -260,8 +235,6 @@ namespace AndroidX.Fragment.App
     {
         readonly FragmentManager manager;
         readonly List<Action> operations = new List<Action>();
-        readonly List<(Fragment Fragment, int ContainerId, string Tag, bool Added)> done = new List<(Fragment, int, string, bool)>();
-        bool addToBackStack;
 
         internal FragmentTransaction(FragmentManager manager) { this.manager = manager; }
 
@@ -269,7 +242,7 @@ namespace AndroidX.Fragment.App
         public FragmentTransaction Add(Fragment fragment, string tag) => Add(0, fragment, tag);
         public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag)
         {
-            operations.Add(() => { manager.AddFragment(fragment, containerViewId, tag); done.Add((fragment, containerViewId, tag, true)); });
+            operations.Add(() => manager.AddFragment(fragment, containerViewId, tag));
             return this;
         }
         public FragmentTransaction Replace(int containerViewId, Fragment fragment) => Replace(containerViewId, fragment, null);
@@ -277,21 +250,17 @@ namespace AndroidX.Fragment.App
         {
             operations.Add(() =>
             {
-                foreach (var old in manager.InContainer(containerViewId)) { manager.RemoveFragment(old); done.Add((old, containerViewId, old.Tag, false)); }
+                foreach (var old in manager.InContainer(containerViewId)) manager.RemoveFragment(old);
                 manager.AddFragment(fragment, containerViewId, tag);
-                done.Add((fragment, containerViewId, tag, true));
             });
             return this;
         }
         public FragmentTransaction Remove(Fragment fragment)
         {
-            operations.Add(() => { int id = fragment.Id; manager.RemoveFragment(fragment); done.Add((fragment, id, fragment.Tag, false)); });
+            operations.Add(() => manager.RemoveFragment(fragment));
             return this;
         }
-        public FragmentTransaction AddToBackStack(string name) { addToBackStack = true; return this; }
-        public FragmentTransaction SetTransition(int transit) => this;
-        public FragmentTransaction SetCustomAnimations(int enter, int exit) => this;
-        public FragmentTransaction SetCustomAnimations(int enter, int exit, int popEnter, int popExit) => this;
+        public FragmentTransaction AddToBackStack(string name) => this;
         public FragmentTransaction Show(Fragment fragment) { operations.Add(() => { if (fragment.View != null) fragment.View.Visibility = ViewStates.Visible; }); return this; }
         public FragmentTransaction Hide(Fragment fragment) { operations.Add(() => { if (fragment.View != null) fragment.View.Visibility = ViewStates.Gone; }); return this; }
 
@@ -299,20 +268,7 @@ namespace AndroidX.Fragment.App
         {
             foreach (var op in operations) op();
             operations.Clear();
-            if (addToBackStack) manager.PushBackStack(this);
             return 0;
-        }
-        public int CommitAllowingStateLoss() => Commit();
-        public void CommitNow() => Commit();
-        public void CommitNowAllowingStateLoss() => Commit();
-
-        internal void Reverse()
-        {
-            for (int i = done.Count - 1; i >= 0; i--)
-            {
-                var (fragment, containerId, tag, added) = done[i];
-                if (added) manager.RemoveFragment(fragment); else manager.AddFragment(fragment, containerId, tag);
-            }
         }
     }
 

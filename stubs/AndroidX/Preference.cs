@@ -24,9 +24,7 @@ namespace AndroidX.Preference
         public string Summary { get; set; }
         public bool Enabled { get; set; } = true;
         public bool Visible { get; set; } = true;
-        public bool Persistent { get; set; } = true;
         public event EventHandler<PreferenceChangeEventArgs> PreferenceChange;
-        public event EventHandler<PreferenceClickEventArgs> PreferenceClick;
         protected ISharedPreferences SharedPreferences => PreferenceManager.GetDefaultSharedPreferences(Context);
         // A change made as the user would: listeners may refuse it.
         protected bool CallChangeListener(Java.Lang.Object newValue)
@@ -35,7 +33,6 @@ namespace AndroidX.Preference
             PreferenceChange?.Invoke(this, e);
             return e.Handled;
         }
-        public bool PerformClick() { var e = new PreferenceClickEventArgs(true, this); PreferenceClick?.Invoke(this, e); return e.Handled; }
 
         public class PreferenceChangeEventArgs : EventArgs
         {
@@ -44,23 +41,13 @@ namespace AndroidX.Preference
             public Preference Preference { get; }
             public Java.Lang.Object NewValue { get; }
         }
-
-        public class PreferenceClickEventArgs : EventArgs
-        {
-            public PreferenceClickEventArgs(bool handled, Preference preference) { Handled = handled; Preference = preference; }
-            public bool Handled { get; set; }
-            public Preference Preference { get; }
-        }
     }
 
     public class PreferenceGroup : Preference
     {
         readonly List<Preference> preferences = new List<Preference>();
         public PreferenceGroup(Context context) : base(context) { }
-        public int PreferenceCount => preferences.Count;
         public bool AddPreference(Preference preference) { preferences.Add(preference); return true; }
-        public bool RemovePreference(Preference preference) => preferences.Remove(preference);
-        public Preference GetPreference(int index) => preferences[index];
         public Preference FindPreference(string key) => preferences.Find(p => p.Key == key);
     }
 
@@ -98,7 +85,6 @@ namespace AndroidX.Preference
         public List<int> PreferenceResources { get; } = new List<int>();
         public abstract void OnCreatePreferences(Bundle savedInstanceState, string rootKey);
         public void AddPreferencesFromResource(int preferencesResId) => Load(preferencesResId);
-        public void SetPreferencesFromResource(int preferencesResId, string key) => Load(preferencesResId);
 
         public override void OnCreate(Bundle savedInstanceState)
         {

@@ -15,7 +15,6 @@ namespace AndroidX.Core.Content
     {
         public static int GetColor(Context context, int id) => context.Resources.GetColor(id);
         public static Drawable GetDrawable(Context context, int id) => context.Resources.GetDrawable(id);
-        public static int CheckSelfPermission(Context context, string permission) => 0;
     }
 
     // Hands out a content: address for a file of the app (there is no other app to read it here).
@@ -50,7 +49,6 @@ namespace AndroidX.DrawerLayout.Widget
         public event EventHandler<DrawerClosedEventArgs> DrawerClosed;
 
         public void AddDrawerListener(IDrawerListener listener) => listeners.Add(listener);
-        public void RemoveDrawerListener(IDrawerListener listener) => listeners.Remove(listener);
         public bool IsDrawerOpen(int drawerGravity) => open.Contains(drawerGravity);
         public void OpenDrawer(int gravity)
         {
@@ -73,8 +71,6 @@ namespace AndroidX.DrawerLayout.Widget
         {
             void OnDrawerClosed(Android.Views.View drawerView);
             void OnDrawerOpened(Android.Views.View drawerView);
-            void OnDrawerSlide(Android.Views.View drawerView, float slideOffset);
-            void OnDrawerStateChanged(int newState);
         }
 
         public class DrawerOpenedEventArgs : EventArgs { public DrawerOpenedEventArgs(Android.Views.View drawerView) { DrawerView = drawerView; } public Android.Views.View DrawerView { get; } }
@@ -91,9 +87,6 @@ namespace AndroidX.SwipeRefreshLayout.Widget
         protected SwipeRefreshLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public virtual bool Refreshing { get; set; }
         public event EventHandler Refresh;
-        // A pull-to-refresh gesture, as a user would make it.
-        public void PerformRefresh() { Refreshing = true; Refresh?.Invoke(this, EventArgs.Empty); }
-        public void SetColorSchemeColors(params int[] colors) { }
     }
 }
 
@@ -133,7 +126,6 @@ namespace AndroidX.ViewPager.Widget
         }
         public int CurrentItem { get => currentItem; set => SetCurrentItem(value, false); }
         public void AddOnPageChangeListener(IOnPageChangeListener listener) => listeners.Add(listener);
-        public void RemoveOnPageChangeListener(IOnPageChangeListener listener) => listeners.Remove(listener);
         public void SetCurrentItem(int item, bool smoothScroll)
         {
             if (Adapter != null) item = Math.Max(0, Math.Min(item, Adapter.Count - 1));

@@ -231,9 +231,6 @@ namespace ApiServer
 
         public static JToken From(object o) => o == null ? JValue.CreateNull() : JToken.FromObject(o, Serializer);
 
-        /// <summary>Passes the JSON through the client's model type, so only the members the client reads go out, with their types.</summary>
-        public static JObject As<T>(JObject o) => (JObject)From(o.ToObject<T>(Serializer));
-
         public static IResult Ok(object o) => Results.Content(JsonConvert.SerializeObject(o ?? new JObject(), Settings), "application/json");
 
         public static IResult Empty() => Ok(new JObject());

@@ -1,5 +1,5 @@
-// Stand-in for Clans.Fab (Clans.Fab.FloatingActionButton, FloatingActionMenu): a button with a label (its taps are
-// PerformClick) and a menu that opens and closes.
+// Stand-in for Clans.Fab (Clans.Fab.FloatingActionButton, FloatingActionMenu): a button with a label and a menu that
+// opens and closes.
 using System;
 using Android.Content;
 using Android.Runtime;
@@ -24,6 +24,5 @@ namespace Clans.Fab
         public bool IsOpened { get; private set; }
         public void Open(bool animate) => IsOpened = true;
         public void Close(bool animate) => IsOpened = false;
-        public void Toggle(bool animate) => IsOpened = !IsOpened;
     }
 }

@@ -42,9 +42,6 @@ namespace Google.Android.Material.Navigation
         protected NavigationView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public IMenu Menu { get; }
         public void SetNavigationItemSelectedListener(IOnNavigationItemSelectedListener listener) => this.listener = listener;
-        public void InflateMenu(int resId) => new MenuInflater(Context).Inflate(resId, Menu);
-        // A tap on an item of the drawer.
-        public bool PerformItemSelected(int itemId) => listener?.OnNavigationItemSelected(Menu.FindItem(itemId)) ?? false;
 
         public interface IOnNavigationItemSelectedListener : IJavaObject
         {
@@ -63,7 +60,6 @@ namespace Google.Android.Material.TextField
         public string Hint { get; set; }
         public bool HintAnimationEnabled { get; set; } = true;
         public string Error { get; set; }
-        public bool ErrorEnabled { get; set; }
     }
 }
 
@@ -112,7 +108,6 @@ namespace Google.Android.Material.Tabs
             public string Text { get; set; }
             public int Icon { get; private set; }
             public Tab SetIcon(int resId) { Icon = resId; return this; }
-            public Tab SetText(string text) { Text = text; return this; }
         }
     }
 }

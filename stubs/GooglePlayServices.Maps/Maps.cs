@@ -1,6 +1,5 @@
 // Stand-in for Xamarin.GooglePlayServices.Maps (Android.Gms.Maps, Android.Gms.Maps.Model): no map tiles and no map
-// service; the map is ready at once, holds the markers and circles added and the camera's last position, and a long
-// press on it is made by PerformMapLongClick.
+// service; the map is ready at once and holds the markers and circles added and the camera's last position.
 using System;
 using System.Collections.Generic;
 using Android.Graphics;
@@ -36,7 +35,6 @@ namespace Android.Gms.Maps
         public void MoveCamera(CameraUpdate update) { CameraTarget = update.Target; CameraZoom = update.Zoom; }
         public void AnimateCamera(CameraUpdate update) => MoveCamera(update);
         public void AnimateCamera(CameraUpdate update, int durationMs, ICancelableCallback callback) => MoveCamera(update);
-        public void PerformMapLongClick(LatLng point) => MapLongClick?.Invoke(this, new MapLongClickEventArgs(point));
 
         public interface ICancelableCallback : IJavaObject { void OnCancel(); void OnFinish(); }
 
@@ -64,7 +62,6 @@ namespace Android.Gms.Maps
     public static class CameraUpdateFactory
     {
         public static CameraUpdate NewLatLngZoom(LatLng latLng, float zoom) => new CameraUpdate(latLng, zoom);
-        public static CameraUpdate NewLatLng(LatLng latLng) => new CameraUpdate(latLng, 0);
     }
 }
 

@@ -37,25 +37,6 @@ namespace MvvmCross.Platforms.Android.Binding
 
 namespace MvvmCross.Platforms.Android.Binding.Target
 {
-    public abstract class MvxAndroidTargetBinding : MvvmCross.Binding.Bindings.Target.MvxConvertingTargetBinding
-    {
-        protected MvxAndroidTargetBinding(object target) : base(target) { }
-
-        protected Context AndroidGlobalsContext => global::Android.App.Application.Context;
-    }
-
-    public abstract class MvxAndroidTargetBinding<TTarget, TValue> : MvxAndroidTargetBinding where TTarget : class
-    {
-        protected MvxAndroidTargetBinding(TTarget target) : base(target) { }
-
-        protected new TTarget Target => base.Target as TTarget;
-
-        public override Type TargetValueType => typeof(TValue);
-
-        protected override void SetValueImpl(object target, object value) => SetValueImpl((TTarget)target, (TValue)value);
-
-        protected abstract void SetValueImpl(TTarget target, TValue value);
-    }
 }
 
 namespace MvvmCross.Platforms.Android.Binding.BindingContext
@@ -63,12 +44,6 @@ namespace MvvmCross.Platforms.Android.Binding.BindingContext
     public interface IMvxLayoutInflaterHolder
     {
         LayoutInflater LayoutInflater { get; }
-    }
-
-    public class MvxSimpleLayoutInflaterHolder : IMvxLayoutInflaterHolder
-    {
-        public MvxSimpleLayoutInflaterHolder(LayoutInflater inflater) { LayoutInflater = inflater; }
-        public LayoutInflater LayoutInflater { get; }
     }
 
     public interface IMvxAndroidBindingContext : IMvxBindingContext
@@ -269,9 +244,7 @@ namespace MvvmCross.Platforms.Android.Binding.Views
     {
         IEnumerable ItemsSource { get; set; }
         int ItemTemplateId { get; set; }
-        int DropDownItemTemplateId { get; set; }
         object GetRawItem(int position);
-        int GetPosition(object item);
     }
 
     public class MvxAdapter : BaseAdapter, IMvxAdapter
@@ -291,7 +264,6 @@ namespace MvvmCross.Platforms.Android.Binding.Views
         protected Context Context { get; }
         protected IMvxAndroidBindingContext BindingContext { get; }
         public int ItemTemplateId { get; set; }
-        public int DropDownItemTemplateId { get; set; }
 
         public virtual IEnumerable ItemsSource
         {
@@ -310,8 +282,6 @@ namespace MvvmCross.Platforms.Android.Binding.Views
         public override int Count => _itemsSource?.Cast<object>().Count() ?? 0;
 
         public virtual object GetRawItem(int position) => _itemsSource?.Cast<object>().ElementAtOrDefault(position);
-
-        public virtual int GetPosition(object item) => _itemsSource?.Cast<object>().ToList().IndexOf(item) ?? -1;
 
         public override Java.Lang.Object GetItem(int position) => new MvxJavaContainer(GetRawItem(position));
 

@@ -1,5 +1,5 @@
 // Stand-in for MvvmCross 7 binding (MvvmCross.Binding.*; not served): binding contexts whose DataContext feeds their
-// bindings, fluent binding sets (Bind/For/To/WithConversion/OneWay/TwoWay/Apply), target bindings and their factory
+// bindings, fluent binding sets (Bind/For/To/OneWay/TwoWay/Apply), target bindings and their factory
 // registry. A binding reads the source path by reflection, sets the target once and again on PropertyChanged along the
 // path; TwoWay writes the target's changes back. Converters are found by name ("X" → class XValueConverter/XConverter).
 using System;
@@ -28,7 +28,6 @@ namespace MvvmCross.Binding.BindingContext
         event EventHandler DataContextChanged;
         void RegisterBinding(object target, IMvxUpdateableBinding binding);
         void ClearAllBindings();
-        void DelayBind(Action action);
     }
 
     public interface IMvxBindingContextOwner
@@ -39,7 +38,6 @@ namespace MvvmCross.Binding.BindingContext
     public class MvxBindingContext : IMvxBindingContext
     {
         readonly List<IMvxUpdateableBinding> _bindings = new List<IMvxUpdateableBinding>();
-        readonly List<Action> _delayed = new List<Action>();
         object _dataContext;
 
         public MvxBindingContext(object dataContext = null)
@@ -59,10 +57,6 @@ namespace MvvmCross.Binding.BindingContext
                 lock (_bindings) bindings = _bindings.ToArray();
                 foreach (var binding in bindings)
                     binding.DataContext = value;
-                Action[] delayed;
-                lock (_delayed) { delayed = _delayed.ToArray(); _delayed.Clear(); }
-                foreach (var action in delayed)
-                    action();
                 DataContextChanged?.Invoke(this, EventArgs.Empty);
             }
         }
@@ -79,12 +73,6 @@ namespace MvvmCross.Binding.BindingContext
             lock (_bindings) { bindings = _bindings.ToArray(); _bindings.Clear(); }
             foreach (var binding in bindings)
                 binding.Dispose();
-        }
-
-        public void DelayBind(Action action)
-        {
-            if (_dataContext != null) { action(); return; }
-            lock (_delayed) _delayed.Add(action);
         }
     }
 
@@ -138,13 +126,6 @@ namespace MvvmCross.Binding.BindingContext
         public MvxFluentBindingDescription<TTarget, TSource> For(Expression<Func<TTarget, object>> targetProperty) => For(PathOf(targetProperty));
         public MvxFluentBindingDescription<TTarget, TSource> To(string sourcePropertyPath) { Description.SourcePath = sourcePropertyPath; return this; }
         public MvxFluentBindingDescription<TTarget, TSource> To(Expression<Func<TSource, object>> sourceProperty) => To(PathOf(sourceProperty));
-        public MvxFluentBindingDescription<TTarget, TSource> WithConversion(IMvxValueConverter converter, object converterParameter = null)
-        { Description.Converter = converter; Description.ConverterParameter = converterParameter; return this; }
-        public MvxFluentBindingDescription<TTarget, TSource> WithConversion(string converterName, object converterParameter = null)
-            => WithConversion(MvxValueConverterLookup.Find(converterName), converterParameter);
-        public MvxFluentBindingDescription<TTarget, TSource> WithConversion<TConverter>(object converterParameter = null) where TConverter : IMvxValueConverter, new()
-            => WithConversion(new TConverter(), converterParameter);
-        public MvxFluentBindingDescription<TTarget, TSource> WithFallback(object fallback) { Description.FallbackValue = fallback; return this; }
         public MvxFluentBindingDescription<TTarget, TSource> Mode(MvxBindingMode mode) { Description.Mode = mode; return this; }
         public MvxFluentBindingDescription<TTarget, TSource> OneWay() => Mode(MvxBindingMode.OneWay);
         public MvxFluentBindingDescription<TTarget, TSource> TwoWay() => Mode(MvxBindingMode.TwoWay);
@@ -160,10 +141,6 @@ namespace MvvmCross.Binding.BindingContext
         public MvxFluentBindingDescription<TTarget> For(Expression<Func<TTarget, object>> targetProperty) => For(PathOf(targetProperty));
         public MvxFluentBindingDescription<TTarget> To(string sourcePropertyPath) { Description.SourcePath = sourcePropertyPath; return this; }
         public MvxFluentBindingDescription<TTarget> To<TSource>(Expression<Func<TSource, object>> sourceProperty) => To(PathOf(sourceProperty));
-        public MvxFluentBindingDescription<TTarget> WithConversion(IMvxValueConverter converter, object converterParameter = null)
-        { Description.Converter = converter; Description.ConverterParameter = converterParameter; return this; }
-        public MvxFluentBindingDescription<TTarget> WithConversion(string converterName, object converterParameter = null)
-            => WithConversion(MvxValueConverterLookup.Find(converterName), converterParameter);
         public MvxFluentBindingDescription<TTarget> Mode(MvxBindingMode mode) { Description.Mode = mode; return this; }
         public MvxFluentBindingDescription<TTarget> OneWay() => Mode(MvxBindingMode.OneWay);
         public MvxFluentBindingDescription<TTarget> TwoWay() => Mode(MvxBindingMode.TwoWay);

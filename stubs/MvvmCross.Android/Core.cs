@@ -19,8 +19,6 @@ namespace MvvmCross.Platforms.Android
 {
     public interface IMvxAndroidGlobals
     {
-        string ExecutableNamespace { get; }
-        Assembly ExecutableAssembly { get; }
         Context ApplicationContext { get; }
     }
 
@@ -47,10 +45,6 @@ namespace MvvmCross.Platforms.Android.Core
         public virtual void PlatformInitialize(Context applicationContext) => _applicationContext = applicationContext;
 
         public Context ApplicationContext => _applicationContext ?? Application.Context;
-
-        public virtual string ExecutableNamespace => GetType().Namespace;
-
-        public virtual Assembly ExecutableAssembly => GetType().Assembly;
 
         /// <summary>The assemblies whose activities and fragments the presenter shows (the setup's).</summary>
         public virtual IEnumerable<Assembly> GetViewAssemblies() => new[] { GetType().Assembly };

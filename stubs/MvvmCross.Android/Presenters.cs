@@ -35,7 +35,6 @@ namespace MvvmCross.Platforms.Android.Presenters.Attributes
     [AttributeUsage(AttributeTargets.Class)]
     public class MvxActivityPresentationAttribute : MvxBasePresentationAttribute
     {
-        public string SharedElements { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -314,11 +313,5 @@ namespace MvvmCross.Platforms.Android.Presenters
             if (Mvx.IoCProvider != null && Mvx.IoCProvider.TryResolve<IMvxViewPresenter>(out var presenter) && presenter is MvxAndroidViewPresenter android)
                 lock (android._shown) android._shown.RemoveAll(s => s.View == view);
         }
-    }
-
-    /// <summary>The AppCompat flavour of the presenter (the same here).</summary>
-    public class MvxAppCompatViewPresenter : MvxAndroidViewPresenter
-    {
-        public MvxAppCompatViewPresenter(IEnumerable<Assembly> androidViewAssemblies) : base(androidViewAssemblies) { }
     }
 }

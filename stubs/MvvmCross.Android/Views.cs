@@ -307,8 +307,6 @@ namespace MvvmCross.Platforms.Android.Views.Fragments
 
         public virtual void OnViewModelSet() { }
 
-        public virtual string UniqueImmutableCacheTag => Tag;
-
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);

@@ -1,12 +1,9 @@
 // Stand-in for MvvmCross.Plugin.Messenger 7 (not served): a real message hub. Subscribe returns a token; a weak subscription
 // lives as long as its token (the token holds the delivery action), a strong one until unsubscribed; disposing the token or
-// Unsubscribe<T>(token) removes it. Publish delivers to the subscribers of the message type: inline, on the main-thread
-// dispatcher (inline here) or on the thread pool, as subscribed.
+// Unsubscribe<T>(token) removes it. Publish delivers to the subscribers of the message type, inline.
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading.Tasks;
-using MvvmCross.Base;
 using MvvmCross.Plugin;
 
 namespace MvvmCross.Plugin.Messenger
@@ -48,10 +45,6 @@ namespace MvvmCross.Plugin.Messenger
     {
         MvxSubscriptionToken Subscribe<TMessage>(Action<TMessage> deliveryAction, MvxReference reference = MvxReference.Weak, string tag = null)
             where TMessage : MvxMessage;
-        MvxSubscriptionToken SubscribeOnMainThread<TMessage>(Action<TMessage> deliveryAction, MvxReference reference = MvxReference.Weak, string tag = null)
-            where TMessage : MvxMessage;
-        MvxSubscriptionToken SubscribeOnThreadPool<TMessage>(Action<TMessage> deliveryAction, MvxReference reference = MvxReference.Weak, string tag = null)
-            where TMessage : MvxMessage;
         void Unsubscribe<TMessage>(MvxSubscriptionToken mvxSubscriptionId) where TMessage : MvxMessage;
         void Publish<TMessage>(TMessage message) where TMessage : MvxMessage;
         void Publish(MvxMessage message);
@@ -60,18 +53,10 @@ namespace MvvmCross.Plugin.Messenger
 
     public class MvxMessengerHub : IMvxMessenger
     {
-        enum Delivery
-        {
-            Inline,
-            MainThread,
-            ThreadPool
-        }
-
         sealed class Subscription
         {
             public Guid Id;
             public string Tag;
-            public Delivery Delivery;
             public Action<object> Strong;
             public WeakReference<Action<object>> Weak;
 
@@ -90,22 +75,11 @@ namespace MvvmCross.Plugin.Messenger
 
         public MvxSubscriptionToken Subscribe<TMessage>(Action<TMessage> deliveryAction, MvxReference reference = MvxReference.Weak, string tag = null)
             where TMessage : MvxMessage
-            => Add(deliveryAction, reference, tag, Delivery.Inline);
-
-        public MvxSubscriptionToken SubscribeOnMainThread<TMessage>(Action<TMessage> deliveryAction, MvxReference reference = MvxReference.Weak, string tag = null)
-            where TMessage : MvxMessage
-            => Add(deliveryAction, reference, tag, Delivery.MainThread);
-
-        public MvxSubscriptionToken SubscribeOnThreadPool<TMessage>(Action<TMessage> deliveryAction, MvxReference reference = MvxReference.Weak, string tag = null)
-            where TMessage : MvxMessage
-            => Add(deliveryAction, reference, tag, Delivery.ThreadPool);
-
-        MvxSubscriptionToken Add<TMessage>(Action<TMessage> deliveryAction, MvxReference reference, string tag, Delivery delivery) where TMessage : MvxMessage
         {
             if (deliveryAction == null)
                 throw new ArgumentNullException(nameof(deliveryAction));
             Action<object> action = message => deliveryAction((TMessage)message);
-            var subscription = new Subscription { Id = Guid.NewGuid(), Tag = tag, Delivery = delivery };
+            var subscription = new Subscription { Id = Guid.NewGuid(), Tag = tag };
             if (reference == MvxReference.Strong)
                 subscription.Strong = action;
             else
@@ -133,14 +107,6 @@ namespace MvvmCross.Plugin.Messenger
                 Remove(typeof(TMessage), mvxSubscriptionId.Id);
         }
 
-        public bool HasSubscriptionsFor<TMessage>() where TMessage : MvxMessage => CountSubscriptionsFor<TMessage>() > 0;
-
-        public int CountSubscriptionsFor<TMessage>() where TMessage : MvxMessage
-        {
-            lock (_subscriptions)
-                return _subscriptions.TryGetValue(typeof(TMessage), out var ofType) ? ofType.Values.Count(s => s.Action != null) : 0;
-        }
-
         public void Publish<TMessage>(TMessage message) where TMessage : MvxMessage => Publish(message, typeof(TMessage));
 
         public void Publish(MvxMessage message) => Publish(message, message?.GetType());
@@ -165,24 +131,7 @@ namespace MvvmCross.Plugin.Messenger
                 }
             }
             foreach (var delivery in deliveries)
-            {
-                var action = delivery.Value;
-                switch (delivery.Key.Delivery)
-                {
-                    case Delivery.MainThread:
-                        if (Mvx.IoCProvider.TryResolve<IMvxMainThreadDispatcher>(out var dispatcher))
-                            dispatcher.RequestMainThreadAction(() => action(message));
-                        else
-                            action(message);
-                        break;
-                    case Delivery.ThreadPool:
-                        Task.Run(() => action(message));
-                        break;
-                    default:
-                        action(message);
-                        break;
-                }
-            }
+                delivery.Value(message);
         }
     }
 

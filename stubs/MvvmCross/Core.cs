@@ -32,7 +32,6 @@ namespace MvvmCross.Plugin
     public interface IMvxPluginManager
     {
         IEnumerable<Type> LoadedPlugins { get; }
-        bool IsPluginLoaded<TPlugin>() where TPlugin : IMvxPlugin;
         void EnsurePluginLoaded<TPlugin>(bool forceLoad = false) where TPlugin : IMvxPlugin;
         void EnsurePluginLoaded(Type type, bool forceLoad = false);
     }
@@ -44,11 +43,6 @@ namespace MvvmCross.Plugin
         public IEnumerable<Type> LoadedPlugins
         {
             get { lock (_loaded) return _loaded.ToArray(); }
-        }
-
-        public bool IsPluginLoaded<TPlugin>() where TPlugin : IMvxPlugin
-        {
-            lock (_loaded) return _loaded.Contains(typeof(TPlugin));
         }
 
         public void EnsurePluginLoaded<TPlugin>(bool forceLoad = false) where TPlugin : IMvxPlugin => EnsurePluginLoaded(typeof(TPlugin), forceLoad);
@@ -96,9 +90,6 @@ namespace MvvmCross.ViewModels
             => Mvx.IoCProvider.LazyConstructAndRegisterSingleton<IMvxAppStart, MvxAppStart<TViewModel>>();
 
         protected void RegisterAppStart(IMvxAppStart appStart) => Mvx.IoCProvider.RegisterSingleton(appStart);
-
-        protected virtual void RegisterCustomAppStart<TMvxAppStart>() where TMvxAppStart : class, IMvxAppStart
-            => Mvx.IoCProvider.LazyConstructAndRegisterSingleton<IMvxAppStart, TMvxAppStart>();
     }
 
     public interface IMvxAppStart
@@ -106,7 +97,6 @@ namespace MvvmCross.ViewModels
         void Start(object hint = null);
         Task StartAsync(object hint = null);
         bool IsStarted { get; }
-        void ResetStart();
     }
 
     public abstract class MvxAppStart : IMvxAppStart
@@ -126,7 +116,7 @@ namespace MvvmCross.ViewModels
 
         public void Start(object hint = null) => StartAsync(hint).GetAwaiter().GetResult();
 
-        /// <summary>Runs once (until ResetStart): the application's Startup, then the navigation to the first view model.</summary>
+        /// <summary>Runs once: the application's Startup, then the navigation to the first view model.</summary>
         public async Task StartAsync(object hint = null)
         {
             if (Interlocked.CompareExchange(ref _startHasCommenced, 1, 0) == 1)
@@ -136,12 +126,6 @@ namespace MvvmCross.ViewModels
         }
 
         protected abstract Task NavigateToFirstViewModel(object hint = null);
-
-        public void ResetStart()
-        {
-            Interlocked.Exchange(ref _startHasCommenced, 0);
-            Application?.Reset();
-        }
     }
 
     public class MvxAppStart<TViewModel> : MvxAppStart where TViewModel : IMvxViewModel
@@ -203,7 +187,7 @@ namespace MvvmCross.Core
     /// The start sequence. InitializePrimary: IoC, logging (IMvxLogProvider, IMvxLog), InitializeFirstChance,
     /// InitializePlatformServices. InitializeSecondary: plugins (LoadPlugins), CreateApp, view-model loader and navigation
     /// service, the app's LoadPlugins and Initialize, view presenter and view dispatcher (also the main-thread dispatchers),
-    /// name mapping, InitializeLastChance. Initialize() runs both; StartApp() then starts the registered IMvxAppStart.
+    /// name mapping, InitializeLastChance. Initialize() runs both.
     /// </summary>
     public abstract class MvxSetup : IMvxSetup
     {
@@ -278,11 +262,6 @@ namespace MvvmCross.Core
             SetupLog.Trace("Setup: Secondary end");
             State = MvxSetupState.Initialized;
         }
-
-        /// <summary>Starts the app start that the application registered (RegisterAppStart&lt;T&gt;).</summary>
-        public virtual void StartApp(object hint = null) => IocProvider.Resolve<IMvxAppStart>().Start(hint);
-
-        public virtual Task StartAppAsync(object hint = null) => IocProvider.Resolve<IMvxAppStart>().StartAsync(hint);
 
         protected virtual IMvxIoCProvider CreateIocProvider() => MvxIoCProvider.Initialize();
 
@@ -428,8 +407,6 @@ namespace MvvmCross.Core
 
         protected virtual MvxSetup Setup { get; set; }
 
-        public bool IsInitialized => _initialized;
-
         protected static TMvxSetupSingleton EnsureSingletonAvailable<TMvxSetupSingleton>() where TMvxSetupSingleton : MvxSetupSingleton, new()
         {
             lock (typeof(MvxSetupSingleton))
@@ -459,7 +436,5 @@ namespace MvvmCross.Core
             EnsureInitialized();
             setupMonitor?.InitializationComplete().GetAwaiter().GetResult();
         }
-
-        public virtual void CancelMonitor(IMvxSetupMonitor setupMonitor) { }
     }
 }

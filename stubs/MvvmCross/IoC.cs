@@ -1,5 +1,5 @@
 // Stand-in for MvvmCross 7 core (not served): the static Mvx entry, the IoC container (IMvxIoCProvider) with constructor
-// injection and lazy singletons, its registration extensions, the CreatableTypes()/EndingWith()/AsInterfaces()/RegisterAs*()
+// injection and lazy singletons, its registration extensions, the CreatableTypes()/EndingWith()/AsInterfaces()/RegisterAsLazySingleton()
 // convention chain, MvxSingleton and PreserveAttribute.
 using System;
 using System.Collections.Generic;
@@ -12,7 +12,7 @@ namespace MvvmCross
 {
     public static class Mvx
     {
-        /// <summary>The app-wide container; made on first use, dropped by MvxSingleton.ClearAllSingletons().</summary>
+        /// <summary>The app-wide container; made on first use.</summary>
         public static IMvxIoCProvider IoCProvider => MvxIoCProvider.Instance ?? MvxIoCProvider.Initialize();
     }
 
@@ -20,30 +20,14 @@ namespace MvvmCross
     public sealed class PreserveAttribute : Attribute
     {
         public bool AllMembers;
-        public bool Conditional;
     }
 }
 
 namespace MvvmCross.Base
 {
-    /// <summary>Base of the app-wide singletons (IoC container, setup singleton); ClearAllSingletons() resets them all.</summary>
+    /// <summary>Base of the app-wide singletons (IoC container, setup singleton).</summary>
     public abstract class MvxSingleton : IDisposable
     {
-        static readonly List<MvxSingleton> Singletons = new List<MvxSingleton>();
-
-        protected MvxSingleton()
-        {
-            lock (Singletons) Singletons.Add(this);
-        }
-
-        public static void ClearAllSingletons()
-        {
-            List<MvxSingleton> all;
-            lock (Singletons) { all = Singletons.ToList(); Singletons.Clear(); }
-            foreach (var singleton in all)
-                singleton.Dispose();
-        }
-
         public void Dispose() => Dispose(true);
 
         protected virtual void Dispose(bool isDisposing) { }
@@ -78,8 +62,6 @@ namespace MvvmCross.IoC
         object Resolve(Type type);
         bool TryResolve<T>(out T resolved) where T : class;
         bool TryResolve(Type type, out object resolved);
-        T GetSingleton<T>() where T : class;
-        object GetSingleton(Type type);
         T Create<T>() where T : class;
         object Create(Type type);
         void RegisterType<TFrom, TTo>() where TFrom : class where TTo : class, TFrom;
@@ -194,10 +176,6 @@ namespace MvvmCross.IoC
             resolved = Guarded(type, resolver.Resolve);
             return true;
         }
-
-        public T GetSingleton<T>() where T : class => Resolve<T>();
-
-        public object GetSingleton(Type type) => Resolve(type);
 
         public T Create<T>() where T : class => Resolve<T>();
 
@@ -318,7 +296,7 @@ namespace MvvmCross.IoC
         public static void RegisterType<TType>(this IMvxIoCProvider ioc) where TType : class => ioc.RegisterType(typeof(TType), typeof(TType));
     }
 
-    /// <summary>An interface (or the type itself) and the concrete type that serves it, made by AsInterfaces()/AsTypes().</summary>
+    /// <summary>An interface (or the type itself) and the concrete type that serves it, made by AsInterfaces().</summary>
     public class ServiceTypeAndImplementationTypePair
     {
         public ServiceTypeAndImplementationTypePair(List<Type> serviceTypes, Type implementationType)
@@ -352,19 +330,6 @@ namespace MvvmCross.IoC
 
         public static IEnumerable<Type> EndingWith(this IEnumerable<Type> types, string endingWith) => types.Where(t => t.Name.EndsWith(endingWith, StringComparison.Ordinal));
 
-        public static IEnumerable<Type> StartingWith(this IEnumerable<Type> types, string startingWith) => types.Where(t => t.Name.StartsWith(startingWith, StringComparison.Ordinal));
-
-        public static IEnumerable<Type> Containing(this IEnumerable<Type> types, string containing) => types.Where(t => t.Name.Contains(containing));
-
-        public static IEnumerable<Type> InNamespace(this IEnumerable<Type> types, string namespaceBase) => types.Where(t => t.Namespace != null && t.Namespace.StartsWith(namespaceBase, StringComparison.Ordinal));
-
-        public static IEnumerable<Type> Inherits<TBase>(this IEnumerable<Type> types) => types.Where(t => typeof(TBase).IsAssignableFrom(t));
-
-        public static IEnumerable<Type> Except(this IEnumerable<Type> types, params Type[] except) => types.Where(t => !except.Contains(t));
-
-        public static IEnumerable<ServiceTypeAndImplementationTypePair> AsTypes(this IEnumerable<Type> types)
-            => types.Select(t => new ServiceTypeAndImplementationTypePair(new List<Type> { t }, t));
-
         public static IEnumerable<ServiceTypeAndImplementationTypePair> AsInterfaces(this IEnumerable<Type> types)
             => types.Select(t => new ServiceTypeAndImplementationTypePair(t.GetInterfaces().ToList(), t));
 
@@ -386,27 +351,6 @@ namespace MvvmCross.IoC
                 foreach (var serviceType in pair.ServiceTypes)
                     ioc.RegisterSingleton(serviceType, shared);
             }
-        }
-
-        public static void RegisterAsSingleton(this IEnumerable<ServiceTypeAndImplementationTypePair> pairs)
-        {
-            var ioc = Mvx.IoCProvider;
-            foreach (var pair in pairs.ToList())
-            {
-                if (!pair.ServiceTypes.Any())
-                    continue;
-                var instance = ioc.IoCConstruct(pair.ImplementationType);
-                foreach (var serviceType in pair.ServiceTypes)
-                    ioc.RegisterSingleton(serviceType, instance);
-            }
-        }
-
-        public static void RegisterAsDynamic(this IEnumerable<ServiceTypeAndImplementationTypePair> pairs)
-        {
-            var ioc = Mvx.IoCProvider;
-            foreach (var pair in pairs.ToList())
-                foreach (var serviceType in pair.ServiceTypes)
-                    ioc.RegisterType(serviceType, pair.ImplementationType);
         }
     }
 }

@@ -4,7 +4,6 @@ namespace MvvmCross.Localization
 {
     public interface IMvxTextProvider
     {
-        string GetText(string namespaceKey, string typeKey, string name);
     }
 }
 

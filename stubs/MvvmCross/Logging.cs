@@ -107,9 +107,6 @@ namespace MvvmCross.Logging
         static void Write(IMvxLog logger, MvxLogLevel level, string message, Exception exception, object[] args)
             => logger?.Log(level, () => message, exception, args);
 
-        public static bool IsTraceEnabled(this IMvxLog logger) => logger.IsLogLevelEnabled(MvxLogLevel.Trace);
-        public static bool IsDebugEnabled(this IMvxLog logger) => logger.IsLogLevelEnabled(MvxLogLevel.Debug);
-
         public static void Trace(this IMvxLog logger, string message) => Write(logger, MvxLogLevel.Trace, message, null, null);
         public static void Trace(this IMvxLog logger, string message, params object[] args) => Write(logger, MvxLogLevel.Trace, message, null, args);
         public static void Debug(this IMvxLog logger, string message) => Write(logger, MvxLogLevel.Debug, message, null, null);

@@ -29,10 +29,6 @@ namespace MvvmCross.ViewModels
 
     public interface IMvxNotifyPropertyChanged : INotifyPropertyChanged, INotifyPropertyChanging
     {
-        bool ShouldAlwaysRaiseInpcOnUserInterfaceThread();
-        void ShouldAlwaysRaiseInpcOnUserInterfaceThread(bool value);
-        bool ShouldRaisePropertyChanging();
-        void ShouldRaisePropertyChanging(bool value);
         bool RaisePropertyChanging<T>(T newValue, Expression<Func<T>> property);
         bool RaisePropertyChanging<T>(T newValue, string whichProperty);
         bool RaisePropertyChanging<T>(MvxPropertyChangingEventArgs<T> changingArgs);
@@ -44,16 +40,8 @@ namespace MvvmCross.ViewModels
     /// <summary>Raises PropertyChanged inline on the calling thread (there is no separate UI thread here).</summary>
     public abstract class MvxNotifyPropertyChanged : IMvxNotifyPropertyChanged
     {
-        bool _shouldAlwaysRaiseInpcOnUserInterfaceThread = true;
-        bool _shouldRaisePropertyChanging = true;
-
         public event PropertyChangedEventHandler PropertyChanged;
         public event PropertyChangingEventHandler PropertyChanging;
-
-        public bool ShouldAlwaysRaiseInpcOnUserInterfaceThread() => _shouldAlwaysRaiseInpcOnUserInterfaceThread;
-        public void ShouldAlwaysRaiseInpcOnUserInterfaceThread(bool value) => _shouldAlwaysRaiseInpcOnUserInterfaceThread = value;
-        public bool ShouldRaisePropertyChanging() => _shouldRaisePropertyChanging;
-        public void ShouldRaisePropertyChanging(bool value) => _shouldRaisePropertyChanging = value;
 
         internal static string GetPropertyName<T>(Expression<Func<T>> property)
         {
@@ -69,8 +57,7 @@ namespace MvvmCross.ViewModels
 
         public virtual bool RaisePropertyChanging<T>(MvxPropertyChangingEventArgs<T> changingArgs)
         {
-            if (_shouldRaisePropertyChanging)
-                PropertyChanging?.Invoke(this, changingArgs);
+            PropertyChanging?.Invoke(this, changingArgs);
             return !changingArgs.Cancel;
         }
 
@@ -193,7 +180,6 @@ namespace MvvmCross.ViewModels
         void Init(IMvxBundle parameters);
         void ReloadState(IMvxBundle state);
         void Start();
-        void SaveState(IMvxBundle state);
         void Prepare();
         Task Initialize();
         MvxNotifyTask InitializeTask { get; set; }
@@ -224,7 +210,6 @@ namespace MvvmCross.ViewModels
         public void Init(IMvxBundle parameters) { }
         public void ReloadState(IMvxBundle state) { }
         public virtual void Start() { }
-        public void SaveState(IMvxBundle state) { }
         public virtual void Prepare() { }
         public virtual Task Initialize() => Task.CompletedTask;
         public MvxNotifyTask InitializeTask { get; set; }
@@ -319,36 +304,6 @@ namespace MvvmCross.ViewModels
             CheckReentrancy();
             foreach (var item in items.ToList())
                 Items.Add(item);
-            RaiseReset();
-        }
-
-        public void ReplaceWith(IEnumerable<T> items)
-        {
-            if (items == null)
-                throw new ArgumentNullException(nameof(items));
-            CheckReentrancy();
-            var list = items.ToList();
-            Items.Clear();
-            foreach (var item in list)
-                Items.Add(item);
-            RaiseReset();
-        }
-
-        public void RemoveItems(IEnumerable<T> items)
-        {
-            if (items == null)
-                throw new ArgumentNullException(nameof(items));
-            CheckReentrancy();
-            foreach (var item in items.ToList())
-                Items.Remove(item);
-            RaiseReset();
-        }
-
-        public void RemoveRange(int start, int count)
-        {
-            CheckReentrancy();
-            for (var i = 0; i < count; i++)
-                Items.RemoveAt(start);
             RaiseReset();
         }
     }

@@ -46,13 +46,6 @@ namespace Com.Syncfusion.Calendar
             InlineView = args.View;
         }
 
-        // A tap on a day, as a user would make it.
-        public void PerformDateSelection(Java.Util.Calendar date)
-        {
-            SelectedDate = date;
-            SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(new List<Java.Util.Calendar> { date }));
-        }
-
         static bool SameDay(Java.Util.Calendar a, Java.Util.Calendar b) => a != null && a.Get(CalendarField.Year) == b.Get(CalendarField.Year) && a.Get(CalendarField.DayOfYear) == b.Get(CalendarField.DayOfYear);
     }
 

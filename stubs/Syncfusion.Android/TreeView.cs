@@ -1,5 +1,5 @@
 // Stand-in for Syncfusion.Xamarin.SfTreeView.Android (Syncfusion.Android.TreeView, Syncfusion.TreeView.Engine): a tree
-// view that builds its nodes from ItemsSource and ChildPropertyName and draws nothing; a tap on a node is PerformItemTapped.
+// view that builds its nodes from ItemsSource and ChildPropertyName and draws nothing.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -76,8 +76,6 @@ namespace Syncfusion.Android.TreeView
             Adapter?.Row(node);
             return node;
         }
-
-        public void PerformItemTapped(TreeViewNode node) => ItemTapped?.Invoke(this, new ItemTappedEventArgs { Node = node });
     }
 
     public class ItemTappedEventArgs : EventArgs

@@ -35,9 +35,7 @@ namespace Syncfusion.Pdf.Security
 
         internal X509Certificate2 Certificate { get; }
         public string SubjectName => Certificate.GetNameInfo(X509NameType.SimpleName, false);
-        public string IssuerName => Certificate.GetNameInfo(X509NameType.SimpleName, true);
         public DateTime ValidTo => Certificate.NotAfter;
-        public DateTime ValidFrom => Certificate.NotBefore;
         public int Version => Certificate.Version;
     }
 

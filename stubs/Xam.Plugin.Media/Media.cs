@@ -66,7 +66,6 @@ namespace Plugin.Media.Abstractions
     {
         bool IsCameraAvailable { get; }
         bool IsTakePhotoSupported { get; }
-        bool IsPickPhotoSupported { get; }
         bool IsTakeVideoSupported { get; }
         bool IsPickVideoSupported { get; }
         Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options, CancellationToken token = default);
@@ -93,7 +92,6 @@ namespace Plugin.Media
     {
         public bool IsCameraAvailable => true;
         public bool IsTakePhotoSupported => true;
-        public bool IsPickPhotoSupported => true;
         public bool IsTakeVideoSupported => true;
         public bool IsPickVideoSupported => true;
 

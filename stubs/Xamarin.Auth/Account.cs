@@ -51,12 +51,6 @@ namespace Xamarin.Auth
             }
         }
 
-        public IEnumerable<Account> FindAccountsForService(string serviceId)
-        {
-            lock (gate)
-                return Load().TryGetValue(serviceId, out var accounts) ? accounts : new List<Account>();
-        }
-
         public void Save(Account account, string serviceId) => Update(services =>
         {
             var accounts = services.TryGetValue(serviceId, out var found) ? found : services[serviceId] = new List<Account>();

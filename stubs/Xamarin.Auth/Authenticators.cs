@@ -52,12 +52,6 @@ namespace Xamarin.Auth
             Completed?.Invoke(this, new AuthenticatorCompletedEventArgs(account));
         }
 
-        public virtual void OnCancelled()
-        {
-            HasCompleted = true;
-            Completed?.Invoke(this, new AuthenticatorCompletedEventArgs(null));
-        }
-
         public virtual void OnError(string message) => Error?.Invoke(this, new AuthenticatorErrorEventArgs(message));
 
         public virtual void OnError(Exception exception) => Error?.Invoke(this, new AuthenticatorErrorEventArgs(exception));
