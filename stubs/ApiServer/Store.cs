@@ -115,6 +115,8 @@ namespace ApiServer
         public List<AuthorizedPersonResponseModel> Persons { get; set; } = new();
         public Dictionary<int, List<string>> Partners { get; set; } = new();
         public List<SectionResponseModel> Sections { get; set; } = new();
+        /// <summary>Each user's rights on a diary's sections (diary id, then user id); no entry is no rights.</summary>
+        public Dictionary<int, Dictionary<int, GetSectionsResponse>> SectionRights { get; set; } = new();
         public Dictionary<int, Lookups> Lookups { get; set; } = new();
         public List<DayRec> Days { get; set; } = new();
         public List<HeaderRec> Headers { get; set; } = new();
@@ -228,9 +230,6 @@ namespace ApiServer
         public static readonly JsonSerializer Serializer = JsonSerializer.Create(Settings);
 
         public static JToken From(object o) => o == null ? JValue.CreateNull() : JToken.FromObject(o, Serializer);
-
-        /// <summary>Passes the JSON through the client's model type, so only the members the client reads go out, with their types.</summary>
-        public static JObject As<T>(JObject o) => (JObject)From(o.ToObject<T>(Serializer));
 
         public static IResult Ok(object o) => Results.Content(JsonConvert.SerializeObject(o ?? new JObject(), Settings), "application/json");
 

@@ -1,6 +1,6 @@
 // Stand-in for Syncfusion.Xamarin.Pdf (paid, not served): certificate, signature and the signature appearance's graphics,
 // handed on to PDFsharp 6.2.4's DigitalSignatureHandler and PdfSharpDefaultSigner (PKCS#7 detached, SHA-256);
-// Reason and LocationInfo are written, SignedName, ContactInfo, DocumentPermissions and Certificated are kept only.
+// Reason, LocationInfo and ContactInfo are written, SignedName, DocumentPermissions and Certificated are kept only.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -35,9 +35,7 @@ namespace Syncfusion.Pdf.Security
 
         internal X509Certificate2 Certificate { get; }
         public string SubjectName => Certificate.GetNameInfo(X509NameType.SimpleName, false);
-        public string IssuerName => Certificate.GetNameInfo(X509NameType.SimpleName, true);
         public DateTime ValidTo => Certificate.NotAfter;
-        public DateTime ValidFrom => Certificate.NotBefore;
         public int Version => Certificate.Version;
     }
 
