@@ -96,7 +96,6 @@ namespace Android.App
     public class Application : ContextWrapper
     {
         static Application current;
-        readonly List<IActivityLifecycleCallbacks> callbacks = new List<IActivityLifecycleCallbacks>();
 
         public Application() { current ??= this; }
         public Application(IntPtr javaReference, Runtime.JniHandleOwnership transfer) : this() { }
@@ -108,17 +107,6 @@ namespace Android.App
         public override Context ApplicationContext => this;
 
         public virtual void OnCreate() { }
-        internal void Each(Action<IActivityLifecycleCallbacks> action) { IActivityLifecycleCallbacks[] all; lock (callbacks) all = callbacks.ToArray(); foreach (var c in all) action(c); }
-
-        public interface IActivityLifecycleCallbacks : Runtime.IJavaObject
-        {
-            void OnActivityCreated(Activity activity, Bundle savedInstanceState);
-            void OnActivityStarted(Activity activity);
-            void OnActivityResumed(Activity activity);
-            void OnActivityPaused(Activity activity);
-            void OnActivityStopped(Activity activity);
-            void OnActivityDestroyed(Activity activity);
-        }
     }
 
     // What Android's activity manager does for this process, and no more: an intent naming an activity type creates
@@ -135,13 +123,13 @@ namespace Android.App
         public Activity CurrentActivity { get { lock (stack) return stack.Count > 0 ? stack[stack.Count - 1] : null; } }
 
         public void CallApplicationOnCreate(Application app) => app.OnCreate();
-        public void CallActivityOnCreate(Activity activity, Bundle icicle) { activity.OnCreate(icicle); Application.Current.Each(c => c.OnActivityCreated(activity, icicle)); }
-        public void CallActivityOnStart(Activity activity) { activity.HostState = 1; activity.OnStart(); Application.Current.Each(c => c.OnActivityStarted(activity)); }
+        public void CallActivityOnCreate(Activity activity, Bundle icicle) => activity.OnCreate(icicle);
+        public void CallActivityOnStart(Activity activity) { activity.HostState = 1; activity.OnStart(); }
         public void CallActivityOnRestart(Activity activity) => activity.OnRestart();
-        public void CallActivityOnResume(Activity activity) { activity.HostState = 2; activity.PerformResume(); Application.Current.Each(c => c.OnActivityResumed(activity)); }
-        public void CallActivityOnPause(Activity activity) { activity.HostState = 1; activity.OnPause(); Application.Current.Each(c => c.OnActivityPaused(activity)); }
-        public void CallActivityOnStop(Activity activity) { activity.HostState = 0; activity.OnStop(); Application.Current.Each(c => c.OnActivityStopped(activity)); }
-        public void CallActivityOnDestroy(Activity activity) { activity.OnDestroy(); Application.Current.Each(c => c.OnActivityDestroyed(activity)); }
+        public void CallActivityOnResume(Activity activity) { activity.HostState = 2; activity.PerformResume(); }
+        public void CallActivityOnPause(Activity activity) { activity.HostState = 1; activity.OnPause(); }
+        public void CallActivityOnStop(Activity activity) { activity.HostState = 0; activity.OnStop(); }
+        public void CallActivityOnDestroy(Activity activity) => activity.OnDestroy();
         public void CallActivityOnNewIntent(Activity activity, Intent intent) { activity.Intent = intent; activity.OnNewIntent(intent); }
 
         public Activity NewActivity(Type type, Intent intent)
@@ -153,10 +141,10 @@ namespace Android.App
 
         internal void ExecStartActivity(Context who, Intent intent, int requestCode)
         {
-            // Activities are created and run on the UI thread; a start from another thread is carried out there.
+            // Activities are created and run on the UI thread; a start from another thread is queued there.
             if (!Looper.MainLooper.IsCurrentThread)
             {
-                Application.SynchronizationContext.Send(_ => ExecStartActivity(who, intent, requestCode), null);
+                new Handler().Post(() => ExecStartActivity(who, intent, requestCode));
                 return;
             }
             lock (StartedIntents) StartedIntents.Add(intent);
