@@ -39,23 +39,27 @@ namespace JalvaTro.Tests
         {
             var log = await app.OpenDay(-5);
             var labour = await app.Page<LabourDailyLogViewModel>(log);
-            await Notes(log, "Crane delivered", "Ask about invoice");
+            await Notes(log, "Crane delivered", null);
             var day = ServerDay(log.SelectedDay);
-            Assert.Equal(("Crane delivered", "Ask about invoice"), (day.PublicNote, day.PrivateNote));
+            Assert.Equal(("Crane delivered", null), (day.PublicNote, day.PrivateNote));
 
             try
             {
                 CrossConnectivity.SetConnected(false);
-                await Notes(log, "Crane delivered, assembled by noon", "Ask about invoice");
+                await Notes(log, "Crane delivered, assembled by noon", null);
                 Assert.Equal("Crane delivered", ServerDay(log.SelectedDay).PublicNote);
             }
             finally
             {
                 CrossConnectivity.SetConnected(true);
             }
+            // Another user writes the private note on the server in the meantime.
+            lock (app.Server.Store.Sync)
+                ServerDay(log.SelectedDay).PrivateNote = "Ask about invoice";
             await labour.ForceRefreshCommand.ExecuteAsync();
-            Assert.Equal("Crane delivered, assembled by noon", ServerDay(log.SelectedDay).PublicNote);
-            Assert.Equal("Crane delivered, assembled by noon", log.Day.PublicNote);
+            day = ServerDay(log.SelectedDay);
+            Assert.Equal(("Crane delivered, assembled by noon", "Ask about invoice"), (day.PublicNote, day.PrivateNote));
+            Assert.Equal(("Crane delivered, assembled by noon", "Ask about invoice"), (log.Day.PublicNote, log.Day.PrivateNote));
         }
 
         [Fact]

@@ -548,11 +548,10 @@ namespace GalroVan.Core.Services.Implementations
                 { 
 
                     // Each note is merged separately, so an unchanged note is not joined to
-                    // itself.
-                    if (!string.Equals(serverDay.PrivateNote, localDay.PrivateNote))
+                    // itself, and a note left empty offline keeps the server's.
+                    if (localDay.PrivateNote != null && !string.Equals(serverDay.PrivateNote, localDay.PrivateNote))
                     {
-                        // A null server note takes the local one. The Length and Substring calls
-                        // assume the local note is not null here.
+                        // A null server note takes the local one.
                         if (serverDay.PrivateNote == null
                             || (localDay.PrivateNote.Length > serverDay.PrivateNote.Length
                                 && localDay.PrivateNote.Substring(0, serverDay.PrivateNote.Length)
@@ -563,7 +562,7 @@ namespace GalroVan.Core.Services.Implementations
                     }
 
 
-                    if (!string.Equals(serverDay.PublicNote, localDay.PublicNote))
+                    if (localDay.PublicNote != null && !string.Equals(serverDay.PublicNote, localDay.PublicNote))
                     {
                         if (serverDay.PublicNote == null
                             || (localDay.PublicNote.Length > serverDay.PublicNote.Length
