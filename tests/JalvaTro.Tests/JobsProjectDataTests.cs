@@ -9,9 +9,6 @@ using JalvaTro.Core.ViewModels.Billing;
 using Plugin.InAppBilling;
 using System.Drawing;
 using Android.Views;
-using GalroVan.Core.Services.Interfaces;
-using JalvaTro.Data;
-using MvvmCross;
 using Xunit;
 
 namespace JalvaTro.Tests
@@ -78,21 +75,11 @@ namespace JalvaTro.Tests
             var detail = await JobsDocumentTests.Opened<WorkDetailViewModel>(app, () => work.BaseActionCommand.ExecuteAsync());
             try
             {
-                // The project's drawings kept for offline work (previews and the first one's tiles), as the drawing service stores them;
-                // the app has no screen that does this, and its drawings list and viewer read only what is stored.
-                var service = Mvx.IoCProvider.Resolve<IDrawingService>();
-                var kept = await service.GetDrawingsAsync(1, RequiredDataSource.Server);
-                foreach (var d in kept)
-                    await service.GetDrawingPrewiewAsync(d.ProjectId, d.Id, RequiredDataSource.ServerFirst);
-                var first = kept.First(d => d.Caption == "Ground floor plan");
-                var tiles = new System.Collections.Generic.List<byte[]>();
-                for (var i = 0; i < (first.Width + first.TileWidth - 1) / first.TileWidth * ((first.Height + first.TileHeight - 1) / first.TileHeight); i++)
-                    tiles.Add(await service.GetDrawingTileAsync(first.ProjectId, first.Id, i, RequiredDataSource.ServerFirst));
-
                 Task adding = null;
                 var drawings = await JobsDocumentTests.Opened<DrawingsListViewModel>(app, () => adding = detail.AddDrawingCommand.ExecuteAsync());
                 await AppFixture.WaitUntil(() => drawings.PreviewItems?.Count > 0);
                 Assert.Equal(new[] { "Ground floor plan", "First floor plan" }, drawings.PreviewItems.Select(d => d.Drawing.Caption));
+                Assert.All(drawings.PreviewItems, d => Assert.Equal(ApiServer.ApiServerHost.Png, d.ImageByteArray));
                 var plan = drawings.PreviewItems[0].Drawing;
                 await drawings.DrawingSelectedCommand.ExecuteAsync(drawings.PreviewItems[0]);
                 await adding;
@@ -102,7 +89,7 @@ namespace JalvaTro.Tests
                 Task showing = null;
                 var viewer = await JobsDocumentTests.Opened<DrawingViewModel>(app, () => showing = detail.ShowDrawingAtPositionCommand.ExecuteAsync(new PointF(0.5f, 0.5f)));
                 await AppFixture.WaitUntil(() => viewer.Drawing != null);
-                Assert.Equal(tiles[5], await viewer.GetTile(5));
+                Assert.Equal(ApiServer.ApiServerHost.Png, await viewer.GetTile(5));
 
                 // a long press on the drawing sets a mark there
                 var view = (Activity)app.Presenter.Shown.Last(v => v.ViewModel == viewer).View;

@@ -18,8 +18,8 @@ using JalvaTro.Data.Interfaces;
 namespace GalroVan.Core.ViewModels
 {
     /// <summary>
-    /// Loads the drawing preview for an entry from offline data and offers a context menu for the
-    /// drawing.
+    /// Loads the drawing preview for an entry, storing it for offline use, and offers a context menu
+    /// for the drawing.
     /// </summary>
     public class DrawingPreviewViewModel : MvxViewModel
     {
@@ -50,8 +50,9 @@ namespace GalroVan.Core.ViewModels
                 try
                 {
                     // Needs Project and entry.Drawing to be non-null; otherwise the
-                    // NullReferenceException is caught by the last handler and rethrown.
-                    preview = await DrawingService.GetDrawingPrewiewAsync(Project.Id, entry.Drawing.Id, RequiredDataSource.Local);
+                    // NullReferenceException is caught by the last handler and rethrown. Online
+                    // the preview is fetched and stored; offline the stored one is read.
+                    preview = await DrawingService.GetDrawingPrewiewAsync(Project.Id, entry.Drawing.Id, RequiredDataSource.ServerFirst);
                 }
                 catch (NotResponseException)
                 {

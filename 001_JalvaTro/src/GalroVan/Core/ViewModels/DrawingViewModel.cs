@@ -103,9 +103,12 @@ namespace GalroVan.Core.ViewModels
                     deltaUserDialogService.ShowLoading(maskType: MaskType.Black);
                     try
                     {
-                        // Reads only from offline storage; a drawing not saved offline raises
-                        // NotFoundOfflineException.
-                        Drawing = await DrawingService.GetDrawingAsync(parameter.Project.Id, parameter.Drawing.Id, JalvaTro.Data.RequiredDataSource.Local);
+                        // Online the drawing, and its tiles unless all are stored, are fetched and
+                        // stored; offline a drawing or tile not stored raises NotFoundOfflineException.
+                        Drawing = await DrawingService.GetDrawingAsync(parameter.Project.Id, parameter.Drawing.Id, JalvaTro.Data.RequiredDataSource.ServerFirst);
+                        if (!await DrawingService.HasAllLocalData(Drawing))
+                            for (int i = 0; i < Drawing.TilesCount; i++)
+                                await DrawingService.GetDrawingTileAsync(Drawing.ProjectId, Drawing.Id, i, JalvaTro.Data.RequiredDataSource.ServerFirst);
                     }
                     catch (NotFoundOfflineException)
                     {

@@ -75,14 +75,15 @@ namespace JalvaTro.Core.ViewModels
                     {
                         byte[] bitmap;
                         // Preview bytes already delivered with the drawing are used; only when
-                        // they are null or empty is local storage asked instead.
+                        // they are null or empty is local storage asked instead, and a preview not
+                        // stored yet is fetched from the server and stored.
                         if (item.PreviewData != null && item.PreviewData.Length > 0)
                         {
                             bitmap = item.PreviewData;
                         }
                         else
                         {
-                            bitmap = await DrawingService.GetDrawingPrewiewAsync(item.ProjectId, item.Id, RequiredDataSource.Local);
+                            bitmap = await DrawingService.GetDrawingPrewiewAsync(item.ProjectId, item.Id, RequiredDataSource.LocalFirst);
                         }
                         var viewItem = new DrawingPreviewViewItem
                         {
