@@ -203,8 +203,8 @@ namespace MvvmCross.ViewModels
     }
 
     /// <summary>
-    /// Builds a view model through IoC (IoCConstruct) and runs Prepare(), Prepare(param) and Initialize (started and kept in
-    /// InitializeTask; the navigation service awaits it after the view model is shown).
+    /// Builds a view model through IoC (IoCConstruct) and runs its Init methods, Start, Prepare(), Prepare(param) and Initialize
+    /// (started and kept in InitializeTask; the navigation service awaits it after the view model is shown).
     /// </summary>
     public class MvxViewModelLoader : IMvxViewModelLoader
     {
@@ -236,6 +236,7 @@ namespace MvvmCross.ViewModels
         public virtual void RunViewModelLifecycle(IMvxViewModel viewModel, IMvxBundle savedState, MvxViewModelRequest request)
         {
             viewModel.Init(new MvxBundle(request?.ParameterValues));
+            CallInitMethods(viewModel, request);
             if (savedState != null)
                 viewModel.ReloadState(savedState);
             viewModel.Start();
@@ -246,6 +247,7 @@ namespace MvvmCross.ViewModels
         public virtual void RunViewModelLifecycle<TParameter>(IMvxViewModel viewModel, TParameter param, IMvxBundle savedState, MvxViewModelRequest request)
         {
             viewModel.Init(new MvxBundle(request?.ParameterValues));
+            CallInitMethods(viewModel, request);
             if (savedState != null)
                 viewModel.ReloadState(savedState);
             viewModel.Start();
@@ -253,6 +255,29 @@ namespace MvvmCross.ViewModels
             if (viewModel is IMvxViewModel<TParameter> withParameter)
                 withParameter.Prepare(param);
             viewModel.InitializeTask = MvxNotifyTask.Create(() => viewModel.Initialize());
+        }
+
+        /// <summary>
+        /// Calls the view model's own public Init methods (all but Init(IMvxBundle)) with the request's parameter values by
+        /// name, converted from string; a parameter without a value gets its type's default.
+        /// </summary>
+        static void CallInitMethods(IMvxViewModel viewModel, MvxViewModelRequest request)
+        {
+            foreach (var init in viewModel.GetType().GetMethods())
+            {
+                var parameters = init.GetParameters();
+                if (init.Name != "Init" || init.IsStatic || (parameters.Length == 1 && parameters[0].ParameterType == typeof(IMvxBundle)))
+                    continue;
+                var values = new object[parameters.Length];
+                for (var i = 0; i < parameters.Length; i++)
+                {
+                    var type = parameters[i].ParameterType;
+                    values[i] = request?.ParameterValues != null && request.ParameterValues.TryGetValue(parameters[i].Name, out var text)
+                        ? Convert.ChangeType(text, type, System.Globalization.CultureInfo.InvariantCulture)
+                        : type.IsValueType ? Activator.CreateInstance(type) : null;
+                }
+                init.Invoke(viewModel, values);
+            }
         }
     }
 }

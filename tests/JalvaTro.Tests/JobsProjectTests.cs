@@ -245,17 +245,6 @@ namespace JalvaTro.Tests
             await AppFixture.WaitUntil(() => labour.Loaded);
             Assert.False(log.DayPlusEnabled);
 
-            log.DayMinusClick.Execute(null);
-            Assert.Equal(today.AddDays(-1), log.SelectedDay);
-            await AppFixture.WaitUntil(() => labour.Loaded && labour.HasEntries);
-            Assert.Equal(new[] { "Karel Vesely", "Petr Dvorak" }, labour.LabourHeader.LabourEntries.Select(e => e.Name).OrderBy(n => n));
-            Assert.False(labour.ReadOnly);
-
-            log.DayPlusClick.Execute(null);
-            Assert.Equal(today, log.SelectedDay);
-            await AppFixture.WaitUntil(() => labour.Loaded);
-            Assert.False(labour.HasEntries);
-
             await log.CalendarSelectDay.ExecuteAsync();
             var picker = await Next<DatePickerViewModel>(app, null);
             picker.Date = today.AddDays(-10);
@@ -268,6 +257,17 @@ namespace JalvaTro.Tests
             Assert.Equal(today, log.SelectedDay);
             await AppFixture.WaitUntil(() => labour.Loaded && log.Day?.Date == today);
             Assert.False(labour.ReadOnly);
+
+            log.DayMinusClick.Execute(null);
+            Assert.Equal(today.AddDays(-1), log.SelectedDay);
+            await AppFixture.WaitUntil(() => labour.Loaded && labour.HasEntries);
+            Assert.Equal(new[] { "Karel Vesely", "Petr Dvorak" }, labour.LabourHeader.LabourEntries.Select(e => e.Name).OrderBy(n => n));
+            Assert.False(labour.ReadOnly);
+
+            log.DayPlusClick.Execute(null);
+            Assert.Equal(today, log.SelectedDay);
+            await AppFixture.WaitUntil(() => labour.Loaded);
+            Assert.False(labour.HasEntries);
         }
 
         [Fact]
