@@ -1,6 +1,7 @@
 // Stand-in for Mono.Android's Android.Content, Android.Content.PM and Android.Content.Res: a context that hands out
-// plain system services, intents with extras, broadcasts delivered in-process to registered receivers, and
-// the configuration of a phone held upright (Resources are in Resources.cs).
+// plain system services, intents with extras, broadcasts delivered in-process to registered receivers, shared
+// preferences kept in the Xam.Plugins.Settings store, and the configuration of a phone held upright (Resources are in
+// Resources.cs).
 using System;
 using System.Collections.Generic;
 using Android.App;
@@ -169,27 +170,28 @@ namespace Android.Content
         void OnSharedPreferenceChanged(ISharedPreferences sharedPreferences, string key);
     }
 
-    // An in-memory preference store that tells its listeners about each change.
+    // The app's default preferences, kept where Xam.Plugins.Settings keeps them (CrossSettings.Current, a file of the app's
+    // data folder), as on a device; listeners are told of each value that changes.
     public class SharedPreferences : Java.Lang.Object, ISharedPreferences, ISharedPreferencesEditor
     {
-        readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        static Plugin.Settings.Abstractions.ISettings Store => Plugin.Settings.CrossSettings.Current;
         readonly List<ISharedPreferencesOnSharedPreferenceChangeListener> listeners = new List<ISharedPreferencesOnSharedPreferenceChangeListener>();
-        T Get<T>(string key, T defValue) { lock (values) return values.TryGetValue(key, out var v) && v is T t ? t : defValue; }
-        ISharedPreferencesEditor Put(string key, object value)
+        ISharedPreferencesEditor Put(string key, bool changed, Func<bool> write)
         {
-            lock (values) values[key] = value;
-            foreach (var l in listeners.ToArray()) l.OnSharedPreferenceChanged(this, key);
+            write();
+            if (changed)
+                foreach (var l in listeners.ToArray()) l.OnSharedPreferenceChanged(this, key);
             return this;
         }
-        public string GetString(string key, string defValue) => Get(key, defValue);
-        public bool GetBoolean(string key, bool defValue) => Get(key, defValue);
-        public int GetInt(string key, int defValue) => Get(key, defValue);
+        public string GetString(string key, string defValue) => Store.GetValueOrDefault(key, defValue);
+        public bool GetBoolean(string key, bool defValue) => Store.GetValueOrDefault(key, defValue);
+        public int GetInt(string key, int defValue) => Store.GetValueOrDefault(key, defValue);
         public ISharedPreferencesEditor Edit() => this;
         public void RegisterOnSharedPreferenceChangeListener(ISharedPreferencesOnSharedPreferenceChangeListener listener) => listeners.Add(listener);
         public void UnregisterOnSharedPreferenceChangeListener(ISharedPreferencesOnSharedPreferenceChangeListener listener) => listeners.Remove(listener);
-        public ISharedPreferencesEditor PutString(string key, string value) => Put(key, value);
-        public ISharedPreferencesEditor PutBoolean(string key, bool value) => Put(key, value);
-        public ISharedPreferencesEditor PutInt(string key, int value) => Put(key, value);
+        public ISharedPreferencesEditor PutString(string key, string value) => Put(key, GetString(key, null) != value, () => Store.AddOrUpdateValue(key, value));
+        public ISharedPreferencesEditor PutBoolean(string key, bool value) => Put(key, GetBoolean(key, !value) != value, () => Store.AddOrUpdateValue(key, value));
+        public ISharedPreferencesEditor PutInt(string key, int value) => Put(key, GetInt(key, unchecked(value + 1)) != value, () => Store.AddOrUpdateValue(key, value));
         public bool Commit() => true;
         public void Apply() { }
     }

@@ -164,12 +164,16 @@ namespace JalvaTro.Tests
                 datasync = app.Shown<SettingsDatasyncViewModel>();
                 Assert.Equal(app.Server.BaseAddress, datasync.APIServerURL);
 
-                datasync.APIServerURL = other.BaseAddress;
-                datasync.SyncServerPriority = false;
-                Assert.Equal(other.BaseAddress, Mvx.IoCProvider.Resolve<Plugin.Settings.Abstractions.ISettings>().GetValueOrDefault("pref_api_server_url", ""));
-                Assert.False(Mvx.IoCProvider.Resolve<Plugin.Settings.Abstractions.ISettings>().GetValueOrDefault(GalroVan.Core.Classes.GlobalSettings.ServerSyncPriorityPreference, true));
+                // Typed and switched in the preference screen, as the user does; a new address clears the recent diaries and goes Home.
+                var screen = (JalvaTro.Droid.Fragments.SettigsDatasyncFragment)app.Presenter.Shown.Last(v => v.ViewModel == datasync).View;
+                ((AndroidX.Preference.SwitchPreference)screen.FindPreference(GalroVan.Core.Classes.GlobalSettings.ServerSyncPriorityPreference)).Checked = false;
+                Assert.False(datasync.SyncServerPriority);
+                var before = app.Shown<HomeViewModel>();
+                ((AndroidX.Preference.EditTextPreference)screen.FindPreference("pref_api_server_url")).Text = other.BaseAddress;
+                await AppFixture.WaitUntil(() => app.Shown<HomeViewModel>() is HomeViewModel h && h != before);
+                Assert.Equal(other.BaseAddress, datasync.APIServerURL);
 
-                var home = await app.Home();
+                var home = app.Shown<HomeViewModel>();
                 await home.SelectProjectCommand.ExecuteAsync();
                 await AppFixture.WaitUntil(() => app.Shown<GalroVan.Core.ViewModels.ProjectsListViewModel>()?.FilteredProjects?.Any(p => p.Name == "Riverside Apartments (other server)") == true);
             }
