@@ -105,10 +105,11 @@ namespace GalroVan.Core.ViewModels
                     {
                         // Online the drawing, and its tiles unless all are stored, are fetched and
                         // stored; offline a drawing or tile not stored raises NotFoundOfflineException.
-                        Drawing = await DrawingService.GetDrawingAsync(parameter.Project.Id, parameter.Drawing.Id, JalvaTro.Data.RequiredDataSource.ServerFirst);
-                        if (!await DrawingService.HasAllLocalData(Drawing))
-                            for (int i = 0; i < Drawing.TilesCount; i++)
-                                await DrawingService.GetDrawingTileAsync(Drawing.ProjectId, Drawing.Id, i, JalvaTro.Data.RequiredDataSource.ServerFirst);
+                        var drawing = await DrawingService.GetDrawingAsync(parameter.Project.Id, parameter.Drawing.Id, JalvaTro.Data.RequiredDataSource.ServerFirst);
+                        if (!await DrawingService.HasAllLocalData(drawing))
+                            for (int i = 0; i < drawing.TilesCount; i++)
+                                await DrawingService.GetDrawingTileAsync(drawing.ProjectId, drawing.Id, i, JalvaTro.Data.RequiredDataSource.ServerFirst);
+                        Drawing = drawing;
                     }
                     catch (NotFoundOfflineException)
                     {
