@@ -160,7 +160,6 @@ namespace Android.Content
     {
         ISharedPreferencesEditor PutString(string key, string value);
         ISharedPreferencesEditor PutBoolean(string key, bool value);
-        ISharedPreferencesEditor PutInt(string key, int value);
         bool Commit();
         void Apply();
     }
@@ -191,7 +190,6 @@ namespace Android.Content
         public void UnregisterOnSharedPreferenceChangeListener(ISharedPreferencesOnSharedPreferenceChangeListener listener) => listeners.Remove(listener);
         public ISharedPreferencesEditor PutString(string key, string value) => Put(key, GetString(key, null) != value, () => Store.AddOrUpdateValue(key, value));
         public ISharedPreferencesEditor PutBoolean(string key, bool value) => Put(key, GetBoolean(key, !value) != value, () => Store.AddOrUpdateValue(key, value));
-        public ISharedPreferencesEditor PutInt(string key, int value) => Put(key, GetInt(key, unchecked(value + 1)) != value, () => Store.AddOrUpdateValue(key, value));
         public bool Commit() => true;
         public void Apply() { }
     }
