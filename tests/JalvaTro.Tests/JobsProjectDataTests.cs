@@ -9,6 +9,9 @@ using JalvaTro.Core.ViewModels.Billing;
 using Plugin.InAppBilling;
 using System.Drawing;
 using Android.Views;
+using GalroVan.Core.Services.Interfaces;
+using JalvaTro.Data;
+using MvvmCross;
 using Xunit;
 
 namespace JalvaTro.Tests
@@ -89,7 +92,8 @@ namespace JalvaTro.Tests
                 Task showing = null;
                 var viewer = await JobsDocumentTests.Opened<DrawingViewModel>(app, () => showing = detail.ShowDrawingAtPositionCommand.ExecuteAsync(new PointF(0.5f, 0.5f)));
                 await AppFixture.WaitUntil(() => viewer.Drawing != null);
-                Assert.Equal(ApiServer.ApiServerHost.Png, await viewer.GetTile(5));
+                // The viewer reads its stored tiles; tile 5 is the server's.
+                Assert.Equal(await Mvx.IoCProvider.Resolve<IDrawingApiService>().GetDrawingTileAsync(plan.ProjectId, plan.Id, 5), await viewer.GetTile(5));
 
                 // a long press on the drawing sets a mark there
                 var view = (Activity)app.Presenter.Shown.Last(v => v.ViewModel == viewer).View;
