@@ -103,9 +103,13 @@ namespace GalroVan.Core.ViewModels
                     deltaUserDialogService.ShowLoading(maskType: MaskType.Black);
                     try
                     {
-                        // Reads only from offline storage; a drawing not saved offline raises
-                        // NotFoundOfflineException.
-                        Drawing = await DrawingService.GetDrawingAsync(parameter.Project.Id, parameter.Drawing.Id, JalvaTro.Data.RequiredDataSource.Local);
+                        // Online the drawing, and its tiles unless all are stored, are fetched and
+                        // stored; offline a drawing or tile not stored raises NotFoundOfflineException.
+                        var drawing = await DrawingService.GetDrawingAsync(parameter.Project.Id, parameter.Drawing.Id, JalvaTro.Data.RequiredDataSource.ServerFirst);
+                        if (!await DrawingService.HasAllLocalData(drawing))
+                            for (int i = 0; i < drawing.TilesCount; i++)
+                                await DrawingService.GetDrawingTileAsync(drawing.ProjectId, drawing.Id, i, JalvaTro.Data.RequiredDataSource.ServerFirst);
+                        Drawing = drawing;
                     }
                     catch (NotFoundOfflineException)
                     {
