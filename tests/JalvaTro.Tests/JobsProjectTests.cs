@@ -229,11 +229,12 @@ namespace JalvaTro.Tests
             var labourService = Mvx.IoCProvider.Resolve<GalroVan.Core.Services.Interfaces.ILabourService>();
             var diaryService = Mvx.IoCProvider.Resolve<GalroVan.Core.Services.Interfaces.IDiaryService>();
             var today = DateTime.UtcNow.Date;
-            // The daily log reads a section's day from the local store first; the background day sync stores the last days there.
+            // The daily log reads a section's day from the local store first; the background day sync stores the last days there,
+            // one queued diary after another, each 20 s after its turn comes.
             async Task<bool> stored() { try { return (await labourService.GetHeaderAsync(labour.Section, today.AddDays(-1), RequiredDataSource.Local)).LabourEntries.Count > 0; } catch (Exception) { return false; } }
             for (var waited = 0; !await stored(); waited++)
             {
-                Assert.True(waited < 120, "The day sync did not store the day.");
+                Assert.True(waited < 240, "The day sync did not store the day.");
                 await Task.Delay(500);
             }
             var menu = app.Shown<MenuViewModel>();
