@@ -322,7 +322,8 @@ namespace JalvaTro.Tests
             await AppFixture.WaitUntil(() => view.IsResumed);
             var pager = view.View.FindViewById<ViewPager>(JalvaTro.Droid.Resource.Id.viewpager);
             pager.CurrentItem = log.Sections.FindIndex(s => (int)s.Type == sectionType);
-            await AppFixture.WaitUntil(() => log.ActiveViewModel is T t && log.Day?.Date == day);
+            // The page is up when it has loaded that day's data.
+            await AppFixture.WaitUntil(() => log.ActiveViewModel is T t && log.Day?.Date == day && t.Loaded && !UserDialogs.IsLoading);
             return (T)log.ActiveViewModel;
         }
     }
