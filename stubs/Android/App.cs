@@ -83,8 +83,6 @@ namespace Android.App
 
         public virtual void Finish() { if (!IsFinishing) { IsFinishing = true; Instrumentation.Instance.ExecFinish(this); } }
         public virtual void FinishAffinity() => Instrumentation.Instance.ExecFinishAffinity();
-        public void RunOnUiThread(Action action) { if (Looper.MainLooper.IsCurrentThread) action(); else new Handler().Post(action); }
-        public void RunOnUiThread(Java.Lang.IRunnable action) => RunOnUiThread(action.Run);
 
         public ActionMode StartActionMode(ActionMode.ICallback callback) => ActionMode.Start(this, callback);
         public ActionMode StartActionMode(ActionMode.ICallback callback, ActionModeType type) => ActionMode.Start(this, callback);

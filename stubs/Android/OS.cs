@@ -56,8 +56,6 @@ namespace Android.OS
         }
 
         public static Looper MainLooper => main;
-        public static Looper MyLooper() => main.IsCurrentThread ? main : null;
-        public static void Prepare() { }
         public bool IsCurrentThread => System.Threading.Thread.CurrentThread == thread;
         internal System.Threading.SynchronizationContext SynchronizationContext { get; }
         internal void Post(Action action) => queue.Add(action);
@@ -95,12 +93,8 @@ namespace Android.OS
 
     public class Handler : Java.Lang.Object
     {
-        public Handler() { }
-        public Handler(Looper looper) { }
         public bool Post(Action action) { Looper.MainLooper.Post(action); return true; }
-        public bool Post(Java.Lang.IRunnable r) => Post(r.Run);
         public bool PostDelayed(Action action, long delayMillis) { System.Threading.Tasks.Task.Delay((int)delayMillis).ContinueWith(_ => Post(action)); return true; }
-        public bool PostDelayed(Java.Lang.IRunnable r, long delayMillis) => PostDelayed(r.Run, delayMillis);
     }
 
     // The device's shared storage is a folder of the user's data folder.
