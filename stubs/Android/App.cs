@@ -11,8 +11,6 @@ using Android.Views;
 
 namespace Android.App
 {
-    public enum Result { Canceled = 0, FirstUser = 1, Ok = -1 }
-
     public class Activity : ContextThemeWrapper
     {
         internal readonly ViewLookup Views = new ViewLookup();
@@ -49,7 +47,6 @@ namespace Android.App
         protected internal virtual void OnDestroy() { IsDestroyed = true; }
         protected internal virtual void OnNewIntent(Intent intent) { }
         protected internal virtual void OnSaveInstanceState(Bundle outState) { }
-        protected internal virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
         public virtual void OnConfigurationChanged(Configuration newConfig) { }
         public virtual void OnBackPressed() => Finish();
@@ -76,10 +73,6 @@ namespace Android.App
         public virtual View FindViewById(int id) => Views.Find<View>(id, this);
 
         public virtual void SetTheme(int resid) { }
-        internal Result ResultCode { get; private set; } = Result.Canceled;
-        internal Intent ResultData { get; private set; }
-        internal int RequestCode { get; set; } = -1;
-        internal Activity Caller { get; set; }
 
         public virtual void Finish() { if (!IsFinishing) { IsFinishing = true; Instrumentation.Instance.ExecFinish(this); } }
         public virtual void FinishAffinity() => Instrumentation.Instance.ExecFinishAffinity();
@@ -137,12 +130,12 @@ namespace Android.App
             return activity;
         }
 
-        internal void ExecStartActivity(Context who, Intent intent, int requestCode)
+        internal void ExecStartActivity(Intent intent)
         {
             // Activities are created and run on the UI thread; a start from another thread is queued there.
             if (!Looper.MainLooper.IsCurrentThread)
             {
-                new Handler().Post(() => ExecStartActivity(who, intent, requestCode));
+                new Handler().Post(() => ExecStartActivity(intent));
                 return;
             }
             lock (StartedIntents) StartedIntents.Add(intent);
@@ -154,8 +147,6 @@ namespace Android.App
                 return;
             }
             var activity = NewActivity(intent.Component, intent);
-            activity.RequestCode = requestCode;
-            activity.Caller = who as Activity;
             if (top != null && top.HostState == 2) CallActivityOnPause(top);
             lock (stack) stack.Add(activity);
             CallActivityOnCreate(activity, null);
@@ -174,7 +165,6 @@ namespace Android.App
             var below = wasTop ? CurrentActivity : null;
             if (below != null && below.HostState < 2)
             {
-                if (activity.RequestCode >= 0 && activity.Caller == below) below.OnActivityResult(activity.RequestCode, activity.ResultCode, activity.ResultData);
                 if (below.HostState == 0) { CallActivityOnRestart(below); CallActivityOnStart(below); }
                 CallActivityOnResume(below);
             }

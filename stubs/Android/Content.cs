@@ -55,7 +55,7 @@ namespace Android.Content
 
         // Starts the activity an intent names by type on the stand-in host (Instrumentation); other intents
         // (a browser, a document viewer, another app) have nothing to start here and are only logged.
-        public virtual void StartActivity(Intent intent) => Instrumentation.Instance.ExecStartActivity(this, intent, -1);
+        public virtual void StartActivity(Intent intent) => Instrumentation.Instance.ExecStartActivity(intent);
         public void StartActivity(Type type) => StartActivity(new Intent(this, type));
 
         public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)

@@ -382,7 +382,6 @@ namespace MvvmCross.Core
             var dispatcher = CreateViewDispatcher();
             IocProvider.RegisterSingleton(dispatcher);
             IocProvider.RegisterSingleton<IMvxMainThreadDispatcher>(dispatcher);
-            IocProvider.RegisterSingleton<IMvxMainThreadAsyncDispatcher>(dispatcher);
         }
 
         protected virtual IMvxNameMapping CreateViewToViewModelNaming() => new MvxPostfixAwareViewToViewModelNameMapping("View", "Activity", "Fragment");

@@ -65,17 +65,11 @@ namespace MvvmCross.Base
         bool IsOnMainThread { get; }
     }
 
-    public interface IMvxMainThreadAsyncDispatcher
-    {
-        Task ExecuteOnMainThreadAsync(Action action, bool maskExceptions = true);
-        Task ExecuteOnMainThreadAsync(Func<Task> action, bool maskExceptions = true);
-    }
-
     /// <summary>
     /// Runs actions on the platform's main thread: inline when the caller is on it, else posted there (PostToMainThread).
     /// This base has no main thread of its own and takes every thread for it; a platform's dispatcher overrides both.
     /// </summary>
-    public class MvxMainThreadAsyncDispatcher : IMvxMainThreadDispatcher, IMvxMainThreadAsyncDispatcher
+    public class MvxMainThreadAsyncDispatcher : IMvxMainThreadDispatcher
     {
         public virtual bool IsOnMainThread => true;
 
@@ -114,23 +108,6 @@ namespace MvvmCross.Base
             });
             return result.Task;
         }
-
-        public Task ExecuteOnMainThreadAsync(Action action, bool maskExceptions = true)
-            => ExecuteOnMainThreadAsync(() => { action(); return Task.CompletedTask; }, maskExceptions);
-
-        public Task ExecuteOnMainThreadAsync(Func<Task> action, bool maskExceptions = true)
-            => OnMainThread(async () =>
-            {
-                try
-                {
-                    await action().ConfigureAwait(true);
-                }
-                catch (Exception ex) when (maskExceptions)
-                {
-                    Logging.MvxLog.Instance?.Log(Logging.MvxLogLevel.Error, () => "Exception masked in main-thread action", ex);
-                }
-                return true;
-            });
     }
 
     public static class MvxMainThread
@@ -156,7 +133,7 @@ namespace MvvmCross.Presenters
 
 namespace MvvmCross.Views
 {
-    public interface IMvxViewDispatcher : IMvxMainThreadDispatcher, IMvxMainThreadAsyncDispatcher
+    public interface IMvxViewDispatcher : IMvxMainThreadDispatcher
     {
         Task<bool> ShowViewModel(MvxViewModelRequest request);
         Task<bool> ChangePresentation(MvxPresentationHint hint);
