@@ -157,6 +157,27 @@ namespace JalvaTro.Tests
             }
         }
 
+        /// <summary>
+        /// As the section pages refresh at once when a diary opens: the days and the other entries (with their marks) go
+        /// to the store together, on the connection the app opened. It takes them one after another and stays writable.
+        /// </summary>
+        [Fact]
+        public async Task OverlappingWritesLeaveTheLocalStoreWritable()
+        {
+            await app.OnUiThread();
+            var section = await Labour();
+            var other = (await Get<ISectionService>().GetSectionsListAsync(section.Diary, RequiredDataSource.Local)).Single(s => s.Id == 105);
+            var header = await Get<IOtherService>().GetOtherHeaderAsync(other, Day(1), RequiredDataSource.Server);
+            var days = Get<IDiaryOfflineService>();
+            var others = Get<IOtherOfflineService>();
+            await Task.WhenAll(Enumerable.Range(0, 400).Select(i => Task.Run(() => i % 2 == 0
+                ? days.StoreDiaryDayAsync(new Day { DiaryId = section.Diary.Id, Date = Day(i % 30) })
+                : others.StoreHeaderEntriesAsync(header))));
+
+            await days.StoreDiaryDayAsync(new Day { DiaryId = section.Diary.Id, Date = Day(40) });
+            Assert.Single(await days.GetDiaryDaysAsync(section.Diary, Day(40), Day(40)));
+        }
+
         [Fact]
         public async Task TheSelectedEntriesOfTheLabourDailyLogAreDeleted()
         {

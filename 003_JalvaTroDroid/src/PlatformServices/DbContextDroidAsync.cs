@@ -25,8 +25,10 @@ namespace JalvaTro.Droid.PlatformServices
         {
             LocalFilePath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
            var dbPath = Path.Combine(LocalFilePath, DbName);
-           // The second argument stores DateTime values as ticks.
-           Database = new SQLiteAsyncConnection(dbPath, true);
+           // Without FullMutex sqlite-net locks the connection itself, so the transactions of calls
+           // from different threads run one after another and never interleave. The last argument
+           // stores DateTime values as ticks.
+           Database = new SQLiteAsyncConnection(dbPath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create, true);
             return Database;
         }
 
