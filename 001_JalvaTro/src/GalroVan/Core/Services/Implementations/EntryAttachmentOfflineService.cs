@@ -117,12 +117,13 @@ namespace GalroVan.Core.Services.Implementations
             }
 
             // This fills attachment.Data after the offline model was already built from the
-            // attachment, so the loaded bytes reach the model only if it shares that array.
+            // attachment, so the loaded bytes are also copied to the model.
             if (attachment.Data == null || attachment.Data.Length == 0)
             {
                 try
                 {
                     attachment.Data = await GetAttachmentDataAsync(attachment);
+                    attachmentOffline.Data = attachment.Data;
                 }
                 catch
                 {
