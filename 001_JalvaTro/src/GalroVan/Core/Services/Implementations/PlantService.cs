@@ -733,7 +733,7 @@ namespace GalroVan.Core.Services.Implementations
                                             // gives "Crane idle". Any other difference appends the
                                             // local text on a new line after the server text, so
                                             // neither side is lost.
-                                            if (header.Description.Length > serverHeader.Description.Length && header.Description.Substring(0, serverHeader.Description.Length) == serverHeader.Description)
+                                            if (String.IsNullOrEmpty(serverHeader.Description) || (header.Description.Length > serverHeader.Description.Length && header.Description.Substring(0, serverHeader.Description.Length) == serverHeader.Description))
                                             {
                                                 serverHeader.Description = header.Description;
                                             }
