@@ -12,6 +12,7 @@ using MvvmCross.Plugin.Messenger;
 using RestSharp;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading.Tasks;
 using JalvaTro.Data.Models.Project;
 using JalvaTro.Data.Models.Domain;
@@ -40,7 +41,7 @@ namespace GalroVan.Core.Services.Implementations
             {
                 // Formatted without a zone suffix or fractional seconds, so the server reads the
                 // value as whatever zone the caller used.
-                request.AddParameter("ChangesSince", changesSince.Value.ToString("yyyy-MM-ddTHH:mm:ss"));
+                request.AddParameter("ChangesSince", changesSince.Value.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture));
             }
 
             var response = await ExecuteTaskAsync<GetProjectResponse>(request);
@@ -75,7 +76,7 @@ namespace GalroVan.Core.Services.Implementations
             }
             if (changesSince != null)
             {
-                request.AddParameter("ChangesSince", changesSince.Value.ToString("yyyy-MM-ddTHH:mm:ss"));
+                request.AddParameter("ChangesSince", changesSince.Value.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture));
             }
 
             var response = await ExecuteTaskAsync<GetProjectsResponse>(request);
