@@ -326,11 +326,12 @@ namespace GalroVan.Core.Services.Implementations
                                     // first, joined by a newline. For "Sunny" and "Sunny, windy"
                                     // the result is "Sunny, windy"; for "Rain" and "Fog" it is
                                     // "Rain\nFog".
-                                    if (!string.Equals(header.Description, serverHeader.Description))
+                                    if (!string.Equals(header.Description, serverHeader.Description) && header.Description != null)
                                     {
-                                        if (header.Description.Length > serverHeader.Description.Length &&
+                                        if (serverHeader.Description == null ||
+                                            (header.Description.Length > serverHeader.Description.Length &&
                                             header.Description.Substring(0,
-                                                serverHeader.Description.Length) == serverHeader.Description)
+                                                serverHeader.Description.Length) == serverHeader.Description))
                                         {
                                             serverHeader.Description = header.Description;
                                         }
@@ -354,9 +355,10 @@ namespace GalroVan.Core.Services.Implementations
                                 // is still refreshed from the server below.
                                 if (serverHeader.IsAuthor)
                                 {
-                                    // A negative id marks a header never saved on the server: the
-                                    // local copy is dropped and the header is created anew.
-                                    if (header.Id < 0)
+                                    // A negative id marks a header never saved on the server: when the
+                                    // server has none for the day, the local copy is dropped and the
+                                    // header is created anew.
+                                    if (header.Id < 0 && createOnServer)
                                     {
                                         await offlineService.DeleteWeatherAsync(header);
                                         await CreateWeatherHeader(serverHeader.Section, serverHeader.Date, serverHeader);
@@ -374,6 +376,14 @@ namespace GalroVan.Core.Services.Implementations
                                             {
                                                 serverHeader.WeatherEntries.Remove(entry);
                                                 serverHeader.WeatherEntries.Add(localEntry);
+                                            }
+                                        }
+
+                                        foreach (var localOnlyEntry in header.WeatherEntries.ToList())
+                                        {
+                                            if (localOnlyEntry.Id < 0 && !serverHeader.WeatherEntries.Exists(p => p.Time == localOnlyEntry.Time))
+                                            {
+                                                serverHeader.WeatherEntries.Add(localOnlyEntry);
                                             }
                                         }
 
