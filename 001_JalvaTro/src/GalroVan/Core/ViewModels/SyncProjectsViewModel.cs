@@ -245,7 +245,7 @@ namespace GalroVan.Core.ViewModels
                 await deltaUserDialogService.AlertAsync(GetResourceString("sync_Done"));
                 return;
             }
-            catch (Exception e)
+            catch (Exception e) when (!(e is NotResponseException))
             {
                 if (!(e is OperationCanceledException))
                 {
