@@ -76,6 +76,12 @@ namespace JalvaTro.Core.ApiService.Auth
             client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
             var response = await client.GetAsync(uri);
 
+            if (!response.IsSuccessStatusCode)
+            {
+                client.Dispose();
+                response.EnsureSuccessStatusCode();
+            }
+
             var apiResult = await response.Content.ReadAsStringAsync();
 
             UserInfo = JsonConvert.DeserializeObject<DeltaUserInfo>(apiResult);
