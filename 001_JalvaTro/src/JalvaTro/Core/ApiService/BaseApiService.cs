@@ -173,9 +173,9 @@ namespace JalvaTro.Core.ApiService
                             request.AddOrUpdateParameter("authorization", $"Bearer {await AuthenticationService.GetToken()}", ParameterType.HttpHeader);
 
                             var ex = new CancellationTokenSource(30 * 1000);
-                            // The retry sends null instead of data2, so the form parameters do not
-                            // go with the second upload.
-                            res = await MyRestClient.PostFile<T>(fullUrl.AbsoluteUri, request.Files[0].FileName, request.Files[0].Writer, null);
+                            // The retry sends data2, so the form parameters also go with the
+                            // second upload.
+                            res = await MyRestClient.PostFile<T>(fullUrl.AbsoluteUri, request.Files[0].FileName, request.Files[0].Writer, data2);
                         }
                     }
                     catch (AuthorizationLoggedUserChangeException)
