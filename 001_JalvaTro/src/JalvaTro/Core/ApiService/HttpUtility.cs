@@ -63,9 +63,8 @@ namespace JalvaTro.Core.ApiService
             return result;
         }
         /// <summary>
-        /// Because results go into a Dictionary, a repeated name or a second pair with no name
-        /// throws on Add. Nameless pairs such as "a" in "a&amp;b=1" are stored under a null key,
-        /// which a Dictionary rejects.
+        /// Because results go into a Dictionary, a repeated name throws on Add. Nameless pairs
+        /// such as "a" in "a&amp;b=1" are skipped, since a Dictionary rejects a null key.
         /// </summary>
         internal static void ParseQueryString(string query, Encoding encoding, Dictionary<string, string> result)
         {
@@ -125,7 +124,8 @@ namespace JalvaTro.Core.ApiService
                 }
                 string value = WebUtility.UrlDecode(decoded.Substring(valuePos, valueEnd - valuePos));
 
-                result.Add(name, value);
+                if (name != null)
+                    result.Add(name, value);
                 if (namePos == -1)
                     break;
             }
