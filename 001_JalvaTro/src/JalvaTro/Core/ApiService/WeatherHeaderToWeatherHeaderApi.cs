@@ -58,9 +58,8 @@ namespace JalvaTro.Core.ApiService
             target.WindSpeed = source.WindSpeed.HasValue ? (float?)Math.Round(source.WindSpeed.Value, 1, MidpointRounding.AwayFromZero) : null;
             target.WindBearing = source.WindBearing.HasValue ? (float?)Math.Round(source.WindBearing.Value, 1, MidpointRounding.AwayFromZero) : null;
             target.Precipitation = source.Precipitation.HasValue ? (float?)Math.Round(source.Precipitation.Value, 1, MidpointRounding.AwayFromZero) : null;
-            // Unlike the other fields, Type is read with .Value, so a null Type throws
-            // InvalidOperationException.
-            target.Type = (byte)source.Type.Value;
+            // Type is cast to byte, and a null Type stays null like the other fields.
+            target.Type = source.Type.HasValue ? (byte?)(byte)source.Type.Value : null;
 
             return target;
         }
