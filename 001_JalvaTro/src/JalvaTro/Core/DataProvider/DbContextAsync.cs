@@ -74,6 +74,8 @@ namespace JalvaTro.Core.DataProvider
             await Database.DropTableAsync<EntryAttachmentOfflineModel>();
             await Database.DropTableAsync<DiaryDocumentOfflineModel>();
             await Database.DropTableAsync<DomainOfflineModel>();
+            await Database.DropTableAsync<DiaryOfflineModel>();
+            await Database.DropTableAsync<ProjectOfflineModel>();
             await Database.DropTableAsync<DiaryUser>();
         }
 
@@ -143,7 +145,7 @@ namespace JalvaTro.Core.DataProvider
         public bool TableExists<T>()
             where T : new()
         {
-            return Database.Table<T>() != null;
+            return Database.GetTableInfoAsync(typeof(T).Name).GetAwaiter().GetResult().Count > 0;
         }
 
         public virtual async Task InitDatabaseAsync()
