@@ -70,12 +70,18 @@ namespace JalvaTro.Core.DataProvider
             }
             catch (Exception e)
             {
-                // On any failure the attachment table is created and the entry is written again
-                // without its marks; a second failure propagates to the caller.
+                // On any failure the attachment table is created and the entry and its marks are
+                // written again; a second failure propagates to the caller.
                 await Task.Delay(1000);
                 await Database.CreateTableAsync<EntryAttachmentOfflineModel>();
                 await Task.Delay(1000);
-                return await Database.InsertOrReplaceAsync(entity);
+                int retryRes = await Database.InsertOrReplaceAsync(entity);
+                if (entity.Marks != null)
+                {
+                    await DeleteMarks(entity);
+                    await Database.InsertAllAsync(entity.Marks);
+                }
+                return retryRes;
             }
         }
 
