@@ -57,13 +57,19 @@ namespace JalvaTro.Core.DataProvider
             }
             catch (Exception)
             {
-                // On any failure the attachment table is created and the entry is saved again
-                // without its marks. If this second insert fails, the exception reaches the
+                // On any failure the attachment table is created and the entry and its marks are
+                // saved again. If this second save fails, the exception reaches the
                 // caller.
                 await Task.Delay(1000);
                 await Database.CreateTableAsync<EntryAttachmentOfflineModel>();
                 await Task.Delay(1000);
-                return await Database.InsertOrReplaceAsync(entity);
+                var retryRes = await Database.InsertOrReplaceAsync(entity);
+                if (entity.Marks != null)
+                {
+                    await DeleteMarks(entity);
+                    await Database.InsertAllAsync(entity.Marks);
+                }
+                return retryRes;
 
             }
 
