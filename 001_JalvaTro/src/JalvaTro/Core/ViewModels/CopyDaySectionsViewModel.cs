@@ -184,8 +184,8 @@ namespace JalvaTro.Core.ViewModels
                 // also read the selection there.
                 datePickerParams.SelectedSectionIds = selectedSectionIDs;
 
-                // 0 means success or an exception type not handled here; only 1 and 2 trigger
-                // alerts in finally.
+                // 0 means success; only 1 and 2 trigger alerts in finally, while 3 (any other
+                // exception) closes the dialog with a null result.
                 int exceptionCaseNumber = 0;
 
                 #region ExceptionCases
@@ -216,6 +216,11 @@ namespace JalvaTro.Core.ViewModels
                     exceptionState = serverException;
                     exceptionCaseNumber = 2;
                 }
+                catch (Exception exception)
+                {
+                    exceptionState = exception;
+                    exceptionCaseNumber = 3;
+                }
                 finally
                 {
                     // A successful run leaves the case at 0, so nothing is shown and the loading
@@ -242,6 +247,13 @@ namespace JalvaTro.Core.ViewModels
                             break;
 
                             #endregion ServerException
+
+                        case 3:
+                            _log.Error(string.Format("{0} : SelectedDateCopyAll : {1}", this.GetType().ToString(), ((Exception)exceptionState).Message));
+
+                            DeltaUserDialogs.HideLoading();
+                            await NavigationService.Close(this, null);
+                            break;
                     }
                 }
 
