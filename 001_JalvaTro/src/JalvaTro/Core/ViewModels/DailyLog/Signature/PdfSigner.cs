@@ -42,12 +42,20 @@ namespace JalvaTro.Core.ViewModels.DailyLog.Signature
             PdfLoadedSignatureField loadedsignatureFld = null;
             // If any field already carries a signature, incremental saving stays on and the
             // document is not certified.
-            foreach (PdfLoadedSignatureField loadedField in document.Form.Fields)
+            foreach (object field in document.Form.Fields)
             {
+                PdfLoadedSignatureField loadedField = field as PdfLoadedSignatureField;
+                if (loadedField == null)
+                {
+                    continue;
+                }
                 if (loadedField.Signature == null)
                 {
-                    loadedsignatureFld = loadedField;
-                    break;
+                    if (loadedsignatureFld == null)
+                    {
+                        loadedsignatureFld = loadedField;
+                    }
+                    continue;
                 }
                 enbaledForIncrement = false;
             }
@@ -68,9 +76,8 @@ namespace JalvaTro.Core.ViewModels.DailyLog.Signature
                 document.FileStructure.IncrementalUpdate = true;
 
                 loadedPage = document.Pages[document.Pages.Count - 1] as PdfLoadedPage;
-                // After reloading, the first form field is taken as the signature field, not the
-                // empty one found earlier.
-                loadedsignatureFld = document.Form.Fields[0] as PdfLoadedSignatureField;
+                // After reloading, the first signature field is taken; on this path none is signed.
+                loadedsignatureFld = document.Form.Fields.OfType<PdfLoadedSignatureField>().FirstOrDefault();
             }
 
             if (loadedsignatureFld == null)
