@@ -289,8 +289,7 @@ namespace JalvaTro.Core.ViewModels
                                 { "day", this.JalvaTroState.Date.ToShortDateString()}
                             };
                             // Any other failure is logged to App Center and shown as a toast. day
-                            // stays null, so the date check below returns false with the loading
-                            // dialog still shown.
+                            // stays null, so the date check below returns false.
                             Crashes.TrackError(allex, crashPros);
                             DeltaUserDialogService.Toast(GetResourceString("sync_ServerRewriteLocalChanges"));
                         }
@@ -298,14 +297,18 @@ namespace JalvaTro.Core.ViewModels
                         // The answer is accepted only if it still matches the current date and
                         // diary. Otherwise false is returned without touching state, so a stale
                         // answer cannot replace the shared Day. The loading mask and refresh flag
-                        // are left as they were.
+                        // are cleared first.
                         if (day != null && JalvaTroState.Date == day.Date && JalvaTroState.Diary.Id == day.DiaryId)
                         {
                             JalvaTroState.Day = day;
                             DailyLogFragmentViewModel.Day = JalvaTroState.Day;
                         }
                         else
+                        {
+                            ShowIsRefreshing = false;
+                            DeltaUserDialogs.HideLoading();
                             return false;
+                        }
 
                         await RaisePropertyChanged("NonWorkingDayVisibility");
                         await RaisePropertyChanged("CopyAllVisibility");
