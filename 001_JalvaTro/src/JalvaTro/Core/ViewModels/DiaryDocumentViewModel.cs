@@ -63,8 +63,9 @@ namespace JalvaTro.Core.ViewModels
                     IsCancellable = true,
                     iOSPickerStyle = iOSPickerStyle.Compact
                 });
-                // A cancelled prompt still writes its SelectedDate into the field.
-                IssueDate = result.SelectedDate;
+                // Only a confirmed prompt writes its SelectedDate into the field.
+                if (result.Ok)
+                    IssueDate = result.SelectedDate;
             });
 
             SelectFulfillmentDateCommand = new MvxAsyncCommand(async () =>
@@ -74,7 +75,8 @@ namespace JalvaTro.Core.ViewModels
                     IsCancellable = true,
                     iOSPickerStyle = iOSPickerStyle.Compact
                 });
-                FulfillmentDate = result.SelectedDate;
+                if (result.Ok)
+                    FulfillmentDate = result.SelectedDate;
             });
 
             SelectDeliveryDateCommand = new MvxAsyncCommand(async () =>
@@ -84,7 +86,8 @@ namespace JalvaTro.Core.ViewModels
                     IsCancellable = true,
                     iOSPickerStyle = iOSPickerStyle.Compact
                 });
-                DeliveryDate = result.SelectedDate;
+                if (result.Ok)
+                    DeliveryDate = result.SelectedDate;
             });
 
             PartnerAutoCompleteList = new ObservableCollection<TextObject>();
@@ -117,7 +120,15 @@ namespace JalvaTro.Core.ViewModels
             {
                 AttachmentsPreviewLoading = true;
                 await RaisePropertyChanged(() => AttachmentsPreviewLoading);
-                await GetAttachmentsPreview(Attachments);
+                try
+                {
+                    await GetAttachmentsPreview(Attachments);
+                }
+                catch (Exception ex)
+                {
+                    _log.Error($"{GetType().ToString()} : ViewAppeared : {ex.Message}");
+                    Crashes.TrackError(ex);
+                }
                 AttachmentsPreviewLoading = false;
                 await RaisePropertyChanged(() => AttachmentsPreviewLoading);
                 // Set before the notification so the view knows it must rebuild its previews
@@ -290,6 +301,10 @@ namespace JalvaTro.Core.ViewModels
                 {
                     await NavigationService.Close(this, diaryDocument);
                 }
+                else
+                {
+                    await deltaUserDialogService.AlertAsync(GetResourceString("attachment_SaveError"));
+                }
             }
             catch (NotResponseException nrex)
             {
@@ -353,7 +368,7 @@ namespace JalvaTro.Core.ViewModels
                     // attachment pass.
                     if (diaryDocument.Attachments.Where(x => x.EditState == EditState.New).Count() > 0)
                     {
-                        await SaveAttachments(diaryDocument.Attachments, SaveAttachmentError, diaryDocument);
+                        SaveAttachmentError = await SaveAttachments(diaryDocument.Attachments, SaveAttachmentError, diaryDocument);
                     }
                 }
             }
@@ -367,11 +382,11 @@ namespace JalvaTro.Core.ViewModels
                     // Deleted, since the server copy must be removed.
                     if (diaryDocument.Attachments.Where(x => x.EditState == EditState.New || x.EditState == EditState.Deleted).Count() > 0)
                     {
-                        await SaveAttachments(diaryDocument.Attachments, SaveAttachmentError, diaryDocument);
+                        SaveAttachmentError = await SaveAttachments(diaryDocument.Attachments, SaveAttachmentError, diaryDocument);
                     }
                 }
             }
-            return true;
+            return !SaveAttachmentError;
         }
 
         private async Task<bool> SaveAttachments(List<DiaryDocumentAttachment> attachments, bool saveAttachmentError, DiaryDocument document)
@@ -388,6 +403,7 @@ namespace JalvaTro.Core.ViewModels
                             // The id returned by the server replaces 0, so a later delete of this
                             // attachment goes to the server instead of being dropped locally.
                             attachment.Id = await diaryDocumentService.CreateAttachmentAsync(attachment);
+                            attachment.EditState = EditState.Unchanged;
                         }
                         catch (NoAttahcmentDataExceptoion attachmentExeption)
                         {
