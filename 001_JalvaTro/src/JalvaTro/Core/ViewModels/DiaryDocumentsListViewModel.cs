@@ -106,8 +106,10 @@ namespace JalvaTro.Core.ViewModels
                 {
                     await deltaUserDialogService.AlertAsync(ex.Message);
                     // The dialog is awaited first, so the user sees the message before the inner
-                    // exception propagates out of Initialize.
-                    throw ex.InnerException;
+                    // exception, or the exception itself when it has none, propagates out of Initialize.
+                    if (ex.InnerException != null)
+                        throw ex.InnerException;
+                    throw;
                 }
             }
             finally
