@@ -98,6 +98,7 @@ namespace JalvaTro.Core.ViewModels
                     PreviewLoading = false;
                     await RaisePropertyChanged(nameof(PreviewLoading));
                     await RaisePropertyChanged(nameof(PreviewItems));
+                    deltaUserDialogService.HideLoading();
                     await base.Initialize();
                 }
 
