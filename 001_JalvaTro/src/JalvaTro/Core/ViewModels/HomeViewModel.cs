@@ -245,9 +245,13 @@ namespace JalvaTro.Core.ViewModels
                         catch (NotFoundException e)
                         {
                         }
+                        catch (Exception e)
+                        {
+                            DeltaUserDialogs.HideLoading();
+                            await new ExceptionAlertHelper(deltaUserDialogService, SendCrashLogLevel.BaseException).ShowAlertAsync(e, "");
+                        }
 
-                        // HideLoading runs after a NotFoundException too, but any other exception
-                        // from the load skips it.
+                        // HideLoading runs whatever the outcome of the load.
                         DeltaUserDialogs.HideLoading();
                     }
                 }
