@@ -92,7 +92,7 @@ namespace JalvaTro.Core.ViewModels
             get
             {
                 // When there is no filter, the stored list itself is returned, so removing items
-                // through this property (as in DoDeleteEntry) changes the stored data.
+                // through this property changes the stored data.
                 if (string.IsNullOrEmpty(_FilterQuery) || _MappedEntryList == null)
                 {
                     return _MappedEntryList;
@@ -257,6 +257,7 @@ namespace JalvaTro.Core.ViewModels
                                         // Sync is rerun for this single entry so that the conflict
                                         // screen receives only that entry's result.
                                         var changed = await labourService.SyncLocalEntriesIfConnected(Section, SelectedDay.Date, entry.Id, ShowDailyLogSyncServiceActionMessage);
+                                        DeltaUserDialogs.HideLoading();
                                         
                                         var syncResult = await navigationService.Navigate<SyncEntriesConflictsViewModel, List<RecordSyncResultInfo>, SyncResult>(changed);
                                         // Any entry still carrying an error after the conflict
@@ -348,7 +349,8 @@ namespace JalvaTro.Core.ViewModels
                 // The entry is deleted in storage first, and then removed from the view list and
                 // from the header list so that both stay in step.
                 await labourService.DeleteEntryAsync(Section, entry.Header.Date, entry, RequiredDataSource.LocalFirst, false);
-                MappedEntryList.Remove(MappedEntryList.Where(x => x.Id == entry.Id).First());
+                _MappedEntryList.Remove(_MappedEntryList.Where(x => x.Id == entry.Id).First());
+                await RaisePropertyChanged(nameof(MappedEntryList));
                 LabourHeader.LabourEntries.Remove(LabourHeader.LabourEntries.Where(x => x.Id == entry.Id).First());
                 return true;
             }
@@ -494,10 +496,10 @@ namespace JalvaTro.Core.ViewModels
         protected override void MultiselectModeChanged()
         {
             // Leaving multiselect mode clears every selection, so a later selection starts empty.
-            // With a filter active, only the items that match the filter are updated.
-            if (MappedEntryList != null)
+            // With a filter active, the items hidden by the filter are updated as well.
+            if (_MappedEntryList != null)
             {
-                foreach (var item in MappedEntryList)
+                foreach (var item in _MappedEntryList)
                 {
                     item.MultiselectMode = MultiselectMode;
                     if (!MultiselectMode)
