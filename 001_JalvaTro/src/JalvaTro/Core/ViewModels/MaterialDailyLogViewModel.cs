@@ -95,7 +95,7 @@ namespace JalvaTro.Core.ViewModels
                 // With no filter the stored list itself is returned; with a filter a new list is
                 // built on each read, so changes made to a filtered result do not reach the stored
                 // list.
-                if (String.IsNullOrEmpty(_FilterQuery))
+                if (String.IsNullOrEmpty(_FilterQuery) || _MappedEntryList == null)
                 {
                     return _MappedEntryList;
                 }
@@ -338,7 +338,8 @@ namespace JalvaTro.Core.ViewModels
 
             // The entry is removed from both the displayed list and the header so the two stay in
             // step.
-            MappedEntryList.Remove(MappedEntryList.Where(x => x.Id == entry.Id).First());
+            _MappedEntryList.Remove(_MappedEntryList.Where(x => x.Id == entry.Id).First());
+            await RaisePropertyChanged(nameof(MappedEntryList));
             MaterialHeader.MaterialEntries.Remove(MaterialHeader.MaterialEntries.Where(x => x.Id == entry.Id).First());
             return true;
         }
