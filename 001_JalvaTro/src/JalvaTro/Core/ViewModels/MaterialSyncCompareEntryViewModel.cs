@@ -196,9 +196,18 @@ namespace JalvaTro.Core.ViewModels
                     GetResourceString("sync_SolveConflictsOption")))
                 {
                     // Dropping changes- Use server and discard local changes
-                    await offlineService.StoreEntryAsync(serverEntry, serverEntry.UpdatedAt);
-                    // This path does not set NewState, so the caller receives whatever state the
-                    // result info already held.
+                    if (serverEntry != null && serverEntry.EditState != EditState.DeletedOnServer)
+                    {
+                        await offlineService.StoreEntryAsync(serverEntry, serverEntry.UpdatedAt);
+                    }
+                    else if (serverEntry != null && localEntry != null)
+                    {
+                        // Delete local entry
+                        await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
+                        entryInfo.NewState = EditState.Deleted;
+                    }
+                    // Storing the server copy does not set NewState, so the caller receives whatever
+                    // state the result info already held.
                     entryInfo.ErrorType = SyncErrorType.None;
 
                     // Close the sync error modal
