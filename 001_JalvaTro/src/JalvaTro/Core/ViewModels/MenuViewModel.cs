@@ -376,10 +376,14 @@ namespace JalvaTro.Core.ViewModels
                     }
                     else
                     {
-                        // On the signed-out branch no PropertyChanged is raised, so bound views
-                        // keep the previous name and image until refreshed elsewhere.
+                        // On the signed-out branch the fields are cleared and bound views are
+                        // notified of the change.
                         userName = "";
                         userPreview = null;
+
+                        RaisePropertyChanged(() => UserName);
+                        RaisePropertyChanged(() => UserPreview);
+                        RaisePropertyChanged(() => UserPreviewVisible);
                     }
                     break;
 
