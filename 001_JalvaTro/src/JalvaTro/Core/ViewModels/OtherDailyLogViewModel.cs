@@ -284,7 +284,7 @@ namespace JalvaTro.Core.ViewModels
             {
                 // The comparison is case-insensitive by upper-casing both sides; a null ToString
                 // of an item is treated as an empty string.
-                if (String.IsNullOrEmpty(_FilterQuery))
+                if (String.IsNullOrEmpty(_FilterQuery) || _MappedEntryList == null)
                 {
                     return _MappedEntryList;
                 }
@@ -985,9 +985,10 @@ namespace JalvaTro.Core.ViewModels
                 // succeeds.
                 await otherService.DeleteEntryAsync(Section, entry.Header.Date, entry);
                 OtherHeader.OtherEntries.Remove(OtherHeader.OtherEntries.Where(x => x.Id == entry.Id).First());
-                // Removes from the filtered view when a filter is active, which is a separate copy
-                // of the list.
-                this.MappedEntryList.Remove(this.MappedEntryList.Where(x => x.Id == entry.Id).First());
+                // Removes from the backing list; the shown list is raised again so an active
+                // filter's separate copy is rebuilt.
+                _MappedEntryList.Remove(_MappedEntryList.Where(x => x.Id == entry.Id).First());
+                RaisePropertyChanged(nameof(MappedEntryList));
                 return true;
             }
             catch(Exception ex)
