@@ -139,8 +139,8 @@ namespace JalvaTro.Core.ViewModels
             }
 			// The "---" placeholder has Id 0, and 0 means "no category" everywhere else:
 			// validation treats 0 as empty, and FieldsToEntry stores null for it.
-			// SelectedCategory's First() needs an entry whose Id equals the current id, so this
-			// entry has to stay in the list.
+			// SelectedCategory falls back to this entry when the current id is not in the list, so
+			// this entry has to stay in the list.
 			_OtherEntryCategoryList.Add(new OtherEntryCategory() { Id = 0, Name = "---" });
 		}
 
@@ -426,9 +426,9 @@ namespace JalvaTro.Core.ViewModels
 
 		public OtherEntryCategory SelectedCategory
 		{
-			// First() throws when the current id is not in the list, for example a category id
-			// saved on an entry that is no longer among the project categories.
-			get { return OtherEntryCategoryList.Where(l => l.Id == _OtherEntryCategoryId).First(); }
+			// When the current id is not in the list, for example a category id saved on an entry
+			// that is no longer among the project categories, the "---" placeholder is returned.
+			get { return OtherEntryCategoryList.FirstOrDefault(l => l.Id == _OtherEntryCategoryId) ?? OtherEntryCategoryList.First(l => l.Id == 0); }
 			set { 
                 OtherEntryCategoryId = value.Id;
                 _Entry.CategoryName = OtherEntryCategoryList.Where(l => l.Id == _OtherEntryCategoryId).First().Name;
@@ -1439,9 +1439,9 @@ namespace JalvaTro.Core.ViewModels
 				_Entry.Marks.Clear();
 				await RaisePropertyChanged("HasDrawing");
 				await RaisePropertyChanged("DrawingVisibility");
-                // Deleting the drawing marks the entry Changed directly, even when it is New,
-                // unlike SetEdited.
-                _Entry.EditState = EditState.Changed;                
+                // Deleting the drawing marks the entry edited through SetEdited, so a New entry
+                // stays New.
+                SetEdited();
 			}
 		}
 
