@@ -89,7 +89,7 @@ namespace JalvaTro.Core.ViewModels
         {
             get
             {
-                if (string.IsNullOrEmpty(_FilterQuery))
+                if (string.IsNullOrEmpty(_FilterQuery) || _MappedEntryList == null)
                 {
                     return _MappedEntryList;
                 }
