@@ -152,9 +152,8 @@ namespace JalvaTro.Core.ViewModels
                     this.WeatherDetailWindSpeed = this._Entry.WindSpeed;
                     this.WeatherDetailWindBearing = this._Entry.WindBearing;
                     this.WeatherDetailPrecipitation = this._Entry.Precipitation;
-                    // The cast assumes a type is present on the entry; a null Type would throw
-                    // here.
-                    this.WeatherDetailType = (byte)this._Entry.Type;
+                    // The cast keeps a null Type as null when no type was selected on the entry.
+                    this.WeatherDetailType = (byte?)this._Entry.Type;
                     // Once read-only, the screen stays read-only; only the author of the weather
                     // header may edit it.
                     this.ReadOnly = this.ReadOnly || !this.ParentDailyLogViewModel.WeatherHeader.IsAuthor;
