@@ -92,7 +92,7 @@ namespace JalvaTro.Core.ViewModels
                 // With a filter set, each read builds a new list, so flags set on those items are
                 // not stored in _MappedEntryList. Matching is case-insensitive on ToString(); for
                 // example, "pump" matches an item whose text holds "Pump".
-                if (string.IsNullOrEmpty(_FilterQuery))
+                if (string.IsNullOrEmpty(_FilterQuery) || _MappedEntryList == null)
                     return _MappedEntryList;
                 else
                     return new WorkMappedEntryList(_MappedEntryList
@@ -316,7 +316,8 @@ namespace JalvaTro.Core.ViewModels
             // The server delete runs first; the entry is removed from both local lists only after
             // it succeeds, so a failure leaves them unchanged.
             await workService.DeleteEntryAsync(Section, entry.Header.Date, entry, RequiredDataSource.Server);
-            MappedEntryList.Remove(MappedEntryList.Where(x => x.Id == entry.Id).First());
+            _MappedEntryList.Remove(_MappedEntryList.Where(x => x.Id == entry.Id).First());
+            await RaisePropertyChanged(nameof(MappedEntryList));
             WorkHeader.WorkEntries.Remove(WorkHeader.WorkEntries.Where(x => x.Id == entry.Id).First());
             return true;
         }
