@@ -257,7 +257,7 @@ namespace JalvaTro.Core.ViewModels
                 // Only the first text typed into an empty description is capitalised, and only if
                 // it is longer than one character. Typing "abc" gives "Abc", while a single "a"
                 // stays as typed.
-                if ((_WorkDetailDescription.Length == 0) && (value.Length > 1))
+                if (string.IsNullOrEmpty(_WorkDetailDescription) && (value?.Length > 1))
                 {
                     value = char.ToUpper(value[0]) + value.Substring(1);
                 }
@@ -790,11 +790,10 @@ namespace JalvaTro.Core.ViewModels
                 }
                 else
                 {
-                    // The old instance is removed before updating, because the service returns a
-                    // new object. The result is then added back, so the header never holds both.
-                    ParentDailyLogViewModel.WorkHeader.WorkEntries.Remove(_Entry);
-
+                    // The old instance is removed once the update returns, because the service
+                    // returns a new object. The result is then added back, so the header never holds both.
                     var updatedEntry = await UpdateWorkEntry(_Entry);
+                    ParentDailyLogViewModel.WorkHeader.WorkEntries.Remove(_Entry);
                     updatedEntry.Attachments = _Entry.Attachments;
                     _Entry = updatedEntry;
 
