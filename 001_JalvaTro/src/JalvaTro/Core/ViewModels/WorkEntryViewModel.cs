@@ -279,7 +279,13 @@ namespace JalvaTro.Core.ViewModels
                 // stays on this screen to retry.
                 if (await dialogService.ConfirmAlertAsync(GetResourceString("sync_SyncConflictUnknownError"), null, GetResourceString("sync_DropChangesOption"), GetResourceString("sync_SolveConflictsOption")))
                 {
-                    await offlineService.StoreEntryAsync(serverEntry, serverEntry.UpdatedAt);
+                    if (serverEntry != null && serverEntry.EditState != EditState.Deleted)
+                        await offlineService.StoreEntryAsync(serverEntry, serverEntry.UpdatedAt);
+                    else
+                    {
+                        await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
+                        entryInfo.NewState = EditState.Deleted;
+                    }
                     entryInfo.ErrorType = SyncErrorType.None;
                     await navigationService.Close(this, entryInfo);
                 }
