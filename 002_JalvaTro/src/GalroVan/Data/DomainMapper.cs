@@ -14,9 +14,9 @@ namespace GalroVan.Data
         {
             target.Id = source.Id;
             target.Name = source.Name;
-            // DisplayName is filled from Name in every overload, so the server's displayName never
-            // reaches the app.
-            target.DisplayName = source.Name;
+            // DisplayName is filled from the server's displayName in every overload, kept apart
+            // from Name.
+            target.DisplayName = source.DisplayName;
             target.OwnerName = source.OwnerName;
             target.OwnerDisplayName = source.OwnerDisplayName;
             target.DefaultProperty = source.DefaultProperty;
@@ -64,7 +64,7 @@ namespace GalroVan.Data
         {
             target.Id = source.Id;
             target.Name = source.Name;
-            target.DisplayName = source.Name;
+            target.DisplayName = source.DisplayName;
             target.OwnerName = source.OwnerName;
             target.OwnerDisplayName = source.OwnerDisplayName;
             target.DefaultProperty = source.DefaultProperty;
@@ -104,7 +104,7 @@ namespace GalroVan.Data
         {
             target.Id = source.Id;
             target.Name = source.Name;
-            target.DisplayName = source.Name;
+            target.DisplayName = source.DisplayName;
             target.OwnerName = source.OwnerName;
             target.OwnerDisplayName = source.OwnerDisplayName;
             target.DefaultProperty = source.DefaultProperty;
