@@ -20,10 +20,13 @@ namespace GalroVan.Data.Models
             target.Invalidated = source.Invalidated;
             target.DrawingsCount = source.DrawingsCount;
             var drawings = new List<Drawing>();
-            // Drawings must not be null here, unlike the offline overload.
-            foreach (var drawing in source.Drawings)
+            // A missing Drawings list, as the key is optional in the reply, maps to an empty list.
+            if (source.Drawings != null)
             {
-                drawings.Add(DrawingMapper.Map(new Drawing(), drawing));
+                foreach (var drawing in source.Drawings)
+                {
+                    drawings.Add(DrawingMapper.Map(new Drawing(), drawing));
+                }
             }
             target.Drawings = drawings;
             return target;
