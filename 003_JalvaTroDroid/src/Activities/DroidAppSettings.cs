@@ -22,10 +22,17 @@ namespace JalvaTro.Droid.Activities
             base.OnCreate(savedInstanceState);
             SetContentView(Resource.Layout.activity_settings);
 
-            // These handlers are added on every creation and never removed, so each instance stays
-            // attached to the app-wide events.
+            // These handlers are added on every creation and removed again in OnDestroy, so no instance
+            // stays attached to the app-wide events.
             AppDomain.CurrentDomain.UnhandledException += HandleUnhandledException;
             AndroidEnvironment.UnhandledExceptionRaiser += HandleAndroidException;
+        }
+
+        protected override void OnDestroy()
+        {
+            AppDomain.CurrentDomain.UnhandledException -= HandleUnhandledException;
+            AndroidEnvironment.UnhandledExceptionRaiser -= HandleAndroidException;
+            base.OnDestroy();
         }
 
         /// <summary>
