@@ -38,6 +38,7 @@ namespace Java.Lang
         public static Class Type { get; } = new Class(typeof(bool));
         readonly bool value;
         public Boolean(bool value) { this.value = value; }
+        public static Boolean ValueOf(bool value) => value ? True : False;
         public bool BooleanValue() => value;
         public override string ToString() => value ? "true" : "false";
     }

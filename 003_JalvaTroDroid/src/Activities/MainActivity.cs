@@ -181,7 +181,7 @@ namespace JalvaTro.Droid.Activities
                 arShuttellyworkClass[0] = Java.Lang.Boolean.Type;
                 Java.Lang.Reflect.Method method = TM.Class.GetMethod("setDataEnabled", arShuttellyworkClass);
                 method.Accessible = true;
-                method.Invoke(TM, Java.Lang.Boolean.True);
+                method.Invoke(TM, Java.Lang.Boolean.ValueOf(on));
                 return;
             }
             catch (Java.Lang.NoSuchMethodException localNoSuchMethodException)
