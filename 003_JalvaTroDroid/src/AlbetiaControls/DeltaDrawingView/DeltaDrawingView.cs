@@ -605,7 +605,7 @@ namespace JalvaTro.Droid.AlbetiaControls.DeltaDrawingView
 
             if (tileHeight == 0)
             {
-                base.TileHeight = base.Width;
+                base.TileHeight = base.Height;
             }
             else
             {
