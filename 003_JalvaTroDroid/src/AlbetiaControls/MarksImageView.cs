@@ -37,7 +37,10 @@ namespace JalvaTro.Droid.AlbetiaControls
         private float ScaleFactor = 1.0f;
         public MarksImageView(Context context) 
           : base(context, null, 0)
-        { }
+        {
+            MarkImage = BitmapFactory.DecodeResource(Resources,Resource.Drawable.mapmarker);
+            Marks = new ObservableCollection<IDrawingMark>();
+        }
 
         public MarksImageView(Context context, IAttributeSet attrs)
             : base(context, attrs)
