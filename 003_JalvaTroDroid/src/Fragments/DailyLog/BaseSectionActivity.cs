@@ -181,7 +181,7 @@ namespace JalvaTro.Droid.Fragments.DailyLog
 
                             // The existing params are copied so width, height and margins are
                             // kept, and only the position rule is changed.
-                            RelativeLayout.LayoutParams fieldParams = new RelativeLayout.LayoutParams(view.FindViewById(elementID).LayoutParameters);
+                            RelativeLayout.LayoutParams fieldParams = CopyLayoutParams(view.FindViewById(elementID).LayoutParameters);
                             fieldParams.AddRule(LayoutRules.AlignParentTop, viewTopElemIDSort);
                             view.FindViewById(elementID).LayoutParameters = fieldParams;
 
@@ -216,7 +216,7 @@ namespace JalvaTro.Droid.Fragments.DailyLog
                                     view.FindViewById<TextView>(captionID).Text = field.Caption;
                                 }
                             }
-                            RelativeLayout.LayoutParams fieldParams = new RelativeLayout.LayoutParams(view.FindViewById(prevElemIDSort).LayoutParameters);
+                            RelativeLayout.LayoutParams fieldParams = CopyLayoutParams(view.FindViewById(prevElemIDSort).LayoutParameters);
                             // This uses the previous visible field, which is held in
                             // viewTopElemIDSort, so hidden fields never become an anchor.
                             fieldParams.AddRule(LayoutRules.Below, viewTopElemIDSort);
@@ -228,6 +228,14 @@ namespace JalvaTro.Droid.Fragments.DailyLog
                     }
                 }
             }
+        }
+        private static RelativeLayout.LayoutParams CopyLayoutParams(ViewGroup.LayoutParams source)
+        {
+            if (source is ViewGroup.MarginLayoutParams margins)
+            {
+                return new RelativeLayout.LayoutParams(margins);
+            }
+            return new RelativeLayout.LayoutParams(source);
         }
         protected override void OnResume()
         {
