@@ -141,9 +141,9 @@ namespace JalvaTro.Droid.Fragments.DailyLog
             }
             if(e.PropertyName == nameof(ViewModel.CanEdit))
             {
-                // OkMenuItem is null until the options menu is created, so a CanEdit change before
-                // then would throw.
-                OkMenuItem.SetVisible(ViewModel.CanEdit);
+                // OkMenuItem is null until the options menu is created, which then applies CanEdit
+                // itself.
+                OkMenuItem?.SetVisible(ViewModel.CanEdit);
             }
         }
 
