@@ -30,6 +30,7 @@ namespace JalvaTro.Droid.Fragments
         protected LayoutFieldsDictionary LayoutFields;
         protected List<KeyValuePair<string, int>> LayoutFieldsList;
         protected List<string> TextFieldsName;
+        private readonly Dictionary<View, IMvxBindingContextOwner> _rowBindingOwners = new Dictionary<View, IMvxBindingContextOwner>();
 
         public DailyLogBaseAdapter2(Context context,
                                  IMvxAndroidBindingContext bindingContext,
@@ -100,6 +101,12 @@ namespace JalvaTro.Droid.Fragments
 
             if (view is IMvxBindingContextOwner contextOwner)
             {
+                if (_rowBindingOwners.TryGetValue(convertView, out var previousOwner) && previousOwner != contextOwner)
+                {
+                    previousOwner.BindingContext?.ClearAllBindings();
+                }
+                _rowBindingOwners[convertView] = contextOwner;
+
                 //Hide All
                 for (int i = 0; i < LayoutFieldsList.Count; i++)
                 {
