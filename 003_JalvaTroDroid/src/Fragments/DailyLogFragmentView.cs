@@ -512,9 +512,9 @@ namespace JalvaTro.Droid.Fragments
                 MenuCustom1Item.SetVisible(ViewModel.ToolBarMenuItem1 != null && ViewModel.ToolBarMenuItem1.Visible);
                 MenuCustom1Item.SetTitle(ViewModel.ToolBarMenuItem1 == null ? "" : ViewModel.ToolBarMenuItem1.Caption);
                 MenuCustom1Item.SetEnabled(ViewModel.ToolBarMenuItem1 != null && ViewModel.ToolBarMenuItem1.Enabled);
-                // Empty means no icon. A null Icon still passes this check. If GetIdentifier finds
+                // Null or empty means no icon. If GetIdentifier finds
                 // no drawable with that name it returns 0, and the item ends up with no icon.
-                if (ViewModel.ToolBarMenuItem1 != null && ViewModel.ToolBarMenuItem1.Icon != "" && Context != null)
+                if (ViewModel.ToolBarMenuItem1 != null && !string.IsNullOrEmpty(ViewModel.ToolBarMenuItem1.Icon) && Context != null)
                 {
                     int resourceId = Context.Resources.GetIdentifier(ViewModel.ToolBarMenuItem1.Icon, "drawable", Activity.PackageName);
                     MenuCustom1Item.SetIcon(resourceId);
@@ -533,7 +533,7 @@ namespace JalvaTro.Droid.Fragments
                 MenuCustom2Item.SetTitle(ViewModel.ToolBarMenuItem2 == null ? "" : ViewModel.ToolBarMenuItem2.Caption);
                 MenuCustom2Item.SetEnabled(ViewModel.ToolBarMenuItem2 != null && ViewModel.ToolBarMenuItem2.Enabled);
 
-                if (ViewModel.ToolBarMenuItem2 != null && ViewModel.ToolBarMenuItem2.Icon != "" && Context != null)
+                if (ViewModel.ToolBarMenuItem2 != null && !string.IsNullOrEmpty(ViewModel.ToolBarMenuItem2.Icon) && Context != null)
                 {
                     int resourceId = Context.Resources.GetIdentifier(ViewModel.ToolBarMenuItem2.Icon, "drawable", Activity.PackageName);
                     MenuCustom2Item.SetIcon(resourceId);
