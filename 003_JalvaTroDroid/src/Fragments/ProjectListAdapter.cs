@@ -7,6 +7,7 @@ using GalroVan.Core.Services.Interfaces;
 using GalroVan.Core.ViewModels;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
 using System.Threading.Tasks;
+using System.Runtime.CompilerServices;
 using MvvmCross.DroidX.RecyclerView;
 using AndroidX.RecyclerView.Widget;
 using GalroVan.Core.ViewModels.Projects;
@@ -21,6 +22,7 @@ namespace JalvaTro.Droid.Fragments
         /// </summary>
         protected Context _context;
         protected IMvxAndroidBindingContext _bindingContext;
+        private readonly ConditionalWeakTable<ImageView, ProjectViewItem> _boundItems = new ConditionalWeakTable<ImageView, ProjectViewItem>();
 
         public ProjectListAdapter(Context context, IMvxAndroidBindingContext bindingContext) :
             base(bindingContext)
@@ -37,6 +39,9 @@ namespace JalvaTro.Droid.Fragments
             // runs before returning.
             await item.LoadPreview();
 
+            if (!_boundItems.TryGetValue(img, out var current) || current != item)
+                return;
+
             img.SetScaleType(ImageView.ScaleType.CenterCrop);                
             // Decodes the whole loaded byte array; a null PreviewData after loading would throw
             // here.
@@ -49,6 +54,12 @@ namespace JalvaTro.Droid.Fragments
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
         {
             var item = (ProjectViewItem)GetItem(position);
+            var boundImg = holder.ItemView.FindViewById<ImageView>(Resource.Id.imageView);
+            if (boundImg != null)
+            {
+                _boundItems.Remove(boundImg);
+                _boundItems.Add(boundImg, item);
+            }
             // Loads only once: items that already hold preview data are left to the normal
             // binding.
             if (item.HasPicture && item.PreviewData == null)
