@@ -97,7 +97,7 @@ namespace JalvaTro.Droid.PlatformServices
                 void OnError(object o, Xamarin.Auth.AuthenticatorErrorEventArgs e)
                 {
                     tcs1.TrySetResult(new Xamarin.Auth.AuthenticatorCompletedEventArgs(null));
-                    throw new UnauthorizedException(e.Message);
+                    Crashes.TrackError(new UnauthorizedException(e.Message));
                 }
 
                 try
