@@ -21,8 +21,8 @@ namespace JalvaTro.Droid.Views
         {
             base.OnCreate(bundle);
 
-            // These handlers are added on every OnCreate and never removed, so each created
-            // activity adds another subscription.
+            // These handlers are added on every OnCreate and removed again in OnDestroy, so each
+            // activity holds its subscription only while it exists.
             AppDomain.CurrentDomain.UnhandledException += HandleUnhandledException;
             Android.Runtime.AndroidEnvironment.UnhandledExceptionRaiser += HandleAndroidException;
 
@@ -37,6 +37,14 @@ namespace JalvaTro.Droid.Views
                 SupportActionBar.SetHomeButtonEnabled(true);
             }
         }      
+
+        protected override void OnDestroy()
+        {
+            AppDomain.CurrentDomain.UnhandledException -= HandleUnhandledException;
+            Android.Runtime.AndroidEnvironment.UnhandledExceptionRaiser -= HandleAndroidException;
+
+            base.OnDestroy();
+        }
 
         protected void HandleUnhandledException(object sender, UnhandledExceptionEventArgs args)
         {
