@@ -147,6 +147,7 @@ namespace Android.Views
         public virtual void Invalidate() { if (width > 0 && height > 0) OnDraw(new Canvas(width, height)); }
         public void PostInvalidate() => Post(Invalidate);
         public bool Post(Action action) => new Handler().Post(action);
+        public bool PostDelayed(Action action, long delayMillis) => new Handler().PostDelayed(action, delayMillis);
 
         public void Measure(int widthMeasureSpec, int heightMeasureSpec) => OnMeasure(widthMeasureSpec, heightMeasureSpec);
         protected virtual void OnMeasure(int widthMeasureSpec, int heightMeasureSpec) =>

@@ -94,13 +94,12 @@ namespace JalvaTro.Droid.Views
                 // short delay once the size is known.
                 if (View.Width == 0)
                 {
-                    Task.Run(async () =>
+                    drawingView.PostDelayed(() =>
                     {
-                        await Task.Delay(100);
                         drawingView.CanvasPosX = (float)((-ViewModel.Point.X * ViewModel.Drawing.Width) + View.Width / 2);
                         drawingView.CanvasPosY = (float)((-ViewModel.Point.Y * ViewModel.Drawing.Height) + View.Height / 2);
                         drawingView.Invalidate();
-                    });
+                    }, 100);
                  }
 
                 drawingView.Drawing.GetTileRequest += async (s, tre) =>
