@@ -139,7 +139,13 @@ namespace JalvaTro.Core.ViewModels
                 {
                     // Here serverEntry may be null when the error type was neither Edited nor
                     // Deleted.
-                    await offlineService.StoreEntryAsync(serverEntry, serverEntry.UpdatedAt);
+                    if (serverEntry.EditState != GalroVan.Data.Classes.EditState.DeletedOnServer)
+                        await offlineService.StoreEntryAsync(serverEntry, serverEntry.UpdatedAt);
+                    else
+                    {
+                        await this.dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
+                        entryInfo.NewState = GalroVan.Data.Classes.EditState.Deleted;
+                    }
                     entryInfo.ErrorType = SyncErrorType.None;
                     await navigationService.Close(this, entryInfo);
                 }

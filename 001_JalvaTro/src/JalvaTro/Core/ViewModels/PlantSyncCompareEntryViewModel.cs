@@ -160,7 +160,13 @@ namespace JalvaTro.Core.ViewModels
 				// serverEntry.UpdatedAt, so serverEntry must be non-null here.
 				if (await dialogService.ConfirmAlertAsync(GetResourceString("sync_SyncConflictUnknownError"), null, GetResourceString("sync_DropChangesOption"), GetResourceString("sync_SolveConflictsOption")))
 				{
-					await offlineService.StoreEntryAsync(serverEntry, serverEntry.UpdatedAt);
+					if (serverEntry.EditState != EditState.DeletedOnServer)
+						await offlineService.StoreEntryAsync(serverEntry, serverEntry.UpdatedAt);
+					else
+					{
+						await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
+						entryInfo.NewState = EditState.Deleted;
+					}
 					entryInfo.ErrorType = SyncErrorType.None;
 					await navigationService.Close(this, entryInfo);
 				}
