@@ -244,6 +244,7 @@ namespace JalvaTro.Core.ViewModels
                                 if (ex is ISyncException)
                                 {
                                     var syncResult = await this.materialService.SyncLocalEntriesIfConnected(Section, SelectedDay.Date, entry.Id, this.ShowDailyLogSyncServiceActionMessage);
+                                    DeltaUserDialogs.HideLoading();
 
                                     var syncResultValue = await navigationService.Navigate<SyncEntriesConflictsViewModel, List<RecordSyncResultInfo>, SyncResult>(syncResult);
                                     // If any conflict is still unresolved after the conflicts view

@@ -476,6 +476,7 @@ namespace JalvaTro.Core.ViewModels
                                                  // conflicts screen; any result other than OK aborts
                                                  // opening the entry.
                                                  var syncResult = await otherService.SyncLocalEntriesIfConnected(Section, SelectedDay.Date, entry.Id, ShowDailyLogSyncServiceActionMessage);
+                                                 DeltaUserDialogs.HideLoading();
                                                  var result = await navigationService.Navigate<SyncEntriesConflictsViewModel, List<JalvaTro.Data.Models.Sync.RecordSyncResultInfo>, JalvaTro.Data.Models.Sync.SyncResult>(syncResult, null);
                                                  if(result.EntrySyncResultInfos.Where(p => p.ErrorType != JalvaTro.Data.Models.Sync.SyncErrorType.None).Count() > 0)
                                                  {

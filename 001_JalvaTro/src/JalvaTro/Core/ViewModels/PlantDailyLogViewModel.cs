@@ -247,6 +247,7 @@ namespace JalvaTro.Core.ViewModels
                                          // the user choose a resolution.
                                          List<RecordSyncResultInfo> syncResultInfoList = await plantService.SyncLocalEntriesIfConnected(Section, SelectedDay.Date, entry.Id,
                                              ShowDailyLogSyncServiceActionMessage);
+                                         DeltaUserDialogs.HideLoading();
 
                                          var r = await NavigationService.Navigate<SyncEntriesConflictsViewModel, List<RecordSyncResultInfo>, SyncResult>(syncResultInfoList);
 

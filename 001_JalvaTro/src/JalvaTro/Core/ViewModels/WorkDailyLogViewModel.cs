@@ -230,6 +230,7 @@ namespace JalvaTro.Core.ViewModels
                                     if (ex is ISyncException)
                                     {
                                         var todayEntries = await workService.SyncLocalEntriesIfConnected(Section,SelectedDay.Date, entry.Id, ShowDailyLogSyncServiceActionMessage);
+                                        DeltaUserDialogs.HideLoading();
                                         SyncResult syncResult = await navigationService.Navigate<SyncEntriesConflictsViewModel, List<RecordSyncResultInfo>, SyncResult>(todayEntries);
                                         if (syncResult.EntrySyncResultInfos.Where(p => p.ErrorType != SyncErrorType.None).Count() > 0)
                                             throw new DeltaSyncException();
