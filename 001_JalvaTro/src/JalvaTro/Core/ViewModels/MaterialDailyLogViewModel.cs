@@ -401,8 +401,8 @@ namespace JalvaTro.Core.ViewModels
         /// </summary>
         protected override void MultiselectModeChanged()
         {
-            if (MappedEntryList != null)
-                foreach (var item in MappedEntryList)
+            if (_MappedEntryList != null)
+                foreach (var item in _MappedEntryList)
                 {
                     item.MultiselectMode = MultiselectMode;
                     if (!MultiselectMode)

@@ -1014,9 +1014,9 @@ namespace JalvaTro.Core.ViewModels
 
         protected override void MultiselectModeChanged()
         {
-            if (MappedEntryList != null)
+            if (_MappedEntryList != null)
             {
-                foreach (var entry in MappedEntryList)
+                foreach (var entry in _MappedEntryList)
                 {
                     entry.MultiselectMode = MultiselectMode;
                     // Leaving multiselect clears every selection so none carries into the next

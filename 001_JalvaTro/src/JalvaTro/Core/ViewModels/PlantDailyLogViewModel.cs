@@ -419,9 +419,9 @@ namespace JalvaTro.Core.ViewModels
 
         protected override void MultiselectModeChanged()
         {
-            if (MappedEntryList != null)
+            if (_MappedEntryList != null)
             {
-                foreach (var m in MappedEntryList)
+                foreach (var m in _MappedEntryList)
                 {
                     m.MultiselectMode = MultiselectMode;
                     // Leaving multiselect clears every selection, so none carry into the next

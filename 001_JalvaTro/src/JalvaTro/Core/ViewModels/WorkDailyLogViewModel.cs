@@ -338,8 +338,8 @@ namespace JalvaTro.Core.ViewModels
         {
             // Leaving multiselect clears every selection so that a later multiselect starts with
             // none.
-            if (MappedEntryList != null)
-                foreach (WorkEntryViewItem item in MappedEntryList)
+            if (_MappedEntryList != null)
+                foreach (WorkEntryViewItem item in _MappedEntryList)
                 {
                     item.MultiselectMode = MultiselectMode;
                     if (!MultiselectMode)
