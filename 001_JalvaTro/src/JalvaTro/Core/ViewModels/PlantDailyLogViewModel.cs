@@ -96,8 +96,8 @@ namespace JalvaTro.Core.ViewModels
                 else
                 {
                     // While a filter is set, a new case-insensitive filtered copy is returned on
-                    // each get, so edits to it do not reach the stored list; DoDeleteEntry and
-                    // GetSelectedIdList work on that copy too.
+                    // each get, so edits to it do not reach the stored list; GetSelectedIdList
+                    // works on that copy too.
                     return new PlantMappedEntryList(_MappedEntryList.Where(i => (i.ToString() ?? "").ToUpper().Contains(_FilterQuery.ToUpper())));
                 }
             }
@@ -356,7 +356,8 @@ namespace JalvaTro.Core.ViewModels
 
             // Both the view list and the header list are updated so the two stay in step without a
             // full refresh.
-            MappedEntryList.Remove(MappedEntryList.Where(x => x.Id == entry.Id).First());
+            _MappedEntryList.Remove(_MappedEntryList.Where(x => x.Id == entry.Id).First());
+            await RaisePropertyChanged(nameof(MappedEntryList));
             PlantHeader.PlantEntries.Remove(PlantHeader.PlantEntries.Where(x => x.Id == entry.Id).First());
             return true;
         }
