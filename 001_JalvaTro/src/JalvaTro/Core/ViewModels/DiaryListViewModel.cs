@@ -138,8 +138,10 @@ namespace JalvaTro.Core.ViewModels
             catch (Exception e)
             {
                 await deltaUserDialogService.AlertAsync(e.Message);
-                // This rethrows the inner exception, so the original stack trace is lost.
-                throw e.InnerException;
+                // This rethrows the inner exception, or the exception itself when it has none.
+                if (e.InnerException != null)
+                    throw e.InnerException;
+                throw;
             }
             finally
             {
