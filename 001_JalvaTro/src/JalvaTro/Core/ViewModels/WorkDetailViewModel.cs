@@ -1689,8 +1689,8 @@ namespace JalvaTro.Core.ViewModels
                 await RaisePropertyChanged(() => HasDrawing);
                 await RaisePropertyChanged(() => DrawingVisibility);
 
-                // Unlike SetEdited, this forces Edited whatever the previous state was.
-                _Entry.EditState = GalroVan.Data.Classes.EditState.Changed;
+                // Marked edited through SetEdited, so a New entry stays New.
+                SetEdited();
             }
         }
 
