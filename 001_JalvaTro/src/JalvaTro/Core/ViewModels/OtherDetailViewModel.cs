@@ -395,8 +395,8 @@ namespace JalvaTro.Core.ViewModels
 			{
 				// Only the first input into an empty field is capitalised, and only when it is
 				// longer than one character. A single typed character therefore stays lowercase,
-				// and later edits are left as typed. A null value throws on .Length.
-				if (_OtherDetailDescription.Length == 0 && value.Length > 1)
+				// and later edits are left as typed.
+				if (string.IsNullOrEmpty(_OtherDetailDescription) && value?.Length > 1)
 				{
 					value = char.ToUpper(value[0]).ToString() + value.Substring(1);
 				}
