@@ -311,10 +311,10 @@ namespace JalvaTro.Core.ViewModels
             else//we're editing an existing entry
             {
                 // then remove the one that currently exists before adding a new one - a bit of debt here
-                ParentDailyLogViewModel.LabourHeader.LabourEntries.Remove(_Entry);
-
                 // update the labour entry
-                _Entry = await UpdateLabourEntry(_Entry);
+                var updatedEntry = await UpdateLabourEntry(_Entry);
+                ParentDailyLogViewModel.LabourHeader.LabourEntries.Remove(_Entry);
+                _Entry = updatedEntry;
 
                 //add the updated labour entry to the parent viw model
                 ParentDailyLogViewModel.LabourHeader.LabourEntries.Add(_Entry);

@@ -372,11 +372,12 @@ namespace JalvaTro.Core.ViewModels
 			}
 			else
 			{
-				// The old instance is removed before the update because UpdateEntryAsync may
+				// The old instance is removed once the update returns because UpdateEntryAsync may
 				// return a different object. Without the removal the list would hold both the old
 				// and the new entry.
+				var updatedEntry = await this.UpdateMaterialEntry(_Entry);
 				ParentDailyLogViewModel.MaterialHeader.MaterialEntries.Remove(_Entry);
-				_Entry = await this.UpdateMaterialEntry(_Entry);
+				_Entry = updatedEntry;
 				ParentDailyLogViewModel.MaterialHeader.MaterialEntries.Add(_Entry);
 				// The collection is replaced rather than changed in place, so observers of the
 				// MaterialEntries property get a change notice for the whole list.

@@ -748,8 +748,8 @@ namespace JalvaTro.Core.ViewModels
                 {
                     // Removed and added again, and the collection then replaced, so that bindings
                     // on OtherEntries see a new list holding the updated object.
-                    ParentDailyLogViewModel.OtherHeader.OtherEntries.Remove(_Entry);
                     var updateEntry = await UpdateOtherEntry(_Entry);
+                    ParentDailyLogViewModel.OtherHeader.OtherEntries.Remove(_Entry);
                     updateEntry.Attachments = _Entry.Attachments;
                     _Entry = updateEntry;
                     if (_Entry.Attachments != null)

@@ -626,11 +626,12 @@ namespace JalvaTro.Core.ViewModels
             }
             else
             {
-                // Removes the entry, then adds it back once the service has returned it, because
-                // the returned object may differ from the one in the collection. The collection is
-                // then replaced so that bindings to PlantEntries see a new instance.
+                // Once the service has returned the entry, the old one is removed and the returned
+                // one added, because the returned object may differ from the one in the collection.
+                // The collection is then replaced so that bindings to PlantEntries see a new instance.
+                var updatedEntry = await UpdatePlantEntry(_Entry);
                 ParentDailyLogViewModel.PlantHeader.PlantEntries.Remove(_Entry);
-                _Entry = await UpdatePlantEntry(_Entry);
+                _Entry = updatedEntry;
                 ParentDailyLogViewModel.PlantHeader.PlantEntries.Add(_Entry);
                 ParentDailyLogViewModel.PlantHeader.PlantEntries = new ObservableCollection<PlantEntry>(ParentDailyLogViewModel.PlantHeader.PlantEntries);
             }
