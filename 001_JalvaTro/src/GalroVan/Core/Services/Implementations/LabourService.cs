@@ -525,8 +525,8 @@ namespace GalroVan.Core.Services.Implementations
                                     // For example, server "A" and local "AB" give "AB", while
                                     // server "A" and local "C" give "A\nC".
                                     if (!string.Equals(header.Description, serverHeader.Description)) {
-                                        if (header.Description.Length > serverHeader.Description.Length &&
-                                            header.Description.Substring(0, serverHeader.Description.Length) == serverHeader.Description) {
+                                        if (string.IsNullOrEmpty(serverHeader.Description) || (header.Description.Length > serverHeader.Description.Length &&
+                                            header.Description.Substring(0, serverHeader.Description.Length) == serverHeader.Description)) {
                                             serverHeader.Description = header.Description;
                                         }else
                                             serverHeader.Description = $"{serverHeader.Description}\n{header.Description}";

@@ -593,8 +593,8 @@ namespace GalroVan.Core.Services.Implementations
                                             // Example: server "Delivery", local "Delivery late"
                                             // gives "Delivery late"; server "A", local "B" gives
                                             // "A\nB".
-                                            if (header.Description.Length > serverHeader.Description.Length &&
-                                                header.Description.Substring(0, serverHeader.Description.Length) == serverHeader.Description)
+                                            if (String.IsNullOrEmpty(serverHeader.Description) || (header.Description.Length > serverHeader.Description.Length &&
+                                                header.Description.Substring(0, serverHeader.Description.Length) == serverHeader.Description))
                                             {
                                                 serverHeader.Description = header.Description;
                                             }
