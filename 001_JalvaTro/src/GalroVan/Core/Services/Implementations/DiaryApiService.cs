@@ -5,6 +5,7 @@ using GalroVan.Data;
 using JalvaTro.Core.ApiService;
 using JalvaTro.Core.ApiService.Auth;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
@@ -45,7 +46,7 @@ namespace GalroVan.Core.Services.Implementations
             request.OnBeforeDeserialization = (rsp) => { rsp.ContentType = "application/json"; };
             request.AddUrlSegment("projectId", diary.ProjectId);
             request.AddUrlSegment("diaryId", diary.Id);
-            request.AddUrlSegment("date", date.ToString(dateFormat));
+            request.AddUrlSegment("date", date.ToString(dateFormat, CultureInfo.InvariantCulture));
             request.AddParameter("forSigning", forSigning);
 
             MyHttpResponse response = await ExecuteTaskAsync(request, cancellationToken);
@@ -73,7 +74,7 @@ namespace GalroVan.Core.Services.Implementations
             request.OnBeforeDeserialization = (rsp) => { rsp.ContentType = "application/json"; };
             request.AddUrlSegment("projectId", diary.ProjectId);
             request.AddUrlSegment("diaryId", diary.Id);
-            request.AddUrlSegment("date", date.ToString(dateFormat));
+            request.AddUrlSegment("date", date.ToString(dateFormat, CultureInfo.InvariantCulture));
             request.AddParameter("Token", token);
 
             // This goes straight to RestClient instead of ExecuteTaskAsync, because the body is
@@ -99,7 +100,7 @@ namespace GalroVan.Core.Services.Implementations
             request.OnBeforeDeserialization = (rsp) => { rsp.ContentType = "application/json"; };
             request.AddUrlSegment("projectId", projectId);
             request.AddUrlSegment("diaryId", diaryId);
-            request.AddUrlSegment("date", date.ToString(dateFormat));
+            request.AddUrlSegment("date", date.ToString(dateFormat, CultureInfo.InvariantCulture));
 
             var response = await ExecuteTaskAsync<TokenResponse>(request);
 
@@ -231,8 +232,8 @@ namespace GalroVan.Core.Services.Implementations
             var request = await CreateRestRequest("/api/projects/{projectId}/diaries/{diaryId}/days");
             request.AddUrlSegment("projectId", projectId);
             request.AddUrlSegment("diaryId", diaryId);
-            request.AddOrUpdateParameter("FromDate", fromDate.ToString(dateFormat));
-            request.AddOrUpdateParameter("ToDate", toDate.ToString(dateFormat));
+            request.AddOrUpdateParameter("FromDate", fromDate.ToString(dateFormat, CultureInfo.InvariantCulture));
+            request.AddOrUpdateParameter("ToDate", toDate.ToString(dateFormat, CultureInfo.InvariantCulture));
 
             MyHttpResponse<GetDaysResponse> response = await ExecuteTaskAsync<GetDaysResponse>(request);
 
@@ -288,12 +289,12 @@ namespace GalroVan.Core.Services.Implementations
 
             var setNonWorkingDayRequest = new SetNonWorkingDayRequestModel
             {
-                FromDate = fromDate.ToString(dateFormat),
+                FromDate = fromDate.ToString(dateFormat, CultureInfo.InvariantCulture),
                 NonWorkingDay = nonWorkingDay
             };
 
             if (toDate != null)
-                setNonWorkingDayRequest.ToDate = toDate.Value.ToString(dateFormat);
+                setNonWorkingDayRequest.ToDate = toDate.Value.ToString(dateFormat, CultureInfo.InvariantCulture);
 
             request.AddJsonBody(setNonWorkingDayRequest);
 
@@ -307,7 +308,7 @@ namespace GalroVan.Core.Services.Implementations
             var request = await CreateRestRequest("/api/projects/{projectId}/diaries/{diaryId}/days/{date}/user-lock", Method.POST);
             request.AddUrlSegment("projectId", diary.ProjectId);
             request.AddUrlSegment("diaryId", diary.Id);
-            request.AddUrlSegment("date", date.ToString(dateFormat));
+            request.AddUrlSegment("date", date.ToString(dateFormat, CultureInfo.InvariantCulture));
 
             var setDayModel = new SetUserLockDayRequest
             {
@@ -326,7 +327,7 @@ namespace GalroVan.Core.Services.Implementations
             var request = await CreateRestRequest("/api/projects/{projectId}/diaries/{diaryId}/days/{date}/daily-report", Method.POST);
             request.AddUrlSegment("projectId", diary.ProjectId);
             request.AddUrlSegment("diaryId", diary.Id);
-            request.AddUrlSegment("date", date.ToString(dateFormat));
+            request.AddUrlSegment("date", date.ToString(dateFormat, CultureInfo.InvariantCulture));
             
             // The whole stream is buffered into memory, because AddFile here takes a byte array.
             // CopyTo starts at the stream's current position, and the stream itself is not
@@ -360,11 +361,11 @@ namespace GalroVan.Core.Services.Implementations
             var request = await CreateRestRequest("/api/projects/{projectId}/diaries/{diaryId}/days/{date}/duplicate-entries", Method.POST);
             request.AddUrlSegment("projectId", diary.ProjectId);
             request.AddUrlSegment("diaryId", diary.Id);
-            request.AddUrlSegment("date", dateTo.ToString(dateFormat));
+            request.AddUrlSegment("date", dateTo.ToString(dateFormat, CultureInfo.InvariantCulture));
 
             var model = new DuplicateDayEntriesRequestModel
             {
-                SourceDate = dateFrom.ToString(dateFormat),
+                SourceDate = dateFrom.ToString(dateFormat, CultureInfo.InvariantCulture),
                 CopyWithAttachments = copyWithAttachments,
                 CopyEntriesAuthorOption = (int)copyEntriesAuthorOption,
                 SectionIds = sectionIds.ToArray()
@@ -388,7 +389,7 @@ namespace GalroVan.Core.Services.Implementations
             var request = await CreateRestRequest("/api/projects/{projectId}/diaries/{diaryId}/days/{date}", Method.POST);
             request.AddUrlSegment("projectId", diary.ProjectId);
             request.AddUrlSegment("diaryId", diary.Id);
-            request.AddUrlSegment("date", date.ToString(dateFormat));
+            request.AddUrlSegment("date", date.ToString(dateFormat, CultureInfo.InvariantCulture));
 
             var model = new SetUpdateDayNotesRequestModel
             {

@@ -11,6 +11,7 @@ using JalvaTro.Data.Models.Day.Labour;
 using Newtonsoft.Json;
 using RestSharp;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
@@ -39,7 +40,7 @@ namespace GalroVan.Core.Services.Implementations
 			request.AddUrlSegment("projectId", section.Diary.ProjectId);
 			request.AddUrlSegment("diaryId", section.Diary.Id);
 			var dateFormat = "yyyy-MM-dd";
-			request.AddUrlSegment("date", date.ToString(dateFormat));
+			request.AddUrlSegment("date", date.ToString(dateFormat, CultureInfo.InvariantCulture));
 			request.AddUrlSegment("sectionId", section.Id);
 			var response = await ExecuteTaskAsync<GetLaboursResponse>(request);
 
@@ -58,7 +59,7 @@ namespace GalroVan.Core.Services.Implementations
 			request.AddUrlSegment("projectId", section.Diary.ProjectId);
 			request.AddUrlSegment("diaryId", section.Diary.Id);
 			var dateFormat = "yyyy-MM-dd";
-			request.AddUrlSegment("date", date.ToString(dateFormat));
+			request.AddUrlSegment("date", date.ToString(dateFormat, CultureInfo.InvariantCulture));
 			request.AddUrlSegment("sectionId", section.Id);
 			var requestModel = new HeaderDescriptionRequestModel()
 			{
@@ -76,7 +77,7 @@ namespace GalroVan.Core.Services.Implementations
 			request.AddUrlSegment("projectId", section.Diary.ProjectId);
 			request.AddUrlSegment("diaryId", section.Diary.Id);
 			var dateFormat = "yyyy-MM-dd";
-			request.AddUrlSegment("date", date.ToString(dateFormat));
+			request.AddUrlSegment("date", date.ToString(dateFormat, CultureInfo.InvariantCulture));
 			request.AddUrlSegment("sectionId", section.Id);
 			// Create and update share one request model, so any field added to the mapper affects
 			// both calls.
@@ -92,7 +93,7 @@ namespace GalroVan.Core.Services.Implementations
 			request.AddUrlSegment("projectId", section.Diary.ProjectId);
 			request.AddUrlSegment("diaryId", section.Diary.Id);
 			var dateFormat = "yyyy-MM-dd";
-			request.AddUrlSegment("date", date.ToString(dateFormat));
+			request.AddUrlSegment("date", date.ToString(dateFormat, CultureInfo.InvariantCulture));
 			request.AddUrlSegment("sectionId", section.Id);
 			// entry.Id must already be the server id, such as the value PostCreateEntryAsync
 			// returned.
@@ -108,7 +109,7 @@ namespace GalroVan.Core.Services.Implementations
 			request.AddUrlSegment("projectId", section.Diary.ProjectId);
 			request.AddUrlSegment("diaryId", section.Diary.Id);
 			var dateFormat = "yyyy-MM-dd";
-			request.AddUrlSegment("date", date.ToString(dateFormat));
+			request.AddUrlSegment("date", date.ToString(dateFormat, CultureInfo.InvariantCulture));
 			request.AddUrlSegment("sectionId", section.Id);
 			request.AddUrlSegment("id", entry.Id);
 			await ExecuteTaskAsync(request);
@@ -140,7 +141,7 @@ namespace GalroVan.Core.Services.Implementations
 			request.AddUrlSegment("projectId", section.Diary.ProjectId);
 			request.AddUrlSegment("diaryId", section.Diary.Id);
 			var dateFormat = "yyyy-MM-dd";
-			request.AddUrlSegment("date", date.ToString(dateFormat));
+			request.AddUrlSegment("date", date.ToString(dateFormat, CultureInfo.InvariantCulture));
 			request.AddUrlSegment("sectionId", section.Id);
 			request.AddUrlSegment("id", entry.Id);
 			var response = await ExecuteTaskAsync<GetLabourEntryResponse>(request);
@@ -220,7 +221,7 @@ namespace GalroVan.Core.Services.Implementations
 			request.AddUrlSegment("projectId", section.Diary.ProjectId);
 			request.AddUrlSegment("diaryId", section.Diary.Id);
 			var dateFormat = "yyyy-MM-dd";
-			request.AddUrlSegment("date", date.ToString(dateFormat));
+			request.AddUrlSegment("date", date.ToString(dateFormat, CultureInfo.InvariantCulture));
 			request.AddUrlSegment("sectionId", section.Id);
 			// The import request body is an empty model. Only the route picks out what gets
 			// imported.

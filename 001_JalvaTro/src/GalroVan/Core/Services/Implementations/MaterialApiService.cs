@@ -13,6 +13,7 @@ using MvvmCross.Logging;
 using MvvmCross.Plugin.Messenger;
 using RestSharp;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using GalroVan.Data;
@@ -168,7 +169,7 @@ namespace GalroVan.Core.Services.Implementations
             RestRequest request = await CreateRestRequest(resource, method);
             request.AddUrlSegment("projectId", section.Diary.ProjectId);
             request.AddUrlSegment("diaryId", section.Diary.Id);
-            request.AddUrlSegment("date", date.ToString(DateFormat));
+            request.AddUrlSegment("date", date.ToString(DateFormat, CultureInfo.InvariantCulture));
             request.AddUrlSegment("sectionId", section.Id);
             return request;
         }

@@ -12,6 +12,7 @@ using MvvmCross.Logging;
 using MvvmCross.Plugin.Messenger;
 using RestSharp;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
@@ -40,7 +41,7 @@ namespace GalroVan.Core.Services.Implementations
             request.AddUrlSegment("diaryId", section.Diary.Id);
             // Days are addressed by calendar date only, as yyyy-MM-dd. Any time of day is dropped,
             // so all times on one date hit the same day.
-            request.AddUrlSegment("date", date.ToString("yyyy-MM-dd"));
+            request.AddUrlSegment("date", date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
             request.AddUrlSegment("sectionId", section.Id);
             var response = await this.ExecuteTaskAsync<GetOthersResponse>(request);
             // The server can answer successfully with no header for that day and section. That
@@ -61,7 +62,7 @@ namespace GalroVan.Core.Services.Implementations
             var request = await CreateRestRequest("/api/projects/{projectId}/diaries/{diaryId}/days/{date}/others/{sectionId}/entries/{id}", Method.GET);
             request.AddUrlSegment("projectId", section.Diary.ProjectId);
             request.AddUrlSegment("diaryId", section.Diary.Id);
-            request.AddUrlSegment("date", date.ToString("yyyy-MM-dd"));
+            request.AddUrlSegment("date", date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
             request.AddUrlSegment("sectionId", section.Id);
             request.AddUrlSegment("id", entry.Id);
             var response = await this.ExecuteTaskAsync<GetOtherEntryResponse>(request);
@@ -89,7 +90,7 @@ namespace GalroVan.Core.Services.Implementations
             var request = await CreateRestRequest("/api/projects/{projectId}/diaries/{diaryId}/days/{date}/others/{sectionId}/entries", Method.POST);
             request.AddUrlSegment("projectId", section.Diary.ProjectId);
             request.AddUrlSegment("diaryId", section.Diary.Id);
-            request.AddUrlSegment("date", date.ToString("yyyy-MM-dd"));
+            request.AddUrlSegment("date", date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
             request.AddUrlSegment("sectionId", section.Id);
             // Create and update share one request model, so a field added to it reaches both
             // calls.
@@ -105,7 +106,7 @@ namespace GalroVan.Core.Services.Implementations
             var request = await CreateRestRequest("/api/projects/{projectId}/diaries/{diaryId}/days/{date}/others/{sectionId}/entries/{id}", Method.PUT);
             request.AddUrlSegment("projectId", section.Diary.ProjectId);
             request.AddUrlSegment("diaryId", section.Diary.Id);
-            request.AddUrlSegment("date", date.ToString("yyyy-MM-dd"));
+            request.AddUrlSegment("date", date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
             request.AddUrlSegment("sectionId", section.Id);
             request.AddUrlSegment("id", entry.Id);
             // Same body as create, while the entry id goes in the URL.
@@ -119,7 +120,7 @@ namespace GalroVan.Core.Services.Implementations
             var request = await CreateRestRequest("/api/projects/{projectId}/diaries/{diaryId}/days/{date}/others/{sectionId}/entries/{id}", Method.DELETE);
             request.AddUrlSegment("projectId", section.Diary.ProjectId);
             request.AddUrlSegment("diaryId", section.Diary.Id);
-            request.AddUrlSegment("date", date.ToString("yyyy-MM-dd"));
+            request.AddUrlSegment("date", date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
             request.AddUrlSegment("sectionId", section.Id);
             request.AddUrlSegment("id", entry.Id);
             await ExecuteTaskAsync(request);
@@ -132,7 +133,7 @@ namespace GalroVan.Core.Services.Implementations
             request.AddUrlSegment("diaryId", section.Diary.Id);
             // The URL date comes from entry.Header, so the entry must have its header set before
             // this call. This applies to every method below that takes only the entry.
-            request.AddUrlSegment("date", entry.Header.Date.ToString("yyyy-MM-dd"));
+            request.AddUrlSegment("date", entry.Header.Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
             request.AddUrlSegment("sectionId", section.Id);
             request.AddUrlSegment("id", entry.Id);
             var response = await this.ExecuteTaskAsync<GetReferencedOtherEntriesResponse>(request);
@@ -156,7 +157,7 @@ namespace GalroVan.Core.Services.Implementations
             var request = await CreateRestRequest("/api/projects/{projectId}/diaries/{diaryId}/days/{date}/others/{sectionId}/entries/{id}/other-entry-report/generate", Method.GET);
             request.AddUrlSegment("projectId", section.Diary.ProjectId);
             request.AddUrlSegment("diaryId", section.Diary.Id);
-            request.AddUrlSegment("date", entry.Header.Date.ToString("yyyy-MM-dd"));
+            request.AddUrlSegment("date", entry.Header.Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
             request.AddUrlSegment("sectionId", section.Id);
             request.AddUrlSegment("id", entry.Id);
             // Passed as a request parameter; on a GET request RestSharp sends it in the query
@@ -180,7 +181,7 @@ namespace GalroVan.Core.Services.Implementations
             var request = await CreateRestRequest("/api/projects/{projectId}/diaries/{diaryId}/days/{date}/others/{sectionId}/entries/{id}/other-entry-report", Method.GET);
             request.AddUrlSegment("projectId", section.Diary.ProjectId);
             request.AddUrlSegment("diaryId", section.Diary.Id);
-            request.AddUrlSegment("date", entry.Header.Date.ToString("yyyy-MM-dd"));
+            request.AddUrlSegment("date", entry.Header.Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
             request.AddUrlSegment("sectionId", section.Id);
             request.AddUrlSegment("id", entry.Id);
             request.AddParameter("Token", token);
@@ -197,7 +198,7 @@ namespace GalroVan.Core.Services.Implementations
             var request = await CreateRestRequest("/api/projects/{projectId}/diaries/{diaryId}/days/{date}/others/{sectionId}/entries/{id}/other-entry-report", Method.POST);
             request.AddUrlSegment("projectId", section.Diary.ProjectId);
             request.AddUrlSegment("diaryId", section.Diary.Id);
-            request.AddUrlSegment("date", entry.Header.Date.ToString("yyyy-MM-dd"));
+            request.AddUrlSegment("date", entry.Header.Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
             request.AddUrlSegment("sectionId", section.Id);
             request.AddUrlSegment("id", entry.Id);
             // Reads the caller's stream from its current position to the end, buffering all of it
@@ -220,7 +221,7 @@ namespace GalroVan.Core.Services.Implementations
             var request = await CreateRestRequest("/api/projects/{projectId}/diaries/{diaryId}/days/{date}/others/{sectionId}/entries/{id}/authorized-other-entry-report", Method.POST);
             request.AddUrlSegment("projectId", section.Diary.ProjectId);
             request.AddUrlSegment("diaryId", section.Diary.Id);
-            request.AddUrlSegment("date", entry.Header.Date.ToString("yyyy-MM-dd"));
+            request.AddUrlSegment("date", entry.Header.Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
             request.AddUrlSegment("sectionId", section.Id);
             request.AddUrlSegment("id", entry.Id);
             // Same buffering as the plain report upload. The stream is read to its end and left
@@ -245,7 +246,7 @@ namespace GalroVan.Core.Services.Implementations
             request.OnBeforeDeserialization = resp => { resp.ContentType = "application/json"; };
             request.AddUrlSegment("projectId", section.Diary.ProjectId);
             request.AddUrlSegment("diaryId", section.Diary.Id);
-            request.AddUrlSegment("date", entry.Header.Date.ToString("yyyy-MM-dd"));
+            request.AddUrlSegment("date", entry.Header.Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
             request.AddUrlSegment("sectionId", section.Id);
             request.AddUrlSegment("id", entry.Id);
             var response = await this.ExecuteTaskAsync<TokenResponse>(request);
@@ -257,7 +258,7 @@ namespace GalroVan.Core.Services.Implementations
             var request = await CreateRestRequest("/api/projects/{projectId}/diaries/{diaryId}/days/{date}/others/{sectionId}/entries/{id}/notifications", Method.GET);
             request.AddUrlSegment("projectId", section.Diary.ProjectId);
             request.AddUrlSegment("diaryId", section.Diary.Id);
-            request.AddUrlSegment("date", entry.Header.Date.ToString("yyyy-MM-dd"));
+            request.AddUrlSegment("date", entry.Header.Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
             request.AddUrlSegment("sectionId", section.Id);
             request.AddUrlSegment("id", entry.Id);
             var response = await this.ExecuteTaskAsync<GetOtherEntryNotificationsResponse>(request);
@@ -280,7 +281,7 @@ namespace GalroVan.Core.Services.Implementations
             var request = await CreateRestRequest("/api/projects/{projectId}/diaries/{diaryId}/days/{date}/others/{sectionId}/entries/{id}/notification-send", Method.POST);
             request.AddUrlSegment("projectId", section.Diary.ProjectId);
             request.AddUrlSegment("diaryId", section.Diary.Id);
-            request.AddUrlSegment("date", entry.Header.Date.ToString("yyyy-MM-dd"));
+            request.AddUrlSegment("date", entry.Header.Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
             request.AddUrlSegment("sectionId", section.Id);
             request.AddUrlSegment("id", entry.Id);
             var requestModel = new SendOtherEntryNotificationRequestModel();

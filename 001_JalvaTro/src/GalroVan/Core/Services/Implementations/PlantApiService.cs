@@ -13,6 +13,7 @@ using MvvmCross.Logging;
 using MvvmCross.Plugin.Messenger;
 using RestSharp;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using GalroVan.Data;
@@ -50,7 +51,7 @@ namespace GalroVan.Core.Services.Implementations
             _ = request.AddUrlSegment("projectId", section.Diary.ProjectId);
             _ = request.AddUrlSegment("diaryId", section.Diary.Id);
             const string format = "yyyy-MM-dd";
-            _ = request.AddUrlSegment("date", date.ToString(format));
+            _ = request.AddUrlSegment("date", date.ToString(format, CultureInfo.InvariantCulture));
             _ = request.AddUrlSegment("sectionId", section.Id);
 
             MyHttpResponse<GetPlantsResponse> plant = await ExecuteTaskAsync<GetPlantsResponse>(request);
@@ -77,7 +78,7 @@ namespace GalroVan.Core.Services.Implementations
             request.AddUrlSegment("projectId", section.Diary.ProjectId);
             request.AddUrlSegment("diaryId", section.Diary.Id);
             const string format = "yyyy-MM-dd";
-            request.AddUrlSegment("date", date.ToString(format));
+            request.AddUrlSegment("date", date.ToString(format, CultureInfo.InvariantCulture));
             request.AddUrlSegment("sectionId", section.Id);
 
             var body = new HeaderDescriptionRequestModel() { Description = description };
@@ -98,7 +99,7 @@ namespace GalroVan.Core.Services.Implementations
             _ = request.AddUrlSegment("projectId", section.Diary.ProjectId);
             _ = request.AddUrlSegment("diaryId", section.Diary.Id);
             const string format = "yyyy-MM-dd";
-            _ = request.AddUrlSegment("date", date.ToString(format));
+            _ = request.AddUrlSegment("date", date.ToString(format, CultureInfo.InvariantCulture));
             _ = request.AddUrlSegment("sectionId", section.Id);
 
             var bodyCreate = new CreatePlantEntryRequestModel();
@@ -122,7 +123,7 @@ namespace GalroVan.Core.Services.Implementations
             _ = request.AddUrlSegment("projectId", section.Diary.ProjectId);
             _ = request.AddUrlSegment("diaryId", section.Diary.Id);
             const string format = "yyyy-MM-dd";
-            _ = request.AddUrlSegment("date", date.ToString(format));
+            _ = request.AddUrlSegment("date", date.ToString(format, CultureInfo.InvariantCulture));
             _ = request.AddUrlSegment("sectionId", section.Id);
             _ = request.AddUrlSegment("id", entry.Id);
 
@@ -143,7 +144,7 @@ namespace GalroVan.Core.Services.Implementations
             _ = request.AddUrlSegment("projectId", section.Diary.ProjectId);
             _ = request.AddUrlSegment("diaryId", section.Diary.Id);
             const string format = "yyyy-MM-dd";
-            _ = request.AddUrlSegment("date", date.ToString(format));
+            _ = request.AddUrlSegment("date", date.ToString(format, CultureInfo.InvariantCulture));
             _ = request.AddUrlSegment("sectionId", section.Id);
             _ = request.AddUrlSegment("id", entry.Id);
 
@@ -194,7 +195,7 @@ namespace GalroVan.Core.Services.Implementations
             _ = request.AddUrlSegment("projectId", section.Diary.ProjectId);
             _ = request.AddUrlSegment("diaryId", section.Diary.Id);
             const string format = "yyyy-MM-dd";
-            _ = request.AddUrlSegment("date", date.ToString(format));
+            _ = request.AddUrlSegment("date", date.ToString(format, CultureInfo.InvariantCulture));
             _ = request.AddUrlSegment("sectionId", section.Id);
             _ = request.AddUrlSegment("id", entry.Id);
             

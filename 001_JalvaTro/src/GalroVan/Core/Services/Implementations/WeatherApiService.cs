@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Threading.Tasks;
 using GalroVan.Core.Rest.Implementations;
 using GalroVan.Core.Rest.Interfaces;
@@ -43,7 +44,7 @@ namespace GalroVan.Core.Services.Implementations
             _ = request.AddUrlSegment("projectId", section.Diary.ProjectId);
             _ = request.AddUrlSegment("diaryId", section.Diary.Id);
             const string format = "yyyy-MM-dd";
-            _ = request.AddUrlSegment("date", date.ToString(format));
+            _ = request.AddUrlSegment("date", date.ToString(format, CultureInfo.InvariantCulture));
             _ = request.AddUrlSegment("sectionId", section.Id);
 
             _ = await ExecuteTaskAsync(request);
@@ -56,7 +57,7 @@ namespace GalroVan.Core.Services.Implementations
             request.AddUrlSegment("projectId", section.Diary.ProjectId);
             request.AddUrlSegment("diaryId", section.Diary.Id);
             const string format = "yyyy-MM-dd";
-            request.AddUrlSegment("date", date.ToString(format));
+            request.AddUrlSegment("date", date.ToString(format, CultureInfo.InvariantCulture));
             request.AddUrlSegment("sectionId", section.Id);
 
             MyHttpResponse<GetWeatherResponse> response = await ExecuteTaskAsync<GetWeatherResponse>(request);
@@ -83,7 +84,7 @@ namespace GalroVan.Core.Services.Implementations
             request.AddUrlSegment("projectId", section.Diary.ProjectId);
             request.AddUrlSegment("diaryId", section.Diary.Id);
             const string format = "yyyy-MM-dd";
-            request.AddUrlSegment("date", date.ToString(format));
+            request.AddUrlSegment("date", date.ToString(format, CultureInfo.InvariantCulture));
             request.AddUrlSegment("sectionId", section.Id);
 
             MyHttpResponse<GetWeatherHistoryResponse> header = await ExecuteTaskAsync<GetWeatherHistoryResponse>(request);
@@ -101,7 +102,7 @@ namespace GalroVan.Core.Services.Implementations
             _ = request.AddUrlSegment("projectId", section.Diary.ProjectId);
             _ = request.AddUrlSegment("diaryId", section.Diary.Id);
             const string format = "yyyy-MM-dd";
-            _ = request.AddUrlSegment("date", date.ToString(format));
+            _ = request.AddUrlSegment("date", date.ToString(format, CultureInfo.InvariantCulture));
             _ = request.AddUrlSegment("sectionId", section.Id);
 
 
@@ -126,7 +127,7 @@ namespace GalroVan.Core.Services.Implementations
             _ = request.AddUrlSegment("projectId", section.Diary.ProjectId);
             _ = request.AddUrlSegment("diaryId", section.Diary.Id);
             const string format = "yyyy-MM-dd";
-            _ = request.AddUrlSegment("date", date.ToString(format));
+            _ = request.AddUrlSegment("date", date.ToString(format, CultureInfo.InvariantCulture));
             _ = request.AddUrlSegment("sectionId", section.Id);
             _ = await ExecuteTaskAsync<IdResponseModel>(request);
         }
@@ -141,7 +142,7 @@ namespace GalroVan.Core.Services.Implementations
             _ = request.AddUrlSegment("projectId", section.Diary.ProjectId);
             _ = request.AddUrlSegment("diaryId", section.Diary.Id);
             const string format = "yyyy-MM-dd";
-            _ = request.AddUrlSegment("date", date.ToString(format));
+            _ = request.AddUrlSegment("date", date.ToString(format, CultureInfo.InvariantCulture));
             _ = request.AddUrlSegment("sectionId", section.Id);
 
 

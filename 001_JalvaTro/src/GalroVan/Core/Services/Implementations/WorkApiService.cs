@@ -13,6 +13,7 @@ using MvvmCross.Logging;
 using MvvmCross.Plugin.Messenger;
 using RestSharp;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using GalroVan.Data;
@@ -44,7 +45,7 @@ namespace GalroVan.Core.Services.Implementations
             _ = request.AddUrlSegment("projectId", section.Diary.ProjectId);
             _ = request.AddUrlSegment("diaryId", section.Diary.Id);
             const string format = "yyyy-MM-dd";
-            _ = request.AddUrlSegment("date", date.ToString(format));
+            _ = request.AddUrlSegment("date", date.ToString(format, CultureInfo.InvariantCulture));
             _ = request.AddUrlSegment("sectionId", section.Id);
 
             MyHttpResponse<GetWorksResponse> response = await ExecuteTaskAsync<GetWorksResponse>(request);
@@ -66,7 +67,7 @@ namespace GalroVan.Core.Services.Implementations
             _ = request.AddUrlSegment("projectId", section.Diary.ProjectId);
             _ = request.AddUrlSegment("diaryId", section.Diary.Id);
             const string format = "yyyy-MM-dd";
-            _ = request.AddUrlSegment("date", date.ToString(format));
+            _ = request.AddUrlSegment("date", date.ToString(format, CultureInfo.InvariantCulture));
             _ = request.AddUrlSegment("sectionId", section.Id);
             _ = request.AddUrlSegment("id", entry.Id);
             
@@ -105,7 +106,7 @@ namespace GalroVan.Core.Services.Implementations
             request.AddUrlSegment("projectId", section.Diary.ProjectId);
             request.AddUrlSegment("diaryId", section.Diary.Id);
             const string format = "yyyy-MM-dd";
-            request.AddUrlSegment("date", date.ToString(format));
+            request.AddUrlSegment("date", date.ToString(format, CultureInfo.InvariantCulture));
             request.AddUrlSegment("sectionId", section.Id);
 
             var body = new HeaderDescriptionRequestModel() { Description = description };
@@ -124,7 +125,7 @@ namespace GalroVan.Core.Services.Implementations
             _ = request.AddUrlSegment("projectId", section.Diary.ProjectId);
             _ = request.AddUrlSegment("diaryId", section.Diary.Id);
             const string format = "yyyy-MM-dd";
-            _ = request.AddUrlSegment("date", date.ToString(format));
+            _ = request.AddUrlSegment("date", date.ToString(format, CultureInfo.InvariantCulture));
             _ = request.AddUrlSegment("sectionId", section.Id);
 
 
@@ -149,7 +150,7 @@ namespace GalroVan.Core.Services.Implementations
             _ = request.AddUrlSegment("projectId", section.Diary.ProjectId);
             _ = request.AddUrlSegment("diaryId", section.Diary.Id);
             const string format = "yyyy-MM-dd";
-            _ = request.AddUrlSegment("date", date.ToString(format));
+            _ = request.AddUrlSegment("date", date.ToString(format, CultureInfo.InvariantCulture));
             _ = request.AddUrlSegment("sectionId", section.Id);
             _ = request.AddUrlSegment("id", entry.Id);
 
@@ -168,7 +169,7 @@ namespace GalroVan.Core.Services.Implementations
             _ = request.AddUrlSegment("projectId", section.Diary.ProjectId);
             _ = request.AddUrlSegment("diaryId", section.Diary.Id);
             const string format = "yyyy-MM-dd";
-            _ = request.AddUrlSegment("date", date.ToString(format));
+            _ = request.AddUrlSegment("date", date.ToString(format, CultureInfo.InvariantCulture));
             _ = request.AddUrlSegment("sectionId", section.Id);
             _ = request.AddUrlSegment("id", entry.Id);
 
