@@ -148,6 +148,12 @@ namespace JalvaTro.Tests
                 Assert.True(await work.ShowAttachment(attachment));
                 Assert.EndsWith("j2b-other-device.png", Instrumentation.Instance.StartedIntents.Last().Data.ToString());
                 Assert.Equal(ApiServerHost.Png, File.ReadAllBytes(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "j2b-other-device.png")));
+
+                // Later refreshes from the server keep the fetched file, so it is shown offline too.
+                await work.ForceRefreshCommand.ExecuteAsync();
+                await work.ForceRefreshCommand.ExecuteAsync();
+                connectivity.ForceOffline = true;
+                Assert.True(await work.ShowAttachment(work.MappedEntryList.Single(x => x.Id == entryId).Attachments.Single()));
             }
             finally { connectivity.ForceOffline = false; }
         }

@@ -82,7 +82,7 @@ namespace JalvaTro.Tests
             {
                 Task adding = null;
                 var drawings = await JobsDocumentTests.Opened<DrawingsListViewModel>(app, () => adding = detail.AddDrawingCommand.ExecuteAsync());
-                await AppFixture.WaitUntil(() => drawings.PreviewItems?.Count > 0);
+                await AppFixture.WaitUntil(() => drawings.PreviewItems?.Count > 0 && !UserDialogs.IsLoading);
                 Assert.Equal(new[] { "Ground floor plan", "First floor plan" }, drawings.PreviewItems.Select(d => d.Drawing.Caption));
                 Assert.All(drawings.PreviewItems, d => Assert.Equal(ApiServer.ApiServerHost.Png, d.ImageByteArray));
                 var plan = drawings.PreviewItems[0].Drawing;

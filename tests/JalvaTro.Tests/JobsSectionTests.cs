@@ -94,8 +94,12 @@ namespace JalvaTro.Tests
             await closed;
 
             await Task.Delay(100); // a long press comes after the page is back (its view listens 10 ms after resuming)
+            labour.FilterQuery = "Jana";
             labour.ItemLongClickedCommand.Execute(labour.MappedEntryList.First(i => i.TextField1 == "Jana Kralova"));
             Assert.Equal(1, await labour.DeleteSelected(labour.GetSelectedIdList().ToList()));
+            // A delete under a filter leaves the list once the filter is cleared.
+            labour.FilterQuery = null;
+            Assert.Equal(new[] { "Josef Novy" }, labour.MappedEntryList.Select(i => i.TextField1));
 
             // The list deletes locally first; the section's next refresh sends the delete to the server.
             await labour.ForceRefreshCommand.ExecuteAsync();
@@ -222,6 +226,12 @@ namespace JalvaTro.Tests
             (detail, closed) = await app.Detail<WorkDetailViewModel>(() => work.ItemClickedCommand.ExecuteAsync(work.MappedEntryList.Single(i => i.TextField1 == "Walls plastered")));
             Assert.Equal("m2", detail.WorkDetailUnit);
             detail.WorkDetailQuantity = 45;
+            // An update refused offline keeps the entry in the day's list and the screen open.
+            CrossConnectivity.SetConnected(false);
+            try { await JobSteps.Ok(detail); }
+            finally { CrossConnectivity.SetConnected(true); }
+            Assert.False(closed.IsCompleted);
+            Assert.Contains(work.WorkHeader.WorkEntries, e => e.Description == "Walls plastered");
             await JobSteps.Ok(detail);
             await closed;
             entry = Assert.Single(app.ServerEntries(work.Section.Id, log.SelectedDay));

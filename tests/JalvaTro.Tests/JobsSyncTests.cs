@@ -67,6 +67,36 @@ namespace JalvaTro.Tests
         }
 
         [Fact]
+        public async Task ADescriptionWrittenOfflineIsSyncedToAServerHeaderThatHasNone()
+        {
+            await app.OnUiThread();
+            var day = DateTime.UtcNow.Date.AddDays(-23);
+            var labour = await SyncJobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
+            await SaveLabour(labour, null, "Mason");
+            Assert.Null(app.ServerHeader(labour.Section.Id, day).Description);
+            var menu = app.Shown<MenuViewModel>();
+            var connectivity = Mvx.IoCProvider.Resolve<ConnectivityService>();
+            menu.SwitchOfflineCommand.Execute();
+            try
+            {
+                var (editor, saved) = await app.Detail<DailyLogDescriptionViewModel>(() => labour.ShowDescriptionViewModelAsync.ExecuteAsync());
+                editor.Description = "Walls of the north wing";
+                await editor.ButtonOKClick.ExecuteAsync();
+                await saved;
+                var home = await app.Home();
+                await AppFixture.WaitUntil(() => home.LocalChangesCount > 0);
+                menu.SwitchOfflineCommand.Execute();
+                _ = home.SyncCommand.ExecuteAsync();
+                await AppFixture.WaitUntil(() => !home.SyncCommand.IsRunning && home.LocalChangesCount == 0);
+                Assert.Equal("Walls of the north wing", app.ServerHeader(labour.Section.Id, day).Description);
+            }
+            finally
+            {
+                connectivity.ForceOffline = false;
+            }
+        }
+
+        [Fact]
         public async Task AConflictShowsBothVersionsKeepingLocalSendsItDroppingTakesTheServers()
         {
             await app.OnUiThread();
