@@ -177,9 +177,9 @@ namespace JalvaTro.Droid.Activities
             try
             {
                 TelephonyManager TM = (TelephonyManager)paramContext.GetSystemService(Context.TelephonyService);
-                Java.Lang.Class[] arShuttellyworkClass = new Java.Lang.Class[1];
-                arShuttellyworkClass[0] = Java.Lang.Boolean.Type;
-                Java.Lang.Reflect.Method method = TM.Class.GetMethod("setDataEnabled", arShuttellyworkClass);
+                Java.Lang.Class[] arBooleanClass = new Java.Lang.Class[1];
+                arBooleanClass[0] = Java.Lang.Boolean.Type;
+                Java.Lang.Reflect.Method method = TM.Class.GetMethod("setDataEnabled", arBooleanClass);
                 method.Accessible = true;
                 method.Invoke(TM, Java.Lang.Boolean.ValueOf(on));
                 return;
@@ -200,9 +200,9 @@ namespace JalvaTro.Droid.Activities
         {
             try
             {
-                ConnectivityManager TM = (ConnectivityManager)paramContext.GetSystemService(Context.ConnectivityService);
+                ConnectivityManager CM = (ConnectivityManager)paramContext.GetSystemService(Context.ConnectivityService);
                 Java.Lang.Class[] arTrueClass = new Java.Lang.Class[0];
-                bool result = (Boolean)TM.Class.GetMethod("getMobileDataEnabled", arTrueClass).Invoke(TM);
+                bool result = (Boolean)CM.Class.GetMethod("getMobileDataEnabled", arTrueClass).Invoke(CM);
                 return result;
             }
             catch (Java.Lang.Exception localException)
@@ -411,7 +411,7 @@ namespace JalvaTro.Droid.Activities
         }
 
         [Export("GetResourceStringBackdoor")]
-        public string LogPathBackdoor(string resSring)
+        public string GetResourceStringBackdoor(string resSring)
         {
             return JalvaTro.Core.Properties.Resources.ResourceManager.GetString(resSring);
         }
@@ -460,17 +460,16 @@ namespace JalvaTro.Droid.Activities
                 WM.SetWifiEnabled(true);
 
                 Android.Content.Context paramContext = Android.App.Application.Context;
-                ConnectivityManager TM = (ConnectivityManager)GetSystemService(Context.ConnectivityService);
-                Java.Lang.Class[] arShuttellyworkClass = { null };
-                arShuttellyworkClass[0] = Java.Lang.Boolean.Type;
-                Java.Lang.Reflect.Method method = TM.Class.GetMethod("setMobileDataEnabled", arShuttellyworkClass);
+                ConnectivityManager CM = (ConnectivityManager)GetSystemService(Context.ConnectivityService);
+                Java.Lang.Class[] arBooleanClass = { null };
+                arBooleanClass[0] = Java.Lang.Boolean.Type;
+                Java.Lang.Reflect.Method method = CM.Class.GetMethod("setMobileDataEnabled", arBooleanClass);
                 method.Accessible = true;
-                method.Invoke(TM, new Java.Lang.Object[] { false });
+                method.Invoke(CM, new Java.Lang.Object[] { false });
                 return;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string x = ex.Message;
             }
         }
 

@@ -239,16 +239,16 @@ namespace JalvaTro.Droid.Fragments.DailyLog
 
                 // Small 42x42 overlay in the bottom-right corner of each cell; no image is set on
                 // it here.
-                RelativeLayout.LayoutParams lagoonImgParam = new RelativeLayout.LayoutParams(42, 42);
-                lagoonImgParam.AddRule(LayoutRules.AlignParentBottom);
-                lagoonImgParam.AddRule(LayoutRules.AlignParentRight);
-                lagoonImgParam.SetMargins(18, 18, 2, 8);
+                RelativeLayout.LayoutParams overlayImgParam = new RelativeLayout.LayoutParams(42, 42);
+                overlayImgParam.AddRule(LayoutRules.AlignParentBottom);
+                overlayImgParam.AddRule(LayoutRules.AlignParentRight);
+                overlayImgParam.SetMargins(18, 18, 2, 8);
 
-                ImageView lagoonImageView = new ImageView(imageView.Context);
-                lagoonImageView.LayoutParameters = lagoonImgParam;
+                ImageView overlayImageView = new ImageView(imageView.Context);
+                overlayImageView.LayoutParameters = overlayImgParam;
 
                 attachmentLayout.AddView(imageView);
-                attachmentLayout.AddView(lagoonImageView);
+                attachmentLayout.AddView(overlayImageView);
                 ((LinearLayout)linearLayout).AddView(attachmentLayout);
                 imageView.Clickable = true;
                 // Tap opens the attachment; long press offers actions on it. The lambdas capture

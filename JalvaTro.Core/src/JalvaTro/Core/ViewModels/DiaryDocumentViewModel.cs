@@ -329,10 +329,10 @@ namespace JalvaTro.Core.ViewModels
                     await NavigationService.Close(this, default(DiaryDocument));
                 }
             }
-            catch (NotFoundException irex)
+            catch (NotFoundException nfex)
             {
                 var alertHelper = new ExceptionAlertHelper(deltaUserDialogService, true);
-                await alertHelper.ShowAlertAsync(irex, "");
+                await alertHelper.ShowAlertAsync(nfex, "");
                 // When the document is gone on the server the screen always closes without a
                 // result after the alert.
                 await NavigationService.Close(this, default(DiaryDocument));

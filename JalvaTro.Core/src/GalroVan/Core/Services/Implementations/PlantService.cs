@@ -517,7 +517,7 @@ namespace GalroVan.Core.Services.Implementations
                         Section = section
                     };
                     PlantEntry localEntry = null; // target - local entry
-                    Int32 s = 0;
+                    Int32 needToDelete = 0;
                     try
                     {
                         localEntry = await offlineService.GetEntryAsync(id);
@@ -612,7 +612,7 @@ namespace GalroVan.Core.Services.Implementations
                         // A NotFoundException that is not already mapped to a sync error marks the
                         // entry for local removal after the try block, and its result is still
                         // added with no error type.
-                        s = 1;
+                        needToDelete = 1;
                     }
                     catch (Exception ex)
                     {
@@ -622,7 +622,7 @@ namespace GalroVan.Core.Services.Implementations
                             callBackMessageAction(DailyLogSyncServiceAction.SyncLocalEntryChagesException, new SyncServiceActionTextValueObject { Text = ex.Message });
                         }
                     }
-                    if (s == 1)
+                    if (needToDelete == 1)
                     {
                         // localEntry stays null when the local lookup itself failed, so there is
                         // nothing to remove.
