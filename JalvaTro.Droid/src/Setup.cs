@@ -127,7 +127,7 @@ namespace JalvaTro.Droid
 
         protected void HandleUnhandledTaskExcetion(object sender, System.Threading.Tasks.UnobservedTaskExceptionEventArgs args)
         {
-            Mvx.IoCProvider.Resolve<ILog>().AddLog("Error UnhandledTaskExcetion : " + ((Exception)args.Exception).Message);
+            Mvx.IoCProvider.Resolve<ILog>().AddLog("Error UnhandledTaskExcetion : " + args.Exception.Message);
         }
 
 

@@ -149,8 +149,7 @@ namespace JalvaTro.Droid.Fragments
         void ColorDays(List<Day> days)
         {
             var events = new CalendarEventCollection();
-            var z = days;
-            foreach (var day in z)
+            foreach (var day in days)
             {
                 var c = ViewModel.DayColor(day);
                 // Only RGB is carried over, so the resulting colour is opaque.

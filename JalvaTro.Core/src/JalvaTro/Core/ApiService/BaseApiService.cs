@@ -96,7 +96,6 @@ namespace JalvaTro.Core.ApiService
                         // new token.
                         request.AddOrUpdateParameter("authorization", $"Bearer {await AuthenticationService.GetToken()}", ParameterType.HttpHeader);
 
-                        var ex = new CancellationTokenSource(30 * 1000);
                         res = await MyRestClient.MakeApiCall(request, fullUrl.AbsoluteUri, data);
                     }
                 }
@@ -133,7 +132,6 @@ namespace JalvaTro.Core.ApiService
                         {
                             request.AddOrUpdateParameter("authorization", $"Bearer {await AuthenticationService.GetToken()}", ParameterType.HttpHeader);
 
-                            var ex = new CancellationTokenSource(30 * 1000);
                             res = await MyRestClient.MakeApiCall<T>(request, fullUrl.AbsoluteUri, data);
                         }
                     }
@@ -172,7 +170,6 @@ namespace JalvaTro.Core.ApiService
                         {
                             request.AddOrUpdateParameter("authorization", $"Bearer {await AuthenticationService.GetToken()}", ParameterType.HttpHeader);
 
-                            var ex = new CancellationTokenSource(30 * 1000);
                             // The retry sends data2, so the form parameters also go with the
                             // second upload.
                             res = await MyRestClient.PostFile<T>(fullUrl.AbsoluteUri, request.Files[0].FileName, request.Files[0].Writer, data2);

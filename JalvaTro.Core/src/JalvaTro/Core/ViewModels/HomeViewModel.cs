@@ -706,7 +706,6 @@ namespace JalvaTro.Core.ViewModels
                                         switch (state)
                                         {
                                             case 1:
-                                                var nf = (NotFoundException)stateEx;
                                                 await DeltaUserDialogs.AlertAsync(GetResourceString("sync_NotFoundException"));
                                                 break;
                                             default:
@@ -740,8 +739,7 @@ namespace JalvaTro.Core.ViewModels
                                     switch (stateLogin)
                                     {
                                         case 1:
-                                            var ne = (Exception)stateEx;
-                                            await new ExceptionAlertHelper(deltaUserDialogService, SendCrashLogLevel.BaseException).ShowAlertAsync(ne, "");
+                                            await new ExceptionAlertHelper(deltaUserDialogService, SendCrashLogLevel.BaseException).ShowAlertAsync(stateEx, "");
                                             break;
                                         default:
                                             break;

@@ -294,7 +294,7 @@ namespace JalvaTro.Core.ViewModels
                 string sValue = (string)value;
                 var item = new WeatherEntry();
                 item.Time = int.Parse(sValue);
-                item.Type = (int)WeatherType.Sunny;
+                item.Type = WeatherType.Sunny;
                 ret.WeatherEntries.Add(item);
             }
             return ret;
