@@ -499,19 +499,19 @@ namespace GalroVan.Core.Services.Implementations
                             var serverDays = await diaryApiService.GetDiaryDaysAsync(section.Diary.ProjectId, section.Diary.Id, syncResult.Date, syncResult.Date);
                             serverDay = serverDays.FirstOrDefault();
                         }
-                        // Non-working days and lock flags are checked before any write. Bit 4 is
-                        // tested before 2 and 8, so when several bits are set the first match
-                        // decides the error type.
+                        // Non-working days and lock flags are checked before any write. The
+                        // permanent lock is tested before the temporary and user locks, so when
+                        // several are set the first match decides the error type.
                         if (serverDay.NonWorkingDay) {
                             syncResult.ErrorType = SyncErrorType.DayNonWorking;
                         }
-                        else if ((((int)serverDay.LockInfo.Lock) & 4) > 0) {
+                        else if ((serverDay.LockInfo.Lock & Lock.PernamentLock) > 0) {
                             syncResult.ErrorType = SyncErrorType.DayPermanentLock;
                         }
-                        else if ((((int)serverDay.LockInfo.Lock) & 2) > 0) {
+                        else if ((serverDay.LockInfo.Lock & Lock.TemporaryLock) > 0) {
                             syncResult.ErrorType = SyncErrorType.DayTemporaryLock;
                         }
-                        else if ((((int)serverDay.LockInfo.Lock) & 8) > 0) {
+                        else if ((serverDay.LockInfo.Lock & Lock.UserLock) > 0) {
                             syncResult.ErrorType = SyncErrorType.DayUserLock;
                         }
                         else {
@@ -608,23 +608,23 @@ namespace GalroVan.Core.Services.Implementations
                             var serverDays = await diaryApiService.GetDiaryDaysAsync(section.Diary.ProjectId, section.Diary.Id, syncEntryResult.Date, syncEntryResult.Date);
                             serverDay = serverDays.FirstOrDefault();
                         }
-                        // A revert on a locked day without the public-lock bit 2 cannot be
+                        // A revert on a locked day without the temporary lock cannot be
                         // applied, so the local change is dropped. No result is recorded for that
                         // entry.
-                        if (serverDay.IsLocked && (localEntry.EditState == EditState.Deleted) && ((((int)serverDay.LockInfo.Lock) & 2) <= 0)) {
+                        if (serverDay.IsLocked && (localEntry.EditState == EditState.Deleted) && ((serverDay.LockInfo.Lock & Lock.TemporaryLock) <= 0)) {
                             await DeleteEntryAsync(section,syncEntryResult.Date, localEntry, RequiredDataSource.Local);
                             continue;
                         }
                         if (serverDay.NonWorkingDay) {
                             syncEntryResult.ErrorType = SyncErrorType.DayNonWorking;
                         }
-                        else if ((((int)serverDay.LockInfo.Lock) & 4) > 0) {
+                        else if ((serverDay.LockInfo.Lock & Lock.PernamentLock) > 0) {
                             syncEntryResult.ErrorType = SyncErrorType.DayPermanentLock;
                         }
-                        else if ((((int)serverDay.LockInfo.Lock) & 2) > 0) {
+                        else if ((serverDay.LockInfo.Lock & Lock.TemporaryLock) > 0) {
                             syncEntryResult.ErrorType = SyncErrorType.DayTemporaryLock;
                         }
-                        else if ((((int)serverDay.LockInfo.Lock) & 8) > 0) {
+                        else if ((serverDay.LockInfo.Lock & Lock.UserLock) > 0) {
                             syncEntryResult.ErrorType = SyncErrorType.DayUserLock;
                         }
                         else {
