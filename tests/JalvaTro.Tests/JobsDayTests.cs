@@ -11,7 +11,7 @@ using Xunit;
 namespace JalvaTro.Tests
 {
     /// <summary>
-    /// The day jobs of the daily log (issue 11, 2 of 3): section description, day notes, non-working day, user lock and
+    /// The day jobs of the daily log: section description, day notes, non-working day, user lock and
     /// copying sections, from the app's start against the server stand-in, on days of diary 10 the seed leaves empty.
     /// </summary>
     [Collection("app")]

@@ -18,7 +18,7 @@ using Xunit;
 namespace JalvaTro.Tests
 {
     /// <summary>
-    /// The section jobs (issue 11, 2 of 3): from the app's start through the daily log's section pages and their
+    /// The section jobs: from the app's start through the daily log's section pages and their
     /// detail editors, against the server stand-in. These tests use days of diary 10 that the seed leaves empty.
     /// </summary>
     [Collection("app")]

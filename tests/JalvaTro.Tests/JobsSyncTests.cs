@@ -329,7 +329,7 @@ namespace JalvaTro.Tests
         }
     }
 
-    /// <summary>Steps from the app's start shared by the job tests of this file pair.</summary>
+    /// <summary>Steps from the app's start shared by the job tests.</summary>
     static class SyncJobSteps
     {
         /// <summary>Signs in, opens project 1 and the diary, goes to the day and selects the section's tab.</summary>
