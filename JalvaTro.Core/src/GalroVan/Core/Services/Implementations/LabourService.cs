@@ -409,10 +409,12 @@ namespace GalroVan.Core.Services.Implementations
                                 catch (JalvaTro.Core.ApiService.NotFoundException ex) {
                                     if (localEntry.EditState == EditState.Deleted) {
                                         // A reverting entry missing on the server is re-created
-                                        // there, then stored locally as Unknown with its sync time
-                                        // set from the server copy. The server's new id is not
-                                        // captured, so the local id stays as it was.
-                                        await serverApiService.PostCreateEntryAsync(section, date, localEntry);
+                                        // there, then stored locally as Unknown under the server's
+                                        // new id, with its sync time set from the server copy. The
+                                        // row under the old id is removed.
+                                        var newId = await serverApiService.PostCreateEntryAsync(section, date, localEntry);
+                                        await offlineService.DeleteEntryAsync(localEntry);
+                                        localEntry.Id = newId;
                                         localEntry.EditState = EditState.Unchanged;
                                         await offlineService.StoreEntryAsync(localEntry);
                                         localEntry = await offlineService.GetEntryAsync(localEntry.Id);
