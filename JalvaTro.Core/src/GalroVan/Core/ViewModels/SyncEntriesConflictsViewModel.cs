@@ -174,7 +174,8 @@ namespace GalroVan.Core.ViewModels
                             {
                                 await ShowConlictEntries(entriesSyncResultInfoList.Where(p => p.Date == item.Date).ToList());
                             }
-                            else
+                            // A dismissed sheet matches no option and is shown again.
+                            else if (answer == GetResourceString("sync_DropChangesOption"))
                             {
                                 await DeleteLocalDayData(item, entriesSyncResultInfoList);
                                 solved = true;
@@ -340,15 +341,31 @@ namespace GalroVan.Core.ViewModels
             await navigationService.Navigate<ConflictEntriesViewModel, List<RecordSyncResultInfo>, List<RecordSyncResultInfo>>(items);
         }
         /// <summary>
-        /// Local data for the whole day is removed through the labour service using the item's
-        /// section and date. Afterwards every item in the passed list is marked NoConflict, not
-        /// only those of that date. Later items in the outer loop that still had a conflict are
-        /// then skipped.
+        /// Local data for the whole day is removed through the data service of the item's section,
+        /// using its section and date. Afterwards the items of that section and date are marked
+        /// NoConflict; items of other days or sections keep their conflicts for the outer loop.
         /// </summary>
         private async Task DeleteLocalDayData(RecordSyncResultInfo entryInfo, List<RecordSyncResultInfo> entriesSyncResultInfoList)
         {
-            await this.labourDataService.DeleteLocalDayDataAsync(entryInfo.Section, entryInfo.Date);
-            foreach (var entrySyncInfo in entriesSyncResultInfoList)
+            switch (entryInfo.Section.Type)
+            {
+                case SectionType.Labour:
+                    await this.labourDataService.DeleteLocalDayDataAsync(entryInfo.Section, entryInfo.Date);
+                    break;
+                case SectionType.Plant:
+                    await this.plantDataService.DeleteLocalDayDataAsync(entryInfo.Section, entryInfo.Date);
+                    break;
+                case SectionType.Material:
+                    await this.materialDataService.DeleteLocalDayDataAsync(entryInfo.Section, entryInfo.Date);
+                    break;
+                case SectionType.Work:
+                    await this.workDataService.DeleteLocalDayDataAsync(entryInfo.Section, entryInfo.Date);
+                    break;
+                case SectionType.Other:
+                    await this.otherDataService.DeleteLocalDayDataAsync(entryInfo.Section, entryInfo.Date);
+                    break;
+            }
+            foreach (var entrySyncInfo in entriesSyncResultInfoList.Where(p => p.Date == entryInfo.Date && p.Section.Id == entryInfo.Section.Id))
             {
                 entrySyncInfo.ErrorType = SyncErrorType.None;
             }
