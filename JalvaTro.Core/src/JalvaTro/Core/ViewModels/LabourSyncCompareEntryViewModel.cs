@@ -116,13 +116,14 @@ namespace JalvaTro.Core.ViewModels
                     }
                     else
                     {
-                        // The local copy is removed before creating on the server; the server
-                        // assigns a new Id, reported through NewId, so the old local record must
-                        // not remain.
-                        await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
-
+                        // The local copy is removed once the server has created the entry; the
+                        // server assigns a new Id, reported through NewId, so the old local record
+                        // must not remain. A failed create keeps it.
+                        var localId = localEntry.Id;
                         var r = await dataService.CreateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server);
                         entryInfo.NewId = r.Id;
+                        localEntry.Id = localId;
+                        await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
 
                         entryInfo.NewState = EditState.New;
                     }

@@ -104,7 +104,7 @@ namespace JalvaTro.Core.ViewModels
             {
                 dialogService.ShowLoading(null, MaskType.Black);
 
-                // Local version is selected
+                // Server version is selected
                 if(item.EditState == EditState.Unchanged)
                 {
                     // Update the local version state to avoid being sent to the server next sync.
@@ -162,14 +162,17 @@ namespace JalvaTro.Core.ViewModels
                     else
                     {
                         // Re-create local content as new on the server.
-                        // Delete local entry
-                        await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
+                        var localId = localEntry.Id;
 
                         // Create the entry on the server
                         var newEntry = await dataService.CreateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server);
-                        // The local copy was deleted first, so the new server id is the only link
-                        // the caller has to the recreated entry.
+                        // The local copy is deleted once the server has the entry, so the new
+                        // server id is the only link the caller has to the recreated entry.
                         entryInfo.NewId = newEntry.Id;
+
+                        // Delete local entry
+                        localEntry.Id = localId;
+                        await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
                         entryInfo.NewState = EditState.New;
                     }
                 }

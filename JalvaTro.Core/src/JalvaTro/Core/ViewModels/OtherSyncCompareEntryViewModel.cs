@@ -115,9 +115,12 @@ namespace JalvaTro.Core.ViewModels
                     }
                     else
                     {
-                        await this.dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
+                        // The local copy is deleted only once the server has created the entry.
+                        var localId = localEntry.Id;
                         var entry = await this.dataService.CreateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server, false);
                         entryInfo.NewId = entry.Id;
+                        localEntry.Id = localId;
+                        await this.dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
                         entryInfo.NewState = GalroVan.Data.Classes.EditState.New;
                     }
                 }

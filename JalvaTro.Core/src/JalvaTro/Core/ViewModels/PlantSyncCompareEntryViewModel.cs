@@ -136,12 +136,14 @@ namespace JalvaTro.Core.ViewModels
                         entryInfo.NewId = (await dataService.UpdateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server)).Id;
 						entryInfo.NewState = EditState.Changed;
 					} else {
-						// delete the local version so we can create on the server
-						await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
                         // The server record is gone, so the local copy is recreated there and the
                         // server may hand back a different Id, which the caller picks up through
                         // NewId.
+						var localId = localEntry.Id;
                         entryInfo.NewId = (await dataService.CreateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server)).Id; // We create a new entry as we do not know the new Id
+						// delete the local version once the server has it
+						localEntry.Id = localId;
+						await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
 						entryInfo.NewState = EditState.New;
 					}
 				}

@@ -260,9 +260,11 @@ namespace JalvaTro.Core.ViewModels
                     }
                     else
                     {
-                        await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
+                        var localId = localEntry.Id;
                         var newRecord = await dataService.CreateEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server, false);
                         entryInfo.NewId = newRecord.Id;
+                        localEntry.Id = localId;
+                        await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Local);
                         entryInfo.NewState = EditState.New;
                     }
                 }
