@@ -149,10 +149,7 @@ namespace JalvaTro.Core.ViewModels
 
         private async Task ShowAboutExecuted()
         {
-            var account = await AuthCredential.GetAccount();
-            account.Properties["access_token"] = "xxxx";
-
-            await AuthCredential.Save(account);
+            await NavigationService.Navigate<AboutViewModel>();
         }
 
         public IMvxCommand ShowBillingCommand
