@@ -312,7 +312,7 @@ namespace JalvaTro.Core.ViewModels
 
                             bool retry;
                             // Sections are retried only for a NotResponseException and only while
-                            // the user confirms. Any other exception leaves the command and skips
+                            // the user confirms. Any other exception is shown and skips
                             // navigation.
                             do
                             {
@@ -354,6 +354,12 @@ namespace JalvaTro.Core.ViewModels
                             DeltaDataUpdatedMessage message = new DeltaDataUpdatedMessage(sections, "SelectedDiary");
                             this.MvxMessenger.Publish(message);
                             await this.NavigationService.Navigate<DailyLogFragmentViewModel, List<Section>>(sections);
+                        }
+                        catch (Exception exception)
+                        {
+                            // A failed step leaves the diary unopened; the error is shown instead
+                            // of escaping the command.
+                            await new ExceptionAlertHelper(deltaUserDialogService, SendCrashLogLevel.BaseException).ShowAlertAsync(exception);
                         }
                         finally
                         {
@@ -400,9 +406,8 @@ namespace JalvaTro.Core.ViewModels
                             case SyncHelperQueryResult.solveConflicts:
                                 var syncEntriesConflictsResult = await this.navigationService.Navigate<SyncEntriesConflictsViewModel, List<RecordSyncResultInfo>, SyncResult>(syncResultInfos);
                                 // If any conflict is still unresolved after the conflicts screen,
-                                // the exception stops the diary from opening. It propagates
-                                // through the command's finally, which still hides loading and
-                                // clears busy.
+                                // the exception stops the diary from opening. The command shows
+                                // it, and its finally still hides loading and clears busy.
                                 if (syncEntriesConflictsResult.EntrySyncResultInfos.Where(p => p.ErrorType != SyncErrorType.None).Count() > 0)
                                 {
                                     throw new DeltaSyncException();
