@@ -63,8 +63,8 @@ namespace JalvaTro.Core.ApiService
             return result;
         }
         /// <summary>
-        /// Because results go into a Dictionary, a repeated name throws on Add. Nameless pairs
-        /// such as "a" in "a&amp;b=1" are skipped, since a Dictionary rejects a null key.
+        /// The values of a repeated name are joined with commas, so "a=1&amp;a=2" gives "1,2". Nameless
+        /// pairs such as "a" in "a&amp;b=1" are skipped, since a Dictionary rejects a null key.
         /// </summary>
         internal static void ParseQueryString(string query, Encoding encoding, Dictionary<string, string> result)
         {
@@ -125,7 +125,7 @@ namespace JalvaTro.Core.ApiService
                 string value = WebUtility.UrlDecode(decoded.Substring(valuePos, valueEnd - valuePos));
 
                 if (name != null)
-                    result.Add(name, value);
+                    result[name] = result.TryGetValue(name, out var earlier) ? earlier + "," + value : value;
                 if (namePos == -1)
                     break;
             }
