@@ -20,7 +20,7 @@ namespace JalvaTro.Droid.Fragments
     [Register(nameof(WorkSyncCompareEntryView))]
     [MvxFragmentPresentation(
         typeof(SyncEntriesConflictsViewModel),
-        2131297370,
+        Resource.Id.sync_entries_conflicts_frame,
         addToBackStack: true)]
     public class WorkSyncCompareEntryView : MvxFragment<WorkSyncCompareEntryViewModel>, IBackButtonListener
     {
