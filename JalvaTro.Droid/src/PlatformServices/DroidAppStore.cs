@@ -51,9 +51,9 @@ namespace JalvaTro.Droid.PlatformServices
 
 
 
-                using (var response = await client.SendAsync(request).ConfigureAwait(false))
+                try
                 {
-                    try
+                    using (var response = await client.SendAsync(request).ConfigureAwait(false))
                     {
                         response.EnsureSuccessStatusCode();
 
@@ -65,10 +65,10 @@ namespace JalvaTro.Droid.PlatformServices
 
                         return matches.Count > 0 ? matches[0].Value : "Unknown";
                     }
-                    catch
-                    {
-                        return "Error";
-                    }
+                }
+                catch
+                {
+                    return "Error";
                 }
             }
         }
