@@ -55,8 +55,7 @@ namespace GalroVan.Core.Services.Implementations
                     // left empty.
                     await offlineService.StoreDiaryDocumentsAsync(result.Items);
                     break;
-                // Despite the name, this branch reads only from the offline cache and never calls
-                // the server.
+                // This branch reads only from the offline cache and never calls the server.
                 case RequiredDataSource.Local:
                     result.Items = await offlineService.GetDiaryDocumentsAsync(diary, documentType);
                     break;
@@ -76,8 +75,8 @@ namespace GalroVan.Core.Services.Implementations
                         await offlineService.StoreDiaryDocumentsAsync(result.Items);
                     }
                     break;
-                // Despite the name, this branch prefers the server when connected, refreshes the
-                // cache, and falls back to the cache only when offline.
+                // This branch prefers the server when connected, refreshes the cache, and falls
+                // back to the cache only when offline.
                 case RequiredDataSource.ServerFirst:
                     if (ConnectivityService.IsConnected())
                     {
