@@ -198,9 +198,13 @@ namespace JalvaTro.Tests
         public async Task AboutIsShownAndHelpOpensInTheBrowser()
         {
             await app.OnUiThread();
-            await app.Home();
-            app.Shown<MainViewModel>().ShowAboutView.Execute(null);
+            await app.SignedInHome();
+            var credential = Mvx.IoCProvider.Resolve<IAuthCredential>();
+            var token = (await credential.GetAccount()).Properties["access_token"];
+            // The menu's About item, as the drawer taps it.
+            await app.Shown<MenuViewModel>().ShowAboutCommand.ExecuteAsync();
             await AppFixture.WaitUntil(() => app.Shown<AboutViewModel>() != null);
+            Assert.Equal(token, (await credential.GetAccount()).Properties["access_token"]);
             await Mvx.IoCProvider.Resolve<MvvmCross.Navigation.IMvxNavigationService>().Close(app.Shown<AboutViewModel>());
 
             app.Shown<MenuViewModel>().ShowHelpCommand.Execute();

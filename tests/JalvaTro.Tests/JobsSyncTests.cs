@@ -273,22 +273,36 @@ namespace JalvaTro.Tests
                 var (server, local) = (compare.MappedEntryList[0], compare.MappedEntryList[1]);
                 Assert.Equal(CoreResourceManager.GetResourceString("sync_EntryIsDeletedOnServer"), server.TextField1);
                 Assert.Equal("Electrician local", local.TextField1);
+                if (keepLocal)
+                {
+                    // The first try to send it fails (the connection drops); the user stays to solve the conflict, and
+                    // the local copy is kept.
+                    connectivity.ForceOffline = true;
+                    UserDialogs.ConfirmAnswer = false;
+                    await compare.ItemClickedCommand.ExecuteAsync(local);
+                    UserDialogs.ConfirmAnswer = true;
+                    connectivity.ForceOffline = false;
+                    Assert.Equal("Electrician local", (await Mvx.IoCProvider.Resolve<ILabourService>().GetEntryAsync(new LabourEntry(electrician.Id), labour.Section, day, RequiredDataSource.Local)).Name);
+                }
                 await compare.ItemClickedCommand.ExecuteAsync(keepLocal ? local : server);
                 await AppFixture.WaitUntil(() => !home.SyncCommand.IsRunning && home.LocalChangesCount == 0);
                 Assert.Equal(keepLocal, ServerEntry(day, "Electrician local") != null);
             }
             finally
             {
+                UserDialogs.ConfirmAnswer = true;
                 connectivity.ForceOffline = false;
                 settings.AddOrUpdateValue(GlobalSettings.ServerSyncPriorityPreference, priority);
             }
         }
 
-        [Fact]
-        public async Task AnEntryDeletedOfflineIsDeletedOnTheServerBySync()
+        [Theory]
+        [InlineData(-28, false)]
+        [InlineData(-31, true)]
+        public async Task AnEntryDeletedOfflineIsDeletedOnTheServerBySync(int daysBack, bool goneOnServer)
         {
             await app.OnUiThread();
-            var day = DateTime.UtcNow.Date.AddDays(-28);
+            var day = DateTime.UtcNow.Date.AddDays(daysBack);
             var labour = await SyncJobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
             await SaveLabour(labour, null, "Scaffolder");
             var scaffolder = ServerEntry(day, "Scaffolder");
@@ -300,14 +314,144 @@ namespace JalvaTro.Tests
                 Assert.Equal(1, await labour.DeleteSelected(labour.GetSelectedIdList().ToList()));
                 Assert.DoesNotContain(labour.MappedEntryList, x => x.Id == scaffolder.Id);
                 Assert.NotNull(ServerEntry(day, "Scaffolder"));
+                if (goneOnServer)
+                    lock (app.Server.Store.Sync) app.Server.Store.Entries.Remove(scaffolder);
 
                 var home = await app.Home();
                 await AppFixture.WaitUntil(() => home.LocalChangesCount > 0);
                 connectivity.ForceOffline = false;
                 _ = home.SyncCommand.ExecuteAsync();
-                await AppFixture.WaitUntil(() => ServerEntry(day, "Scaffolder") == null && !home.SyncCommand.IsRunning && home.LocalChangesCount == 0);
+                if (!goneOnServer)
+                    await AppFixture.WaitUntil(() => ServerEntry(day, "Scaffolder") == null && !home.SyncCommand.IsRunning && home.LocalChangesCount == 0);
+                else
+                {
+                    // The sync sends the entry again; the copy kept on the device is the server's new one.
+                    await AppFixture.WaitUntil(() => ServerEntry(day, "Scaffolder") != null && !home.SyncCommand.IsRunning && home.LocalChangesCount == 0);
+                    var sent = ServerEntry(day, "Scaffolder");
+                    Assert.NotEqual(scaffolder.Id, sent.Id);
+                    Assert.Equal("Scaffolder", (await Mvx.IoCProvider.Resolve<ILabourService>().GetEntryAsync(new LabourEntry(sent.Id), labour.Section, day, RequiredDataSource.Local)).Name);
+                }
             }
             finally { connectivity.ForceOffline = false; }
+        }
+
+        [Fact]
+        public async Task ChangesOnTwoDaysLockedOnTheServerAreEachAskedForAndDropped()
+        {
+            await app.OnUiThread();
+            var (first, second) = (DateTime.UtcNow.Date.AddDays(-32), DateTime.UtcNow.Date.AddDays(-33));
+            await SyncJobSteps.Section<LabourDailyLogViewModel>(app, 11, second, 1);
+            var log = app.Shown<DailyLogFragmentViewModel>();
+            await app.Page<PlantDailyLogViewModel>(log);
+            await app.Page<LabourDailyLogViewModel>(log);
+            await Day(log, first);
+            var connectivity = Mvx.IoCProvider.Resolve<ConnectivityService>();
+            var settings = Mvx.IoCProvider.Resolve<ISettings>();
+            var priority = settings.GetValueOrDefault(GlobalSettings.ServerSyncPriorityPreference, true);
+            settings.AddOrUpdateValue(GlobalSettings.ServerSyncPriorityPreference, false);
+            var drop = CoreResourceManager.GetResourceString("sync_DropChangesOption");
+            // After "resolve conflicts", the first locked day's question is dismissed once, then each day's changes
+            // are dropped.
+            var answers = new System.Collections.Generic.Queue<string>(new[] { "", drop });
+            Action<ShownDialog> answer = d => { if (d.Kind == "ActionSheet") UserDialogs.ActionSheetAnswer = answers.Count > 0 ? answers.Dequeue() : drop; };
+            connectivity.ForceOffline = true;
+            try
+            {
+                await SaveLabour((LabourDailyLogViewModel)log.ActiveViewModel, null, "Roofer");
+                await Day(log, second);
+                await SaveLabour((LabourDailyLogViewModel)log.ActiveViewModel, null, "Tiler");
+                var plant = await app.Page<PlantDailyLogViewModel>(log);
+                var (detail, closed) = await app.Detail<PlantDetailViewModel>(() => plant.BaseActionCommand.ExecuteAsync());
+                detail.PlantDetailName = "Hoist";
+                await JobSteps.Ok(detail);
+                await closed;
+                lock (app.Server.Store.Sync)
+                    foreach (var day in new[] { first, second })
+                        app.Server.Store.Day(11, day, true).Lock = (int)Lock.PernamentLock;
+
+                var home = await app.Home();
+                await AppFixture.WaitUntil(() => home.LocalChangesCount > 0);
+                connectivity.ForceOffline = false;
+                var shown = UserDialogs.Shown.Count;
+                UserDialogs.ActionSheetAnswer = CoreResourceManager.GetResourceString("sync_SolveConflictsOption");
+                UserDialogs.DialogShown += answer;
+                _ = home.SyncCommand.ExecuteAsync();
+                await AppFixture.WaitUntil(() => !home.SyncCommand.IsRunning && home.LocalChangesCount == 0);
+                // Each section's day is asked for once, and the dismissed question once more.
+                string Query(DateTime day) => string.Format(CoreResourceManager.GetResourceString("sync_ShowTemporaryLockWaitQuery"), day.ToShortDateString());
+                lock (UserDialogs.Shown)
+                {
+                    var sheets = UserDialogs.Shown.Skip(shown).Where(d => d.Kind == "ActionSheet").ToList();
+                    Assert.Contains(sheets, d => d.Title == Query(first));
+                    Assert.Equal(4, sheets.Count(d => d.Title == Query(first) || d.Title == Query(second)));
+                }
+                Assert.Null(ServerEntry(first, "Roofer"));
+                Assert.Empty(app.ServerEntries(plant.Section.Id, second));
+            }
+            finally
+            {
+                UserDialogs.DialogShown -= answer;
+                UserDialogs.ActionSheetAnswer = null;
+                connectivity.ForceOffline = false;
+                settings.AddOrUpdateValue(GlobalSettings.ServerSyncPriorityPreference, priority);
+            }
+        }
+
+        [Fact]
+        public async Task ADiaryWhoseSyncConflictIsLeftUnresolvedStaysClosedUntilItSyncs()
+        {
+            await app.OnUiThread();
+            var day = DateTime.UtcNow.Date.AddDays(-34);
+            var labour = await SyncJobSteps.Section<LabourDailyLogViewModel>(app, 11, day, 1);
+            var connectivity = Mvx.IoCProvider.Resolve<ConnectivityService>();
+            var settings = Mvx.IoCProvider.Resolve<ISettings>();
+            var priority = settings.GetValueOrDefault(GlobalSettings.ServerSyncPriorityPreference, true);
+            settings.AddOrUpdateValue(GlobalSettings.ServerSyncPriorityPreference, false);
+            connectivity.ForceOffline = true;
+            try
+            {
+                await SaveLabour(labour, null, "Stonemason");
+                // Meanwhile the day is made non-working and locked on the server, so the entry can't be saved there.
+                lock (app.Server.Store.Sync)
+                {
+                    var serverDay = app.Server.Store.Day(11, day, true);
+                    serverDay.NonWorkingDay = true;
+                    serverDay.Lock = (int)Lock.PernamentLock;
+                }
+                connectivity.ForceOffline = false;
+                var home = await app.SignedInHome();
+                await home.SelectProjectCommand.ExecuteAsync();
+                await AppFixture.WaitUntil(() => app.Shown<ProjectsListViewModel>()?.FilteredProjects?.Count > 0);
+                var projects = app.Shown<ProjectsListViewModel>();
+                var diaries0 = app.Shown<DiaryListViewModel>();
+                await projects.ProjectSelectedCommand.ExecuteAsync(projects.FilteredProjects.First(p => p.Id == 1));
+                await AppFixture.WaitUntil(() => app.Shown<DiaryListViewModel>() != diaries0 && app.Shown<DiaryListViewModel>()?.FilteredDiaries?.Count > 0);
+                var diaries = app.Shown<DiaryListViewModel>();
+                var log0 = app.Shown<DailyLogFragmentViewModel>();
+                var unresolved = new GalroVan.Core.Services.SyncServiceImplementations.DeltaSyncException().Message;
+                diaries.DiaryClickCommand.Execute(diaries.FilteredDiaries.First(d => d.Id == 11));
+                try { await AppFixture.WaitUntil(() => UserDialogs.Shown.LastOrDefault() is ShownDialog d && d.Kind == "Alert" && d.Message.StartsWith(unresolved) && !UserDialogs.IsLoading); } catch { throw new Exception(string.Join("\n", UserDialogs.Shown.TakeLast(12)) + UserDialogs.IsLoading); }
+                Assert.Same(log0, app.Shown<DailyLogFragmentViewModel>());
+                Assert.Null(ServerEntry(day, "Stonemason"));
+
+                lock (app.Server.Store.Sync)
+                    app.Server.Store.Day(11, day, false).Lock = 0;
+                diaries.DiaryClickCommand.Execute(diaries.FilteredDiaries.First(d => d.Id == 11));
+                await AppFixture.WaitUntil(() => app.Shown<DailyLogFragmentViewModel>() is DailyLogFragmentViewModel l && l != log0);
+                Assert.NotNull(ServerEntry(day, "Stonemason"));
+            }
+            finally
+            {
+                connectivity.ForceOffline = false;
+                settings.AddOrUpdateValue(GlobalSettings.ServerSyncPriorityPreference, priority);
+            }
+        }
+
+        /// <summary>Picks the day in the daily log and waits until the shown section page has loaded it.</summary>
+        static async Task Day(DailyLogFragmentViewModel log, DateTime day)
+        {
+            log.SelectedDay = day;
+            await AppFixture.WaitUntil(() => log.ActiveViewModel is DailyLogBaseViewModel t && log.Day?.Date == day && t.Loaded && !UserDialogs.IsLoading);
         }
 
         ApiServer.EntryRec ServerEntry(DateTime day, string name)
