@@ -419,14 +419,7 @@ namespace JalvaTro.Tests
                     serverDay.Lock = (int)Lock.PernamentLock;
                 }
                 connectivity.ForceOffline = false;
-                var home = await app.SignedInHome();
-                await home.SelectProjectCommand.ExecuteAsync();
-                await AppFixture.WaitUntil(() => app.Shown<ProjectsListViewModel>()?.FilteredProjects?.Count > 0);
-                var projects = app.Shown<ProjectsListViewModel>();
-                var diaries0 = app.Shown<DiaryListViewModel>();
-                await projects.ProjectSelectedCommand.ExecuteAsync(projects.FilteredProjects.First(p => p.Id == 1));
-                await AppFixture.WaitUntil(() => app.Shown<DiaryListViewModel>() != diaries0 && app.Shown<DiaryListViewModel>()?.FilteredDiaries?.Count > 0);
-                var diaries = app.Shown<DiaryListViewModel>();
+                var diaries = await SyncJobSteps.Diaries(app);
                 var log0 = app.Shown<DailyLogFragmentViewModel>();
                 var unresolved = new GalroVan.Core.Services.SyncServiceImplementations.DeltaSyncException().Message;
                 diaries.DiaryClickCommand.Execute(diaries.FilteredDiaries.First(d => d.Id == 11));
@@ -476,8 +469,8 @@ namespace JalvaTro.Tests
     /// <summary>Steps from the app's start shared by the job tests.</summary>
     static class SyncJobSteps
     {
-        /// <summary>Signs in, opens project 1 and the diary, goes to the day and selects the section's tab.</summary>
-        public static async Task<T> Section<T>(AppFixture app, int diaryId, DateTime day, int sectionType) where T : DailyLogBaseViewModel
+        /// <summary>Signs in and opens project 1's diary list.</summary>
+        public static async Task<DiaryListViewModel> Diaries(AppFixture app)
         {
             var home = await app.SignedInHome();
             await home.SelectProjectCommand.ExecuteAsync();
@@ -486,7 +479,13 @@ namespace JalvaTro.Tests
             var diaries0 = app.Shown<DiaryListViewModel>();
             await projects.ProjectSelectedCommand.ExecuteAsync(projects.FilteredProjects.First(p => p.Id == 1));
             await AppFixture.WaitUntil(() => app.Shown<DiaryListViewModel>() != diaries0 && app.Shown<DiaryListViewModel>()?.FilteredDiaries?.Count > 0);
-            var diaries = app.Shown<DiaryListViewModel>();
+            return app.Shown<DiaryListViewModel>();
+        }
+
+        /// <summary>Signs in, opens project 1 and the diary, goes to the day and selects the section's tab.</summary>
+        public static async Task<T> Section<T>(AppFixture app, int diaryId, DateTime day, int sectionType) where T : DailyLogBaseViewModel
+        {
+            var diaries = await Diaries(app);
             var log0 = app.Shown<DailyLogFragmentViewModel>();
             diaries.DiaryClickCommand.Execute(diaries.FilteredDiaries.First(d => d.Id == diaryId));
             await AppFixture.WaitUntil(() => app.Shown<DailyLogFragmentViewModel>() is DailyLogFragmentViewModel l && l != log0);
