@@ -150,6 +150,49 @@ namespace JalvaTro.Tests
         }
 
         [Fact]
+        public async Task ARecentDiaryOpensFromHomeAndAServerThatDoesNotAnswerIsAskedAbout()
+        {
+            await app.OnUiThread();
+            await JobsProjectTests.OpenDiary(app, 1, 10);
+            var home = await app.Home();
+            await AppFixture.WaitUntil(() => home.LastDiaryList?.Any(d => d.Id == 10) == true);
+            var diary = home.LastDiaryList.First(d => d.Id == 10);
+            var state = Mvx.IoCProvider.Resolve<JalvaTroState>();
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            var silent = $"http://127.0.0.1:{((System.Net.IPEndPoint)listener.LocalEndpoint).Port}/";
+            listener.Stop();
+            bool NotAnswering(ShownDialog d) => d.Message.StartsWith(Resources.sync_NotResponseException);
+            void Answered(ShownDialog d) { if (NotAnswering(d) && UserDialogs.ConfirmAnswer) Plugin.Settings.CrossSettings.Current.AddOrUpdateValue("pref_api_server_url", app.Server.BaseAddress); }
+            UserDialogs.DialogShown += Answered;
+            try
+            {
+                // The server stops answering: the user is asked, and declining leaves the diary closed.
+                Plugin.Settings.CrossSettings.Current.AddOrUpdateValue("pref_api_server_url", silent);
+                int since;
+                lock (UserDialogs.Shown) since = UserDialogs.Shown.Count;
+                UserDialogs.ConfirmAnswer = false;
+                var open = home.DiarySelectedCommand.ExecuteAsync(diary);
+                await AppFixture.WaitUntil(() => open.IsCompleted);
+                lock (UserDialogs.Shown) Assert.Single(UserDialogs.Shown.Skip(since), NotAnswering);
+                Assert.Null(state.Diary);
+
+                // Asked again, trying again once the server answers opens the diary.
+                var before = app.Shown<DailyLogFragmentViewModel>();
+                UserDialogs.ConfirmAnswer = true;
+                await home.DiarySelectedCommand.ExecuteAsync(diary);
+                await AppFixture.WaitUntil(() => app.Shown<DailyLogFragmentViewModel>() is var log && log != null && log != before);
+                Assert.Equal(10, state.Diary.Id);
+            }
+            finally
+            {
+                UserDialogs.DialogShown -= Answered;
+                UserDialogs.ConfirmAnswer = true;
+                Plugin.Settings.CrossSettings.Current.AddOrUpdateValue("pref_api_server_url", app.Server.BaseAddress);
+            }
+        }
+
+        [Fact]
         public async Task SettingsStoreTheApiAddressAndTheSyncOptionForTheNextRequest()
         {
             await app.OnUiThread();

@@ -505,10 +505,10 @@ namespace JalvaTro.Core.ViewModels
                                                 catch (NotResponseException e)
                                                 {
                                                     // A NotResponseException repeats the whole project
-                                                    // and diary load with no limit on attempts, so this
-                                                    // loop runs until the server answers or another
-                                                    // exception type is thrown.
-                                                    retry = true;
+                                                    // and diary load when the user asks to try again;
+                                                    // otherwise the open ends without the diary.
+                                                    retry = await new ExceptionAlertHelper(deltaUserDialogService, SendCrashLogLevel.BaseException).ShowConfirmAlertAsync(e);
+                                                    if (!retry) throw;
                                                 }
                                                 catch (UnauthorizedException e)
                                                 {
@@ -635,10 +635,10 @@ namespace JalvaTro.Core.ViewModels
 
                                             //Sections
                                             DiarySections sections = null;
-                                            // Sections are requested again after every
-                                            // NotResponseException with no attempt limit; other
-                                            // exceptions leave this loop and reach the outer
-                                            // handlers.
+                                            // Sections are requested again after a
+                                            // NotResponseException when the user asks to try
+                                            // again; other exceptions leave this loop and reach
+                                            // the outer handlers.
                                             do
                                             {
                                                 retry = false;
@@ -646,9 +646,10 @@ namespace JalvaTro.Core.ViewModels
                                                 {
                                                     sections = await sectionService.GetSectionsListAsync(JalvaTroState.Diary);
                                                 }
-                                                catch (NotResponseException)
+                                                catch (NotResponseException e)
                                                 {
-                                                    retry = true;
+                                                    retry = await new ExceptionAlertHelper(deltaUserDialogService, SendCrashLogLevel.BaseException).ShowConfirmAlertAsync(e);
+                                                    if (!retry) throw;
                                                 }
                                             } while (retry);
 
