@@ -94,7 +94,7 @@ namespace JalvaTro.Core.ViewModels
                 }
                 else if(localEntry.EditState == EditState.Deleted)
                 {
-                    if(serverEntry != null)
+                    if(serverEntry != null && serverEntry.EditState != EditState.DeletedOnServer)
                     {
                         await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server);
                     }

@@ -127,9 +127,9 @@ namespace JalvaTro.Core.ViewModels
                 // Content was previously synced
                 else if (localEntry.EditState == EditState.Deleted)
                 {
-                    // With no server entry there is nothing on the server to delete, so the
-                    // deletion stays local.
-                    if (serverEntry != null)
+                    // With no server entry, or only the deleted-on-server placeholder, there is
+                    // nothing on the server to delete, so the deletion stays local.
+                    if (serverEntry != null && serverEntry.EditState != EditState.DeletedOnServer)
                     {
                         // Delete local entry, saving deletion to be sent to the server
                         await dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server);

@@ -93,7 +93,7 @@ namespace JalvaTro.Core.ViewModels
                 }
                 else if (localEntry.EditState == GalroVan.Data.Classes.EditState.Deleted)
                 {
-                    if (serverEntry != null)//action against server; delete both
+                    if (serverEntry != null && serverEntry.EditState != GalroVan.Data.Classes.EditState.DeletedOnServer)//action against server; delete both
                     {
                         await this.dataService.DeleteEntryAsync(entryInfo.Section, entryInfo.Date, localEntry, RequiredDataSource.Server);
                     }

@@ -119,7 +119,7 @@ namespace JalvaTro.Core.ViewModels
 					if (localEntry.EditState == EditState.Deleted)
 					{
 						// if it still exists on the server then delete it there
-						if (serverEntry != null)
+						if (serverEntry != null && serverEntry.EditState != EditState.DeletedOnServer)
 						{
 							// Removing it on the server is what resolves the conflict in this
 							// case.
