@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
@@ -431,7 +432,7 @@ namespace JalvaTro.Core.ViewModels
 		public Stream SignPdf(Stream stream)
 		{
 			// This flag stays true only if the first signature field checked is still empty, or if
-			// there are no fields. A signed field met before the empty one clears it, so a
+			// there are no signature fields. A signed field met before the empty one clears it, so a
 			// document that already carries a signature gets an ordinary signature rather than a
 			// certifying one.
 			bool hasEmptySigField = true;
@@ -439,9 +440,9 @@ namespace JalvaTro.Core.ViewModels
 			PdfLoadedPage loadedPage = loadedDocument.Pages[loadedDocument.Pages.Count - 1] as PdfLoadedPage;
 			PdfLoadedSignatureField signField = null;
 
-			// Fields are walked in form order and the first field with no signature is taken, so
-			// any later empty fields are left for further signers.
-			foreach (PdfLoadedSignatureField field in loadedDocument.Form.Fields)
+			// Signature fields are walked in form order and the first one with no signature is
+			// taken, so any later empty fields are left for further signers.
+			foreach (PdfLoadedSignatureField field in loadedDocument.Form.Fields.OfType<PdfLoadedSignatureField>())
 			{
 				if (field.Signature == null)
 				{
@@ -465,9 +466,9 @@ namespace JalvaTro.Core.ViewModels
 				loadedDocument.FileStructure.IncrementalUpdate = true;
 				loadedPage = loadedDocument.Pages[loadedDocument.Pages.Count - 1] as PdfLoadedPage;
 				// After the reload the field found earlier belongs to the closed document, so it
-				// is looked up again on the new one. This takes the first field, which is the
-				// empty one the loop stopped on.
-				signField = loadedDocument.Form.Fields[0] as PdfLoadedSignatureField;
+				// is looked up again on the new one. This takes the first signature field, which
+				// is the empty one the loop stopped on.
+				signField = loadedDocument.Form.Fields.OfType<PdfLoadedSignatureField>().FirstOrDefault();
 			}
 
 			if (signField == null)
@@ -476,6 +477,7 @@ namespace JalvaTro.Core.ViewModels
 			}
 
 			PdfSignature signature = new PdfSignature(loadedDocument, loadedPage, Certificate, "Signature", signField);
+			SetSignatureInfo(signature);
 
 			// Certification is applied only to the first signature on a document; it still allows
 			// comments to be added afterwards.
