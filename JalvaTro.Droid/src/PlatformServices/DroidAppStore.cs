@@ -19,19 +19,21 @@ namespace JalvaTro.Droid.PlatformServices
         private string NextRequiredVersion = "3.03.300";
 
         /// <summary>
-        /// Versions are compared as plain strings, not numerically; for example "3.10" sorts before
-        /// "3.9".
+        /// Versions are compared numerically, part by part; for example "3.10" is after "3.9". A
+        /// store page with no version ("Unknown" or "Error") is not a version and throws.
         /// </summary>
         public async Task<int> CompareVersion()
         {
             var storeVer = await GetStoreCurrentVersion().ConfigureAwait(false);
             // When the installed version is at or above the store version, that comparison is
             // returned; otherwise NextRequiredVersion is compared with the store version.
-            if (String.Compare(Version(), storeVer) >= 0)
-                return String.Compare(Version(), storeVer);
+            if (CompareVersions(Version(), storeVer) >= 0)
+                return CompareVersions(Version(), storeVer);
             else
-                return String.Compare(NextRequiredVersion, storeVer);
+                return CompareVersions(NextRequiredVersion, storeVer);
         }
+
+        private static int CompareVersions(string version, string other) => System.Version.Parse(version).CompareTo(System.Version.Parse(other));
 
         /// <summary>
         /// Scrapes the store HTML; returns "Unknown" when no version matches and "Error" when the
@@ -86,12 +88,12 @@ namespace JalvaTro.Droid.PlatformServices
         }
 
         /// <summary>
-        /// True when the store page shows a version that sorts after the installed one.
+        /// True when the store page shows a version higher than the installed one.
         /// </summary>
         public async Task<bool> NewAppStoreVersionAvailable()
         {
             var storeVer = await GetStoreCurrentVersion().ConfigureAwait(false);
-            return storeVer != "Unknown" && storeVer != "Error" && String.Compare(Version(), storeVer) < 0;
+            return storeVer != "Unknown" && storeVer != "Error" && CompareVersions(Version(), storeVer) < 0;
         }
 
         public string Version()
