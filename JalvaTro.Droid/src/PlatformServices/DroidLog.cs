@@ -89,12 +89,11 @@ namespace JalvaTro.Droid.PlatformServices
 
 		public string GetLog()
 		{
-			// Closes the Serilog logger first so its pending output is flushed and the file is
-			// free to read.
-			Log.CloseAndFlush();
-
 			if (this.LogExists())
 			{
+				// Closes the Serilog logger first so its pending output is flushed and the file is
+				// free to read.
+				Log.CloseAndFlush();
 				using (var sr = new StreamReader(FilePath, true))
 				{
 					var allData = sr.ReadToEnd();
@@ -113,17 +112,17 @@ namespace JalvaTro.Droid.PlatformServices
 			}
 			else
 			{
-				// With no log file, the result is an empty string and the Serilog logger stays
-				// closed.
+				// With no log file, the result is an empty string and the Serilog logger is left
+				// open.
 				return "";
 			}
 		}
 
 		public async Task<string> GetLogAsync()
 		{
-			Log.CloseAndFlush();
 			if (this.LogExists())
 			{
+				Log.CloseAndFlush();
 				using (var sr = new StreamReader(FilePath, true))
 				{
 					var allData = await sr.ReadToEndAsync();
